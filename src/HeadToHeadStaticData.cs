@@ -1,0 +1,6 @@
+public class HeadToHeadStaticData
+{
+	public int GameplayPlaypassCost;
+	public int RemachesCount;
+	public int ExpirationTime;
+}

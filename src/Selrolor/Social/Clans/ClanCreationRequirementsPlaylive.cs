@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Selrolor.Social.Clans
+{
+    /// <summary>
+    /// Component with no members.
+    /// </summary>
+    public class ClanCreationRequirementsPlaylive : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Selrolor.Social.Clans
+{
+    public enum DebugTopic
+    {
+        CLAN_CHAT,
+        PHOTON,
+        CACHING,
+        DELAYS
+    }
+}

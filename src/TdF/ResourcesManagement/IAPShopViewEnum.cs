@@ -1,0 +1,13 @@
+namespace TdF.ResourcesManagement
+{
+	/// <summary>
+	/// Tabs of the in-app purchase shop.
+	/// </summary>
+	public enum IAPShopViewEnum 
+	{
+		Feature,
+		SoftCurrency,
+		HardCurrency,
+		Packs
+	}
+}
