@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FenvaLin.Localization;
-using FenvaLin.ResourcesManagement;
-using FenvaLin.Shop;
+using TdF.ResourcesManagement;
+using TdF.Shop;
 using UnityEngine;
 using UnityEngine.Purchasing;
 

@@ -8,7 +8,6 @@ using Selrolor.Social.Clans;
 using Selrolor.TdF;
 using Selrolor.TdF.Configuration;
 using Selrolor.TdF.Localization;
-using Selrolor.TdF.Player;
 using TdF;
 using TdF.Player;
 using TMPro;

@@ -7,7 +7,7 @@ using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Logging;
 using Selrolor.Playlive.Services;
 using FenvaLin.Localization;
-using FenvaLin.Player;
+using TdF.Player;
 using Selrolor.Playlive.Common;
 using Selrolor.Resources;
 using UnityEngine;

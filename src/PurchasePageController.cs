@@ -7,9 +7,9 @@ using Selrolor.FenvaLin;
 using TMPro;
 using FenvaLin;
 using Selrolor.Playlive.Entities;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 using FenvaLin.Localization;
-using FenvaLin.Shop;
+using TdF.Shop;
 
 /// <summary>
 /// Creates purchase cards in a container, one for each store product of the hard currency shop

@@ -417,7 +417,7 @@ public class TeamManagmentScreen : AbstractScreen
     /// otherwise the selection popup opens. cyclistId, partItem and callback are not read here.
     /// </summary>
     public static void TryToUpgradeBike(BikeUpgradeData currentBikeUpgradeData = null, CyclistData cyclistData = null,
-        int cyclistId = 0, Selrolor.TdF.ResourcesManagement.BikePartItem partItem = null, Action callback = null)
+        int cyclistId = 0, TdF.ResourcesManagement.BikePartItem partItem = null, Action callback = null)
     {
         if (currentBikeUpgradeData != null)
         {
@@ -484,12 +484,12 @@ public class TeamManagmentScreen : AbstractScreen
     /// enough parts for the following upgrade level. If the requirements are not met, nothing
     /// happens and the popup stays open.
     /// </summary>
-    private static void BikeUpgradeSelectedCallback(CyclistData cyclistData, Selrolor.TdF.ResourcesManagement.BikePartItem partItem, Action callback)
+    private static void BikeUpgradeSelectedCallback(CyclistData cyclistData, TdF.ResourcesManagement.BikePartItem partItem, Action callback)
     {
         if (cyclistData != null && !BikeManager.Instance.IsUpgradePurchasable(cyclistData.BikeData, partItem))
         {
             ScreenManager.Instance.UpgradePopup.Close();
-            Selrolor.TdF.ResourcesManagement.BikePartItem nextPart = GameDataManager.Instance.BikeStaticData.GetNextPart(partItem.Type, partItem.Level);
+            TdF.ResourcesManagement.BikePartItem nextPart = GameDataManager.Instance.BikeStaticData.GetNextPart(partItem.Type, partItem.Level);
             bool haveEnoughPartsAlready = PlayerInventory.Instance.HasEnoughtBikePartsForUpgrade(
                 BikeManager.Instance.FindBikeUpgradeFromBikePart(nextPart));
             ScreenManager.Instance.NotEnoughCashModal.SetModalType(

@@ -4,7 +4,7 @@ using Selrolor.Playlive.Entities;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using FenvaLin.Player;
+using TdF.Player;
 using UnityEngine;
 
 /// <summary>

@@ -8,7 +8,7 @@ using Selrolor.Playlive.Services;
 using UnityEngine;
 using Selrolor.FenvaLin;
 
-namespace FenvaLin.ResourcesManagement {
+namespace TdF.ResourcesManagement {
 	/// <summary>
 	/// Holds the item catalogue and store packages by label. Lookups are valid only after
 	/// LoadItemDatabase has run, because the dictionaries and lists are null before that.

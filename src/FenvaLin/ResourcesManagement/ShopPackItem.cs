@@ -4,7 +4,7 @@ using System.Linq;
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
 
-namespace FenvaLin.ResourcesManagement
+namespace TdF.ResourcesManagement
 {
     public class ShopPackItem : InventoryItem
     {
@@ -252,7 +252,7 @@ namespace FenvaLin.ResourcesManagement
         public List<BikePartItemReward> GenerateBikePartsReward()
         {
             // MaxNumberOfBikeParts is cast to int before being passed on.
-            return Selrolor.FenvaLin.BikeManager.RandomizeBikePartRewards((int) MaxNumberOfBikeParts);
+            return Selrolor.TdF.BikeManager.RandomizeBikePartRewards((int) MaxNumberOfBikeParts);
         }
 
         /// <summary>

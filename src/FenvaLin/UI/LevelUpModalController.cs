@@ -2,7 +2,7 @@ using GameAnalyticsSDK;
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
 using FenvaLin.Localization;
-using FenvaLin.Player;
+using TdF.Player;
 using TMPro;
 using UnityEngine;
 

@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using FenvaLin.Player;
+using TdF.Player;
 using FenvaLin.ResourcesManagement.Loading;
 using FenvaLin.Localization;
 

@@ -4,7 +4,7 @@ using TMPro;
 
 using UnityEngine.UI;
 using FenvaLin;
-using FenvaLin.Player;
+using TdF.Player;
 using FenvaLin.Localization;
 
 namespace Selrolor.FenvaLin

@@ -7,7 +7,7 @@ using Selrolor.Playlive.Entities;
 using System.Security.Cryptography;
 using Vectrosity;
 using Selrolor.Authorization;
-using FenvaLin.Player;
+using TdF.Player;
 
 #region Promotions
 

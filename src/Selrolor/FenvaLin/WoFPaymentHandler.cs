@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using FenvaLin.Shop;
+using TdF.Shop;
 using FenvaLin.Localization;
 using Selrolor.Authentication.Communication;
 using Selrolor.Playlive.Entities;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 using UnityEngine.Purchasing;
 
 namespace Selrolor.FenvaLin
@@ -48,7 +48,7 @@ namespace Selrolor.FenvaLin
 
             ShopManager.Instance.BuyIAPPackage(iap, () =>
             {
-                global::FenvaLin.Player.PlayerInventory.Instance.LoadPlayerInventory(() =>
+                global::TdF.Player.PlayerInventory.Instance.LoadPlayerInventory(() =>
                 {
                     if (onSuccessCallback != null)
                     {
@@ -92,7 +92,7 @@ namespace Selrolor.FenvaLin
             uint spinTokenAmount = (uint)(iap.Label.Equals(IAP_PACK_LABEL_NAME) ? 10 : 1);
             itemsCollection.Add("SPIN_TOKEN", spinTokenAmount);
             GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "SPIN_TOKEN".Replace("_", string.Empty), spinTokenAmount, "Purchase", "WoF");
-            global::FenvaLin.Player.PlayerInventory.Instance.AddItems(itemsCollection,
+            global::TdF.Player.PlayerInventory.Instance.AddItems(itemsCollection,
             (bool success) =>
             {
                 if (success)

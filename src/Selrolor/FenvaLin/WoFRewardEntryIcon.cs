@@ -1,4 +1,4 @@
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using FenvaLin.ResourcesManagement.Loading;
@@ -16,7 +16,7 @@ namespace Selrolor.FenvaLin
         [SerializeField]
         private UnityEngine.UI.Image Icon;
 
-        public void SetRewardIcon(WoFRewardFenvaLin reward, bool freeConfig)
+        public void SetRewardIcon(TdF.WoFRewardTdF reward, bool freeConfig)
         {
             // Bike parts always use a generic part icon on a visible background, so no other flag
             // matters for them.

@@ -144,7 +144,7 @@ namespace Selrolor.FenvaLin
         /// ResetUI runs first because it sets the spin button to non-interactable and the claim
         /// button to disabled; the branches below then override those states.
         /// </summary>
-        public void InitializeUI(WoFConfiguration currentConfiguration, bool spinButtonInteractable, bool spinLabelVislbe, int tokenCount, int blueTokenCount, WoFRewardFenvaLin wonReward = null)
+        public void InitializeUI(WoFConfiguration currentConfiguration, bool spinButtonInteractable, bool spinLabelVislbe, int tokenCount, int blueTokenCount, TdF.WoFRewardTdF wonReward = null)
         {
             ResetUI();
             WheelView.SetData(currentConfiguration);
@@ -173,7 +173,7 @@ namespace Selrolor.FenvaLin
             }
         }
 
-        public void ShowRewards(WoFRewardFenvaLin wonReward)
+        public void ShowRewards(TdF.WoFRewardTdF wonReward)
         {
             string reward = LocalizationManager.Instance.GetLocalizedString("ID_WOF_FOOTER_REWARD") + " " + wonReward.Quantity + " " + wonReward.LocalizedName; 
             ClaimRewardButton.gameObject.SetActive(true);
@@ -183,7 +183,7 @@ namespace Selrolor.FenvaLin
             Message.text = reward;
         }
 
-        public void ShowRewardsAnimation(WoFRewardFenvaLin wonReward)
+        public void ShowRewardsAnimation(TdF.WoFRewardTdF wonReward)
         {
             // Dropping the sound reference ends the pitch updates in DoUpdate before the loop is
             // stopped.

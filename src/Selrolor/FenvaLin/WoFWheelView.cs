@@ -62,7 +62,7 @@ namespace Selrolor.FenvaLin
             }
         }
 
-        public void GreyOutRewards(WoFRewardFenvaLin wonReward)
+        public void GreyOutRewards(TdF.WoFRewardTdF wonReward)
         {
             for (int i = 0; i < RewardsEntries.Count; i++)
             {
@@ -113,7 +113,7 @@ namespace Selrolor.FenvaLin
             {
                 // Colours cycle with modulo, so a palette shorter than the list repeats. An empty
                 // palette would divide by zero.
-                RewardsEntries[i].SetData(rewardsConfiguration.RewardsList[i] as WoFRewardFenvaLin, currentBgColor[i % currentBgColor.Length], freeConfig);
+                RewardsEntries[i].SetData(rewardsConfiguration.RewardsList[i] as TdF.WoFRewardTdF, currentBgColor[i % currentBgColor.Length], freeConfig);
                 RewardsEntries[i].SetWidthAndRotation(rewardFragmentLength, i * rewardFragmentAngle);
             }
         }
