@@ -232,7 +232,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 			Singleton<GameDataManager>.Instance.MultiplayerStateData.StartMultiplayerWithCorrectTeam(Singleton<GameDataManager>.Instance.MultiplayerStateData.SelectedTeamNumber);
 			// Tickets are taken only after the mode state is set and before the save, so the
 			// stored state includes the spent passes.
-			Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(num2, alreadyConsumed: false);
+			Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(num2);
 			Singleton<PlayliveManager>.Instance.PlayRivalStarted(Singleton<PlayliveManager>.Instance.GetCurrentHeadToHeadRival());
 			Singleton<GameDataManager>.Instance.MultiplayerStateData.Save(alsoLeaderboardEntry: true);
 			GameAnalytics.NewDesignEvent("OneOnOne:Play");
