@@ -19,11 +19,18 @@ namespace UnityEngine
         static readonly List<KeyValuePair<double, Object>> timedDestroy = new List<KeyValuePair<double, Object>>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         internal static readonly List<Action> endOfFrameActions = new List<Action>();
+        static readonly List<Action> nextFrameActions = new List<Action>();
+
+        // Runs an action at the start of the next frame (before Start and Update).
+        public static void NextFrame(Action action) { nextFrameActions.Add(action); }
 
         // One frame.
         public static void Step()
         {
             Time.Advance(FrameStep);
+            Action[] queued = nextFrameActions.ToArray();
+            nextFrameActions.Clear();
+            foreach (Action a in queued) a();
             MonoBehaviour[] snapshot = behaviours.ToArray();
             foreach (MonoBehaviour mb in snapshot)
             {
@@ -73,6 +80,7 @@ namespace UnityEngine
             pendingDestroy.Clear();
             timedDestroy.Clear();
             endOfFrameActions.Clear();
+            nextFrameActions.Clear();
             Coroutines.Clear();
             Invokes.Clear();
             Time.Reset();

@@ -21,23 +21,24 @@ namespace UnityEngine
 
         internal static void ClearCache() { cache.Clear(); }
 
-        static IEnumerable<string> Files(string folder, bool recursive)
+        internal static IEnumerable<string> Files(string folder, bool recursive)
         {
             if (!Directory.Exists(folder)) return new string[0];
             return Directory.GetFiles(folder, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)
                 .Where(f => !f.EndsWith(".meta")).OrderBy(f => f, StringComparer.Ordinal);
         }
 
-        static string FindFile(string path)
+        static string FindFile(string path) { return FindFile(RootFolder, path); }
+        internal static string FindFile(string root, string path)
         {
             if (string.IsNullOrEmpty(path)) return null;
-            string full = Path.Combine(RootFolder, path.Replace('\\', '/').TrimStart('/'));
+            string full = Path.Combine(root, path.Replace('\\', '/').TrimStart('/'));
             string dir = Path.GetDirectoryName(full), name = Path.GetFileName(full);
             return Files(dir, false).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name)
                 ?? Files(dir, false).FirstOrDefault(f => Path.GetFileName(f) == name);
         }
 
-        static Object MakeAsset(string file, Type type)
+        internal static Object MakeAsset(string file, Type type)
         {
             var key = (file, type);
             if (cache.TryGetValue(key, out Object cached) && cached) return cached;
