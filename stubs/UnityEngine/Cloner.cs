@@ -14,7 +14,10 @@ namespace UnityEngine
         static readonly Type[] engineTypes = { typeof(Object), typeof(Component), typeof(MonoBehaviour), typeof(GameObject) };
         static readonly HashSet<string> skippedFields = new HashSet<string> { "enableCalled", "parentValue", "children" };
 
-        // Instance fields to copy: all of them except the engine's own bookkeeping.
+        // Fields to copy: for the stand-ins' own types every field (they hold what Unity would
+        // serialize); for the game's types the fields Unity serializes (public or [SerializeField],
+        // not [NonSerialized], readonly or of a type Unity can't serialize). The rest keep the
+        // values the copy's constructor gave them, as in Unity.
         static FieldInfo[] Fields(Type type)
         {
             if (fieldCache.TryGetValue(type, out FieldInfo[] fields)) return fields;
@@ -22,10 +25,26 @@ namespace UnityEngine
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
             {
                 if (engineTypes.Contains(t)) continue;
+                bool stub = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!((t == typeof(Behaviour) || t == typeof(Transform)) && skippedFields.Contains(f.Name))) list.Add(f);
+                {
+                    if ((t == typeof(Behaviour) || t == typeof(Transform)) && skippedFields.Contains(f.Name)) continue;
+                    if (stub || Serialized(f)) list.Add(f);
+                }
             }
             return fieldCache[type] = list.ToArray();
+        }
+
+        static bool Serialized(FieldInfo f)
+        {
+            if (f.IsInitOnly || f.IsNotSerialized) return false;
+            if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) return false;
+            Type t = f.FieldType;
+            if (t.IsArray) t = t.GetElementType();
+            else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) t = t.GetGenericArguments()[0];
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsGenericType && !t.IsValueType) return false;
+            return t.IsDefined(typeof(SerializableAttribute), false) || t.IsValueType && t.Assembly == typeof(Object).Assembly;
         }
 
         internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)

@@ -98,7 +98,7 @@ namespace UnityEngine
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
             if (routine == null) { Debug.LogError("Coroutine couldn't be started: routine is null"); return null; }
-            if (Object.IsNull(owner) || !owner.gameObject.activeInHierarchy)
+            if (Object.IsNull(owner) || owner.gameObject == null || !owner.gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + (owner == null ? "null" : owner.name) + "' is inactive!");
                 return null;
