@@ -86,6 +86,7 @@ namespace UnityEngine
         {
             Debug.Log("[Application] Quit");
             isQuitting = true;
+            EngineLoop.ApplicationQuit();
             PlayerPrefs.Save();
             quitting?.Invoke();
         }

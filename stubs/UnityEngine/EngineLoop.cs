@@ -89,6 +89,24 @@ namespace UnityEngine
             Resources.ClearCache();
         }
 
+        // The player's application messages, for the start and tests: OnApplicationPause(bool),
+        // OnApplicationFocus(bool) and OnApplicationQuit on every active script.
+        public static void ApplicationPause(bool paused) { Broadcast("OnApplicationPause", paused); }
+        public static void ApplicationFocus(bool focused) { Broadcast("OnApplicationFocus", focused); }
+        internal static void ApplicationQuit() { Broadcast("OnApplicationQuit", null); }
+
+        static void Broadcast(string message, object arg)
+        {
+            foreach (MonoBehaviour mb in behaviours.ToArray())
+            {
+                if (mb.destroyed || !mb.isActiveAndEnabled) continue;
+                MethodInfo m = FindMethod(mb.GetType(), message, arg == null ? 0 : 1);
+                if (m == null) continue;
+                try { m.Invoke(mb, arg == null ? null : new[] { arg }); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
+        }
+
         internal static void Register(GameObject go) { gameObjects.Add(go); }
         internal static void Register(Object o) { otherObjects.Add(o); }
         internal static IEnumerable<GameObject> LiveGameObjects() { return gameObjects.Where(g => !g.destroyed && !g.isAsset).ToArray(); }
