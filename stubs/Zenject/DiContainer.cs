@@ -1,0 +1,179 @@
+// Stand-in for Zenject's DiContainer and binding syntax: real bindings (To, AsSingle, AsTransient, FromInstance,
+// BindInstance) resolved by type, with field, property, method and constructor injection of [Inject] members.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Zenject.Internal;
+
+namespace Zenject
+{
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Parameter)]
+    public class InjectAttribute : Attribute
+    {
+    }
+
+    public class ZenjectException : Exception
+    {
+        public ZenjectException(string message) : base(message) { }
+    }
+
+    public class DiContainer
+    {
+        readonly DiContainer parent;
+        readonly Dictionary<Type, List<BindInfo>> bindings = new Dictionary<Type, List<BindInfo>>();
+        readonly HashSet<object> injected = new HashSet<object>(ReferenceEqualityComparer.Instance);
+
+        public DiContainer() : this(null) { }
+
+        public DiContainer(DiContainer parentContainer)
+        {
+            parent = parentContainer;
+            BindInstance(this);
+        }
+
+        public DiContainer ParentContainer { get { return parent; } }
+
+        public ConcreteBinderGeneric<TContract> Bind<TContract>()
+        {
+            BindInfo info = new BindInfo(typeof(TContract));
+            if (!bindings.TryGetValue(typeof(TContract), out List<BindInfo> list)) bindings[typeof(TContract)] = list = new List<BindInfo>();
+            list.Add(info);
+            return new ConcreteBinderGeneric<TContract>(info);
+        }
+
+        public ScopeBinder BindInstance<TContract>(TContract instance)
+        {
+            return Bind<TContract>().FromInstance(instance);
+        }
+
+        public TContract Resolve<TContract>() { return (TContract)Resolve(typeof(TContract)); }
+
+        public object Resolve(Type contract)
+        {
+            object value;
+            if (!TryResolve(contract, out value))
+                throw new ZenjectException("Unable to resolve '" + contract.FullName + "': nothing is bound to it.");
+            return value;
+        }
+
+        bool TryResolve(Type contract, out object value)
+        {
+            BindInfo info = FindBinding(contract);
+            if (info == null) { value = null; return false; }
+            value = info.Provide(this);
+            return true;
+        }
+
+        BindInfo FindBinding(Type contract)
+        {
+            if (bindings.TryGetValue(contract, out List<BindInfo> list)) return list[list.Count - 1];
+            return parent == null ? null : parent.FindBinding(contract);
+        }
+
+        // Creates an instance of a plain class, filling its constructor parameters and [Inject] members.
+        public T Instantiate<T>() { return (T)Instantiate(typeof(T)); }
+
+        public object Instantiate(Type concrete)
+        {
+            if (typeof(Component).IsAssignableFrom(concrete))
+                throw new ZenjectException("'" + concrete.Name + "' is a component: it can't be created with new.");
+            ConstructorInfo ctor = TypeAnalyzer.ChooseConstructor(concrete);
+            object instance = ctor == null ? Activator.CreateInstance(concrete) : ctor.Invoke(ResolveParameters(ctor, concrete));
+            Inject(instance);
+            return instance;
+        }
+
+        // Fills the [Inject] fields and properties of the object, then calls its [Inject] methods (base classes first).
+        public void Inject(object injectable)
+        {
+            if (injectable == null || !injected.Add(injectable)) return;
+            foreach (Type t in TypeAnalyzer.Hierarchy(injectable.GetType()))
+            {
+                foreach (FieldInfo f in TypeAnalyzer.InjectFields(t))
+                    f.SetValue(injectable, ResolveMember(f.FieldType, t, f.Name));
+                foreach (PropertyInfo p in TypeAnalyzer.InjectProperties(t))
+                    TypeAnalyzer.SetProperty(p, injectable, ResolveMember(p.PropertyType, t, p.Name));
+            }
+            foreach (Type t in TypeAnalyzer.Hierarchy(injectable.GetType()))
+                foreach (MethodInfo m in TypeAnalyzer.InjectMethods(t))
+                    m.Invoke(injectable, ResolveParameters(m, t));
+        }
+
+        // Injects every component on the GameObject and its children, active or not.
+        public void InjectGameObject(GameObject gameObject)
+        {
+            foreach (MonoBehaviour mb in gameObject.GetComponentsInChildren<MonoBehaviour>(true)) Inject(mb);
+        }
+
+        object[] ResolveParameters(MethodBase method, Type owner)
+        {
+            return method.GetParameters().Select(p => p.HasDefaultValue && FindBinding(p.ParameterType) == null
+                ? p.DefaultValue : ResolveMember(p.ParameterType, owner, p.Name)).ToArray();
+        }
+
+        object ResolveMember(Type type, Type owner, string member)
+        {
+            if (TryResolve(type, out object value)) return value;
+            throw new ZenjectException("Unable to resolve '" + type.Name + "' for " + owner.Name + "." + member + ": nothing is bound to it.");
+        }
+
+        // Called by BindInfo when it hands out an instance it made or was given.
+        internal void InjectProvided(object instance) { Inject(instance); }
+    }
+
+    internal enum BindScope { Transient, Single, Instance }
+
+    public class BindInfo
+    {
+        internal readonly Type Contract;
+        internal Type Concrete;
+        internal BindScope Scope = BindScope.Transient;
+        internal object Instance;
+        bool hasSingle;
+
+        internal BindInfo(Type contract) { Contract = Concrete = contract; }
+
+        internal object Provide(DiContainer container)
+        {
+            if (Scope == BindScope.Instance) { container.InjectProvided(Instance); return Instance; }
+            if (Scope == BindScope.Single && hasSingle) return Instance;
+            object made = container.Instantiate(Concrete);
+            if (Scope == BindScope.Single) { Instance = made; hasSingle = true; }
+            return made;
+        }
+    }
+
+    public class ScopeBinder
+    {
+        internal readonly BindInfo Info;
+        internal ScopeBinder(BindInfo info) { Info = info; }
+
+        public ScopeBinder AsSingle() { if (Info.Scope != BindScope.Instance) Info.Scope = BindScope.Single; return this; }
+        public ScopeBinder AsTransient() { if (Info.Scope != BindScope.Instance) Info.Scope = BindScope.Transient; return this; }
+    }
+
+    public class FromBinderGeneric<TConcrete> : ScopeBinder
+    {
+        internal FromBinderGeneric(BindInfo info) : base(info) { }
+
+        public ScopeBinder FromInstance(TConcrete instance)
+        {
+            Info.Scope = BindScope.Instance;
+            Info.Instance = instance;
+            return this;
+        }
+    }
+
+    public class ConcreteBinderGeneric<TContract> : FromBinderGeneric<TContract>
+    {
+        internal ConcreteBinderGeneric(BindInfo info) : base(info) { }
+
+        public FromBinderGeneric<TConcrete> To<TConcrete>() where TConcrete : TContract
+        {
+            Info.Concrete = typeof(TConcrete);
+            return new FromBinderGeneric<TConcrete>(Info);
+        }
+    }
+}
