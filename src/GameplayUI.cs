@@ -1,7 +1,7 @@
-using Helpers;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Root of the in-race interface. It owns action selection, the overlay, optional results, the win

@@ -14,6 +14,7 @@ using TdF.ResourcesManagement.Loading;
 using UnityEngine.UI;
 using System.IO.Compression;
 using Selrolor.TdF;
+using Selrolor.FenvaLin;
 
 public static class Helpers {
 
@@ -31,6 +32,17 @@ public static class Helpers {
 
             return _JSONUtility;
         }
+    }
+
+    /// <summary>
+    /// One JSON object from a string, e.g. a value kept in a profile property.
+    /// </summary>
+    public static IDictionary<string, object> DeserializeSingle(this string json) {
+        return (IDictionary<string, object>)JSONUtility.DeserializeSingle(json);
+    }
+
+    public static string SerializeSingle(this IDictionary<string, object> properties) {
+        return JSONUtility.SerializeSingle(properties);
     }
 
     public static bool ShouldDisplayMilesNotKilometers() => LocalizationManager.Instance.CurrentLanguage == Language.ENGLISH;

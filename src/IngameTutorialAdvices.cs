@@ -1,4 +1,3 @@
-using Helpers;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Helpers;
+using static Helpers;
 using Selrolor.Playlive.Entities;
 using UnityEngine;
 

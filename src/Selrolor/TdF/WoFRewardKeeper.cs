@@ -1,6 +1,6 @@
 using Selrolor.WheelOfFortune;
 using System.Collections.Generic;
-using Helpers;
+using static Helpers;
 using TdF.ResourcesManagement;
 using TdF.Player;
 
