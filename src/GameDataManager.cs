@@ -11,6 +11,7 @@ using Selrolor.Social.Clans;
 using Selrolor.WheelOfFortune;
 using CodeControl;
 using Selrolor.Playlive;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Singleton store for static tables read from downloaded spreadsheets plus the entry points that

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+
+namespace Selrolor.TdF
+{
+	/// <summary>
+	/// Upgrade levels of one weather kind; level n is LevelsList[n - 1].
+	/// </summary>
+	public class WeatherLevelingStaticData
+	{
+		public WeatherType WeatherType;
+		public List<WeatherLevelStaticData> LevelsList = new List<WeatherLevelStaticData>();
+	}
+
+	public class WeatherLevelStaticData
+	{
+		public int Level;
+		public int RequirementPlayerXP;
+		public int PriceSoft;
+		public float PriceSpeedUpMultiplier;
+		public int UpgradeTimeInSeconds;
+		public float SpeedBonus;
+		public float StaminaBonus;
+		public float SpeedBonusDisplayVal;
+		public float StaminaBonusDisplayVal;
+	}
+}
