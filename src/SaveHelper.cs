@@ -563,9 +563,21 @@ public static class SaveHelper
 		return LoadList<DailyRewardData>(DAILY_REWARDS_SPREADSHEET);
 	}
 
+	/// <summary>
+	/// The wheel's slices are the game's own rewards (WoFRewardTdF), which know their kind by name.
+	/// </summary>
 	public static List<WoFConfiguration> LoadWheelOfFortuneConfigs()
 	{
-		return LoadList<WoFConfiguration>(WOF_CONFIGS_SPREADSHEET);
+		var configs = new List<WoFConfiguration>();
+		foreach (Dictionary<string, object> row in GetRows(WOF_CONFIGS_SPREADSHEET))
+		{
+			List<WoFReward> rewards = ((IList)row["RewardsList"]).Cast<Dictionary<string, object>>()
+				.Select(r => (WoFReward)new WoFRewardTdF(Convert.ToInt32(r["order"]), r["name"].ToString(), Convert.ToInt32(r["quantity"]), (float)ConvertValue(r["probability"], typeof(float))))
+				.ToList();
+			configs.Add(new WoFConfiguration(Convert.ToInt32(row["id"]), (int)(WoFConfigType)ConvertValue(row["type"], typeof(WoFConfigType)), rewards,
+				Convert.ToInt32(row["priceInTokens"]), Convert.ToInt32(row["conditionRarity"]), Convert.ToInt32(row["conditionRarityAmount"])));
+		}
+		return configs;
 	}
 
 	private static List<PromotionTriggerStaticData> promotionTriggers = new List<PromotionTriggerStaticData>();

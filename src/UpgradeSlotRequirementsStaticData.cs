@@ -18,13 +18,6 @@ public class UpgradeSlotRequirementsStaticData
 
 	public bool AreAllRequirementsMet()
 	{
-		for (int i = 0; i < RequirementsList.Count; i++)
-		{
-			if (!RequirementsList[i].IsRequirementMet())
-			{
-				return false;
-			}
-		}
-		return true;
+		return UpgradeRequirementsData.AreAllMet(RequirementsList);
 	}
 }

@@ -15,6 +15,10 @@ namespace Selrolor.TdF
 	{
 		public int Level;
 		public int RequirementPlayerXP;
+		public int RequirementManagerLevel;
+		public int RequirementMechanicLevel;
+		public int RequirementDoctorLevel;
+		public int RequirementCoachLevel;
 		public int PriceSoft;
 		public float PriceSpeedUpMultiplier;
 		public int UpgradeTimeInSeconds;
@@ -22,5 +26,17 @@ namespace Selrolor.TdF
 		public float StaminaBonus;
 		public float SpeedBonusDisplayVal;
 		public float StaminaBonusDisplayVal;
+
+		private List<UpgradeRequirementsData> requirements;
+
+		public List<UpgradeRequirementsData> GetRequirements()
+		{
+			return requirements ?? (requirements = UpgradeRequirementsData.FromLevels(0, 0, 0, RequirementPlayerXP, RequirementManagerLevel, RequirementMechanicLevel, RequirementDoctorLevel, RequirementCoachLevel));
+		}
+
+		public bool AreAllRequirementsMet()
+		{
+			return UpgradeRequirementsData.AreAllMet(GetRequirements());
+		}
 	}
 }

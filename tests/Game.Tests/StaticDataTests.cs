@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.Linq;
+using Selrolor.TdF;
+using TdF.Loaders.Behaviours;
+using TdF.Localization;
+using TdF.ResourcesManagement;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Engine")]
+    public class StaticDataTests
+    {
+        [Fact]
+        public void StaticDataLoadingFillsEveryTableFromData()
+        {
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "staticdata-" + Guid.NewGuid().ToString("N")));
+            EngineLoop.Reset();
+
+            // What the files step leaves behind: every spreadsheet of data/, by name.
+            DownloadedSpreadsheetData.Clear();
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data", "Spreadsheets"), "*.json"))
+            {
+                DownloadedSpreadsheetData.SaveSpreadsheet(Path.GetFileNameWithoutExtension(file), File.ReadAllText(file));
+            }
+            DownloadedSpreadsheetData.SpreadsheetsLoaded = true;
+
+            StaticDataLoading step = new GameObject("StaticDataLoading").AddComponent<StaticDataLoading>();
+            step.StartCoroutine(step.LoadingProcess(null, null));
+            Assert.True(EngineLoop.RunUntil(() => step.LoadingProgress >= 1f, 10));
+
+            GameDataManager data = GameDataManager.Instance;
+            Assert.True(data.isStaticDataLoaded);
+            Assert.True(data.StaticDataLoadedCorrectly);
+
+            // Teams are linked to their riders and jersey, and riders back to their team.
+            TeamStaticData team = data.TeamsStaticDataList[0];
+            Assert.Equal("Team Azur", team.Name);
+            Assert.Equal(5, team.CyclistsStaticDataReferencesList.Count);
+            Assert.Same(team, team.CyclistsStaticDataReferencesList[0].TeamStaticDataReference);
+            Assert.Equal(1, team.JerseyStaticDataReference.JerseyDataId);
+            Assert.True(data.CyclistsStaticDataList.Count > 30);
+            Assert.True(data.CyclistsStaticDataList[0].StatFlatEase > 0);
+
+            // The career: competitions with their stages, names localized from the downloaded table.
+            CompetitionStaticData tour = data.CareerStaticData.Competitions[0];
+            Assert.Equal(3, data.CareerStaticData.Competitions.Count);
+            Assert.Equal("Grand Tour of France", tour.Name);
+            Assert.Equal(4, tour.NumberOfEtapes);
+            Assert.Equal("Grand Tour of France - Stage 1", tour.EtapeStaticDataList[0].Name);
+            Assert.Equal(WeatherType.RAIN, tour.EtapeStaticDataList[2].WeatherConfigReference.WeatherType);
+            Assert.Equal("Stage", LocalizationManager.Instance.GetLocalizedString("ID_ETAPE_DETAILS_STAGE"));
+
+            // A stage's gates come from its map in data/Resources.
+            EtapeStaticData mountain = tour.EtapeStaticDataList[2];
+            SaveHelper.LoadStaticEtapeGatesAndMessages(mountain);
+            Assert.Contains(mountain.EtapeGatesStaticData, g => g.IsMountainGate());
+            Assert.Equal(149, mountain.LastGateStaticData.TilePosition);
+            Assert.Equal(150, mountain.RawData.Length);
+
+            // Events, rewards, upgrades and the balance values.
+            Assert.Equal(100, data.LevelStaticData.ExpRequiredForNextLevel[0]);
+            Assert.Equal(200, data.LevelStaticData.GetSoftCurrencyRewardForLevel(1));
+            Assert.Equal("WEEKLY_1", data.WeeklyEventStaticDataList[0].EventID);
+            Assert.Equal(3, data.WeeklyEventStaticDataList[0].YellowJerseyRewards.Length);
+            Assert.Equal("ONEDAY_1", data.OneDayEventsStaticDataList[0].EventID);
+            Assert.Equal(5, data.BikePartsEventsStaticDataList[0].GetPackReward(4).SoftReward / 200);
+            Assert.Equal(7, data.DailyRewardsList.Count);
+            Assert.Equal(8, data.WheelOfFortuneConfigs[0].RewardsList.Count);
+            Assert.Equal(1, data.PromotionsStaticDataList[0].PromotionTriggerStaticDataReferenceList[0].TriggerId);
+            Assert.Equal(4, data.StaffLevelingDataList.Count);
+            Assert.Equal(8, data.RiderUpgradeRequirementsList.Count);
+            Assert.Equal(8, data.BikeUpgradeRequirementsList.Count);
+            Assert.Equal(10, data.TourTicketStaticData.MaxTickets);
+            Assert.Equal(5, data.TutorialsStaticDataList.Count);
+            Assert.Equal("bronze", data.LeagueStaticDataList[0].LeagueInternalName);
+            Assert.Equal(300f, SimpleBalanceData.MAX_CYCLIST_SKILL_RATING);
+            Assert.Equal(6, data.HeadToHeadStaticData.RemachesCount);
+            Assert.Equal(30240, data.ClanMarketTimeLimitations.minutesAfterDonationsVanishes);
+            Assert.Equal(9, data.AvailableEnvironments.Count);
+            EngineLoop.Reset();
+        }
+
+        [Fact]
+        public void SavedDataAndTimestampsAreKeptUnderTheirTag()
+        {
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "staticdata-" + Guid.NewGuid().ToString("N")));
+            string tag = "StaticDataTests-" + Guid.NewGuid().ToString("N");
+            Assert.False(SaveHelper.HasSavedData(tag));
+            Assert.Null(SaveHelper.LoadTimestamp(tag));
+            SaveHelper.SaveData(tag, "{\"a\":1}");
+            SaveHelper.SaveTimestamp(tag, "2026-01-02 03:04:05");
+            Assert.True(SaveHelper.HasSavedData(tag));
+            Assert.Equal("{\"a\":1}", SaveHelper.LoadData(tag));
+            Assert.Equal("2026-01-02 03:04:05", SaveHelper.LoadTimestamp(tag));
+        }
+    }
+}
