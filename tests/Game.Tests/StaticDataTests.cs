@@ -76,7 +76,7 @@ namespace Game.Tests
             Assert.Equal(10, data.TourTicketStaticData.MaxTickets);
             Assert.Equal(5, data.TutorialsStaticDataList.Count);
             Assert.Equal("bronze", data.LeagueStaticDataList[0].LeagueInternalName);
-            Assert.Equal(300f, SimpleBalanceData.MAX_CYCLIST_SKILL_RATING);
+            Assert.Equal(6, data.GetSimpleDataInt("one_on_one_rematches_count", -1));
             Assert.Equal(6, data.HeadToHeadStaticData.RemachesCount);
             Assert.Equal(30240, data.ClanMarketTimeLimitations.minutesAfterDonationsVanishes);
             Assert.Equal(9, data.AvailableEnvironments.Count);

@@ -82,13 +82,13 @@ namespace TdF.Localization
         /// <summary>
         /// A missing key gives back the key itself, after a warning.
         /// </summary>
-        public string GetLocalizedString(string key)
+        public string GetLocalizedString(string key, bool warnIfMissing = true)
         {
             if (this.translations.ContainsKey(key))
             {
                 return this.translations[key];
             }
-            Helpers.AssertWarning(false, "[LocalizationManager] Translations dont contains key: " + key + ", translations count: " + translations.Count);
+            Helpers.AssertWarning(!warnIfMissing, "[LocalizationManager] Translations dont contains key: " + key + ", translations count: " + translations.Count);
 
             return key;
         }
