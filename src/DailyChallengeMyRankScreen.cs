@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Selrolor.FenvaLin;
+using Selrolor.TdF;
 using Selrolor.FenvaLin.ResourcesManagement.Loading;
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin.Localization;

@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Selrolor.FenvaLin;
 using Selrolor.Playlive.Entities;
+using Selrolor.TdF;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using UnityEngine;
@@ -340,7 +342,7 @@ public class MultiEventData
         }
         if (currency == "C_SOFT")
         {
-            float managerBonus = Singleton<Selrolor.TdF.ServiceLocator>.Instance.Staff.GetCurrentStaffEffect(Selrolor.TdF.StaffType.MANAGER);
+            float managerBonus = Singleton<ServiceLocator>.Instance.Staff.GetCurrentStaffEffect(StaffType.MANAGER);
             return (uint)Mathf.CeilToInt(reward[currency] * (1f + managerBonus));
         }
         return reward[currency];

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Selrolor.FenvaLin;
 using Selrolor.TdF;
 using TdF.Player;
 using UnityEngine;
@@ -126,8 +127,6 @@ public class MultiplayerStateData
             return CurrentPackEventData.StaticData.StageDifficultyOverrider;
         if (IsPlayingBikePartsEvent && CurrentBikePartsEventData != null)
             return GetBikePartsEventStage().StageDifficultyOverrider;
-        if (IsPlayingClanEvent)
-            return GetClanEventStage().StageDifficultyOverrider;
         return 1f;
     }
 
@@ -531,31 +530,20 @@ public class MultiplayerStateData
         return Singleton<PlayerProfile>.Instance.ClanEventHistory.GetCurrentClanEvent(endPreviousIfNeeded);
     }
 
-    /// <summary>
-    /// Like the rewards, the stage follows the player's wins in the event, the last one once all
-    /// are won.
-    /// </summary>
-    private ClanEventsStageConfigStaticData GetClanEventStage()
-    {
-        ClanEventDataPlayer player = Singleton<PlayerProfile>.Instance.CurrentClanEventPlayerData;
-        var stages = player.StaticDataReference.StagesEtapeId;
-        return stages[Mathf.Clamp(player.Wins, 0, stages.Count - 1)];
-    }
-
     public void LaunchClanEventStage(int staminaCost)
     {
         SetPlayingMode(clanEvent: true);
-        Launch(staminaCost, GetClanEventStage().StageId);
+        Launch(staminaCost, GetCurrentClanEvent(false).StaticDataReference.StageEtapeId);
     }
 
     public EtapeStaticData FindClanEventEtapeData()
     {
-        return Data.CareerStaticData.FindEtapeStaticData(GetClanEventStage().StageId);
+        return Data.CareerStaticData.FindEtapeStaticData(GetCurrentClanEvent(false).StaticDataReference.StageEtapeId);
     }
 
     public WeatherConfigStaticData FindClanEventWeatherConfigData()
     {
-        return GetClanEventStage().WeatherConfigReference;
+        return GetCurrentClanEvent(false).StaticDataReference.WeatherConfigReference;
     }
     #endregion
 

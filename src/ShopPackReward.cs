@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
+using Selrolor.TdF;
 using FenvaLin;
 using TdF.ResourcesManagement;
 

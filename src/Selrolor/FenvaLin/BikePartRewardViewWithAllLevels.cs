@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using FenvaLin;
 using TdF.ResourcesManagement;
+using Selrolor.TdF;
 using FenvaLin.Localization;
 
 
