@@ -19,11 +19,18 @@ namespace UnityEngine
         static readonly List<KeyValuePair<double, Object>> timedDestroy = new List<KeyValuePair<double, Object>>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         internal static readonly List<Action> endOfFrameActions = new List<Action>();
+        static readonly List<Action> nextFrameActions = new List<Action>();
+
+        // Runs an action at the start of the next frame (before Start and Update).
+        public static void NextFrame(Action action) { nextFrameActions.Add(action); }
 
         // One frame.
         public static void Step()
         {
             Time.Advance(FrameStep);
+            Action[] queued = nextFrameActions.ToArray();
+            nextFrameActions.Clear();
+            foreach (Action a in queued) a();
             MonoBehaviour[] snapshot = behaviours.ToArray();
             foreach (MonoBehaviour mb in snapshot)
             {
@@ -73,12 +80,31 @@ namespace UnityEngine
             pendingDestroy.Clear();
             timedDestroy.Clear();
             endOfFrameActions.Clear();
+            nextFrameActions.Clear();
             Coroutines.Clear();
             Invokes.Clear();
             Time.Reset();
             SceneManagement.SceneManager.ResetScenes();
             PlayerPrefs.Unload();
             Resources.ClearCache();
+        }
+
+        // The player's application messages, for the start and tests: OnApplicationPause(bool),
+        // OnApplicationFocus(bool) and OnApplicationQuit on every active script.
+        public static void ApplicationPause(bool paused) { Broadcast("OnApplicationPause", paused); }
+        public static void ApplicationFocus(bool focused) { Broadcast("OnApplicationFocus", focused); }
+        internal static void ApplicationQuit() { Broadcast("OnApplicationQuit", null); }
+
+        static void Broadcast(string message, object arg)
+        {
+            foreach (MonoBehaviour mb in behaviours.ToArray())
+            {
+                if (mb.destroyed || !mb.isActiveAndEnabled) continue;
+                MethodInfo m = FindMethod(mb.GetType(), message, arg == null ? 0 : 1);
+                if (m == null) continue;
+                try { m.Invoke(mb, arg == null ? null : new[] { arg }); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
         }
 
         internal static void Register(GameObject go) { gameObjects.Add(go); }
