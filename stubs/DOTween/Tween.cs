@@ -139,7 +139,7 @@ namespace DG.Tweening
         {
             int count = 0;
             foreach (Tween t in tweens.ToArray())
-                if (target == null || Equals(t.target, target)) { t.Kill(complete); count++; }
+                if (target != null && ReferenceEquals(t.target, target)) { t.Kill(complete); count++; }
             return count;
         }
 
