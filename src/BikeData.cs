@@ -97,18 +97,18 @@ public class BikeData
                     // Unlike GetCurrentLevel, this path does not guard against the lookup
                     // returning null.
                     Selrolor.TdF.BikeUpgradeData cyclistBikeData = Singleton<Selrolor.TdF.BikeManager>.Instance.GetCyclistBikeUpgradeData(cyclistLabel);
-                    bikeUpgradeLevels[(int)Selrolor.TdF.BikePartType.FRAME] = cyclistBikeData.FrameLevel;
-                    bikeUpgradeLevels[(int)Selrolor.TdF.BikePartType.HANDLEBAR] = cyclistBikeData.HandlebarLevel;
-                    bikeUpgradeLevels[(int)Selrolor.TdF.BikePartType.PEDAL] = cyclistBikeData.PedalLevel;
-                    bikeUpgradeLevels[(int)Selrolor.TdF.BikePartType.SHIFTER] = cyclistBikeData.ShifterLevel;
-                    bikeUpgradeLevels[(int)Selrolor.TdF.BikePartType.WHEEL] = cyclistBikeData.WheelLevel;
+                    bikeUpgradeLevels[(int)BikePartType.FRAME] = cyclistBikeData.FrameLevel;
+                    bikeUpgradeLevels[(int)BikePartType.HANDLEBAR] = cyclistBikeData.HandlebarLevel;
+                    bikeUpgradeLevels[(int)BikePartType.PEDAL] = cyclistBikeData.PedalLevel;
+                    bikeUpgradeLevels[(int)BikePartType.SHIFTER] = cyclistBikeData.ShifterLevel;
+                    bikeUpgradeLevels[(int)BikePartType.WHEEL] = cyclistBikeData.WheelLevel;
                 }
             }
 
             // The bound is checked against I_Frames.Count but rows are read from
             // I_Frames_UpgradesDone, so both lists must be at least as long as the level; the
             // other four parts follow the same rule.
-            for (int i = 0; i < bikeUpgradeLevels[(int)Selrolor.TdF.BikePartType.FRAME] && i < TdF.ResourcesManagement.ItemDatabase.Instance.I_Frames.Count; i++)
+            for (int i = 0; i < bikeUpgradeLevels[(int)BikePartType.FRAME] && i < TdF.ResourcesManagement.ItemDatabase.Instance.I_Frames.Count; i++)
             {
                 FlatEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Frames_UpgradesDone[i].FlatEffectInfluence;
                 MountainEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Frames_UpgradesDone[i].MountainEffectInfluence;
@@ -116,28 +116,28 @@ public class BikeData
                 AerodynamicsEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Frames_UpgradesDone[i].AerodynamicsEffectInfluence;
 
             }
-            for (int i = 0; i < bikeUpgradeLevels[(int)Selrolor.TdF.BikePartType.HANDLEBAR] && i < TdF.ResourcesManagement.ItemDatabase.Instance.I_Handlebars.Count; i++)
+            for (int i = 0; i < bikeUpgradeLevels[(int)BikePartType.HANDLEBAR] && i < TdF.ResourcesManagement.ItemDatabase.Instance.I_Handlebars.Count; i++)
             {
                 FlatEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Handlebars_UpgradesDone[i].FlatEffectInfluence;
                 MountainEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Handlebars_UpgradesDone[i].MountainEffectInfluence;
                 FinishingEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Handlebars_UpgradesDone[i].FinishingEffectInfluence;
                 AerodynamicsEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Handlebars_UpgradesDone[i].AerodynamicsEffectInfluence;
             }
-            for (int i = 0; i < bikeUpgradeLevels[(int)Selrolor.TdF.BikePartType.PEDAL] && i < TdF.ResourcesManagement.ItemDatabase.Instance.I_Pedals.Count; i++)
+            for (int i = 0; i < bikeUpgradeLevels[(int)BikePartType.PEDAL] && i < TdF.ResourcesManagement.ItemDatabase.Instance.I_Pedals.Count; i++)
             {
                 FlatEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Pedals_UpgradesDone[i].FlatEffectInfluence;
                 MountainEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Pedals_UpgradesDone[i].MountainEffectInfluence;
                 FinishingEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Pedals_UpgradesDone[i].FinishingEffectInfluence;
                 AerodynamicsEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Pedals_UpgradesDone[i].AerodynamicsEffectInfluence;
             }
-            for (int i = 0; i < bikeUpgradeLevels[(int)Selrolor.TdF.BikePartType.SHIFTER] && i < TdF.ResourcesManagement.ItemDatabase.Instance.I_Shifters.Count; i++)
+            for (int i = 0; i < bikeUpgradeLevels[(int)BikePartType.SHIFTER] && i < TdF.ResourcesManagement.ItemDatabase.Instance.I_Shifters.Count; i++)
             {
                 FlatEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Shifters_UpgradesDone[i].FlatEffectInfluence;
                 MountainEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Shifters_UpgradesDone[i].MountainEffectInfluence;
                 FinishingEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Shifters_UpgradesDone[i].FinishingEffectInfluence;
                 AerodynamicsEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Shifters_UpgradesDone[i].AerodynamicsEffectInfluence;
             }
-            for (int i = 0; i < bikeUpgradeLevels[(int)Selrolor.TdF.BikePartType.WHEEL] && i < TdF.ResourcesManagement.ItemDatabase.Instance.I_Wheels.Count; i++)
+            for (int i = 0; i < bikeUpgradeLevels[(int)BikePartType.WHEEL] && i < TdF.ResourcesManagement.ItemDatabase.Instance.I_Wheels.Count; i++)
             {
                 FlatEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Wheels_UpgradesDone[i].FlatEffectInfluence;
                 MountainEffect += TdF.ResourcesManagement.ItemDatabase.Instance.I_Wheels_UpgradesDone[i].MountainEffectInfluence;
@@ -163,7 +163,7 @@ public class BikeData
     {
         int result = 0;
 
-        foreach (Selrolor.TdF.BikePartType part in Enum.GetValues(typeof(Selrolor.TdF.BikePartType)))
+        foreach (BikePartType part in Enum.GetValues(typeof(BikePartType)))
         {
             result += GetCurrentLevel(part);
         }
@@ -196,11 +196,11 @@ public class BikeData
 	{
         // A part counts as done only when its level equals its item count exactly; a level above
         // the count does not match.
-        if (GetCurrentLevel(Selrolor.TdF.BikePartType.FRAME) == TdF.ResourcesManagement.ItemDatabase.Instance.I_Frames.Count
-            && GetCurrentLevel(Selrolor.TdF.BikePartType.WHEEL) == TdF.ResourcesManagement.ItemDatabase.Instance.I_Wheels.Count
-            && GetCurrentLevel(Selrolor.TdF.BikePartType.PEDAL) == TdF.ResourcesManagement.ItemDatabase.Instance.I_Pedals.Count
-            && GetCurrentLevel(Selrolor.TdF.BikePartType.HANDLEBAR) == TdF.ResourcesManagement.ItemDatabase.Instance.I_Handlebars.Count
-            && GetCurrentLevel(Selrolor.TdF.BikePartType.SHIFTER) == TdF.ResourcesManagement.ItemDatabase.Instance.I_Shifters.Count)
+        if (GetCurrentLevel(BikePartType.FRAME) == TdF.ResourcesManagement.ItemDatabase.Instance.I_Frames.Count
+            && GetCurrentLevel(BikePartType.WHEEL) == TdF.ResourcesManagement.ItemDatabase.Instance.I_Wheels.Count
+            && GetCurrentLevel(BikePartType.PEDAL) == TdF.ResourcesManagement.ItemDatabase.Instance.I_Pedals.Count
+            && GetCurrentLevel(BikePartType.HANDLEBAR) == TdF.ResourcesManagement.ItemDatabase.Instance.I_Handlebars.Count
+            && GetCurrentLevel(BikePartType.SHIFTER) == TdF.ResourcesManagement.ItemDatabase.Instance.I_Shifters.Count)
         {
             return true;
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 using Selrolor.TdF;
 using TdF.ResourcesManagement;
+using FenvaLin.ResourcesManagement;
 
 public class BikeStaticData
 {

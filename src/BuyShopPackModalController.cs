@@ -1,14 +1,13 @@
-using PlayliveServerCommons;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FenvaLin.Inventory;
-using FenvaLin.Localization;
+using TdF.Localization;
 using FenvaLin.ResourcesManagement;
-using FenvaLin.Shop;
+using TdF.Shop;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using TdF.ResourcesManagement;
 /// <summary>
 /// Modal that previews a shop pack's possible contents and, unless only previewing, shows a buy
 /// button priced in coins, cash or a store price.
@@ -201,7 +200,7 @@ public class BuyShopPackModalController : AbstractModalController {
 	/// <summary>
 	/// Bike parts packs are never IAP and show fixed amounts, so min and max are the same value.
 	/// </summary>
-	internal void setDataForBikePartsPack(Selrolor.FenvaLin.BikePartsEventPackStaticData partsPack, int softCurrency, int hardCurrency, bool justPreview = false){
+	internal void setDataForBikePartsPack(Selrolor.TdF.BikePartsEventPackStaticData partsPack, int softCurrency, int hardCurrency, bool justPreview = false){
 		titleLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_BUY_SHOP_CONTENT_TITLE");
 
 		descriptionContainer.SetActive(!justPreview);

@@ -7,6 +7,8 @@ using UnityEngine.UI;
 using GameAnalyticsSDK;
 using Selrolor.Playlive.Entities;
 using Selrolor.TdF;
+using Selrolor.CrossPromo.CrossPromoInternal;
+using Selrolor.FenvaLin;
 
 
 /// <summary>

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using TdF.Cups;
 using System.Linq;
 using TdF.Player;
 

@@ -7,9 +7,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using TdF.Player;
-using UI;
-using UI.Button;
 using UnityEngine;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Pushes the player's league score to the leaderboard of their first club.

@@ -14,6 +14,8 @@ using TMPro;
 using UnityEngine.UI;
 using TdF.ResourcesManagement;
 using TdF.ResourcesManagement.Loading;
+using FenvaLin.ResourcesManagement;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Club screen showing club and personal fan progress, a countdown to the sprint end, and a claim

@@ -1,8 +1,6 @@
 using System;
-using Selrolor.Authentication.Entities;
 
 using Selrolor.Playlive.Common.SharedEnums.Auth.ApiData;
-using TdF.GameModePrototypes;
 
 /// <summary>
 /// Goals and rewards for a competition. A goal with a value of 0 may mean it is not set, but

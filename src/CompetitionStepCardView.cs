@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using TMPro;
-using FenvaLin.Localization;
-using FenvaLin.Player;
+using TdF.Localization;
+using TdF.Player;
 using FenvaLin.ResourcesManagement.Loading;
 using UnityEngine;
 using UnityEngine.UI;

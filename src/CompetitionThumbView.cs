@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using FenvaLin.Localization;
+using TdF.Localization;
 using TMPro;
 using UnityEngine;
 

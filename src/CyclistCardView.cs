@@ -6,8 +6,6 @@ using Selrolor.TdF;
 using TdF.Localization;
 using TdF.Player;
 using TdF.ResourcesManagement;
-using TdF.Sfs2X;
-using TdF.UIComponents;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,7 @@
 using System.Linq;
 using System;
 using Selrolor.FenvaLin;
+using Selrolor.TdF;
 
 /// <summary>
 /// Used to hold back a group ahead. Only one cyclist at a time can run it, tracked through the

@@ -1,5 +1,6 @@
 using System;
 using Selrolor.FenvaLin;
+using Selrolor.TdF;
 
 /// <summary>
 /// The rider drops back at half the peloton's speed until the peloton catches it.

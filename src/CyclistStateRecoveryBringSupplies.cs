@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using Selrolor.FenvaLin;
+using Selrolor.TdF;
 
 /// <summary>
 /// The rider drops behind the peloton to collect supplies, then rides forward handing them to each

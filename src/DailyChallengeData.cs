@@ -171,7 +171,7 @@ public class DailyChallengeData
         // instead.
         if (Score >= 0 && leaderboard != null)
         {
-            PlayliveLeaderboardsRequests.SubmitLeaderboardScore(leaderboard, Score + achievedScore, Singleton<Selrolor.TdF.Player.PlayerProfile>.Instance.GetProfile().Id, (Score score) => {
+            PlayliveLeaderboardsRequests.SubmitLeaderboardScore(leaderboard, Score + achievedScore, Singleton<TdF.Player.PlayerProfile>.Instance.GetProfile().Id, (Score score) => {
                 rank = score;
             });
         }
@@ -185,7 +185,7 @@ public class DailyChallengeData
         // never reset.
         if (Score < 0 && leaderboard != null)
         {
-            PlayliveLeaderboardsRequests.SubmitLeaderboardScore(leaderboard, 0, Singleton<Selrolor.TdF.Player.PlayerProfile>.Instance.GetProfile().Id, (Score score) => {
+            PlayliveLeaderboardsRequests.SubmitLeaderboardScore(leaderboard, 0, Singleton<TdF.Player.PlayerProfile>.Instance.GetProfile().Id, (Score score) => {
                 rank = score;
             });
         }
@@ -272,7 +272,7 @@ public class DailyChallengeData
         {
             PlayliveLeaderboardsRequests.GetScoreOfPlayer(
                 leaderboard,
-                Singleton<Selrolor.TdF.Player.PlayerProfile>.Instance.GetProfile().Id,
+                Singleton<TdF.Player.PlayerProfile>.Instance.GetProfile().Id,
                 OnGetRank,
                 (ex) => {
                     // A failed rank fetch clears rank and still invokes callback.
@@ -336,7 +336,7 @@ public class DailyChallengeData
         rewards = Selrolor.TdF.BikeManager.ParseBikeRewardsToItemsCollection(SelectedBikeRewards, rewards);
         if (rewards.Count > 0)
         {
-            Singleton<Selrolor.TdF.Player.PlayerInventory>.Instance.AddItems(rewards,
+            Singleton<TdF.Player.PlayerInventory>.Instance.AddItems(rewards,
                 (bool success) =>
                 {
                     // callback runs before the bike-part quantity events are sent.
@@ -344,7 +344,7 @@ public class DailyChallengeData
                     for (int i = 0; i < SelectedBikeRewards.Count; i++)
                     {
                         int rewardLvl = SelectedBikeRewards[i].Item.Level;
-                        int overallAmount = Singleton<Selrolor.TdF.Player.PlayerInventory>.Instance.GetAmountOfBikeParts(SelectedBikeRewards[i].Item.Type, rewardLvl);
+                        int overallAmount = Singleton<TdF.Player.PlayerInventory>.Instance.GetAmountOfBikeParts(SelectedBikeRewards[i].Item.Type, rewardLvl);
                         GameAnalyticsSDK.GameAnalytics.NewDesignEvent($"BikeParts:Quantity:{SelectedBikeRewards[i].Item.Type}{rewardLvl}", overallAmount);
                     }
                 });
@@ -412,11 +412,11 @@ public class DailyChallengeData
 
         if (items.Count > 0)
         {
-            Singleton<Selrolor.TdF.Player.PlayerInventory>.Instance.AddItems(items, (bool success) => {
+            Singleton<TdF.Player.PlayerInventory>.Instance.AddItems(items, (bool success) => {
                 // The claim counter advances whatever the success value is. callback is passed to
                 // the save and also invoked directly.
                 ParticipationRewardsClaimed = nextRewardId;
-                Singleton<Selrolor.TdF.Player.PlayerProfile>.Instance.SaveMultiplayerStateData(callback, true);
+                Singleton<TdF.Player.PlayerProfile>.Instance.SaveMultiplayerStateData(callback, true);
                 callback?.Invoke();
             });
             foreach (var reward in items)

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Selrolor.FenvaLin;
-using Selrolor.FenvaLin.ResourcesManagement.Loading;
 using Selrolor.Playlive.Entities;
-using Selrolor.FenvaLin.Localization;
-using Selrolor.FenvaLin.Sound;
+using TdF.Localization;
 using TMPro;
 using Selrolor.Playlive.Protocol.JSON;
+using Selrolor.TdF;
+using TdF.Player;
 
 /// <summary>
 /// Shows the daily challenge title with its countdown, the three reward tiers with the player's own

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Selrolor.FenvaLin;
-using Selrolor.FenvaLin.ResourcesManagement.Loading;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
 using Selrolor.Playlive.Entities;
-using Selrolor.FenvaLin.Localization;
-using Selrolor.FenvaLin.Sound;
+using TdF.Localization;
+using Selrolor.TdF;
 
 /// <summary>
 /// Entry screen for the daily challenge: name, time left, participations, and the three reward

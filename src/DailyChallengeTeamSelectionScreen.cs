@@ -1,5 +1,6 @@
 using UnityEngine;
 using TMPro;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Shows the daily challenge tiers, claim buttons and launch lock, filling them once the challenge

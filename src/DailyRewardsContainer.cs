@@ -9,6 +9,7 @@ using TdF.Player;
 using Zenject;
 using Selrolor.TdF;
 using TdF.ResourcesManagement;
+using FenvaLin.ResourcesManagement;
 
 public class DailyRewardsContainer : MonoBehaviour
 {

@@ -1,11 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using FenvaLin.Localization;
+using TdF.Localization;
 using FenvaLin.ResourcesManagement.Loading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
+using TdF.ResourcesManagement.Loading;
 
 /// <summary>
 /// Download dialog that shows the combined progress of its downloaders and closes itself once they

@@ -9,6 +9,7 @@ using GameAnalyticsSDK;
 using TdF.Localization;
 using Selrolor.TdF;
 using Facebook.Unity;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Facebook user representation.

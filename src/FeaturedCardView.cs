@@ -1,7 +1,7 @@
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
 using FenvaLin.ResourcesManagement.Loading;
-using FenvaLin.Localization;
+using TdF.Localization;
 using FenvaLin.ResourcesManagement;
 using System;
 using UnityEngine;

@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FenvaLin.Localization;
+using TdF.Localization;
 using FenvaLin.ResourcesManagement;
-using FenvaLin.Shop;
+using TdF.Shop;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using TdF.ResourcesManagement;
 
 public class FeaturedController : MonoBehaviour {
 	public InfinityScroller featuredScroller;

@@ -4,6 +4,7 @@ using DG.Tweening;
 using Selrolor.Playlive.Authentication;
 using Selrolor.TdF;
 using Selrolor.Playlive.Services.UI;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Fifth outgame tutorial: from the daily challenge, leads the player to upgrade a sprint action

@@ -5,6 +5,7 @@ using TdF.ResourcesManagement;
 using System.Collections.Generic;
 using Selrolor.TdF;
 using Zenject;
+using Selrolor.FenvaLin;
 
 //IV. Team tutorial (team management screen)
 public class FourthOutgameTutorialScenario : AbstractOutgameTutorialScenario

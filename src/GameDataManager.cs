@@ -9,8 +9,8 @@ using TdF.Player;
 using TdF.ResourcesManagement;
 using Selrolor.Social.Clans;
 using Selrolor.WheelOfFortune;
-using CodeControl;
 using Selrolor.Playlive;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Singleton store for static tables read from downloaded spreadsheets plus the entry points that

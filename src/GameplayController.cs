@@ -30,6 +30,8 @@ using UnityEngine.SceneManagement;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 using UnityEngine.UI;
+using FenvaLin.ResourcesManagement.Loading;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 public class GameplayController : MonoBehaviour
 {

@@ -195,7 +195,7 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
         {
             GameplayController.Instance.SetFastForwardingSpeed(1f);
             Time.timeScale = 1f;
-            Singleton<FenvaLin.Player.PlayerProfile>.Instance.SetTutorialStep(Singleton<FenvaLin.Player.PlayerProfile>.Instance.GetTutorialStep() + 1, false);
+            Singleton<TdF.Player.PlayerProfile>.Instance.SetTutorialStep(Singleton<TdF.Player.PlayerProfile>.Instance.GetTutorialStep() + 1, false);
             Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition().Reset(false, false, false);
             // The selected competition becomes the one with the lowest Order. First() throws if
             // the list of competitions is empty.

@@ -5,7 +5,6 @@ using UnityEngine.SceneManagement;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Configuration;
 using TdF.Player;
-using TdF.Quests;
 
 
 #pragma warning disable 0660, 0661

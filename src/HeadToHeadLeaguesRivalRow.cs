@@ -3,12 +3,9 @@ using TMPro;
 using UnityEngine.UI;
 using Selrolor.TdF;
 using TdF.Player;
-using Gamification.Model.VirtualGoods;
 using System;
-using TdF.Teams;
 using Selrolor.Playlive.Entities;
 using TdF.Localization;
-using TdF.ResourcesManagement.Paths;
 using TdF.ResourcesManagement.Loading;
 
 /// <summary>

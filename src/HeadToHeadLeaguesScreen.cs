@@ -6,7 +6,6 @@ using Selrolor.Playlive.Entities;
 using DG.Tweening;
 using TdF.Localization;
 using TdF.Player;
-using TdF.Settings;
 using TdF.ResourcesManagement.Loading;
 using TMPro;
 using GameAnalyticsSDK;

@@ -1,4 +1,3 @@
-using Game.Events.HeadToHead.Protocol;
 
 /// <summary>
 /// Plain data carrier for a finished head-to-head match screen, holding text, rewards and both

@@ -14,7 +14,6 @@ using TdF.ResourcesManagement.Loading;
 using UnityEngine.UI;
 using System.IO.Compression;
 using Selrolor.TdF;
-using Selrolor.FenvaLin;
 
 public static class Helpers {
 

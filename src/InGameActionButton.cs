@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Selrolor.TdF;
-using Selrolor.TdF.ResourcesManagement.Loading;
 using TMPro;
 
 /// <summary>

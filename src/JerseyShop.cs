@@ -7,7 +7,7 @@ using System.Linq;
 using I2.Loc;
 using Selrolor.TdF;
 using Selrolor.TdF.Main.Common;
-using Selrolor.TdF.Shop;
+using TdF.Shop;
 using TdF.Player;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,24 +1,16 @@
 using Selrolor.Playlive.Entities;
-using Selrolor.Resources;
-using Stores;
 using System;
 using TdF.Account;
-using TdF.Authentication;
-using TdF.Resources;
-using TdF.GeneralUI;
 using UnityEngine;
 using UnityEngine.UI;
 using TdF.ResourcesManagement.Loading;
 using TdF.Localization;
-using TdF.Purchasing;
 using TdF.Player;
-using TdF.Cups;
 using UnityEngine.SceneManagement;
 using Selrolor.Playlive.Common;
 using UnityEngine.Events;
-using TdF.Multiplayer;
 using System.Linq;
-using TdF.Career;
+using FenvaLin.ResourcesManagement.Loading;
 
 public class LoginScreen : MonoBehaviour {
     public GameObject TeamNameScreen;

@@ -6,14 +6,12 @@ using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Services;
 using Selrolor.Social.Clans;
 using Selrolor.TdF;
-using Selrolor.TdF.Configuration;
-using Selrolor.TdF.Localization;
-using Selrolor.TdF.Player;
 using TdF;
 using TdF.Player;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Top bar of the main screens: team name, avatar, currency, stamina, the count of finished

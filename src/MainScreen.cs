@@ -17,6 +17,8 @@ using Selrolor.Playlive.Entities;
 using Selrolor.Playlive;
 using TdF.ResourcesManagement;
 using TdF.Player;
+using Selrolor.CrossPromo.CrossPromoInternal;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Main hub screen. The static flags below live for the whole process, so launch-only work runs

@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using I2.Loc;
 using Selrolor.TdF;
-using Selrolor.TdF.Main.Common;
-using Selrolor.TdF.Shop;
 using UnityEngine;
 using UnityEngine.UI;
 

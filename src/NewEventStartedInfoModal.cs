@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using TMPro;
 using Selrolor.TdF;
 using TdF.ResourcesManagement.Loading;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Announces a timed pack event, counting down to its end, or to its start when it is coming soon.

@@ -1,4 +1,4 @@
-using FenvaLin.Localization;
+using TdF.Localization;
 using TMPro;
 using UnityEngine;
 

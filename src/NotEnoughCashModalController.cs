@@ -4,7 +4,7 @@ using TMPro;
 using DG.Tweening;
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
-using FenvaLin.Localization;
+using TdF.Localization;
 using Zenject;
 
 

@@ -42,10 +42,10 @@ public class NotEnoughStaminaModalController : AbstractModalController
     public void SetModalType()
     {
         // Marks the pop-up as shown on the player profile each time it is set up.
-        FenvaLin.Player.PlayerProfile.Instance.SetStepDone("NotEnoughStaminaShown");
-        titleLabel.text = FenvaLin.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_TITLE");
-        contentLabel.text = FenvaLin.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_DESCRIPTION");
-        buttonLabel.text = FenvaLin.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_BUTTON");
+        TdF.Player.PlayerProfile.Instance.SetStepDone("NotEnoughStaminaShown");
+        titleLabel.text = TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_TITLE");
+        contentLabel.text = TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_DESCRIPTION");
+        buttonLabel.text = TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_BUTTON");
         refilValue.text = GameDataManager.Instance.TourTicketStaticData.RefillPriceForB.ToString();
 
         // The ad button starts disabled and blank, and is enabled only when a rewarded ad is
@@ -67,7 +67,7 @@ public class NotEnoughStaminaModalController : AbstractModalController
         SoundManager.Instance.PlaySound("BUY");
         // The refill is paid only when the hard currency balance covers RefillPriceForB; otherwise
         // the player is sent to the cash pop-up.
-        if (FenvaLin.Player.PlayerInventory.Instance.HardCurrencyAmount >= GameDataManager.Instance.TourTicketStaticData.RefillPriceForB)
+        if (TdF.Player.PlayerInventory.Instance.HardCurrencyAmount >= GameDataManager.Instance.TourTicketStaticData.RefillPriceForB)
         {
             GameDataManager.Instance.PlayerStateData.RefillTourTickets();
 

@@ -4,7 +4,6 @@ using GameAnalyticsSDK;
 using Selrolor.TdF;
 using TdF.Localization;
 using TdF.ResourcesManagement;
-using TdF.Statistics;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

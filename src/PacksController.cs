@@ -1,7 +1,6 @@
 using GameAnalyticsSDK;
 using Selrolor.Playlive.Entities;
 using Selrolor.TdF;
-using Selrolor.TdF.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +9,9 @@ using TdF.Player;
 using TdF.ResourcesManagement;
 using TdF.Shop;
 using UnityEngine;
+using FenvaLin.ResourcesManagement;
+using Selrolor.CrossPromo.CrossPromoInternal;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Builds the shop's pack cards and handles buying and opening packs. A pack is shown only while at

@@ -7,6 +7,7 @@ using System;
 using Selrolor.Playlive.Common;
 using Selrolor.TdF;
 using TdF.Player;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Keeps per-cyclist race statistics keyed by cyclist id; local saves take precedence over the

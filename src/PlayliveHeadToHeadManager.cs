@@ -6,11 +6,11 @@ using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Logging;
 using Selrolor.Playlive.Services;
-using FenvaLin.Localization;
-using FenvaLin.Player;
+using TdF.Localization;
+using TdF.Player;
 using Selrolor.Playlive.Common;
-using Selrolor.Resources;
 using UnityEngine;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 
 public class PlayliveHeadToHeadManager

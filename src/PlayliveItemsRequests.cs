@@ -3,6 +3,7 @@ using System.Collections;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Services;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 //EXAMPLE-SAMPLE: Item requests
 //This is a sample for ItemRequests - similar logic applies to all other specific requests supported by the SDK

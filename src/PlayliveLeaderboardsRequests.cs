@@ -5,6 +5,7 @@ using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Services;
 using System.Linq;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Static wrappers that run leaderboard and score requests as coroutines; results come back only

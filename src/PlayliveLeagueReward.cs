@@ -1,4 +1,3 @@
-using Common.Shared;
 using Selrolor.Playlive.Common;
 
 /// <summary>

@@ -6,13 +6,13 @@ using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Logging;
 using Selrolor.Playlive.Services;
-using Selrolor.Resources;
 using Selrolor.TdF;
 using TdF.Player;
-using TdF.Social;
 using UnityEngine;
 using Item = Selrolor.Playlive.Entities.Item;
 using ServiceLocator = Selrolor.TdF.ServiceLocator;
+using Selrolor.CrossPromo.CrossPromoInternal;
+using Selrolor.FenvaLin;
 
 public class PlayliveManager : Singleton<PlayliveManager> {
 	private const string TRAINING_SETTINGS_NAME = "SpeedupFactors";

@@ -12,6 +12,7 @@ using System.Linq;
 
 using Selrolor.Playlive.Protocol;
 using Selrolor.TdF;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Profile read, create, update and team-name lookups against the current session's account.

@@ -78,7 +78,7 @@ public class PlayliveTrainingRequests
     {
         var order = new UpgradeOrder();
 
-        order.ProfileId = FenvaLin.Player.PlayerProfile.Instance.GetProfile().Id;
+        order.ProfileId = TdF.Player.PlayerProfile.Instance.GetProfile().Id;
         order.ItemLabel = targetItem.Label;
         // Always takes the first upgrade price; an item with no prices throws here, before the try
         // block.
@@ -145,7 +145,7 @@ public class PlayliveTrainingRequests
     public IEnumerator GetRunningTrainingsCoroutine(Action<IList<ItemUpgrade>> onSuccess, Action<Exception> onFail)
     {
         var criteria = new Criteria();
-        criteria.SetFieldFilter(ItemUpgradeFields.ProfileId, FenvaLin.Player.PlayerProfile.Instance.GetProfile().Id);
+        criteria.SetFieldFilter(ItemUpgradeFields.ProfileId, TdF.Player.PlayerProfile.Instance.GetProfile().Id);
         
         IRequest<IList<ItemUpgrade>> request = null;
 

@@ -6,6 +6,7 @@ using System;
 
 using TdF.ResourcesManagement;
 using Selrolor.TdF;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Shop card for a purchase offer; every optional label or background may be left unassigned and is

@@ -8,8 +8,9 @@ using TMPro;
 using FenvaLin;
 using Selrolor.Playlive.Entities;
 using FenvaLin.ResourcesManagement;
-using FenvaLin.Localization;
-using FenvaLin.Shop;
+using TdF.Localization;
+using TdF.Shop;
+using TdF.ResourcesManagement;
 
 /// <summary>
 /// Creates purchase cards in a container, one for each store product of the hard currency shop

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Selrolor.FenvaLin;
-using Selrolor.FenvaLin.Serialization;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -151,7 +150,7 @@ public class ReplacementController : RiderSelectionFilters
             }
         }
 
-        if (c1 != null && Singleton<FenvaLin.Player.PlayerInventory>.Instance.BoughtCyclistsIds.Contains(c1.StaticData.CyclistId))
+        if (c1 != null && Singleton<TdF.Player.PlayerInventory>.Instance.BoughtCyclistsIds.Contains(c1.StaticData.CyclistId))
         {
             for (int i = 0; i < currentTeamData.Cyclists.Count; i++)
             {

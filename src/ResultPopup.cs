@@ -5,12 +5,12 @@ using DG.Tweening;
 using TMPro;
 using TdF.Localization;
 using Selrolor.TdF;
-using ProductConstants;
-using TdF.Modes;
 using TdF.Player;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
+using Selrolor.CrossPromo.CrossPromoInternal;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Modal shown after a head-to-head match. It counts rewards up from the current totals, saves

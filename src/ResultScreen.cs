@@ -1,8 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using ProductConstants;
-using TdF.Entities;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Stage end screen with a result page and a ranking page inside one dragged panel, switched by two

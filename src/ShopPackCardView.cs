@@ -9,6 +9,8 @@ using TdF.Shop;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using FenvaLin.ResourcesManagement;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Shop card for a pack bought with soft or hard currency or real money, with a cooldown lock after

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using FenvaLin.Player;
+using TdF.Player;
 using FenvaLin;
 
 /// <summary>
@@ -99,7 +99,7 @@ public class ShopScreen : FadeScreen
     public void Restore() {
         SetLoading(true);
         // Loading stays on until RefreshShop reloads the inventory and turns it off.
-        FenvaLin.Shop.IAPManager.Instance.RestorePurchases(RefreshShop);
+        TdF.Shop.IAPManager.Instance.RestorePurchases(RefreshShop);
     }
 
     public void SetLoading(bool loading)

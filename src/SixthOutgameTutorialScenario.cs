@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using Selrolor.TdF;
 using Selrolor.Playlive.Entities;
-using TDF.UI.Popups;
 using Selrolor;
 using TdF.Player;
 using TdF.ResourcesManagement;
+using FenvaLin.ResourcesManagement;
 
 public class SixthOutgameTutorialScenario: AbstractOutgameTutorialScenario
 {

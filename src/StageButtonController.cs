@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Collections;
 using TMPro;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 public class StageButtonController : MonoBehaviour {
     public Button           button;

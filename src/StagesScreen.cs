@@ -7,6 +7,7 @@ using Tutorial;
 using UnityEngine;
 using UnityEngine.UI;
 using Selrolor.TdF;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Career stages screen. The dragged panel holds the views used here: 0 objectives, 1 team before

@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using Selrolor.Playlive.Entities;
 using TdF.Player;
-using TdF.UI;
+using FenvaLin.UI;
 using System.Collections.Generic;
 using Selrolor.Playlive.Services;
 using TdF.ResourcesManagement.Loading;
@@ -14,6 +14,9 @@ using Playlive;
 using Selrolor.Playlive;
 using Selrolor.TdF;
 using GameAnalyticsSDK;
+using FenvaLin.ResourcesManagement.Loading;
+using Selrolor.CrossPromo.CrossPromoInternal;
+using Selrolor.FenvaLin;
 
 //
 // Class encapsulates the game's core flow, initialization and behaviour.

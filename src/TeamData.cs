@@ -413,12 +413,12 @@ public class TeamData
         }
         else if (IsPlayerTeam)
         {
-            Helpers.AssertError(Singleton<Selrolor.TdF.Player.PlayerInventory>.Instance.BoughtCyclistsIds.Count >= 5,
+            Helpers.AssertError(Singleton<TdF.Player.PlayerInventory>.Instance.BoughtCyclistsIds.Count >= 5,
                 "TeamData::InitIfNeeded error - wrong count of bought cyclists: " +
-                Singleton<Selrolor.TdF.Player.PlayerInventory>.Instance.BoughtCyclistsIds.Count);
+                Singleton<TdF.Player.PlayerInventory>.Instance.BoughtCyclistsIds.Count);
 
             // Sort descending order by cards league level.
-            table = Singleton<GameDataManager>.Instance.CyclistsStaticDataList.FindAll(c => Singleton<Selrolor.TdF.Player.PlayerInventory>.Instance.BoughtCyclistsIds.Contains(c.CyclistId)).OrderByDescending(c => c.LeagueLevel).ToList();
+            table = Singleton<GameDataManager>.Instance.CyclistsStaticDataList.FindAll(c => Singleton<TdF.Player.PlayerInventory>.Instance.BoughtCyclistsIds.Contains(c.CyclistId)).OrderByDescending(c => c.LeagueLevel).ToList();
         }
 
         Helpers.AssertError(table.Count >= 5, "TeamData::InitIfNeeded - not enough cyclists! - " + table.Count);

@@ -135,7 +135,7 @@ public class TeamManagmentScreen : AbstractScreen
                 tutorialUpdateTimer = 0.5f;
                 if (tutorialTextBox != null)
                 {
-                    TutorialData td = Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData;
+                    TutorialData td = Tutorial.TutorialController.Instance.CurrentTutorialData;
                     if (td != null && td.StaticData.TutorialType == TutorialType.STAFF)
                     {
                         // The box is set up and Hide(true) is applied first. Hide(false) then
@@ -215,19 +215,19 @@ public class TeamManagmentScreen : AbstractScreen
 
         if (PlayerInventory.IsStaffAvailable() && !anyStaffDone)
         {
-            if (Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData != null
-                && Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.STAFF)
+            if (Tutorial.TutorialController.Instance.CurrentTutorialData != null
+                && Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.STAFF)
             {
                 return true;
             }
 
-            if (Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData == null
-                || Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType != TutorialType.STAFF)
+            if (Tutorial.TutorialController.Instance.CurrentTutorialData == null
+                || Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType != TutorialType.STAFF)
             {
                 TutorialData td = GameDataManager.Instance.TutorialState.GetTutorialOfTypeIfNotFinished(TutorialType.STAFF);
                 if (td != null)
                 {
-                    Selrolor.TdF.Tutorial.TutorialController.Instance.SetCurrentTutorial(td);
+                    Tutorial.TutorialController.Instance.SetCurrentTutorial(td);
                     return true;
                 }
             }
@@ -648,9 +648,9 @@ public class TeamManagmentScreen : AbstractScreen
         bool isOngoingStaffTutorial = false;
         // Steps 0–3 of the STAFF tutorial count as ongoing. During those steps the slot limit and
         // the coin check are both skipped.
-        if (Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData != null
-            && Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.STAFF
-            && !(Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData.CurrentStep > 3))
+        if (Tutorial.TutorialController.Instance.CurrentTutorialData != null
+            && Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.STAFF
+            && !(Tutorial.TutorialController.Instance.CurrentTutorialData.CurrentStep > 3))
         {
             isOngoingStaffTutorial = true;
         }

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using TdF.Player;
 using UnityEngine;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Step-driven tutorial for the third out-of-game pass. Update polls the current screen state every

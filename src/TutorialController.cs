@@ -4,8 +4,9 @@ using Selrolor.Playlive.Entities;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using FenvaLin.Player;
+using TdF.Player;
 using UnityEngine;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Drives the outgame tutorial scenarios and holds the static flags that mark which mandatory

@@ -141,6 +141,6 @@ public class TutorialData
 
     Tutorial.TutorialController.Instance.SetCurrentTutorial(null);
 
-    FenvaLin.Player.PlayerProfile.Instance.SaveTutorialStateData(null, true);
+    TdF.Player.PlayerProfile.Instance.SaveTutorialStateData(null, true);
   }
 }

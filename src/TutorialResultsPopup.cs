@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TdF.Localization;
 using TdF.ResourcesManagement.Loading;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 public class TutorialResultsPopup : AbstractModalController
 {

@@ -2,6 +2,7 @@ using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 public class TutorialTextBox : MonoBehaviour
 {
@@ -105,7 +106,7 @@ public class TutorialTextBox : MonoBehaviour
 
       if (textLabel != null)
       {
-        textLabel.text = FenvaLin.Localization.LocalizationManager.Instance.GetLocalizedString(data.TextLocalizationId);
+        textLabel.text = TdF.Localization.LocalizationManager.Instance.GetLocalizedString(data.TextLocalizationId);
       }
 
       if (scaleAnimation != null)

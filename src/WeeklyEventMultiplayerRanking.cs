@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Selrolor.Playlive.Entities;
-using TdF.Gameplay;
 using TdF.Localization;
 using TMPro;
 using UnityEngine;

@@ -1,9 +1,7 @@
 using Selrolor.Playlive.Entities;
 using System;
 using System.Collections.Generic;
-using TdF.Gameplay;
 using TdF.Localization;
-using TdF.ResourcesManagement.Deployer;
 using TdF.ResourcesManagement.Loading;
 using TMPro;
 using UnityEngine;

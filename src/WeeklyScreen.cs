@@ -5,7 +5,7 @@ using Selrolor.Playlive.Entities;
 using TdF.Player;
 using UnityEngine;
 using UnityEngine.UI;
-using static UIManager;
+using UIManager;
 
 /// <summary>
 /// Tournament hub with two panels that can be paged (my ranks and leaderboards), plus the

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Selrolor.TdF;
 using Playlive;
 using TdF.Localization;
-using Selrolor.TdF.Config;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 namespace Playlive
 {

@@ -7,6 +7,8 @@ using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Services;
 using UnityEngine;
 using Selrolor.FenvaLin;
+using Selrolor.CrossPromo.CrossPromoInternal;
+using TdF.ResourcesManagement;
 
 namespace FenvaLin.ResourcesManagement {
 	/// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
+using Selrolor.TdF;
 
 namespace FenvaLin.ResourcesManagement
 {

@@ -1,10 +1,11 @@
 using GameAnalyticsSDK;
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
-using FenvaLin.Localization;
-using FenvaLin.Player;
+using TdF.Localization;
+using TdF.Player;
 using TMPro;
 using UnityEngine;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 namespace FenvaLin.UI
 {

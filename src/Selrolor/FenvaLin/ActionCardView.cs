@@ -4,9 +4,10 @@ using TMPro;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using FenvaLin.Player;
+using TdF.Player;
 using FenvaLin.ResourcesManagement.Loading;
-using FenvaLin.Localization;
+using TdF.Localization;
+using Selrolor.TdF;
 
 namespace Selrolor.FenvaLin
 {

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using FenvaLin;
 using FenvaLin.ResourcesManagement;
-using FenvaLin.Localization;
+using TdF.Localization;
 
 
 namespace Selrolor.FenvaLin

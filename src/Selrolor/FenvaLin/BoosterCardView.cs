@@ -1,7 +1,9 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using FenvaLin.Localization;
+using TdF.Localization;
+using Selrolor.TdF;
+using TdF.Player;
 
 namespace Selrolor.FenvaLin
 {

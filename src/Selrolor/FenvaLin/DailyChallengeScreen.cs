@@ -1,8 +1,8 @@
-using Selrolor.FenvaLin.Analytics;
 using UnityEngine;
 using UnityEngine.Events;
 using TMPro;
 using GameAnalyticsSDK;
+using Selrolor.TdF;
 
 namespace Selrolor.FenvaLin
 {

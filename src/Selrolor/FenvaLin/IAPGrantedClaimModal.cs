@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using PlayliveServerCommons.Protocol;
 using Selrolor.Playlive.Entities;
-using FenvaLin.Localization;
-using FenvaLin.Player;
-using FenvaLin.Shop;
+using TdF.Localization;
+using TdF.Player;
+using TdF.Shop;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using Selrolor.TdF;
 
 namespace Selrolor.FenvaLin {
 	/// <summary>

@@ -6,6 +6,7 @@ using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Services;
 using Selrolor.Playlive.Services.Registry;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 namespace Selrolor.FenvaLin
 {

@@ -1,6 +1,4 @@
-using Selrolor.FenvaLin.Generic;
-
-namespace Selrolor.FenvaLin
+namespace Selrolor.TdF
 {
     /// <summary>
     /// Builds each service once when the singleton is first created; the setters are private, so

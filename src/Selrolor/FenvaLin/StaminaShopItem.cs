@@ -4,8 +4,8 @@ using TMPro;
 
 using UnityEngine.UI;
 using FenvaLin;
-using FenvaLin.Player;
-using FenvaLin.Localization;
+using TdF.Player;
+using TdF.Localization;
 
 namespace Selrolor.FenvaLin
 {

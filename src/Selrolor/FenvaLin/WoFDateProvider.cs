@@ -1,5 +1,5 @@
 using UnityEngine;
-using FenvaLin.Player;
+using TdF.Player;
 using System;
 using Selrolor.WheelOfFortune;
 

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using FenvaLin.Shop;
-using FenvaLin.Localization;
-using Selrolor.Authentication.Communication;
+using TdF.Shop;
 using Selrolor.Playlive.Entities;
 using FenvaLin.ResourcesManagement;
 using UnityEngine.Purchasing;
+using TdF.ResourcesManagement;
 
 namespace Selrolor.FenvaLin
 {
@@ -48,7 +47,7 @@ namespace Selrolor.FenvaLin
 
             ShopManager.Instance.BuyIAPPackage(iap, () =>
             {
-                global::FenvaLin.Player.PlayerInventory.Instance.LoadPlayerInventory(() =>
+                global::global::TdF.Player.PlayerInventory.Instance.LoadPlayerInventory(() =>
                 {
                     if (onSuccessCallback != null)
                     {
@@ -92,7 +91,7 @@ namespace Selrolor.FenvaLin
             uint spinTokenAmount = (uint)(iap.Label.Equals(IAP_PACK_LABEL_NAME) ? 10 : 1);
             itemsCollection.Add("SPIN_TOKEN", spinTokenAmount);
             GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "SPIN_TOKEN".Replace("_", string.Empty), spinTokenAmount, "Purchase", "WoF");
-            global::FenvaLin.Player.PlayerInventory.Instance.AddItems(itemsCollection,
+            global::global::TdF.Player.PlayerInventory.Instance.AddItems(itemsCollection,
             (bool success) =>
             {
                 if (success)

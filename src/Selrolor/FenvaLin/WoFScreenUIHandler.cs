@@ -1,10 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using FenvaLin.Localization;
+using TdF.Localization;
 using System.Collections.Generic;
 using Selrolor.WheelOfFortune;
 using DG.Tweening;
+using Selrolor.TdF;
 
 namespace Selrolor.FenvaLin
 {

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using Selrolor.WheelOfFortune;
+using Selrolor.TdF;
 
 namespace Selrolor.FenvaLin
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using CalbevexGames;
 using Selrolor.Playlive.Entities;
 using TdF.ResourcesManagement;
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF
 {

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using TdF.Player;
 using TdF.Shop;
-using TdF.Controller.Navigation.ContextButton;
-using TdF.Controller.Navigation.ContextMenu;
 using UnityEngine;
 
 namespace Selrolor.TdF

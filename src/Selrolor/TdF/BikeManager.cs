@@ -4,12 +4,12 @@ using System.Linq;
 using UnityEngine;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive;
-using Selrolor.Services;
 using Random = UnityEngine.Random;
-using Selrolor.ContentManagement;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using TdF.Shop;
+using FenvaLin.ResourcesManagement;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF
 {

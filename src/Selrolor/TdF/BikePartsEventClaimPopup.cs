@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using UIManager;
 using DG.Tweening;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF
 {

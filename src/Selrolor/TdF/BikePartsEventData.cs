@@ -247,15 +247,15 @@ namespace Selrolor.TdF
                 // Each level from 2 to 10 rolls only when the pack asks for parts of that level.
                 // The other arguments are the same for every level; only the count and the final
                 // level change.
-                List<BikePartItemReward> bikePartsLvl2 = (pack.BikePartsLvl2 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl2, 5, false, Selrolor.TdF.BikePartType.FRAME, 1000, 2) : new List<BikePartItemReward>();
-                List<BikePartItemReward> bikePartsLvl3 = (pack.BikePartsLvl3 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl3, 5, false, Selrolor.TdF.BikePartType.FRAME, 1000, 3) : new List<BikePartItemReward>();
-                List<BikePartItemReward> bikePartsLvl4 = (pack.BikePartsLvl4 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl4, 5, false, Selrolor.TdF.BikePartType.FRAME, 1000, 4) : new List<BikePartItemReward>();
-                List<BikePartItemReward> bikePartsLvl5 = (pack.BikePartsLvl5 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl5, 5, false, Selrolor.TdF.BikePartType.FRAME, 1000, 5) : new List<BikePartItemReward>();
-                List<BikePartItemReward> bikePartsLvl6 = (pack.BikePartsLvl6 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl6, 5, false, Selrolor.TdF.BikePartType.FRAME, 1000, 6) : new List<BikePartItemReward>();
-                List<BikePartItemReward> bikePartsLvl7 = (pack.BikePartsLvl7 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl7, 5, false, Selrolor.TdF.BikePartType.FRAME, 1000, 7) : new List<BikePartItemReward>();
-                List<BikePartItemReward> bikePartsLvl8 = (pack.BikePartsLvl8 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl8, 5, false, Selrolor.TdF.BikePartType.FRAME, 1000, 8) : new List<BikePartItemReward>();
-                List<BikePartItemReward> bikePartsLvl9 = (pack.BikePartsLvl9 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl9, 5, false, Selrolor.TdF.BikePartType.FRAME, 1000, 9) : new List<BikePartItemReward>();
-                List<BikePartItemReward> bikePartsLvl10 = (pack.BikePartsLvl10 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl10, 5, false, Selrolor.TdF.BikePartType.FRAME, 1000, 10) : new List<BikePartItemReward>();
+                List<BikePartItemReward> bikePartsLvl2 = (pack.BikePartsLvl2 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl2, 5, false, BikePartType.FRAME, 1000, 2) : new List<BikePartItemReward>();
+                List<BikePartItemReward> bikePartsLvl3 = (pack.BikePartsLvl3 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl3, 5, false, BikePartType.FRAME, 1000, 3) : new List<BikePartItemReward>();
+                List<BikePartItemReward> bikePartsLvl4 = (pack.BikePartsLvl4 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl4, 5, false, BikePartType.FRAME, 1000, 4) : new List<BikePartItemReward>();
+                List<BikePartItemReward> bikePartsLvl5 = (pack.BikePartsLvl5 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl5, 5, false, BikePartType.FRAME, 1000, 5) : new List<BikePartItemReward>();
+                List<BikePartItemReward> bikePartsLvl6 = (pack.BikePartsLvl6 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl6, 5, false, BikePartType.FRAME, 1000, 6) : new List<BikePartItemReward>();
+                List<BikePartItemReward> bikePartsLvl7 = (pack.BikePartsLvl7 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl7, 5, false, BikePartType.FRAME, 1000, 7) : new List<BikePartItemReward>();
+                List<BikePartItemReward> bikePartsLvl8 = (pack.BikePartsLvl8 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl8, 5, false, BikePartType.FRAME, 1000, 8) : new List<BikePartItemReward>();
+                List<BikePartItemReward> bikePartsLvl9 = (pack.BikePartsLvl9 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl9, 5, false, BikePartType.FRAME, 1000, 9) : new List<BikePartItemReward>();
+                List<BikePartItemReward> bikePartsLvl10 = (pack.BikePartsLvl10 > 0) ? BikeManager.RandomizeBikePartRewards(pack.BikePartsLvl10, 5, false, BikePartType.FRAME, 1000, 10) : new List<BikePartItemReward>();
                 List<BikePartItemReward> allParts = new List<BikePartItemReward>();
                 allParts.AddRange(bikePartsLvl2);
                 allParts.AddRange(bikePartsLvl3);

@@ -4,6 +4,7 @@ using TdF.Player;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF
 {

@@ -5,6 +5,7 @@ using Selrolor.Playlive.Entities;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using UnityEngine;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

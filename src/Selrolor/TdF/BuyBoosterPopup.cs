@@ -6,6 +6,7 @@ using TdF.ResourcesManagement;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

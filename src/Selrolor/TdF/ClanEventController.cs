@@ -12,9 +12,11 @@ using TdF.ResourcesManagement;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using SoundSystem;
 using Zenject;
 using TMPro;
+using FenvaLin.ResourcesManagement;
+using Selrolor.CrossPromo.CrossPromoInternal;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF
 {
@@ -411,7 +413,7 @@ namespace Selrolor.TdF
                 clanEventClaimRewards.Setup(currentClanInfo, currentEventData, clanMembersProfiles);
             }
 
-            TutorialData tutorialData = TdF.Tutorial.TutorialController.Instance.CurrentTutorialData;
+            TutorialData tutorialData = Tutorial.TutorialController.Instance.CurrentTutorialData;
             if (tutorialData != null)
             {
                 if (tutorialData.StaticData.TutorialType == TutorialType.CLAN_EVENT_WIN)
@@ -705,8 +707,8 @@ namespace Selrolor.TdF
             // Position among the visible packs. For example, pack index 3 with 2 of 4 visible
             // gives position 1. The win tutorial puts every pack at position 0.
             int position = index + GetVisiblePacksCount() - REWARD_PACKS_COUNT;
-            if(TdF.Tutorial.TutorialController.Instance.CurrentTutorialData != null 
-                && TdF.Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.CLAN_EVENT_WIN)
+            if(Tutorial.TutorialController.Instance.CurrentTutorialData != null 
+                && Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.CLAN_EVENT_WIN)
             {
                 position = 0;
             }
@@ -742,7 +744,7 @@ namespace Selrolor.TdF
 
                 // Check if we have tutorial going on
                 bool playRandomPodiumUnlocked = false;
-                TutorialData tutorialData = TdF.Tutorial.TutorialController.Instance.CurrentTutorialData;
+                TutorialData tutorialData = Tutorial.TutorialController.Instance.CurrentTutorialData;
                 if (tutorialData != null && tutorialData.StaticData.TutorialType == TutorialType.CLAN_EVENT_WIN
                     && tutorialData.CurrentStep == 7)
                 {
@@ -794,13 +796,13 @@ namespace Selrolor.TdF
             {
                 // Runs only when the win tutorial is not already the current one, so it does not
                 // restart the tutorial on each refresh.
-                if (TdF.Tutorial.TutorialController.Instance.CurrentTutorialData == null
-                || TdF.Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType != TutorialType.CLAN_EVENT_WIN)
+                if (Tutorial.TutorialController.Instance.CurrentTutorialData == null
+                || Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType != TutorialType.CLAN_EVENT_WIN)
                 {
                     TutorialData tutorialData = GameDataManager.Instance.TutorialState.GetTutorialOfTypeIfNotFinished(TutorialType.CLAN_EVENT_WIN);
                         if (tutorialData != null)
                         {
-                            TdF.Tutorial.TutorialController.Instance.SetCurrentTutorial(tutorialData);
+                            Tutorial.TutorialController.Instance.SetCurrentTutorial(tutorialData);
                         if (RidersAssigned())
                         {
                             // When the player arrives with riders assigned, or a full team already
@@ -830,7 +832,7 @@ namespace Selrolor.TdF
 
         private void ResetTutorialIfNeeded()
         {
-            TutorialData tutorialData = TdF.Tutorial.TutorialController.Instance.CurrentTutorialData;
+            TutorialData tutorialData = Tutorial.TutorialController.Instance.CurrentTutorialData;
             if (tutorialData != null)
             {
                 // Only the two club event tutorials are reset. Any other running tutorial is left
@@ -849,7 +851,7 @@ namespace Selrolor.TdF
                 if (tutorialUpdateTimer <= 0)
                 {
                     tutorialUpdateTimer = 0.5f;
-                    TutorialData tutorialData = TdF.Tutorial.TutorialController.Instance.CurrentTutorialData;
+                    TutorialData tutorialData = Tutorial.TutorialController.Instance.CurrentTutorialData;
                     if (tutorialTextBox != null)
                     {
                         if (tutorialData != null && (tutorialData.StaticData.TutorialType == TutorialType.CLAN_EVENT_WIN || tutorialData.StaticData.TutorialType == TutorialType.CLAN_EVENT_FAIL))

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TdF.Common;
-using TdF.Constants;
 using UnityEngine;
 using UnityEngine.UI;
 

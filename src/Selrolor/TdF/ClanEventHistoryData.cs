@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using TdF.Constants;
 using TdF.Player;
 using Selrolor.Playlive.Entities;
 

@@ -11,6 +11,7 @@ using UI.TDFParticleEffects;
 using UI.TDFParticleEffects.EffectController;
 using UnityEngine;
 using UnityEngine.UI;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 namespace Selrolor.TdF
 {

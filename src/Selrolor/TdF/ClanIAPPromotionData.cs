@@ -1,3 +1,4 @@
+using Selrolor.FenvaLin;
 namespace Selrolor.TdF {
     /// <summary>
     /// Promotion associated with club events. Its data is sent with events in ClanIAPData.

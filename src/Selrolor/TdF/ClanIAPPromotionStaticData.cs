@@ -1,3 +1,4 @@
+using Selrolor.FenvaLin;
 namespace Selrolor.TdF {
     public class ClanIAPPromotionStaticData : PromotionStaticData {
         public bool AppearOnEntry;

@@ -11,6 +11,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

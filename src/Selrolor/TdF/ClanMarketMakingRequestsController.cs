@@ -7,6 +7,7 @@ using TdF.ResourcesManagement;
 using TdF.UI.Common;
 using UnityEngine;
 using System;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

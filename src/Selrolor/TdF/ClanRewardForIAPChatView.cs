@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using Facebook.Unity;
 using Selrolor.Playlive.Entities;
 using Selrolor.Social.Clans;
-using Selrolor.Social.Common;
-using Selrolor.Social.Factories;
-using Selrolor.Social.Notifications;
 using TMPro;
 using UnityEngine;
 

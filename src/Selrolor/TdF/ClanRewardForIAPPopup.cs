@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ScreenManagement;
 using Selrolor.Playlive.Common;
 using Selrolor.Playlive.Entities;
 using TdF;

@@ -7,11 +7,11 @@ using Selrolor.TdF;
 using TdF;
 using TdF.Localization;
 using TdF.Player;
-using ScreenManagement;
 using Selrolor.Social.Clans;
 using TMPro;
 using Selrolor.Playlive.Common;
 using Selrolor.Playlive.Entities;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 namespace Selrolor.TdF
 {

@@ -8,6 +8,7 @@ using System.Collections;
 using System.Linq;
 using TdF.Player;
 using UnityEngine;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 namespace Selrolor.TdF
 {

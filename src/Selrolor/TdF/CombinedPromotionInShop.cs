@@ -1,7 +1,6 @@
 using DG.Tweening;
 using System;
 using System.Linq;
-using TdF.PartType;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

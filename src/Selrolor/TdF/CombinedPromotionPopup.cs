@@ -5,6 +5,7 @@ using TdF.ResourcesManagement;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

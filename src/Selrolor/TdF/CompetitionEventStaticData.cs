@@ -3,7 +3,6 @@ using System;
 using Selrolor.Playlive.Entities;
 using System.Collections.Generic;
 using TdF.ResourcesManagement;
-using TdF.ResourcesManagement.Decorators;
 
 namespace Selrolor.TdF
 {

@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using System;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

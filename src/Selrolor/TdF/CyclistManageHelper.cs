@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Selrolor.Playlive.Entities;
 using TdF.ResourcesManagement;
 using TdF.Player;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

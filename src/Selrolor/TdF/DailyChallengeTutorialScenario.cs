@@ -3,6 +3,7 @@ using Selrolor.TdF;
 using TdF.Player;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
+using Selrolor.FenvaLin;
 
 
 namespace Selrolor.TdF

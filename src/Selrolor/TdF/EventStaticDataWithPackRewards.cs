@@ -1,5 +1,6 @@
 using System;
 using Selrolor.Playlive.Entities;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF
 {

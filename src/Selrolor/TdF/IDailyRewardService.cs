@@ -3,7 +3,6 @@ using Selrolor.Playlive.Services;
 
 namespace Selrolor.TdF {
 	using System.Collections.Generic;
-	using DailyReward;
 	/// <summary>
 	/// Daily reward progress and the extra reward picked for each day.
 	/// </summary>

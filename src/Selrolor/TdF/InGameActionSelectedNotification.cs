@@ -1,4 +1,3 @@
-using Selrolor.TdF.ResourcesManagement.Loading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

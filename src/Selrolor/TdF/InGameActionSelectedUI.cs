@@ -1,4 +1,3 @@
-using Selrolor.TdF.ResourcesManagement.Loading;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using GameAnalyticsSDK;
-using Selrolor.Common;
-using Selrolor.TdF.Log;
-using Selrolor.TdF.Tutorial;
-using TdF.GameplayControllerNamespace;
 using TdF.Localization;
 using TdF.Player;
 using TMPro;
@@ -14,6 +10,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 namespace Selrolor.TdF
 {
@@ -152,7 +149,7 @@ namespace Selrolor.TdF
             }
             // The same head-to-head tutorial test appears in UpdateActionButtons. Keep the two in
             // step.
-            bool isHeadToHead = GameDataManager.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData != null && Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE;
+            bool isHeadToHead = GameDataManager.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && Tutorial.TutorialController.Instance.CurrentTutorialData != null && Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE;
             if (isHeadToHead)
             {
                 //Hide autoplay, head to head tutorial has no autoplay
@@ -297,7 +294,7 @@ namespace Selrolor.TdF
             Reset();
             if (SelectedCyclist != null)
             {
-                bool isTutorial = GameDataManager.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData != null && Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE;
+                bool isTutorial = GameDataManager.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && Tutorial.TutorialController.Instance.CurrentTutorialData != null && Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE;
                 bool mustShowOnlySelectedTutorialAction = TutorialController.IsMandatoryTutorialInProgress() && !GameplayController.Instance.IsPlayingShortGameplayMode && !TutorialController.INGAME_TUTORIAL_V;
                 int totalNumberOfButtonsInGame = occupiedActionButtonSlots.Length;                
                 for (int a = 0; a < ListActionButtons.Count; a++)
@@ -312,7 +309,7 @@ namespace Selrolor.TdF
                         {
                             // In the head-to-head tutorial, this overrides everything above. Only
                             // these two actions show, and only up to step 3.
-                            actionIsPossible = (button.Action == CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE || button.Action == CyclistActionType.SPRINTING_SPRINT_BEHIND_SOMEONE) && Selrolor.TdF.Tutorial.TutorialController.Instance.CurrentTutorialData.CurrentStep <= 3;
+                            actionIsPossible = (button.Action == CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE || button.Action == CyclistActionType.SPRINTING_SPRINT_BEHIND_SOMEONE) && Tutorial.TutorialController.Instance.CurrentTutorialData.CurrentStep <= 3;
                         }
                         if (actionIsPossible)
                         {

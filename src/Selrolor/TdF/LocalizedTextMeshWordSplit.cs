@@ -1,6 +1,6 @@
 namespace Selrolor.TdF
 {
-  using TdF.Localization;
+  using global::TdF.Localization;
 
   /// <summary>
   /// LocalizedText mesh which takes text and replaces all spaces with new lines.

@@ -6,6 +6,7 @@ using System;
 using TdF.Localization;
 using Selrolor.Social.Clans;
 using UnityEngine.UI;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

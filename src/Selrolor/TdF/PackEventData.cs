@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using TdF.Player;
 using Selrolor.Playlive.Entities;
-using TdF.Profile;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF
 {

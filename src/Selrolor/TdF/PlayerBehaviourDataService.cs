@@ -1,11 +1,11 @@
 using Selrolor.Playlive.Services;
-using Selrolor.Resources;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using Selrolor.Authentication;
 using TdF.Player;
 using TdF.ResourcesManagement;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

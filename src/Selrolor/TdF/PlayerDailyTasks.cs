@@ -1,4 +1,3 @@
-using Selrolor.Entities;
 using Selrolor.Playlive.Entities;
 using System;
 using System.Collections;
@@ -6,6 +5,8 @@ using System.Collections.Generic;
 using System.Linq;
 using TdF.Player;
 using UnityEngine;
+using Selrolor.CrossPromo.CrossPromoInternal;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using Selrolor.Playlive.Common;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TdF.Localization;
 using TdF.Player;
 using TdF.Shop;
-using Selrolor.TdF.Tutorial;
 
 namespace Selrolor.TdF {
 	public class StaffUpgradeService : IStaffUpgradeService {

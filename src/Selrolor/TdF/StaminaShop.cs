@@ -3,6 +3,7 @@ using Selrolor.TdF;
 using Selrolor.TdF.Shop;
 using UnityEngine;
 using UnityEngine.UI;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF
 {

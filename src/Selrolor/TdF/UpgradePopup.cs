@@ -12,6 +12,7 @@ using TMPro;
 using Selrolor.Config;
 using TdF.Localization;
 using Tutorial;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF {
     public class UpgradePopup : AbstractModalController {
@@ -361,7 +362,7 @@ namespace Selrolor.TdF {
                 // from the part itself.
                 int upgradeCost = nextWhole.UpgradeStartPriceSoftCurrency;
                 softLabel.text = upgradeCost.ToString();
-                haveEnoughSoftCurrency = upgradeCost <= Singleton<Selrolor.TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
+                haveEnoughSoftCurrency = upgradeCost <= Singleton<global::TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
 
                 int upgradeTime = nextWhole.UpgradeTime;
 
@@ -496,7 +497,7 @@ namespace Selrolor.TdF {
                 // end of the table, both are 0.
                 uint upgradeCost = TrainingManager.Instance.TrainingStaticDataList[leagueIndex].Count > currentBenefits.CardLevel ? TrainingManager.Instance.TrainingStaticDataList[leagueIndex][currentBenefits.CardLevel].SoftCurrencyPrice : 0;
                 softLabel.text = upgradeCost.ToString();
-                haveEnoughSoftCurrency = (long)upgradeCost <= Singleton<Selrolor.TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
+                haveEnoughSoftCurrency = (long)upgradeCost <= Singleton<global::TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
 
                 uint upgradeTime = TrainingManager.Instance.TrainingStaticDataList[leagueIndex].Count > currentBenefits.CardLevel ? TrainingManager.Instance.TrainingStaticDataList[leagueIndex][currentBenefits.CardLevel].DurationInSeconds : 0;
 
@@ -597,7 +598,7 @@ namespace Selrolor.TdF {
 
             if (!weatherLevelIsNull) {
                 softLabel.text = free ? LocalizationManager.Instance.GetLocalizedString("ID_FREE") : levelStaticData.PriceSoft.ToString();
-                haveEnoughSoftCurrency = free ? true : levelStaticData.PriceSoft <= Singleton<Selrolor.TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
+                haveEnoughSoftCurrency = free ? true : levelStaticData.PriceSoft <= Singleton<global::TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
 
                 int upgradeTime = free ? 0 : levelStaticData.UpgradeTimeInSeconds;
                 TimeSpan t = TimeSpan.FromSeconds(upgradeTime);
@@ -686,7 +687,7 @@ namespace Selrolor.TdF {
 
             if (!staffLevelIsNull) {
                 softLabel.text = free ? LocalizationManager.Instance.GetLocalizedString("ID_FREE") : levelStaticData.PriceSoft.ToString();
-                haveEnoughSoftCurrency = free ? true : levelStaticData.PriceSoft <= Singleton<Selrolor.TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
+                haveEnoughSoftCurrency = free ? true : levelStaticData.PriceSoft <= Singleton<global::TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
 
                 int upgradeTime = free ? 0 : levelStaticData.UpgradeTimeInSeconds;
                 TimeSpan t = TimeSpan.FromSeconds(upgradeTime);
@@ -759,7 +760,7 @@ namespace Selrolor.TdF {
 
             if (!actionLevelIsNull) {
                 softLabel.text =  levelStaticData.PriceSoft.ToString();
-                haveEnoughSoftCurrency =levelStaticData.PriceSoft <= Singleton<Selrolor.TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
+                haveEnoughSoftCurrency =levelStaticData.PriceSoft <= Singleton<global::TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
 
                 int upgradeTime = levelStaticData.UpgradeTimeInSeconds;
 

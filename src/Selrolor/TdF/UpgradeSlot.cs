@@ -1,13 +1,13 @@
 using System;
 using TMPro;
 using TdF.Localization;
-using TdF.Resource;
 using UnityEngine;
 using UnityEngine.UI;
 using Selrolor.TdF;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using TdF.ResourcesManagement.Loading;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

@@ -8,6 +8,7 @@ using TdF.Player;
 using TdF.Shop;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using Selrolor.FenvaLin;
 
 
 namespace Selrolor.TdF

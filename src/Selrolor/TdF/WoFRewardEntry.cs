@@ -1,6 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF
 {

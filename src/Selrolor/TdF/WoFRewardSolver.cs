@@ -4,14 +4,11 @@ using GameAnalyticsSDK;
 using System;
 using System.Collections.Generic;
 using TdF.Player;
-using TdF.Progression.Reward;
 using TdF.ResourcesManagement;
-using TdF.UI;
 using UnityEngine;
-using TdF.Services;
 using Selrolor.WheelOfFortune;
-using Selrolor.WheelOfFortune.Utils;
 using Selrolor.Playlive.Entities;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

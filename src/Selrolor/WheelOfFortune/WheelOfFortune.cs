@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TdF.ResourcesManagement;
+using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.WheelOfFortune
 {

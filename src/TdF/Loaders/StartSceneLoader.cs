@@ -3,13 +3,13 @@ using UnityEngine.UI;
 using TdF.ResourcesManagement.Loading;
 using TdF.ResourcesManagement;
 using Selrolor.TdF;
-using TdF.Services;
 using DigitalOpus.MB.Core;
 using TdF.Player;
 using TdF.Localization;
 using TMPro;
 using Selrolor.Playlive.Entities;
 using System;
+using FenvaLin.ResourcesManagement.Loading;
 
 namespace TdF.Loaders
 {

@@ -10,6 +10,8 @@ using Selrolor.TdF;
 using TdF.Shop;
 using TdF.ResourcesManagement;
 using UnityEngine;
+using FenvaLin.ResourcesManagement;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 namespace TdF.Player
 {

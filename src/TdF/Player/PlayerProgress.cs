@@ -4,12 +4,12 @@ using System;
 using System.Linq;
 using TdF;
 using TdF.ResourcesManagement;
-using TdF.Static;
 using Selrolor.Playlive.API;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Enums;
 using Selrolor.Playlive;
 using Selrolor.TdF;
+using Selrolor.FenvaLin;
 
 namespace TdF.Player
 {

@@ -2,12 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Purchasing;
-using TGF.Common;
-using TGF.Service.Log;
 using Selrolor.TdF;
 using Selrolor.Playlive.Common;
 using TdF.Player;
 using Selrolor.Playlive.Entities;
+using Selrolor.FenvaLin;
 
 namespace TdF.Player
 {
@@ -1016,7 +1015,7 @@ namespace TdF.Player
         public int GetBestTeamBikeLevel()
         {
             int bestLevel = 0;
-            Selrolor.TdF.TeamData bestTeam = null;
+            TeamData bestTeam = null;
             for (int i = 0; i < TeamDataList.Count && i < PlayerInventory.Instance.LastUnlockedTeamSlot(); ++i)
             {
                 int teamLevel = TeamDataList[i].GetValueAsInteger();

@@ -1,15 +1,13 @@
-using DataModel;
 using GameAnalyticsSDK;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using System;
 using System.Collections.Generic;
-using TdF.Analytics;
-using TdF.App.Localization;
 using TdF.Localization;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using UnityEngine;
+using FenvaLin.ResourcesManagement;
 
 namespace TdF.Shop
 {

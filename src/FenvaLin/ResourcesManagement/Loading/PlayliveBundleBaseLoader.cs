@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using FenvaLin.FileManagement;
+using TdF.FileManagement;
 using UnityEngine;
 
 namespace FenvaLin.ResourcesManagement.Loading {

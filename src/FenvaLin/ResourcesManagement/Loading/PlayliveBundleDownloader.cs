@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
-using FenvaLin.ResourcesManagement._Monobehaviors;
 using FenvaLin.ResourcesManagement.Handlers;
 using UnityEngine;
 

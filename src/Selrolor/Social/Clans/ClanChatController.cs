@@ -8,6 +8,8 @@ using Selrolor.UI;
 using System;
 using System.Linq;
 using Selrolor.Playlive.Entities;
+using Selrolor.CrossPromo.CrossPromoInternal;
+using Selrolor.TdF;
 
 namespace Selrolor.Social.Clans
 {

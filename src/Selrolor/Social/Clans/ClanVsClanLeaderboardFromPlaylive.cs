@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Selrolor.UI;
 using Selrolor.Playlive.Entities;
 using Zenject;
-using TdF.Match;
 
 
 namespace Selrolor.Social.Clans

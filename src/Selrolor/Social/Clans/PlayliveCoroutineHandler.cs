@@ -5,7 +5,6 @@ using Selrolor.Playlive;
 using Selrolor.Playlive.Services;
 using Selrolor.Playlive.Entities;
 using Selrolor.Authentication;
-using Selrolor.Resources;
 using UnityEngine;
 
 namespace Selrolor.Social.Clans

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using TdF.Account;
-using TdF.Services;
 using Selrolor.Playlive.Entities.Responses;
 using Selrolor.Playlive.Entities;
 

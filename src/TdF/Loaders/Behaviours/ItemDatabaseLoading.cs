@@ -4,6 +4,7 @@ using TdF.Shop;
 using TdF.ResourcesManagement;
 using TdF.Account;
 using UnityEngine;
+using FenvaLin.ResourcesManagement;
 
 namespace TdF.Loaders.Behaviours
 {
