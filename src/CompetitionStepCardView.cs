@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using TMPro;
-using FenvaLin.Localization;
+using TdF.Localization;
 using TdF.Player;
 using FenvaLin.ResourcesManagement.Loading;
 using UnityEngine;

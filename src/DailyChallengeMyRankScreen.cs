@@ -4,12 +4,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using Selrolor.FenvaLin;
 using Selrolor.TdF;
-using Selrolor.FenvaLin.ResourcesManagement.Loading;
 using Selrolor.Playlive.Entities;
-using Selrolor.FenvaLin.Localization;
-using Selrolor.FenvaLin.Sound;
+using TdF.Localization;
 using TMPro;
 using Selrolor.Playlive.Protocol.JSON;
+using TdF.Player;
 
 /// <summary>
 /// Shows the daily challenge title with its countdown, the three reward tiers with the player's own

@@ -43,9 +43,9 @@ public class NotEnoughStaminaModalController : AbstractModalController
     {
         // Marks the pop-up as shown on the player profile each time it is set up.
         TdF.Player.PlayerProfile.Instance.SetStepDone("NotEnoughStaminaShown");
-        titleLabel.text = FenvaLin.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_TITLE");
-        contentLabel.text = FenvaLin.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_DESCRIPTION");
-        buttonLabel.text = FenvaLin.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_BUTTON");
+        titleLabel.text = TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_TITLE");
+        contentLabel.text = TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_DESCRIPTION");
+        buttonLabel.text = TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_STAMINA_BUTTON");
         refilValue.text = GameDataManager.Instance.TourTicketStaticData.RefillPriceForB.ToString();
 
         // The ad button starts disabled and blank, and is enabled only when a rewarded ad is

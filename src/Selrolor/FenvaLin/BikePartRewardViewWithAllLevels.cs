@@ -5,8 +5,8 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using FenvaLin;
 using TdF.ResourcesManagement;
+using TdF.Localization;
 using Selrolor.TdF;
-using FenvaLin.Localization;
 
 
 namespace Selrolor.FenvaLin

@@ -4,15 +4,10 @@ using UnityEngine.UI;
 using TMPro;
 using DG.Tweening;
 using Selrolor.Playlive.Entities;
-using Selrolor.Starlight.CareerMode;
 using UnityEngine.Purchasing;
-using SelrolorSecurityModule.Security;
 using GameAnalyticsSDK;
-using Selrolor.FenvaLin.Tracking;
 using Selrolor.FenvaLin;
 using TdF.Shop;
-using Selrolor.Advertising;
-using FenvaLin.Localization;
 using Zenject;
 
 namespace Selrolor.FenvaLin

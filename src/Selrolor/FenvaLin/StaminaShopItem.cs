@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine.UI;
 using FenvaLin;
 using TdF.Player;
-using FenvaLin.Localization;
+using TdF.Localization;
 
 namespace Selrolor.FenvaLin
 {

@@ -12,6 +12,7 @@ using TMPro;
 using Selrolor.Config;
 using TdF.Localization;
 using Tutorial;
+using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF {
     public class UpgradePopup : AbstractModalController {
