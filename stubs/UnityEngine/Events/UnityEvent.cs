@@ -1,13 +1,21 @@
 // Stand-in for UnityEngine.Events.UnityEvent and UnityEvent<T...>: real listener lists; Invoke calls the listeners added at that moment, in order.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Events
 {
     [Serializable]
     public abstract class UnityEventBase
     {
-        private readonly List<Delegate> listeners = new List<Delegate>();
+        // Listeners added from code are not serialized, so Instantiate's copy of an event starts
+        // without them, as in Unity: they are kept beside the event object, not in its fields.
+        private static readonly ConditionalWeakTable<UnityEventBase, List<Delegate>> runtimeListeners = new ConditionalWeakTable<UnityEventBase, List<Delegate>>();
+
+        private List<Delegate> listeners
+        {
+            get { return runtimeListeners.GetValue(this, _ => new List<Delegate>()); }
+        }
 
         protected void Add(Delegate listener)
         {
