@@ -39,6 +39,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
         public T GetComponentInParent<T>(bool includeInactive) { return owner.GetComponentInParent<T>(includeInactive); }
         public Component GetComponentInParent(Type type) { return owner.GetComponentInParent(type); }
+        public Component GetComponentInParent(Type type, bool includeInactive) { return owner.GetComponentInParent(type, includeInactive); }
         public T[] GetComponentsInParent<T>() { return owner.GetComponentsInParent<T>(); }
         public T[] GetComponentsInParent<T>(bool includeInactive) { return owner.GetComponentsInParent<T>(includeInactive); }
         public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { owner.GetComponentsInParent(includeInactive, results); }
