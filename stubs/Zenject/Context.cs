@@ -1,5 +1,6 @@
 // Stand-in for Zenject's contexts and installers: a SceneContext (a MonoBehaviour) runs its MonoInstallers into its
-// container, then injects into the behaviours of the scene that no context has injected yet; ProjectContext is the root.
+// container, then injects into the behaviours of its scene (active or not) that no context has injected yet;
+// ProjectContext is the root.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -104,7 +105,8 @@ namespace Zenject
             live.Add(this);
             Install(new DiContainer(parent));
             InjectOnce(gameObject.GetComponentsInChildren<MonoBehaviour>(true));
-            InjectOnce(FindObjectsOfType<MonoBehaviour>());
+            foreach (GameObject root in gameObject.scene.GetRootGameObjects())
+                InjectOnce(root.GetComponentsInChildren<MonoBehaviour>(true));
         }
 
         void OnDestroy()

@@ -33,8 +33,6 @@ namespace Zenject
             BindInstance(this);
         }
 
-        public DiContainer ParentContainer { get { return parent; } }
-
         public ConcreteBinderGeneric<TContract> Bind<TContract>()
         {
             BindInfo info = new BindInfo(typeof(TContract));
