@@ -46,34 +46,23 @@ namespace Zenject
             return Bind<TContract>().FromInstance(instance);
         }
 
-        public TContract Resolve<TContract>() { return (TContract)Resolve(typeof(TContract)); }
-
-        public object Resolve(Type contract)
-        {
-            object value;
-            if (!TryResolve(contract, out value))
-                throw new ZenjectException("Unable to resolve '" + contract.FullName + "': nothing is bound to it.");
-            return value;
-        }
-
+        // The newest binding of the contract in this container, else in its parents; provided by the container that holds it.
         bool TryResolve(Type contract, out object value)
         {
-            BindInfo info = FindBinding(contract);
-            if (info == null) { value = null; return false; }
-            value = info.Provide(this);
-            return true;
-        }
-
-        BindInfo FindBinding(Type contract)
-        {
-            if (bindings.TryGetValue(contract, out List<BindInfo> list)) return list[list.Count - 1];
-            return parent == null ? null : parent.FindBinding(contract);
+            for (DiContainer c = this; c != null; c = c.parent)
+            {
+                if (c.bindings.TryGetValue(contract, out List<BindInfo> list))
+                {
+                    value = list[list.Count - 1].Provide(c);
+                    return true;
+                }
+            }
+            value = null;
+            return false;
         }
 
         // Creates an instance of a plain class, filling its constructor parameters and [Inject] members.
-        public T Instantiate<T>() { return (T)Instantiate(typeof(T)); }
-
-        public object Instantiate(Type concrete)
+        internal object Instantiate(Type concrete)
         {
             if (typeof(Component).IsAssignableFrom(concrete))
                 throw new ZenjectException("'" + concrete.Name + "' is a component: it can't be created with new.");
@@ -99,16 +88,10 @@ namespace Zenject
                     m.Invoke(injectable, ResolveParameters(m, t));
         }
 
-        // Injects every component on the GameObject and its children, active or not.
-        public void InjectGameObject(GameObject gameObject)
-        {
-            foreach (MonoBehaviour mb in gameObject.GetComponentsInChildren<MonoBehaviour>(true)) Inject(mb);
-        }
-
         object[] ResolveParameters(MethodBase method, Type owner)
         {
-            return method.GetParameters().Select(p => p.HasDefaultValue && FindBinding(p.ParameterType) == null
-                ? p.DefaultValue : ResolveMember(p.ParameterType, owner, p.Name)).ToArray();
+            return method.GetParameters().Select(p => TryResolve(p.ParameterType, out object value) ? value
+                : p.HasDefaultValue ? p.DefaultValue : ResolveMember(p.ParameterType, owner, p.Name)).ToArray();
         }
 
         object ResolveMember(Type type, Type owner, string member)
@@ -117,8 +100,6 @@ namespace Zenject
             throw new ZenjectException("Unable to resolve '" + type.Name + "' for " + owner.Name + "." + member + ": nothing is bound to it.");
         }
 
-        // Called by BindInfo when it hands out an instance it made or was given.
-        internal void InjectProvided(object instance) { Inject(instance); }
     }
 
     internal enum BindScope { Transient, Single, Instance }
@@ -135,7 +116,7 @@ namespace Zenject
 
         internal object Provide(DiContainer container)
         {
-            if (Scope == BindScope.Instance) { container.InjectProvided(Instance); return Instance; }
+            if (Scope == BindScope.Instance) { container.Inject(Instance); return Instance; }
             if (Scope == BindScope.Single && hasSingle) return Instance;
             object made = container.Instantiate(Concrete);
             if (Scope == BindScope.Single) { Instance = made; hasSingle = true; }
