@@ -113,7 +113,9 @@ public enum CyclistActionType
     OFFENSIVE_ESCAPE_FROM_PELOTON_HELPER,
     RECOVER_AWAIT_NEXT_GROUP,
     RECOVER_TRY_TO_FINISH_THE_STAGE,
-    RECOVER_BRING_SUPPLIES
+    RECOVER_BRING_SUPPLIES,
+    NONE,
+    START
 }
 
 public enum CyclistType
@@ -254,6 +256,8 @@ public enum GroupType
     LAGGERS,
     PELOTON,
     FOLLOWERS,
+    ATTACK,
+    BREAK_2ND_CATEGORY,
     ECHAPE
 }
 

@@ -829,7 +829,7 @@ public abstract class Cyclist : MonoBehaviour
             }
             else
             {
-                cyclistStrategyHandler = new CyclistTeammateStrategyHandler(this, null, poi, rival);
+                cyclistStrategyHandler = new CyclistTeammateStrategyHandler(this, null, poi, rival, executor);
             }
         }
         // Revalidation runs only when an objective was given, so the Awake call with a null

@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// Team tactics: which objective a team rides for on a stage, which rider carries it out, the gate
+/// that matters next for it and the rival to watch.
+/// </summary>
+public static class AIManager
+{
+    /// <summary>
+    /// Climbers ride for the mountains on mountain stages, sprinters for the final sprint on the
+    /// others; other leaders go for an escape on hilly or mountain stages and for sprint points on
+    /// flat ones.
+    /// </summary>
+    public static CyclistAIObjectiveStaticData SelectObjectiveForTeam(TeamData team, EtapeData etape)
+    {
+        if (team == null || team.Cyclists == null || team.Cyclists.Count == 0)
+            return null;
+        CyclistData leader = team.Cyclists.Find(c => c.IsLeader()) ?? team.Cyclists.OrderByDescending(c => c.GetOverallValue()).First();
+        EtapeSubType subType = etape != null && etape.StaticData != null ? etape.StaticData.SubType : EtapeSubType.NORMAL_FLAT;
+        bool mountain = subType == EtapeSubType.NORMAL_MOUNTAIN;
+        bool hilly = subType == EtapeSubType.NORMAL_BUMPY;
+        CyclistType leaderType = leader.StaticData != null ? leader.StaticData.Type : CyclistType.UNKNOWN;
+
+        CyclistAIObjectiveType type;
+        if (mountain)
+            type = leaderType == CyclistType.CLIMBER ? CyclistAIObjectiveType.FOCUS_ON_MOUNTAIN_POINTS : CyclistAIObjectiveType.WIN_BY_ESCAPE;
+        else if (leaderType == CyclistType.SPRINTER || leaderType == CyclistType.THE_LEAD_OUT_MAN)
+            type = CyclistAIObjectiveType.WIN_BY_FINAL_SPRINT;
+        else if (hilly || leaderType == CyclistType.BAROUDEUR || leaderType == CyclistType.PUNCHER)
+            type = CyclistAIObjectiveType.WIN_BY_ESCAPE;
+        else
+            type = CyclistAIObjectiveType.FOCUS_ON_POINTS;
+
+        List<CyclistAIObjectiveStaticData> objectives = Singleton<GameDataManager>.Instance != null ? Singleton<GameDataManager>.Instance.AIObjectiveStaticDataList : null;
+        CyclistAIObjectiveStaticData objective = objectives != null ? objectives.Find(o => o.Type == type) : null;
+        return objective ?? new CyclistAIObjectiveStaticData(type);
+    }
+
+    /// <summary>
+    /// The team's leader carries the objective; without one, the strongest rider.
+    /// </summary>
+    public static CyclistData SelectStrategyExecutor(CyclistAIObjectiveStaticData objective, List<CyclistData> cyclists)
+    {
+        if (cyclists == null || cyclists.Count == 0)
+            return null;
+        return cyclists.Find(c => c.IsLeader()) ?? cyclists.OrderByDescending(c => c.GetOverallValue()).First();
+    }
+
+    /// <summary>
+    /// The next gate ahead of the rider that still gives what the objective wants: a sprint (or
+    /// the finish) for sprint points, a climb for mountain points, else the finishing line.
+    /// </summary>
+    public static Gate GetPointOfInterest(CyclistAIObjectiveStaticData objective, Cyclist cyclist)
+    {
+        GameplayController controller = GameplayController.Instance;
+        if (controller == null || controller.Map == null)
+            return null;
+        Map map = controller.Map;
+        if (objective == null || cyclist == null)
+            return map.FinishingLine;
+        float x = cyclist.Position.x;
+        Gate gate = null;
+        if (objective.Type == CyclistAIObjectiveType.FOCUS_ON_POINTS)
+            gate = map.Gates.Find(g => g.Position.x > x && g.Data.IsValid() && g.Data.StaticData.IsSprintGate());
+        else if (objective.Type == CyclistAIObjectiveType.FOCUS_ON_MOUNTAIN_POINTS)
+            gate = map.Gates.Find(g => g.Position.x > x && g.Data.IsValid() && g.Data.StaticData.IsMountainGate());
+        return gate ?? map.FinishingLine;
+    }
+
+    /// <summary>
+    /// The rider of another team just ahead in the ranking the objective plays for (time for
+    /// stage wins, sprint or mountain points), or the leader of that ranking.
+    /// </summary>
+    public static Cyclist GetRival(CyclistAIObjectiveStaticData objective, Cyclist cyclist)
+    {
+        GameplayController controller = GameplayController.Instance;
+        if (controller == null || cyclist == null)
+            return null;
+        StatisticsHelper statistics = Singleton<StatisticsHelper>.Instance;
+        Cyclist[] ranking = statistics.TimeRanking;
+        if (objective != null && objective.Type == CyclistAIObjectiveType.FOCUS_ON_POINTS)
+            ranking = statistics.SprintRanking;
+        else if (objective != null && objective.Type == CyclistAIObjectiveType.FOCUS_ON_MOUNTAIN_POINTS)
+            ranking = statistics.MountainRanking;
+        if (ranking == null || ranking.Length == 0)
+            ranking = controller.Cyclists.OrderBy(c => statistics.GetMainRankingIndex(c)).ToArray();
+
+        int own = System.Array.IndexOf(ranking, cyclist);
+        for (int i = own - 1; i >= 0; i--)
+        {
+            if (ranking[i].Team != cyclist.Team)
+                return ranking[i];
+        }
+        for (int i = 0; i < ranking.Length; i++)
+        {
+            if (ranking[i].Team != cyclist.Team)
+                return ranking[i];
+        }
+        return null;
+    }
+}

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// The race's rankings, refreshed from the riders' virtual values: general time, sprint points,
+/// mountain points and the combined (additional) ranking, plus the points a gate gives by place.
+/// </summary>
+public class StatisticsHelper : Singleton<StatisticsHelper>
+{
+    public Cyclist[] TimeRanking = new Cyclist[0];
+    public Cyclist[] SprintRanking = new Cyclist[0];
+    public Cyclist[] MountainRanking = new Cyclist[0];
+    public Cyclist[] AdditionalRanking = new Cyclist[0];
+
+    static readonly int[] IntermediateSprintPoints = { 20, 17, 15, 13, 11, 10, 9, 8, 7, 6, 5, 4, 3, 2, 1 };
+    static readonly int[] FlatFinishPoints = { 50, 30, 20, 18, 16, 14, 12, 10, 8, 7, 6, 5, 4, 3, 2 };
+    static readonly int[] MediumMountainFinishPoints = { 30, 25, 22, 19, 17, 15, 13, 11, 9, 7, 6, 5, 4, 3, 2 };
+    static readonly int[] HighMountainFinishPoints = { 20, 17, 15, 13, 11, 10, 9, 8, 7, 6, 5, 4, 3, 2, 1 };
+    static readonly int[] MountainHCPoints = { 20, 15, 12, 10, 8, 6, 4, 2 };
+    static readonly int[] Mountain1Points = { 10, 8, 6, 4, 2, 1 };
+    static readonly int[] Mountain2Points = { 5, 3, 2, 1 };
+    static readonly int[] Mountain3Points = { 2, 1 };
+    static readonly int[] Mountain4Points = { 1 };
+
+    /// <summary>
+    /// Sprint points for the rider finishing at rankIndex (0 is first; -1 asks for the winner's
+    /// points). The finish line is a sprint too; its scale follows the stage's finish type.
+    /// </summary>
+    public static int SprintPointForGate(EtapeStaticData etape, EtapeGateStaticData gate, int rankIndex, int competitionRawType)
+    {
+        if (gate == null || !gate.IsSprintGate() && !gate.IsFinishLine)
+            return 0;
+        int[] table = IntermediateSprintPoints;
+        if (gate.IsFinishLine || gate.Type == EtapeGateType.GATE_TYPE_FINISH_LINE)
+        {
+            EtapeFinishType finish = etape != null ? etape.FinishType : EtapeFinishType.ETAPE_FINISH_FLAT;
+            table = finish == EtapeFinishType.ETAPE_FINISH_HIGH_MOUNTAIN ? HighMountainFinishPoints : finish == EtapeFinishType.ETAPE_FINISH_MEDIUM_MOUNTAIN ? MediumMountainFinishPoints : FlatFinishPoints;
+        }
+        return PointsAt(table, rankIndex);
+    }
+
+    /// <summary>
+    /// Mountain points for the rider at rankIndex at a climb, by the climb's category.
+    /// </summary>
+    public static int MountainPointForGate(EtapeStaticData etape, EtapeGateStaticData gate, int rankIndex, int competitionRawType)
+    {
+        if (gate == null)
+            return 0;
+        switch (gate.Type)
+        {
+            case EtapeGateType.GATE_TYPE_MOUNTAIN_HC: return PointsAt(MountainHCPoints, rankIndex);
+            case EtapeGateType.GATE_TYPE_MOUNTAIN_1: return PointsAt(Mountain1Points, rankIndex);
+            case EtapeGateType.GATE_TYPE_MOUNTAIN_2: return PointsAt(Mountain2Points, rankIndex);
+            case EtapeGateType.GATE_TYPE_MOUNTAIN_3: return PointsAt(Mountain3Points, rankIndex);
+            case EtapeGateType.GATE_TYPE_MOUNTAIN_4: return PointsAt(Mountain4Points, rankIndex);
+        }
+        return 0;
+    }
+
+    static int PointsAt(int[] table, int rankIndex)
+    {
+        if (rankIndex < 0)
+            rankIndex = 0;
+        return rankIndex < table.Length ? table[rankIndex] : 0;
+    }
+
+    /// <summary>
+    /// Sorts the riders into the four rankings and writes each rider's places back.
+    /// </summary>
+    public void UpdateRankings(List<Cyclist> cyclists)
+    {
+        TimeRanking = cyclists.OrderBy(c => c.VirtualTotalTime).ThenBy(c => c.AssignedId).ToArray();
+        SprintRanking = cyclists.OrderByDescending(c => c.VirtualSprintPoints).ThenBy(c => Array.IndexOf(TimeRanking, c)).ToArray();
+        MountainRanking = cyclists.OrderByDescending(c => c.VirtualMountainPoints).ThenBy(c => Array.IndexOf(TimeRanking, c)).ToArray();
+        for (int i = 0; i < TimeRanking.Length; i++)
+        {
+            TimeRanking[i].VirtualTimeRankingPosition = i;
+            SprintRanking[i].VirtualSprintRankingPosition = i;
+            MountainRanking[i].VirtualMountainRankingPosition = i;
+        }
+        // Combined ranking: the sum of the three places, lowest first.
+        for (int i = 0; i < TimeRanking.Length; i++)
+        {
+            Cyclist c = TimeRanking[i];
+            c.VirtualLaVueltaCombinedRankingPoints = c.VirtualTimeRankingPosition + c.VirtualSprintRankingPosition + c.VirtualMountainRankingPosition + 3;
+        }
+        AdditionalRanking = TimeRanking.OrderBy(c => c.VirtualLaVueltaCombinedRankingPoints).ThenBy(c => c.VirtualTimeRankingPosition).ToArray();
+        for (int i = 0; i < AdditionalRanking.Length; i++)
+            AdditionalRanking[i].VirtualAdditionalRankingPosition = i;
+    }
+
+    /// <summary>
+    /// The rider's place in the general time ranking; before the first update, riders are placed
+    /// by the general time they start with.
+    /// </summary>
+    public int GetMainRankingIndex(Cyclist cyclist)
+    {
+        int index = Array.IndexOf(TimeRanking, cyclist);
+        if (index >= 0)
+            return index;
+        if (GameplayController.Instance == null)
+            return 0;
+        List<Cyclist> all = GameplayController.Instance.Cyclists;
+        float time = cyclist.Data != null ? cyclist.Data.TotalTime : 0f;
+        return all.Count(c => c != cyclist && c.Data != null && c.Data.TotalTime < time);
+    }
+}
