@@ -235,6 +235,14 @@ public class GameplayControllerHandlerNormal : GameplayControllerHandlerGeneric
         adapter.EndTime = Time.time;
         UpdateRankings();
 
+        List<Cyclist> players = adapter.PlayerCyclists;
+        int sprintPointsGathered = players.Sum(c => c.VirtualSprintPoints - c.Data.SprintPoints);
+        int mountainPointsGathered = players.Sum(c => c.VirtualMountainPoints - c.Data.MountainPoints);
+        int bestTimePlace = players.Count > 0 ? players.Min(c => c.VirtualTimeRankingPosition) + 1 : 0;
+        int bestSprintPlace = players.Count > 0 ? players.Min(c => c.VirtualSprintRankingPosition) + 1 : 0;
+        int bestMountainPlace = players.Count > 0 ? players.Min(c => c.VirtualMountainRankingPosition) + 1 : 0;
+        Cyclist closestEnemy = Singleton<StatisticsHelper>.Instance.TimeRanking.FirstOrDefault(c => !c.IsPlayerCyclist && c.Team != null);
+
         for (int i = 0; i < adapter.Teams.Count; i++)
         {
             Team team = adapter.Teams[i];
@@ -246,12 +254,15 @@ public class GameplayControllerHandlerNormal : GameplayControllerHandlerGeneric
         }
 
         EtapeGateData finish = adapter.Map.LastGateData;
-        bool playerWon = finish.Ranking.Count > 0 && adapter.PlayerCyclists.Exists(c => c.AssignedId == finish.Ranking[0]);
+        int bestStagePlace = finish.Ranking.FindIndex(id => players.Exists(c => c.AssignedId == id)) + 1;
+        bool playerWon = bestStagePlace == 1;
+        float timeFaking = adapter.Map.EtapeData.StaticData.TimeFakingMultiplicator > 0f ? adapter.Map.EtapeData.StaticData.TimeFakingMultiplicator : 1f;
+        int secondPlaceGap = finish.CyclistsTime.Count > 1 ? (int)((finish.CyclistsTime[1] - finish.CyclistsTime[0]) * timeFaking) : int.MaxValue;
         if (!adapter.IsMultiplayer && !adapter.IsTutorial)
         {
             CompetitionStateData competition = Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition();
             if (competition != null)
-                competition.StageFinished(adapter.Map.EtapeData, finish, adapter.PlayerCyclists.Select(c => c.AssignedId).ToList());
+                competition.StageFinished(adapter.Map.EtapeData, bestStagePlace, secondPlaceGap, sprintPointsGathered, mountainPointsGathered, bestTimePlace, bestSprintPlace, bestMountainPlace, closestEnemy != null ? closestEnemy.Team.Data.Name : string.Empty);
         }
 
         adapter.SendAnalytics("Finish", true, true, true, playerWon);
