@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Selrolor.Quickstart.Gameplay;
 using Selrolor.TdF;
 using TdF.Localization;
 using TdF.ResourcesManagement.Loading;
