@@ -8,9 +8,9 @@ using System.Linq;
 public static class AIManager
 {
     /// <summary>
-    /// Climbers ride for the mountains on mountain stages, sprinters for the final sprint on the
-    /// others; other leaders go for an escape on hilly or mountain stages and for sprint points on
-    /// flat ones.
+    /// Draws the team's objective from the objectives table, each weighted by its Probability and
+    /// by how well it suits the stage and the team's leader: sprinters go for the final sprint on
+    /// flat stages, climbers for the mountains where there are climbs, attackers for an escape.
     /// </summary>
     public static CyclistAIObjectiveStaticData SelectObjectiveForTeam(TeamData team, EtapeData etape)
     {
@@ -20,21 +20,49 @@ public static class AIManager
         EtapeSubType subType = etape != null && etape.StaticData != null ? etape.StaticData.SubType : EtapeSubType.NORMAL_FLAT;
         bool mountain = subType == EtapeSubType.NORMAL_MOUNTAIN;
         bool hilly = subType == EtapeSubType.NORMAL_BUMPY;
+        bool hasClimbs = etape != null && etape.StaticData != null && etape.StaticData.EtapeGatesStaticData != null && etape.StaticData.EtapeGatesStaticData.Any(g => g.IsMountainGate());
         CyclistType leaderType = leader.StaticData != null ? leader.StaticData.Type : CyclistType.UNKNOWN;
 
-        CyclistAIObjectiveType type;
-        if (mountain)
-            type = leaderType == CyclistType.CLIMBER ? CyclistAIObjectiveType.FOCUS_ON_MOUNTAIN_POINTS : CyclistAIObjectiveType.WIN_BY_ESCAPE;
-        else if (leaderType == CyclistType.SPRINTER || leaderType == CyclistType.THE_LEAD_OUT_MAN)
-            type = CyclistAIObjectiveType.WIN_BY_FINAL_SPRINT;
-        else if (hilly || leaderType == CyclistType.BAROUDEUR || leaderType == CyclistType.PUNCHER)
-            type = CyclistAIObjectiveType.WIN_BY_ESCAPE;
-        else
-            type = CyclistAIObjectiveType.FOCUS_ON_POINTS;
-
         List<CyclistAIObjectiveStaticData> objectives = Singleton<GameDataManager>.Instance != null ? Singleton<GameDataManager>.Instance.AIObjectiveStaticDataList : null;
-        CyclistAIObjectiveStaticData objective = objectives != null ? objectives.Find(o => o.Type == type) : null;
-        return objective ?? new CyclistAIObjectiveStaticData(type);
+        if (objectives == null || objectives.Count == 0)
+            objectives = new List<CyclistAIObjectiveStaticData>
+            {
+                new CyclistAIObjectiveStaticData(CyclistAIObjectiveType.WIN_BY_FINAL_SPRINT),
+                new CyclistAIObjectiveStaticData(CyclistAIObjectiveType.WIN_BY_ESCAPE),
+                new CyclistAIObjectiveStaticData(CyclistAIObjectiveType.FOCUS_ON_POINTS),
+                new CyclistAIObjectiveStaticData(CyclistAIObjectiveType.FOCUS_ON_MOUNTAIN_POINTS)
+            };
+
+        float[] weights = new float[objectives.Count];
+        float total = 0f;
+        for (int i = 0; i < objectives.Count; i++)
+        {
+            float fit = 1f;
+            switch (objectives[i].Type)
+            {
+                case CyclistAIObjectiveType.WIN_BY_FINAL_SPRINT:
+                    fit = mountain ? 0.1f : (leaderType == CyclistType.SPRINTER || leaderType == CyclistType.THE_LEAD_OUT_MAN ? 4f : 1f);
+                    break;
+                case CyclistAIObjectiveType.WIN_BY_ESCAPE:
+                    fit = (leaderType == CyclistType.BAROUDEUR || leaderType == CyclistType.PUNCHER || leaderType == CyclistType.ROULEUR ? 3f : 1f) * (hilly || mountain ? 1.5f : 1f);
+                    break;
+                case CyclistAIObjectiveType.FOCUS_ON_MOUNTAIN_POINTS:
+                    fit = !hasClimbs ? 0f : (leaderType == CyclistType.CLIMBER ? 4f : 1f) * (mountain ? 2f : 1f);
+                    break;
+            }
+            weights[i] = System.Math.Max(0, objectives[i].Probability) * fit;
+            total += weights[i];
+        }
+        if (total <= 0f)
+            return objectives[0];
+        float draw = UnityEngine.Random.Range(0f, total);
+        for (int i = 0; i < objectives.Count; i++)
+        {
+            if (draw < weights[i])
+                return objectives[i];
+            draw -= weights[i];
+        }
+        return objectives[objectives.Count - 1];
     }
 
     /// <summary>
