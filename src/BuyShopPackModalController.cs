@@ -1,8 +1,7 @@
-using PlayliveServerCommons;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FenvaLin.Localization;
+using TdF.Localization;
 using TdF.ResourcesManagement;
 using TdF.Shop;
 using TMPro;
@@ -200,7 +199,7 @@ public class BuyShopPackModalController : AbstractModalController {
 	/// <summary>
 	/// Bike parts packs are never IAP and show fixed amounts, so min and max are the same value.
 	/// </summary>
-	internal void setDataForBikePartsPack(Selrolor.FenvaLin.BikePartsEventPackStaticData partsPack, int softCurrency, int hardCurrency, bool justPreview = false){
+	internal void setDataForBikePartsPack(Selrolor.TdF.BikePartsEventPackStaticData partsPack, int softCurrency, int hardCurrency, bool justPreview = false){
 		titleLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_BUY_SHOP_CONTENT_TITLE");
 
 		descriptionContainer.SetActive(!justPreview);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FenvaLin.Localization;
+using TdF.Localization;
 using TdF.ResourcesManagement;
 using TdF.Shop;
 using UnityEngine;

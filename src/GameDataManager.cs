@@ -9,7 +9,6 @@ using TdF.Player;
 using TdF.ResourcesManagement;
 using Selrolor.Social.Clans;
 using Selrolor.WheelOfFortune;
-using CodeControl;
 using Selrolor.Playlive;
 using Selrolor.FenvaLin;
 

@@ -1,3 +1,4 @@
+
 /// <summary>
 /// Plain data carrier for a finished head-to-head match screen, holding text, rewards and both
 /// sides' match numbers.

@@ -8,7 +8,7 @@ using TMPro;
 using FenvaLin;
 using Selrolor.Playlive.Entities;
 using TdF.ResourcesManagement;
-using FenvaLin.Localization;
+using TdF.Localization;
 using TdF.Shop;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Selrolor.FenvaLin;
-using Selrolor.FenvaLin.Serialization;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TdF.Player;
 using UnityEngine;
+using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>
 /// Drives the outgame tutorial scenarios and holds the static flags that mark which mandatory

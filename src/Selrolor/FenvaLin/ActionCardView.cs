@@ -6,7 +6,8 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using TdF.Player;
 using FenvaLin.ResourcesManagement.Loading;
-using FenvaLin.Localization;
+using TdF.Localization;
+using Selrolor.TdF;
 
 namespace Selrolor.FenvaLin
 {

@@ -5,7 +5,8 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using FenvaLin;
 using TdF.ResourcesManagement;
-using FenvaLin.Localization;
+using TdF.Localization;
+using Selrolor.TdF;
 
 
 namespace Selrolor.FenvaLin
