@@ -1,6 +1,6 @@
 // Part of the Playlive stand-in server: the resources it serves, read from the data/ folder beside
-// the running assembly. Every file is a file resource (label: its name, with or without extension;
-// version, checksum and dates from the file); JSON files are also custom resources; items, item
+// the running assembly. Every file is a file resource (label: its name without extension; also found
+// by its name or its path under data/; version, checksum and dates from the file); JSON files are also custom resources; items, item
 // packages, settings and IAP packages are the arrays in data/Playlive/items.json, item_packages.json,
 // settings.json and iap_packages.json.
 using System;
@@ -29,13 +29,13 @@ namespace Selrolor.Playlive.Server
             return Directory.Exists(Folder) ? Directory.EnumerateFiles(Folder, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal) : Enumerable.Empty<string>();
         }
 
-        static string Label(string file) { return Path.GetRelativePath(Folder, file).Replace('\\', '/'); }
+        static string RelativePath(string file) { return Path.GetRelativePath(Folder, file).Replace('\\', '/'); }
 
-        static string FindFile(string label)
+        internal static string FindFile(string label)
         {
             if (string.IsNullOrEmpty(label)) return null;
             List<string> files = Files().ToList();
-            return files.FirstOrDefault(f => Label(f) == label)
+            return files.FirstOrDefault(f => RelativePath(f) == label)
                 ?? files.FirstOrDefault(f => Path.GetFileName(f) == label)
                 ?? files.FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == label);
         }
@@ -60,33 +60,47 @@ namespace Selrolor.Playlive.Server
             return list;
         }
 
-        static FileHandler FileResource(string file)
+        static readonly Dictionary<string, (DateTime, long, string)> checksums = new Dictionary<string, (DateTime, long, string)>();
+
+        static string Checksum(FileInfo info)
+        {
+            lock (checksums)
+            {
+                if (checksums.TryGetValue(info.FullName, out var known) && known.Item1 == info.LastWriteTimeUtc && known.Item2 == info.Length)
+                    return known.Item3;
+                using (var md5 = MD5.Create())
+                using (var stream = info.OpenRead())
+                {
+                    string sum = Convert.ToHexString(md5.ComputeHash(stream)).ToLowerInvariant();
+                    checksums[info.FullName] = (info.LastWriteTimeUtc, info.Length, sum);
+                    return sum;
+                }
+            }
+        }
+
+        internal static FileHandler FileResource(string file)
         {
             var info = new FileInfo(file);
-            byte[] hash;
-            using (var md5 = MD5.Create())
-            using (var stream = info.OpenRead())
-                hash = md5.ComputeHash(stream);
             return new FileHandler
             {
-                Id = Label(file),
-                Label = Label(file),
+                Id = RelativePath(file),
+                Label = Path.GetFileNameWithoutExtension(file),
                 Version = (uint)new DateTimeOffset(info.LastWriteTimeUtc).ToUnixTimeSeconds(),
-                Checksum = Convert.ToHexString(hash).ToLowerInvariant(),
+                Checksum = Checksum(info),
                 Size = info.Length,
                 Mimetype = MimeType(file),
                 Created = info.CreationTimeUtc,
                 Updated = info.LastWriteTimeUtc,
-                Path = new Uri(global::Selrolor.Playlive.Registry.PlatformURL, "files/" + Uri.EscapeDataString(Label(file)).Replace("%2F", "/")).ToString(),
+                Path = new Uri(global::Selrolor.Playlive.Registry.PlatformURL, "files/" + Uri.EscapeDataString(RelativePath(file)).Replace("%2F", "/")).ToString(),
             };
         }
 
-        static CustomResource CustomResource(string file)
+        internal static CustomResource CustomResource(string file)
         {
             FileHandler f = FileResource(file);
             return new CustomResource
             {
-                Id = f.Id, Label = Path.GetFileNameWithoutExtension(file), Version = f.Version, Mimetype = f.Mimetype,
+                Id = f.Id, Label = f.Label, Version = f.Version, Mimetype = f.Mimetype,
                 Created = f.Created, Updated = f.Updated, Content = PlainJson.Parse(File.ReadAllText(file))
             };
         }
@@ -129,10 +143,18 @@ namespace Selrolor.Playlive.Server
 
         public T GetResourceByLabel<T>(string label, uint version) where T : Resource
         {
-            List<T> all = Data.Resources<T>();
-            T found = all.Find(r => r.Label == label) ?? all.Find(r => r.Id == label);
-            if (found == null && typeof(T) == typeof(FileHandler))
-                found = all.Find(r => Path.GetFileNameWithoutExtension(r.Label) == label || Path.GetFileName(r.Label) == label);
+            T found;
+            if (typeof(T) == typeof(FileHandler) || typeof(T) == typeof(CustomResource))
+            {
+                string file = Data.FindFile(label);
+                if (file != null && typeof(T) == typeof(CustomResource) && !file.EndsWith(".json", StringComparison.OrdinalIgnoreCase)) file = null;
+                found = file == null ? null : typeof(T) == typeof(FileHandler) ? (T)(Resource)Data.FileResource(file) : (T)(Resource)Data.CustomResource(file);
+            }
+            else
+            {
+                List<T> all = Data.Resources<T>();
+                found = all.Find(r => r.Label == label) ?? all.Find(r => r.Id == label);
+            }
             if (found == null) throw new UndefinedObjectException("No resource labelled " + label);
             return found;
         }
