@@ -443,7 +443,7 @@ namespace Selrolor.Playlive.Server
                 transaction.Status = data.Fulfillment.PriceReal == "to_invalidate" ? "invalidated" : "rejected";
                 Changed();
             }
-            throw new NotQualifiedException("The " + store + " purchase is not paid");
+            throw new InvalidOperationException("The " + store + " purchase is not paid");
         }
 
         public IList<IAPTransaction> GetIAPTransactions(string profileId)
