@@ -259,8 +259,6 @@ namespace Selrolor.Playlive.Server
             }
             if (sent.Properties != null)
                 foreach (var kv in sent.Properties) profile.Properties[kv.Key] = PlainJson.Copy(kv.Value);
-            if (sent.Inventory != null)
-                foreach (var kv in sent.Inventory) inventory[kv.Key] = kv.Value;
             state.Profiles.Add(profile);
             state.Inventories[profile.Id] = inventory;
             Changed();
