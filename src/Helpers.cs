@@ -41,7 +41,7 @@ public static class Helpers {
     }
 
     public static string SerializeSingle(this IDictionary<string, object> properties) {
-        return JSONUtility.SerializeSingle(properties);
+        return JSONUtility.Serialize(properties);
     }
 
     public static bool ShouldDisplayMilesNotKilometers() => LocalizationManager.Instance.CurrentLanguage == Language.ENGLISH;

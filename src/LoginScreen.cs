@@ -1,4 +1,5 @@
 using Selrolor.Playlive.Entities;
+using Selrolor.Resources;
 using System;
 using TdF.Account;
 using UnityEngine;

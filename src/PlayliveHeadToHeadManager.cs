@@ -9,6 +9,7 @@ using Selrolor.Playlive.Services;
 using TdF.Localization;
 using TdF.Player;
 using Selrolor.Playlive.Common;
+using Selrolor.Resources;
 using UnityEngine;
 using Selrolor.CrossPromo.CrossPromoInternal;
 

@@ -6,6 +6,7 @@ using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Logging;
 using Selrolor.Playlive.Services;
+using Selrolor.Resources;
 using Selrolor.TdF;
 using TdF.Player;
 using UnityEngine;

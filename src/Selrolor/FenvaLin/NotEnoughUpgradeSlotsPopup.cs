@@ -78,7 +78,7 @@ namespace Selrolor.FenvaLin
                         {
                             // After a successful purchase the inventory is reloaded so the new
                             // slot is present before the UI refreshes.
-                            Singleton<global::global::TdF.Player.PlayerInventory>.Instance.LoadPlayerInventory(
+                            Singleton<global::TdF.Player.PlayerInventory>.Instance.LoadPlayerInventory(
                                 () =>
                                 {
                                     // Ad configuration is refreshed after the purchase, since the
@@ -124,7 +124,7 @@ namespace Selrolor.FenvaLin
                 {
                     // Soft currency is compared with the slot price before any server call; if
                     // short, the player goes to the coin pop-up.
-                    if (slotStaticData.SoftPriceToUnlockWithRequirements <= Singleton<global::global::TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount)
+                    if (slotStaticData.SoftPriceToUnlockWithRequirements <= Singleton<global::TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount)
                     {
                         SoundManager.Instance.PlaySound("BUY");
 
@@ -137,7 +137,7 @@ namespace Selrolor.FenvaLin
 
                         // Soft currency is removed first and the slot item is added only after the
                         // removal succeeds.
-                        Singleton<global::global::TdF.Player.PlayerInventory>.Instance.RemoveCurrencies(softPrice, 0, (success) =>
+                        Singleton<global::TdF.Player.PlayerInventory>.Instance.RemoveCurrencies(softPrice, 0, (success) =>
                         {
                             if (success)
                             {
@@ -145,7 +145,7 @@ namespace Selrolor.FenvaLin
                                 itemsToAdd.Add("UpgradeSlot_" + slotNumber, 1);
                                 // The success callback does not check successGiving; the slot is
                                 // treated as given either way.
-                                Singleton<global::global::TdF.Player.PlayerInventory>.Instance.AddItems(itemsToAdd, (successGiving) =>
+                                Singleton<global::TdF.Player.PlayerInventory>.Instance.AddItems(itemsToAdd, (successGiving) =>
                                 {
                                     Helpers.ShowWaitingPopup(false);
                                     GameAnalytics.NewDesignEvent("UpgradeSlots:Requirements:" + slotNumber);
@@ -238,11 +238,11 @@ namespace Selrolor.FenvaLin
 
                 softLabel.text = slotStaticData.SoftPriceToUnlockWithRequirements.ToString();
                 // The price turns red when the player cannot afford it.
-                softLabel.color = slotStaticData.SoftPriceToUnlockWithRequirements <= Singleton<global::global::TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount ? Color.white : new Color(1, 0.3f, 0.3f);
+                softLabel.color = slotStaticData.SoftPriceToUnlockWithRequirements <= Singleton<global::TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount ? Color.white : new Color(1, 0.3f, 0.3f);
                 buttonBackgroudImage.sprite = slotStaticData.AreAllRequirementsMet() ? defaultButtonSprite : lockedButtonSprite;
             }
 
-            int currentUnlockedSlots = Singleton<global::global::TdF.Player.PlayerInventory>.Instance.GetAmountOfUnlockedUpgradeSlots();
+            int currentUnlockedSlots = Singleton<global::TdF.Player.PlayerInventory>.Instance.GetAmountOfUnlockedUpgradeSlots();
             // With 5 or more unlocked slots the max-slots view is shown in place of the next-slot
             // view.
             int absoluteUpgradeSlotsAmount = 5;
@@ -290,7 +290,7 @@ namespace Selrolor.FenvaLin
         {
             if(takeCheapest)
             {
-                int lastUnlockedSlot = Singleton<global::global::TdF.Player.PlayerInventory>.Instance.GetAmountOfUnlockedUpgradeSlots();
+                int lastUnlockedSlot = Singleton<global::TdF.Player.PlayerInventory>.Instance.GetAmountOfUnlockedUpgradeSlots();
                 UpgradeSlotRequirementsStaticData cheapestFromLocked = GameDataManager.Instance.UpgradeSlotsRequirements.Find(u => (u.SlotNumber == lastUnlockedSlot + 1));
                 if(cheapestFromLocked != null)
                 {

@@ -272,7 +272,7 @@ namespace Selrolor.FenvaLin
             get
             {
                 if (_eventNameLocalized != null) return _eventNameLocalized;
-                if (EventName.StartsWith("ID_")) _eventNameLocalized = Singleton<global::global::TdF.Localization.LocalizationManager>.Instance.GetLocalizedString(EventName);
+                if (EventName.StartsWith("ID_")) _eventNameLocalized = Singleton<global::TdF.Localization.LocalizationManager>.Instance.GetLocalizedString(EventName);
                 else _eventNameLocalized = EventName;
                 return _eventNameLocalized;
             }
@@ -287,7 +287,7 @@ namespace Selrolor.FenvaLin
             get
             {
                 if (_eventNameShortLocalized != null) return _eventNameShortLocalized;
-                if (EventNameShort.StartsWith("ID_")) _eventNameShortLocalized = Singleton<global::global::TdF.Localization.LocalizationManager>.Instance.GetLocalizedString(EventNameShort);
+                if (EventNameShort.StartsWith("ID_")) _eventNameShortLocalized = Singleton<global::TdF.Localization.LocalizationManager>.Instance.GetLocalizedString(EventNameShort);
                 else _eventNameShortLocalized = EventNameShort;
                 return _eventNameShortLocalized;
             }

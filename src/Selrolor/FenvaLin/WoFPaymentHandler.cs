@@ -47,7 +47,7 @@ namespace Selrolor.FenvaLin
 
             ShopManager.Instance.BuyIAPPackage(iap, () =>
             {
-                global::global::TdF.Player.PlayerInventory.Instance.LoadPlayerInventory(() =>
+                global::TdF.Player.PlayerInventory.Instance.LoadPlayerInventory(() =>
                 {
                     if (onSuccessCallback != null)
                     {
@@ -91,7 +91,7 @@ namespace Selrolor.FenvaLin
             uint spinTokenAmount = (uint)(iap.Label.Equals(IAP_PACK_LABEL_NAME) ? 10 : 1);
             itemsCollection.Add("SPIN_TOKEN", spinTokenAmount);
             GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "SPIN_TOKEN".Replace("_", string.Empty), spinTokenAmount, "Purchase", "WoF");
-            global::global::TdF.Player.PlayerInventory.Instance.AddItems(itemsCollection,
+            global::TdF.Player.PlayerInventory.Instance.AddItems(itemsCollection,
             (bool success) =>
             {
                 if (success)

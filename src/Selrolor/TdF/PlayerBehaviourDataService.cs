@@ -1,4 +1,5 @@
 using Selrolor.Playlive.Services;
+using Selrolor.Resources;
 using System;
 using System.Collections;
 using System.Collections.Generic;

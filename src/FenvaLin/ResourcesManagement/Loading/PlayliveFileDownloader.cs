@@ -6,6 +6,7 @@ using FenvaLin.ResourcesManagement.Handlers;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Services;
+using Selrolor.Resources;
 using TdF.FileManagement;
 using TdF.ResourcesManagement.Loading;
 using UnityEngine;
@@ -115,13 +116,24 @@ namespace FenvaLin.ResourcesManagement.Loading {
         }
 
         /// <summary>
-        /// Fetches the settings, items and IAP packages once, for PlayliveManager to read.
+        /// Fetches all settings and items (an empty label matches every one) and all IAP packages
+        /// once, for PlayliveManager to read instead of asking the server again. Stops at the first
+        /// failure.
         /// </summary>
         protected IEnumerator GetResourceInitializerCoroutine(Action onSuccess, Action<Exception> onFail) {
             var resources = new ResourcesInitializer();
-            yield return resources.Load();
-            if (resources.Error != null) {
-                onFail(resources.Error);
+            Exception error = null;
+            Action<Exception> onError = (ex) => error = ex;
+
+            yield return new PlayliveTrainingRequests().GetSettingsCoroutine(string.Empty, (settings) => resources.Settings = new List<Setting>(settings), onError);
+            if (error == null) {
+                yield return new PlayliveTrainingRequests().LoadStaticDataCoroutine(string.Empty, (items) => resources.Items = new List<Item>(items), onError);
+            }
+            if (error == null) {
+                yield return new PlayliveIAPRequests().GetIAPPackagesCoroutine((packages) => resources.IAPPackages = new List<IAPPackage>(packages), onError);
+            }
+            if (error != null) {
+                onFail(error);
                 yield break;
             }
             PlayliveManager.ResourcesInitializer = resources;

@@ -5,6 +5,7 @@ using Selrolor.Playlive;
 using Selrolor.Playlive.Services;
 using Selrolor.Playlive.Entities;
 using Selrolor.Authentication;
+using Selrolor.Resources;
 using UnityEngine;
 
 namespace Selrolor.Social.Clans
