@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Selrolor.TdF;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// This class represents a virtual model of a cyclist in the Tour de France 2014 game.

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using Selrolor.TdF.Jersey;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// Singleton screen navigator: holds the active screen and the back target, drives transitions

@@ -9,6 +9,7 @@ using System.Collections;
 using System.Linq;
 
 using Selrolor.Playlive.Entities;
+using Selrolor.TdF;
 
 namespace TdF.Player
 {
