@@ -3,7 +3,7 @@ using FenvaLin.ResourcesManagement.Loading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 
 /// <summary>
 /// Shows a bike part reward icon and amount, always using the level-2 part image of the given type.

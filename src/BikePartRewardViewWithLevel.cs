@@ -2,7 +2,7 @@ using FenvaLin.ResourcesManagement.Loading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 
 /// <summary>
 /// Shows a bike part reward with its amount and level label, and the icon for that level.

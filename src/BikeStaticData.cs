@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Selrolor.TdF;
 using TdF.ResourcesManagement;
-using FenvaLin.ResourcesManagement;
 
 public class BikeStaticData
 {

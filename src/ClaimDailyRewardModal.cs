@@ -7,7 +7,6 @@ using TdF.Localization;
 using TdF.ResourcesManagement;
 using TdF.ResourcesManagement.Loading;
 using TdF.Player;
-using FenvaLin.ResourcesManagement;
 
 /// <summary>
 /// Daily reward pop-up. The player picks one of three bonus slots for the current day, then claims.

@@ -14,7 +14,6 @@ using TMPro;
 using UnityEngine.UI;
 using TdF.ResourcesManagement;
 using TdF.ResourcesManagement.Loading;
-using FenvaLin.ResourcesManagement;
 using Selrolor.CrossPromo.CrossPromoInternal;
 
 /// <summary>

@@ -7,7 +7,6 @@ using TdF.ResourcesManagement;
 using TdF.ResourcesManagement.Loading;
 using UnityEngine;
 using UnityEngine.UI;
-using FenvaLin.ResourcesManagement;
 /// <summary>
 /// Shows one rider on three switchable views (main, bike, skills). Setup must run before the screen
 /// is shown, because OnEnable and the back navigation both reuse the view stored there.

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Selrolor.TdF;
 using TdF.Player;
 using TdF.ResourcesManagement;
-using FenvaLin.ResourcesManagement;
 
 /// <summary>
 /// Built from one config row of the daily reward table; each row describes the reward for one day

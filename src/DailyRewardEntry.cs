@@ -5,7 +5,6 @@ using TdF.Localization;
 using TdF.ResourcesManagement;
 using TdF.ResourcesManagement.Loading;
 using Selrolor.TdF;
-using FenvaLin.ResourcesManagement;
 
 public class DailyRewardEntry : MonoBehaviour
 {

@@ -9,7 +9,6 @@ using TdF.Player;
 using Zenject;
 using Selrolor.TdF;
 using TdF.ResourcesManagement;
-using FenvaLin.ResourcesManagement;
 
 public class DailyRewardsContainer : MonoBehaviour
 {

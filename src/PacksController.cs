@@ -9,7 +9,6 @@ using TdF.Player;
 using TdF.ResourcesManagement;
 using TdF.Shop;
 using UnityEngine;
-using FenvaLin.ResourcesManagement;
 using Selrolor.CrossPromo.CrossPromoInternal;
 using Selrolor.FenvaLin;
 

@@ -4,7 +4,6 @@ using TdF.Player;
 using TdF.ResourcesManagement;
 using System.Collections.Generic;
 using Zenject;
-using FenvaLin.ResourcesManagement;
 using Selrolor.CrossPromo.CrossPromoInternal;
 
 //II. Do a gameplay (career screen) has replacement in it

@@ -9,7 +9,6 @@ using TdF.Shop;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using FenvaLin.ResourcesManagement;
 using Selrolor.FenvaLin;
 
 /// <summary>

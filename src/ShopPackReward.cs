@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
 using FenvaLin;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 
 /// <summary>
 /// Bundles the contents of one shop pack and turns them into an ItemsCollection to grant.

@@ -5,7 +5,6 @@ using Selrolor.Playlive.Entities;
 using Selrolor;
 using TdF.Player;
 using TdF.ResourcesManagement;
-using FenvaLin.ResourcesManagement;
 
 public class SixthOutgameTutorialScenario: AbstractOutgameTutorialScenario
 {

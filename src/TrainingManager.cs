@@ -9,7 +9,6 @@ using Selrolor.TdF;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using TdF.Shop;
-using FenvaLin.ResourcesManagement;
 using Selrolor.FenvaLin;
 
 public class TrainingManager : Singleton<TrainingManager>

@@ -8,9 +8,8 @@ using Selrolor.Playlive.Services;
 using UnityEngine;
 using Selrolor.FenvaLin;
 using Selrolor.CrossPromo.CrossPromoInternal;
-using TdF.ResourcesManagement;
 
-namespace FenvaLin.ResourcesManagement {
+namespace TdF.ResourcesManagement {
 	/// <summary>
 	/// Holds the item catalogue and store packages by label. Lookups are valid only after
 	/// LoadItemDatabase has run, because the dictionaries and lists are null before that.

@@ -5,7 +5,7 @@ using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
 using Selrolor.TdF;
 
-namespace FenvaLin.ResourcesManagement
+namespace TdF.ResourcesManagement
 {
     public class ShopPackItem : InventoryItem
     {

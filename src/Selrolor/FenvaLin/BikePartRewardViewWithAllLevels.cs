@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using FenvaLin;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 using TdF.Localization;
 
 

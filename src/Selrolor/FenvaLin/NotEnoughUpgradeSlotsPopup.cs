@@ -313,7 +313,7 @@ namespace Selrolor.FenvaLin
         /// </summary>
         private IAPPackage GetIAPPackageByString_AllowNull(string label)
         {
-            List<IAPPackage> iapList = Singleton<global::FenvaLin.ResourcesManagement.ItemDatabase>.Instance.GetIAPShopList(global::FenvaLin.ResourcesManagement.IAPShopViewEnum.Feature);
+            List<IAPPackage> iapList = Singleton<global::TdF.ResourcesManagement.ItemDatabase>.Instance.GetIAPShopList(global::TdF.ResourcesManagement.IAPShopViewEnum.Feature);
             for (int i = 0; i < iapList.Count; ++i)
             {
                 if (iapList[i].Label.Equals(label))

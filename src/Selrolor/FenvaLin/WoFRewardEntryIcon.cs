@@ -1,4 +1,4 @@
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using FenvaLin.ResourcesManagement.Loading;

@@ -8,7 +8,6 @@ using Random = UnityEngine.Random;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using TdF.Shop;
-using FenvaLin.ResourcesManagement;
 using Selrolor.FenvaLin;
 
 namespace Selrolor.TdF

@@ -5,7 +5,6 @@ using Selrolor.Playlive.Entities;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using UnityEngine;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

@@ -6,7 +6,6 @@ using TdF.ResourcesManagement;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

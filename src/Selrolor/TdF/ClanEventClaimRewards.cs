@@ -10,7 +10,6 @@ using TdF.ResourcesManagement.Loading;
 using Selrolor;
 using Selrolor.TdF;
 using Zenject;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF{
 /// <summary>

@@ -14,7 +14,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Zenject;
 using TMPro;
-using FenvaLin.ResourcesManagement;
 using Selrolor.CrossPromo.CrossPromoInternal;
 using Selrolor.FenvaLin;
 

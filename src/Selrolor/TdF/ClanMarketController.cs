@@ -13,7 +13,6 @@ using GameAnalyticsSDK;
 using TdF.ResourcesManagement;
 using Selrolor.Playlive.Models;
 using UnityEngine;
-using FenvaLin.ResourcesManagement;
 using Selrolor.CrossPromo.CrossPromoInternal;
 
 namespace Selrolor.TdF

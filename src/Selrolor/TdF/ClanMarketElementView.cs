@@ -11,7 +11,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

@@ -7,7 +7,6 @@ using TdF.ResourcesManagement;
 using TdF.UI.Common;
 using UnityEngine;
 using System;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

@@ -3,7 +3,6 @@ using TdF.ResourcesManagement;
 using TdF.ResourcesManagement.Loading;
 using UnityEngine;
 using UnityEngine.UI;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

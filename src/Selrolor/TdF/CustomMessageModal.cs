@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using System;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

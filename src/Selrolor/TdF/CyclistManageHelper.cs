@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Selrolor.Playlive.Entities;
 using TdF.ResourcesManagement;
 using TdF.Player;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

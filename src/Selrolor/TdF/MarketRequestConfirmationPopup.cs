@@ -6,7 +6,6 @@ using System;
 using TdF.Localization;
 using Selrolor.Social.Clans;
 using UnityEngine.UI;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

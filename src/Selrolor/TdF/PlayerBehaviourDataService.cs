@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Selrolor.Authentication;
 using TdF.Player;
 using TdF.ResourcesManagement;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

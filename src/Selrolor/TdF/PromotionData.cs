@@ -10,7 +10,6 @@ using Selrolor.Playlive.Entities;
 using TdF.ResourcesManagement;
 using Selrolor.Playlive.Logging;
 using TdF.Shop;
-using FenvaLin.ResourcesManagement;
 using Selrolor.CrossPromo.CrossPromoInternal;
 using Selrolor.FenvaLin;
 

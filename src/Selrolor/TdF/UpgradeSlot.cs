@@ -7,7 +7,6 @@ using Selrolor.TdF;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using TdF.ResourcesManagement.Loading;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

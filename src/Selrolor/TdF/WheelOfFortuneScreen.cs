@@ -17,7 +17,7 @@ namespace Selrolor.TdF
     /// Wheel screen. It connects the wheel controller to token handling, in-app purchases, reward
     /// granting and analytics, and it receives the wheel's spin callbacks.
     /// </summary>
-    [RequireComponent(typeof(WheelOfFortune))]
+    [RequireComponent(typeof(Selrolor.WheelOfFortune.WheelOfFortune))]
     public class WheelOfFortuneScreen : AbstractScreen, ISpinEventsHandler
     {
         [Header("Wheel of Fortune")]
@@ -54,7 +54,7 @@ namespace Selrolor.TdF
         {
             if (wheelController == null)
             {
-                wheelController = GetComponent<WheelOfFortune>();
+                wheelController = GetComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
             }
 
             List<WoFConfiguration> configurations = Singleton<GameDataManager>.Instance.WheelOfFortuneConfigs;

@@ -8,7 +8,6 @@ using TdF.ResourcesManagement;
 using UnityEngine;
 using Selrolor.WheelOfFortune;
 using Selrolor.Playlive.Entities;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TdF.ResourcesManagement;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.WheelOfFortune
 {

@@ -10,7 +10,6 @@ using Selrolor.TdF;
 using TdF.Shop;
 using TdF.ResourcesManagement;
 using UnityEngine;
-using FenvaLin.ResourcesManagement;
 using Selrolor.CrossPromo.CrossPromoInternal;
 
 namespace TdF.Player

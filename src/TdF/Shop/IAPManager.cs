@@ -14,7 +14,6 @@ using TdF.Player;
 using TdF.Services;
 using TdF.Grid;
 using Selrolor.Playlive.Common.JSON;
-using FenvaLin.ResourcesManagement;
 
 namespace TdF.Shop{
 	/// <summary>

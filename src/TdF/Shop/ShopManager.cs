@@ -7,7 +7,6 @@ using TdF.Localization;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using UnityEngine;
-using FenvaLin.ResourcesManagement;
 
 namespace TdF.Shop
 {

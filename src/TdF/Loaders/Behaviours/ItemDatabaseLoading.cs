@@ -4,7 +4,6 @@ using TdF.Shop;
 using TdF.ResourcesManagement;
 using TdF.Account;
 using UnityEngine;
-using FenvaLin.ResourcesManagement;
 
 namespace TdF.Loaders.Behaviours
 {
