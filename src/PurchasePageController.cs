@@ -109,7 +109,7 @@ public class PurchasePageController : MonoBehaviour
             UpdateCardState(cardsList[i]);
         }
 
-        (shopScreen.screenManager as FENVALINScreenManager).refreshUI();
+        (shopScreen.screenManager as TDFScreenManager).refreshUI();
     }
 }
 

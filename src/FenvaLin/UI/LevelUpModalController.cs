@@ -66,7 +66,7 @@ namespace FenvaLin.UI
             if (TutorialController.IsMandatoryTutorialInProgress())
                 return;
 
-            ((FENVALINScreenManager)this.ScreenManager).updateUI();
+            ((TDFScreenManager)this.ScreenManager).updateUI();
         }
 
         public void ClaimedClicked()
@@ -98,12 +98,12 @@ namespace FenvaLin.UI
                         Close(null);
                         if (TeamManagmentScreen.TriggerStaffTutorialIfNeeded(true))
                         {
-                            ScreenManager.Instance.Change((ScreenManager.Instance as FENVALINScreenManager).TeamManagment);
+                            ScreenManager.Instance.Change((ScreenManager.Instance as TDFScreenManager).TeamManagment);
                         }
                     }, 1f);
                 }, (ex) =>
                 {
-                    (ScreenManager.Instance as FENVALINScreenManager).DisappearingMessageModal.Setup(LocalizationManager.Instance.GetLocalizedString("ID_SERVER_ERROR_POPUP_HEADER") + ", " + LocalizationManager.Instance.GetLocalizedString("ID_TRY_AGAIN"));
+                    (ScreenManager.Instance as TDFScreenManager).DisappearingMessageModal.Setup(LocalizationManager.Instance.GetLocalizedString("ID_SERVER_ERROR_POPUP_HEADER") + ", " + LocalizationManager.Instance.GetLocalizedString("ID_TRY_AGAIN"));
                     // Throws if claimButtonReference is not assigned, although the success path
                     // checks it for null.
                     claimButtonReference.gameObject.SetActive(true);

@@ -90,7 +90,7 @@ namespace Selrolor.FenvaLin {
 			if(TryHandleInterruptedPromotion(spawningPromosClanAndIAP)) return;
 
 			PlayerInventory.Instance.LoadPlayerInventory(() => {
-				(global::ScreenManager.Instance as FENVALINScreenManager).refreshUI();
+				(global::ScreenManager.Instance as TDFScreenManager).refreshUI();
 				Helpers.ShowWaitingPopup(false);
 			}, (Exception ex) => {
 				Helpers.ShowWaitingPopup(false);

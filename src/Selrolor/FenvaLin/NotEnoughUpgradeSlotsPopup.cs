@@ -96,9 +96,9 @@ namespace Selrolor.FenvaLin
                                     Helpers.ShowWaitingPopup(false);
                                     Close();
 
-                                    (ScreenManager.Instance as FENVALINScreenManager).topUI.refresh();
+                                    (ScreenManager.Instance as TDFScreenManager).topUI.refresh();
                                     PlayliveManager.Instance.HandleErrors(ex);
-                                    (ScreenManager.Instance as FENVALINScreenManager).ShowServerErrorPopup();
+                                    (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                                 });
                         },                    
                         (ex) =>
@@ -160,8 +160,8 @@ namespace Selrolor.FenvaLin
                                     Helpers.ShowWaitingPopup(false);
                                     Close();
 
-                                    (ScreenManager.Instance as FENVALINScreenManager).topUI.refresh();
-                                    (ScreenManager.Instance as FENVALINScreenManager).ShowServerErrorPopup();
+                                    (ScreenManager.Instance as TDFScreenManager).topUI.refresh();
+                                    (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                                 });
 
                                 // The sink event is sent right after the removal succeeds, without
@@ -175,8 +175,8 @@ namespace Selrolor.FenvaLin
                                 Helpers.ShowWaitingPopup(false);
                                 Close();
 
-                                (ScreenManager.Instance as FENVALINScreenManager).topUI.refresh();
-                                (ScreenManager.Instance as FENVALINScreenManager).ShowServerErrorPopup();
+                                (ScreenManager.Instance as TDFScreenManager).topUI.refresh();
+                                (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                             }
                         });
                     }
@@ -207,8 +207,8 @@ namespace Selrolor.FenvaLin
         {
             Helpers.ShowWaitingPopup(false);
 
-            (ScreenManager.Instance as FENVALINScreenManager).topUI.refresh();
-            ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).Refresh();
+            (ScreenManager.Instance as TDFScreenManager).topUI.refresh();
+            ((ScreenManager.Instance as TDFScreenManager).TeamManagment as TeamManagmentScreen).Refresh();
             Close();
         }
 

@@ -118,7 +118,7 @@ namespace Selrolor.FenvaLin
 						// refresh screen
 						if(ScreenManager.Instance != null)
 						{
-							(ScreenManager.Instance as FENVALINScreenManager).refreshUI();
+							(ScreenManager.Instance as TDFScreenManager).refreshUI();
 						}
 						Helpers.ShowWaitingPopup(false);
 					});
@@ -136,7 +136,7 @@ namespace Selrolor.FenvaLin
                 else
                 {
                     // Else show the annoying cash popup
-                    (ScreenManager.Instance as FENVALINScreenManager).NotEnoughCashModal.SetModalType(NotEnoughCashModalController.CashModalType.CASH);
+                    (ScreenManager.Instance as TDFScreenManager).NotEnoughCashModal.SetModalType(NotEnoughCashModalController.CashModalType.CASH);
                     ScreenManager.Instance.OpenInteractiveElement(ScreenManager.Instance.NotEnoughCashModal);
                 }
             }

@@ -58,7 +58,7 @@ namespace Selrolor.FenvaLin
                 (Exception ex) =>
                 {
                     PlayliveManager.Instance.HandleErrors(ex);
-                    (ScreenManager.Instance as FENVALINScreenManager).ShowServerErrorPopup();
+                    (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                     if (onFailCallback != null)
                     {
                         onFailCallback();
