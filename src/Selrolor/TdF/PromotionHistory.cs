@@ -1,22 +1,88 @@
 using System;
-using System.Collections.Generic;
 using System.Collections;
+using System.Collections.Generic;
 using TdF.Player;
-using Selrolor.Playlive.Common;
-using UnityEngine.Serialization;
 
 namespace Selrolor.TdF
 {
     /// <summary>
-    /// Per-type record of how the player has interacted with each promotion, persisted as numbered
-    /// "P0", "P1", ... entries.
+    /// What the player did with each promotion type (one PromotionHistoryData a type): when one
+    /// last ended or was bought, how often it was bought or passed over in a row, the tier the
+    /// player is at and whether the newest one was seen. Each change is saved in the profile.
     /// </summary>
     public class PromotionHistory
     {
-        private List<PromotionHistoryData> promotionsHistoryList = new List<PromotionHistoryData>();
+        private List<PromotionHistoryData> historyList = new List<PromotionHistoryData>();
 
-        #region JSON
+        /// <summary>
+        /// A type met for the first time starts at the profile's fallback tier.
+        /// </summary>
+        private PromotionHistoryData Get(int type)
+        {
+            PromotionHistoryData data = historyList.Find(h => h.PromotionType == type);
+            if (data == null)
+            {
+                data = new PromotionHistoryData(type, 0, 0, PlayerProfile.Instance.GetPlayerPromotionTierFallBackValue());
+                historyList.Add(data);
+            }
+            return data;
+        }
 
+        private void Save()
+        {
+            PlayerProfile.Instance.SavePromotionHistoryData();
+        }
+
+        public DateTime GetLastPromotionDate(int type) => Get(type).LastDate;
+
+        public DateTime GetLastPromotionDateForTimeRequirement(int type) => Get(type).LastDateForTimeRequirement;
+
+        /// <summary>
+        /// Also restarts the waiting time that the promotion triggers count from.
+        /// </summary>
+        public void SetLastPromotionDate(int type, DateTime date)
+        {
+            Get(type).LastDate = date;
+            Get(type).LastDateForTimeRequirement = date;
+            Save();
+        }
+
+        public int GetAmountOfBoughtPromotion(int type) => Get(type).AmountOfBought;
+
+        public void SetAmountOfBoughtPromotion(int type, int amount)
+        {
+            Get(type).AmountOfBought = amount;
+            Save();
+        }
+
+        public int AmountOfTimePromotionNotBought(int type) => Get(type).AmountOfNotBought;
+
+        /// <summary>
+        /// A pass counts one more in a row; anything else ends the row.
+        /// </summary>
+        public void SetAmountOfTimePromotionNotBought(int type, bool notBought)
+        {
+            Get(type).AmountOfNotBought = notBought ? Get(type).AmountOfNotBought + 1 : 0;
+            Save();
+        }
+
+        public int GetPlayerPromoTier(int type) => Get(type).PlayerPromoTier;
+
+        public void SetPlayerPromoTier(int type, int tier)
+        {
+            Get(type).PlayerPromoTier = tier;
+            Save();
+        }
+
+        public bool WasGenericPromotionSeen(int type) => Get(type).Seen;
+
+        public void SetGenericPromotionSeen(int type, bool seen)
+        {
+            Get(type).Seen = seen;
+            Save();
+        }
+
+        #region json
         public string SaveToJSON()
         {
             return MiniJSON.JsonEncode(new Hashtable(SaveToJSONInternal(false)));
@@ -27,50 +93,24 @@ namespace Selrolor.TdF
             return SaveToJSONInternal(true);
         }
 
-        public Dictionary<string, object> SaveToJSONInternal(bool asObject)
+        /// <summary>
+        /// Entries go under H0, H1, ... in list order.
+        /// </summary>
+        private Dictionary<string, object> SaveToJSONInternal(bool asObject)
         {
-            Dictionary<string, object> returnDict = new Dictionary<string, object>();
-
-            // saveId counts only written entries, so keys stay contiguous even when inactive or
-            // unknown promotion types are skipped; the loader stops at the first missing key.
-            var saveId = 0;
-            for (var i = 0; i < promotionsHistoryList.Count; i++)
+            Dictionary<string, object> json = new Dictionary<string, object>();
+            for (int i = 0; i < historyList.Count; i++)
             {
-                // A promotion type is looked up in the regular list first and then in the clan IAP
-                // list; if it is in neither, or is inactive, its history is dropped from the save.
-                var promotionStaticData = Singleton<GameDataManager>.Instance.PromotionsStaticDataList.Find(p => p.Type == promotionsHistoryList[i].PromotionType);
-                if (promotionStaticData == null)
-                {
-                    promotionStaticData = Singleton<GameDataManager>.Instance.ClanIAPPromotions.Find(p => p.Type == promotionsHistoryList[i].PromotionType);
-                }
-             
-                if (promotionStaticData != null && promotionStaticData.IsActive)
-                {
-                    string key = "P" + saveId;
-                    // asObject writes nested dictionaries; otherwise each entry is stored as its
-                    // own encoded JSON string, which the loader still accepts.
-                    if (asObject)
-                    {
-                        returnDict.Add(key, promotionsHistoryList[i].SaveToJSONObject());
-                    }
-                    else
-                    {
-                        returnDict.Add(key, promotionsHistoryList[i].SaveToJSON());
-                    }
-
-                    saveId++;
-                }
+                json.Add("H" + i, asObject ? (object)historyList[i].SaveToJSONObject() : historyList[i].SaveToJSON());
             }
-
-            return returnDict;
+            return json;
         }
-
 
         public void LoadFromJSON(string json)
         {
             if (json != null)
             {
-                var data = MiniJSON.JsonDecode(json) as Hashtable;
+                Hashtable data = MiniJSON.JsonDecode(json) as Hashtable;
                 if (data != null)
                 {
                     LoadFromJSONInternal(data);
@@ -80,147 +120,24 @@ namespace Selrolor.TdF
 
         public void LoadFromJSONObject(object json)
         {
-            if (json != null && json is Dictionary<string, object>)
+            if (json is Dictionary<string, object>)
             {
-                Dictionary<string, object> clanUpgradeData = (json as Dictionary<string, object>);
-                LoadFromJSONInternal(new Hashtable(clanUpgradeData));
+                LoadFromJSONInternal(new Hashtable(json as Dictionary<string, object>));
             }
         }
 
+        /// <summary>
+        /// Replaces the list, reading up to the first missing key.
+        /// </summary>
         private void LoadFromJSONInternal(Hashtable data)
         {
-            if (data != null)
+            historyList = new List<PromotionHistoryData>();
+            for (int i = 0; data.ContainsKey("H" + i); i++)
             {
-                // Loading replaces the whole list rather than merging into it.
-                promotionsHistoryList = new List<PromotionHistoryData>();
-                // Reads keys "P0" upward and stops at the first gap, so a gap in the saved keys
-                // hides every later entry. At most 1000 entries are read.
-                for (var i = 0; i < 1000; i++)
-                {
-                    string key = "P" + i;
-                    if (data.ContainsKey(key))
-                    {
-                        //old save
-                        if (data[key] is string)
-                        {
-                            promotionsHistoryList.Add(new PromotionHistoryData((string)data[key]));
-                        }else{
-                            promotionsHistoryList.Add(new PromotionHistoryData(data[key], true));
-                        }
-                    }
-                    else
-                    {
-                        break;
-                    }
-                }
+                object entry = data["H" + i];
+                historyList.Add(entry is string ? new PromotionHistoryData((string)entry) : new PromotionHistoryData(entry, true));
             }
         }
-
         #endregion
-
-        public void Reset()
-        {
-            promotionsHistoryList = new List<PromotionHistoryData>();
-        }
-        
-
-        /// <summary>
-        /// Every getter goes through here, so even reading an unknown promotion type adds a record
-        /// and triggers a profile save.
-        /// </summary>
-        PromotionHistoryData GetDataCreateIfNeeded(int promotionType)
-        {
-            var data = promotionsHistoryList.Find(p => p.PromotionType == promotionType);
-            if (data != null)
-            {
-                return data;
-            }
-
-            // A new record starts with zero bought and not-bought counts, unseen, and the
-            // profile's fallback tier.
-            var newData = new PromotionHistoryData(promotionType, 0, 0, Singleton<PlayerProfile>.Instance.GetPlayerPromotionTierFallBackValue());
-            promotionsHistoryList.Add(newData);
-            Singleton<PlayerProfile>.Instance.SavePromotionHistoryData(null);
-            return newData;
-        }
-
-        public bool WasGenericPromotionSeen(int promotionType)
-        {
-            var data = GetDataCreateIfNeeded(promotionType);
-            return data.Seen;
-        }
-
-        public void SetGenericPromotionSeen(int promotionType, bool seen)
-        {
-            var data = GetDataCreateIfNeeded(promotionType);
-            data.Seen = seen;
-            Singleton<PlayerProfile>.Instance.SavePromotionHistoryData(null);
-        }
-
-        public int GetAmountOfBoughtPromotion(int promotionType)
-        {
-            var data = GetDataCreateIfNeeded(promotionType);
-            return data.AmountOfBought;
-        }
-
-        public void SetAmountOfBoughtPromotion(int promotionType, int amount)
-        {
-            var data = GetDataCreateIfNeeded(promotionType);
-            data.AmountOfBought = amount;
-            Singleton<PlayerProfile>.Instance.SavePromotionHistoryData(null);
-        }
-
-        public int AmountOfTimePromotionNotBought(int promotionType)
-        {
-            var data = GetDataCreateIfNeeded(promotionType);
-            return data.AmountOfNotBought;
-        }
-
-        /// <summary>
-        /// Passing bought=true resets the streak of offers not bought to 0; otherwise the streak
-        /// grows by one per call.
-        /// </summary>
-        public void SetAmountOfTimePromotionNotBought(int promotionType, bool bought = false)
-        {
-            var data = GetDataCreateIfNeeded(promotionType);
-            data.AmountOfNotBought = bought ? 0 : data.AmountOfNotBought + 1;
-            Singleton<PlayerProfile>.Instance.SavePromotionHistoryData(null);
-        }
-
-        public void SetPlayerPromoTier(int promotionType, int tier)
-        {
-            var data = GetDataCreateIfNeeded(promotionType);
-            data.PlayerPromoTier = tier;
-            Singleton<PlayerProfile>.Instance.SavePromotionHistoryData(null);
-        }
-
-        public int GetPlayerPromoTier(int promotionType)
-        {
-            var data = GetDataCreateIfNeeded(promotionType);
-            return data.PlayerPromoTier;
-        }
-
-        public void SetLastPromotionDate(int promotionType, DateTime promotionEnd)
-        {
-            // Both dates are set to the promotion end here; only the constructor gives them
-            // different starting values.
-            var data = GetDataCreateIfNeeded(promotionType);
-            data.LastDate = promotionEnd;
-            data.LastDateForTimeRequirement = promotionEnd;
-            Singleton<PlayerProfile>.Instance.SavePromotionHistoryData(null);
-        }
-
-        public DateTime GetLastPromotionDate(int promotionType)
-        {
-            var data = GetDataCreateIfNeeded(promotionType);
-            return data.LastDate;
-        }
-
-        public DateTime GetLastPromotionDateForTimeRequirement(int promotionType)
-        {
-            var data = GetDataCreateIfNeeded(promotionType);
-            return data.LastDateForTimeRequirement;
-        }
-
     }
 }

@@ -13,6 +13,7 @@ namespace TdF.ResourcesManagement
 		public int Level { get; private set; }
 		public string ImageName { get; private set; }
 		public string BundleName { get; private set; }
+		public string Name => playliveItem.Content != null ? playliveItem.Content.Name : label;
 
 		public BikePartItem(Item _playliveItem) : base(_playliveItem)
 		{

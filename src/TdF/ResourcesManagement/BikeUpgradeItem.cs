@@ -7,7 +7,8 @@ namespace TdF.ResourcesManagement
 	/// <summary>
 	/// The upgrade that fits a bike part of the same type and level. Its first price holds the
 	/// soft currency and the parts it takes; "UpgradeTime" is in seconds and "SpeedUpPriceFactor"
-	/// scales the speed-up price.
+	/// scales the speed-up price. "FlatEffect", "MountainEffect", "FinishingEffect" and
+	/// "AerodynamicsEffect" are what the upgrade adds to a bike's effects.
 	/// </summary>
 	public class BikeUpgradeItem : InventoryItem
 	{
@@ -15,6 +16,10 @@ namespace TdF.ResourcesManagement
 		public int Level { get; private set; }
 		public int UpgradeTime { get; private set; }
 		public float SpeedUpPriceFactor { get; private set; }
+		public int FlatEffectInfluence { get; private set; }
+		public int MountainEffectInfluence { get; private set; }
+		public int FinishingEffectInfluence { get; private set; }
+		public int AerodynamicsEffectInfluence { get; private set; }
 
 		public BikeUpgradeItem(Item _playliveItem) : base(_playliveItem)
 		{
@@ -22,6 +27,10 @@ namespace TdF.ResourcesManagement
 			Level = Convert.ToInt32(GetProperty("Level", "1"));
 			UpgradeTime = Convert.ToInt32(GetProperty("UpgradeTime", "0"));
 			SpeedUpPriceFactor = Convert.ToSingle(GetProperty("SpeedUpPriceFactor", "1"), System.Globalization.CultureInfo.InvariantCulture);
+			FlatEffectInfluence = Convert.ToInt32(GetProperty("FlatEffect", "0"));
+			MountainEffectInfluence = Convert.ToInt32(GetProperty("MountainEffect", "0"));
+			FinishingEffectInfluence = Convert.ToInt32(GetProperty("FinishingEffect", "0"));
+			AerodynamicsEffectInfluence = Convert.ToInt32(GetProperty("AerodynamicsEffect", "0"));
 		}
 
 		public int GetItemLevel()
