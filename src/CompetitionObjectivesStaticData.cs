@@ -1,6 +1,5 @@
 using System;
 
-using Selrolor.Playlive.Common.SharedEnums.Auth.ApiData;
 
 /// <summary>
 /// Goals and rewards for a competition. A goal with a value of 0 may mean it is not set, but

@@ -29,4 +29,10 @@ public class SellingCyclistsRewardsForBikeStaticData
 	public int BikePartsLvl2Reward;
 	public int BikePartsLvl3Reward;
 	public int BikePartsLvl4Reward;
+	public int BikePartsLvl5Reward;
+	public int BikePartsLvl6Reward;
+	public int BikePartsLvl7Reward;
+	public int BikePartsLvl8Reward;
+	public int BikePartsLvl9Reward;
+	public int BikePartsLvl10Reward;
 }

@@ -1,11 +1,13 @@
 namespace Selrolor.TdF
 {
 	/// <summary>
-	/// How many bike parts of one level a club market request asks for.
+	/// A bike part clubmates can be asked for on the club market: how many one request asks for
+	/// and what the request costs in soft currency.
 	/// </summary>
 	public class BikePartMarketData
 	{
-		public int BikePartLevel;
-		public int AmountPerRequest;
+		public string bikePart_playliveLabel;
+		public int ammountOfElementsInRequest;
+		public int costOfRequest;
 	}
 }

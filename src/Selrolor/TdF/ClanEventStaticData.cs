@@ -1,9 +1,13 @@
-using System;
+using System.Collections;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
 
 namespace Selrolor.TdF
 {
 	/// <summary>
-	/// A club event: when it runs and what it costs; pack rewards come from the base class.
+	/// A club event: its stage, weather and tab picture; when it runs, its cost and its pack
+	/// rewards come from the base class.
 	/// </summary>
 	public class ClanEventStaticData : EventStaticDataWithPackRewards
 	{
@@ -11,5 +15,49 @@ namespace Selrolor.TdF
 		public long StageEtapeId;
 		public int WeatherId;
 		public WeatherConfigStaticData WeatherConfigReference;
+		public string TabBGLink;
+
+		private string _eventNameLocalized;
+		/// <summary>
+		/// Names beginning with "ID_" are localization keys; anything else is shown as written.
+		/// </summary>
+		public string EventNameLocalized
+		{
+			get
+			{
+				if (_eventNameLocalized == null)
+				{
+					_eventNameLocalized = EventName != null && EventName.StartsWith("ID_") ? global::TdF.Localization.LocalizationManager.Instance.GetLocalizedString(EventName) : EventName;
+				}
+				return _eventNameLocalized;
+			}
+		}
+
+		/// <summary>
+		/// Downloads the picture at link into the image; a failed download leaves the image as it is.
+		/// </summary>
+		public static void LoadImage(Image image, string link)
+		{
+			if (image != null && !string.IsNullOrEmpty(link))
+			{
+				image.StartCoroutine(LoadImageCoroutine(image, link));
+			}
+		}
+
+		private static IEnumerator LoadImageCoroutine(Image image, string link)
+		{
+			using (UnityWebRequest request = UnityWebRequest.Get(link))
+			{
+				yield return request.SendWebRequest();
+				if (image != null && !request.isNetworkError && !request.isHttpError && request.downloadHandler != null && request.downloadHandler.data != null)
+				{
+					var texture = new Texture2D(2, 2);
+					if (texture.LoadImage(request.downloadHandler.data))
+					{
+						image.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+					}
+				}
+			}
+		}
 	}
 }

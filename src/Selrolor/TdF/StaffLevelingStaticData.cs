@@ -23,6 +23,7 @@ namespace Selrolor.TdF
 		public float PriceSpeedUpMultiplier;
 		public int UpgradeTimeInSeconds;
 		public float BenefitValue;
+		public int BenefitParamsMetric;
 
 		private List<UpgradeRequirementsData> requirements;
 
