@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TdF.Localization;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 using TdF.Shop;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using TdF.ResourcesManagement;
 /// <summary>
 /// Modal that previews a shop pack's possible contents and, unless only previewing, shows a buy
 /// button priced in coins, cash or a store price.

@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TdF.Localization;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 using TdF.Shop;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using TdF.ResourcesManagement;
 
 public class FeaturedController : MonoBehaviour {
 	public InfinityScroller featuredScroller;

@@ -7,10 +7,9 @@ using Selrolor.FenvaLin;
 using TMPro;
 using FenvaLin;
 using Selrolor.Playlive.Entities;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 using TdF.Localization;
 using TdF.Shop;
-using TdF.ResourcesManagement;
 
 /// <summary>
 /// Creates purchase cards in a container, one for each store product of the hard currency shop

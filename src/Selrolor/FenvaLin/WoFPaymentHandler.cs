@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using TdF.Shop;
 using Selrolor.Playlive.Entities;
-using FenvaLin.ResourcesManagement;
-using UnityEngine.Purchasing;
 using TdF.ResourcesManagement;
+using UnityEngine.Purchasing;
 
 namespace Selrolor.FenvaLin
 {
