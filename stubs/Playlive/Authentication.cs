@@ -120,7 +120,7 @@ namespace Selrolor.Playlive.Services
 
         public IEnumerator Create(Action<EmailPasswordLoginData> onCreated, Action<Exception> onFail)
         {
-            IRequest<Account> request = factory.PrepareCreateTemporaryAccountRequest(SystemInfo.deviceUniqueIdentifier);
+            IRequest<PlayerAccount> request = factory.PrepareCreateTemporaryAccountRequest(SystemInfo.deviceUniqueIdentifier);
             yield return request.Send();
             if (request.IsSuccessful)
                 onCreated(new EmailPasswordLoginData(request.Result.Email, request.Result.Password, global::Selrolor.Playlive.Registry.ApplicationId));
@@ -218,7 +218,7 @@ namespace Selrolor.Playlive.Server
 {
     public partial class PlayliveServer
     {
-        Session NewSession(Account account, string provider, string token)
+        Session NewSession(PlayerAccount account, string provider, string token)
         {
             var session = new Session { Id = NewId(), AccountId = account.Id, Created = Now };
             if (provider != null)
@@ -232,7 +232,7 @@ namespace Selrolor.Playlive.Server
 
         public Session LinkOAuth(string provider, string userId, string token)
         {
-            Account account = Caller();
+            PlayerAccount account = Caller();
             AccountOAuth link = state.OAuths.Find(o => o.ProviderName == provider && o.UserId == userId);
             if (link != null && link.AccountId != account.Id)
                 throw new Services.ManualMergeRequired("This " + provider + " user already has progress");
@@ -242,7 +242,7 @@ namespace Selrolor.Playlive.Server
 
         public Session UnlinkOAuth()
         {
-            Account account = Caller();
+            PlayerAccount account = Caller();
             state.OAuths.RemoveAll(o => o.AccountId == account.Id);
             return NewSession(account, null, null);
         }
@@ -251,10 +251,10 @@ namespace Selrolor.Playlive.Server
         public Session MergeOAuth(string provider, string userId, string token, string guestEmail, bool keepGuest)
         {
             Caller();
-            Account guest = state.Accounts.Find(a => a.Email == guestEmail);
+            PlayerAccount guest = state.Accounts.Find(a => a.Email == guestEmail);
             AccountOAuth link = state.OAuths.Find(o => o.ProviderName == provider && o.UserId == userId);
             if (guest == null || link == null) throw new UndefinedObjectException("Nothing to merge");
-            Account kept = keepGuest ? guest : state.Accounts.Find(a => a.Id == link.AccountId);
+            PlayerAccount kept = keepGuest ? guest : state.Accounts.Find(a => a.Id == link.AccountId);
             if (keepGuest) link.AccountId = guest.Id;
             else { kept.Email = guest.Email; kept.Password = guest.Password; kept.DeviceId = guest.DeviceId; state.Accounts.Remove(guest); }
             return NewSession(kept, provider, token);

@@ -19,7 +19,7 @@ namespace Selrolor.Playlive.Entities
         public Price(IDictionary<string, uint> amounts) : base(amounts) { }
     }
 
-    public class Account
+    public class PlayerAccount
     {
         public string Id;
         public string DeviceId;

@@ -28,7 +28,7 @@ namespace Selrolor.Playlive.Services
 
     public interface IAccountRequestFactory
     {
-        IRequest<Account> PrepareCreateTemporaryAccountRequest(string deviceId);
+        IRequest<PlayerAccount> PrepareCreateTemporaryAccountRequest(string deviceId);
         IRequest<Session> PrepareLoginRequest(string email, string password);
     }
 
@@ -135,7 +135,7 @@ namespace Selrolor.Playlive.Services
 
     class AccountRequestFactory : IAccountRequestFactory
     {
-        public IRequest<Account> PrepareCreateTemporaryAccountRequest(string deviceId) { return new PlayliveRequest<Account>(s => s.CreateTemporaryAccount(deviceId)); }
+        public IRequest<PlayerAccount> PrepareCreateTemporaryAccountRequest(string deviceId) { return new PlayliveRequest<PlayerAccount>(s => s.CreateTemporaryAccount(deviceId)); }
         public IRequest<Session> PrepareLoginRequest(string email, string password) { return new PlayliveRequest<Session>(s => s.Login(email, password)); }
     }
 

@@ -13,7 +13,7 @@ namespace Selrolor.Playlive.Server
 
         static JsonSerializerOptions CreateOptions()
         {
-            var o = new JsonSerializerOptions { IncludeFields = true, WriteIndented = false };
+            var o = new JsonSerializerOptions { IncludeFields = true, PropertyNameCaseInsensitive = true };
             o.Converters.Add(new ObjectConverter());
             return o;
         }

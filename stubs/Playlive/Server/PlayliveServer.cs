@@ -18,7 +18,7 @@ namespace Selrolor.Playlive.Server
         class State
         {
             public long NextId = 1;
-            public List<Account> Accounts = new List<Account>();
+            public List<PlayerAccount> Accounts = new List<PlayerAccount>();
             public List<Session> Sessions = new List<Session>();
             public List<AccountOAuth> OAuths = new List<AccountOAuth>();
             public List<Profile> Profiles = new List<Profile>();
@@ -92,7 +92,7 @@ namespace Selrolor.Playlive.Server
         void Changed() { dirty = true; }
 
         /// <summary>The account of the caller's session.</summary>
-        Account Caller()
+        PlayerAccount Caller()
         {
             Session session = global::Selrolor.Playlive.Registry.SessionProvider.Session;
             Session known = session == null ? null : state.Sessions.Find(s => s.Id == session.Id);
@@ -160,13 +160,13 @@ namespace Selrolor.Playlive.Server
         #region accounts and sessions
 
         /// <summary>A device's guest account: the first call creates it, later calls from the same device find it.</summary>
-        public Account CreateTemporaryAccount(string deviceId)
+        public PlayerAccount CreateTemporaryAccount(string deviceId)
         {
             if (string.IsNullOrEmpty(deviceId)) throw new InvalidArgumentException("deviceId", deviceId, "A device id is needed");
-            Account account = state.Accounts.Find(a => a.DeviceId == deviceId);
+            PlayerAccount account = state.Accounts.Find(a => a.DeviceId == deviceId);
             if (account == null)
             {
-                account = new Account { Id = NewId(), DeviceId = deviceId, Created = Now };
+                account = new PlayerAccount { Id = NewId(), DeviceId = deviceId, Created = Now };
                 account.Email = "guest-" + account.Id + "@device.local";
                 account.Password = Guid.NewGuid().ToString("N");
                 state.Accounts.Add(account);
@@ -177,7 +177,7 @@ namespace Selrolor.Playlive.Server
 
         public Session Login(string email, string password)
         {
-            Account account = state.Accounts.Find(a => a.Email == email);
+            PlayerAccount account = state.Accounts.Find(a => a.Email == email);
             if (account == null) throw new UndefinedObjectException("No account for " + email);
             if (account.Password != password) throw new IllegalAccessException("Wrong password");
             var session = new Session { Id = NewId(), AccountId = account.Id, Created = Now };
@@ -235,7 +235,7 @@ namespace Selrolor.Playlive.Server
         /// </summary>
         public Profile CreateProfile(Profile sent)
         {
-            Account account = Caller();
+            PlayerAccount account = Caller();
             if (sent == null) throw new InvalidArgumentException("profile", null, "No profile sent");
             if (sent.AccountId != null && sent.AccountId != account.Id)
                 throw new IllegalAccessException("A profile can only be created for the session's account");
