@@ -96,9 +96,10 @@ namespace Selrolor.Playlive.Server
         {
             Session session = global::Selrolor.Playlive.Registry.SessionProvider.Session;
             Session known = session == null ? null : state.Sessions.Find(s => s.Id == session.Id);
-            if (known == null)
+            PlayerAccount account = known == null ? null : state.Accounts.Find(a => a.Id == known.AccountId);
+            if (account == null)
                 throw new IllegalAccessException("No valid session");
-            return state.Accounts.Find(a => a.Id == known.AccountId);
+            return account;
         }
 
         Profile FindProfile(string profileId)
