@@ -55,6 +55,7 @@ namespace Selrolor.Playlive
         {
             ApplicationLabel = applicationLabel;
             CachePath = cachePath;
+            Server.Data.AnswerWebRequests();
             Log.Log("registry", LogSeverity.Info, "Configured " + applicationLabel + " against " + PlatformURL);
         }
     }

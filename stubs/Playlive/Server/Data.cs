@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using Selrolor.Playlive.Entities;
+using UnityEngine.Networking;
 
 namespace Selrolor.Playlive.Server
 {
@@ -116,6 +117,24 @@ namespace Selrolor.Playlive.Server
                 case ".jpg": return "image/jpeg";
                 default: return "application/octet-stream";
             }
+        }
+
+        static bool answering;
+
+        /// <summary>Lets the engine's UnityWebRequest reach the server's file URLs (other URLs stay offline).</summary>
+        public static void AnswerWebRequests()
+        {
+            if (answering) return;
+            answering = true;
+            Func<UnityWebRequest, WebResponse> other = UnityWebRequest.Handler;
+            UnityWebRequest.Handler = request =>
+            {
+                Uri platform = global::Selrolor.Playlive.Registry.PlatformURL;
+                if (platform == null || request.url == null || !request.url.StartsWith(platform.ToString(), StringComparison.Ordinal))
+                    return other?.Invoke(request);
+                try { return new WebResponse(200, Download(request.url)); }
+                catch (PlayliveException e) { return new WebResponse(404, e.Message); }
+            };
         }
 
         /// <summary>The content behind a file resource's Path.</summary>
