@@ -1,10 +1,14 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using FenvaLin.ResourcesManagement.Loading;
 using Selrolor.TdF;
 using TdF.Loaders.Behaviours;
 using TdF.Localization;
 using TdF.ResourcesManagement;
+using TdF.ResourcesManagement.Loading;
 using UnityEngine;
 using Xunit;
 
@@ -19,16 +23,25 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "staticdata-" + Guid.NewGuid().ToString("N")));
             EngineLoop.Reset();
 
-            // What the files step leaves behind: every spreadsheet of data/, by name.
+            // The start scene's part: the SDK, and the files step with its spreadsheet downloader
+            // listing every spreadsheet of data/ (served by the stand-in server).
+            new GameObject("PlayliveSDK").AddComponent<PlayliveSDK>();
             DownloadedSpreadsheetData.Clear();
-            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data", "Spreadsheets"), "*.json"))
-            {
-                DownloadedSpreadsheetData.SaveSpreadsheet(Path.GetFileNameWithoutExtension(file), File.ReadAllText(file));
-            }
-            DownloadedSpreadsheetData.SpreadsheetsLoaded = true;
+            var files = new GameObject("FilesLoading");
+            PlayliveSpreadsheetDownloader spreadsheets = files.AddComponent<PlayliveSpreadsheetDownloader>();
+            spreadsheets.SetFilesToDownload(Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data", "Spreadsheets"), "*.json")
+                .Select(f => Path.GetFileNameWithoutExtension(f)).ToList());
+            PlayliveFileGroupDownloader group = files.AddComponent<PlayliveFileGroupDownloader>();
+            typeof(PlayliveFileGroupDownloader).GetField("downloaders", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(group, new List<PlayliveFileDownloader> { spreadsheets });
+            FilesLoading filesStep = files.AddComponent<FilesLoading>();
+            filesStep.groupDownloader = group;
+            filesStep.StartCoroutine(filesStep.LoadingProcess(b => { }, (b, e) => { }));
+            Assert.True(EngineLoop.RunUntil(() => filesStep.LoadingProgress >= 1f, 2000));
+            Assert.True(DownloadedSpreadsheetData.SpreadsheetsLoaded);
 
             StaticDataLoading step = new GameObject("StaticDataLoading").AddComponent<StaticDataLoading>();
-            step.StartCoroutine(step.LoadingProcess(null, null));
+            step.StartCoroutine(step.LoadingProcess(b => { }, (b, e) => { }));
             Assert.True(EngineLoop.RunUntil(() => step.LoadingProgress >= 1f, 10));
 
             GameDataManager data = GameDataManager.Instance;
