@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using TdF.ResourcesManagement;
+using TdF.ResourcesManagement.Loading;
 
 /// <summary>
 /// Shows a bike part reward icon and amount, always using the level-2 part image of the given type.

@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using TdF.ResourcesManagement;
+using TdF.ResourcesManagement.Loading;
 
 /// <summary>
 /// Shows a bike part reward with its amount and level label, and the icon for that level.

@@ -5,6 +5,7 @@ using TdF.Player;
 using FenvaLin.ResourcesManagement.Loading;
 using UnityEngine;
 using UnityEngine.UI;
+using TdF.ResourcesManagement.Loading;
 
 /// <summary>
 /// Card for one season competition step showing lock, coming-soon or playable state, progress and

@@ -9,6 +9,7 @@ using TdF.Localization;
 using TMPro;
 using Selrolor.Playlive.Protocol.JSON;
 using TdF.Player;
+using TdF.ResourcesManagement.Loading;
 
 /// <summary>
 /// Shows the daily challenge title with its countdown, the three reward tiers with the player's own

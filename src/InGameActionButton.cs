@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Selrolor.TdF;
 using TMPro;
+using TdF.ResourcesManagement.Loading;
 
 /// <summary>
 /// Action card shown in the in-game button row; slides into its slot, dims during autoplay, flashes

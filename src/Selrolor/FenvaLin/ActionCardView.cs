@@ -8,6 +8,7 @@ using TdF.Player;
 using FenvaLin.ResourcesManagement.Loading;
 using TdF.Localization;
 using Selrolor.TdF;
+using TdF.ResourcesManagement.Loading;
 
 namespace Selrolor.FenvaLin
 {

@@ -7,6 +7,7 @@ using FenvaLin;
 using TdF.ResourcesManagement;
 using TdF.Localization;
 using Selrolor.TdF;
+using TdF.ResourcesManagement.Loading;
 
 
 namespace Selrolor.FenvaLin

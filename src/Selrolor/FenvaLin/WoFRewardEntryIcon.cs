@@ -2,6 +2,7 @@ using TdF.ResourcesManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using FenvaLin.ResourcesManagement.Loading;
+using TdF.ResourcesManagement.Loading;
 
 namespace Selrolor.FenvaLin
 {
