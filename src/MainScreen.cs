@@ -412,7 +412,7 @@ public class MainScreen : AbstractScreen
 	public void ClanEventBubbleTapped()
 	{
 		((ScreenManager.Instance as TDFScreenManager).ClanScreen as ClanScreenController).ClanViewToFocusOnEnter = ClanView.Event;
-		(ScreenManager.Instance as TDFScreenManager).topUI.BurgerMenuItemTapped((int)TopUIBurgerMenuItems.Clan);
+		(ScreenManager.Instance as TDFScreenManager).topUI.BurgerMenuItemTapped((int)BurgerMenuItem.Clan);
 	}
 
 	// returns the center (in world space) of the career button rect transform and its width relative to the screen width
