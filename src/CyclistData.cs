@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Selrolor.Playlive.PlayEvents;
 using Selrolor.TdF;
 using TdF.ResourcesManagement;
 using UnityEngine;

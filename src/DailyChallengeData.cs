@@ -4,7 +4,6 @@ using Selrolor.Playlive.Entities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Selrolor.Playlive.Extensions;
 
 /// <summary>
 /// Per-player state of one daily challenge: progress counters, the leaderboard entry and the

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Selrolor.Playlive.Common;
 using Selrolor.Playlive.Entities;
 using GameAnalyticsSDK;
 using UnityEngine.UI;

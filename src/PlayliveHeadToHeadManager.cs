@@ -8,7 +8,6 @@ using Selrolor.Playlive.Logging;
 using Selrolor.Playlive.Services;
 using TdF.Localization;
 using TdF.Player;
-using Selrolor.Playlive.Common;
 using Selrolor.Resources;
 using UnityEngine;
 using Selrolor.CrossPromo.CrossPromoInternal;

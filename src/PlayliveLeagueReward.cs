@@ -1,4 +1,3 @@
-using Selrolor.Playlive.Common;
 
 /// <summary>
 /// Prize for one league finishing position; fields are public and mutable, no validation of values.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using TdF.Player;
-using Selrolor.Playlive.Common;
 
 namespace Selrolor.TdF
 {

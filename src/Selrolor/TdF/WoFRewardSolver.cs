@@ -1,5 +1,4 @@
 using Selrolor.Authentication;
-using Selrolor.Playlive.Common.DTO;
 using GameAnalyticsSDK;
 using System;
 using System.Collections.Generic;

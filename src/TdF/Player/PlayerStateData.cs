@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Purchasing;
 using Selrolor.TdF;
-using Selrolor.Playlive.Common;
 using TdF.Player;
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;

@@ -9,11 +9,7 @@ using GameAnalyticsSDK;
 using Selrolor.TdF;
 using Selrolor.Playlive;
 using TdF.ResourcesManagement;
-using TdF.Authentication;
 using TdF.Player;
-using TdF.Services;
-using TdF.Grid;
-using Selrolor.Playlive.Common.JSON;
 
 namespace TdF.Shop{
 	/// <summary>
