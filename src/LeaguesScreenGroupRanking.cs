@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using TdF.Localization;
 using TdF.Player;
-using TdF.Resources;
 using TdF.ResourcesManagement.Loading;
 using TMPro;
 using UnityEngine;

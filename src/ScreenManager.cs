@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
-using Selrolor.TdF.Jersey;
 using Selrolor.FenvaLin;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using DataModel;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Services;
 using System;
