@@ -61,6 +61,11 @@ public class AbstractModalController : InteractiveElement
 		}
 	}
 
+	public bool IsStillOpen()
+	{
+		return opened;
+	}
+
 	public void SetBodyText(string text)
 	{
 		if (bodyTextLabel != null)

@@ -647,7 +647,7 @@ public class ScreenManager : MonoBehaviour {
 		}
 	}
 
-	public void GoToUILevel(int currentLevel, int targetLevel, Action refreshCurrentScreenCallback)
+	public void GoToUILevel(int currentLevel, int targetLevel, Action refreshCurrentScreenCallback = null)
 	{
 		// Number of back steps to take. For example, current 4 and target 1 gives 3 steps, or 2
 		// steps when current is AFTERGAME_MENU.
