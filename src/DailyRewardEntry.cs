@@ -187,15 +187,15 @@ public class DailyRewardEntry : MonoBehaviour
         {
             SpriteLoader.LoadSprite(extraRewardIcon, "career-level2-assets", "res_coins_alot");
         }
-        if(rewardData.GetBoosterExtraRewardType(extraReward) == BoosterType.Training)
+        if(rewardData.GetBoosterExtraRewardType(extraReward) == 0)
         {
             SpriteLoader.LoadSprite(extraRewardIcon, "generic-booster-card-assets", "4");
         }
-        if (rewardData.GetBoosterExtraRewardType(extraReward) == BoosterType.Engine)
+        if (rewardData.GetBoosterExtraRewardType(extraReward) == 1)
         {
             SpriteLoader.LoadSprite(extraRewardIcon, "generic-booster-card-assets", "5");
         }
-        if (rewardData.GetBoosterExtraRewardType(extraReward) == BoosterType.Strategy)
+        if (rewardData.GetBoosterExtraRewardType(extraReward) == 2)
         {
             SpriteLoader.LoadSprite(extraRewardIcon, "generic-booster-card-assets", "7");
         }

@@ -57,9 +57,9 @@ public class DailyRewardsContainer : MonoBehaviour
         if (TutorialController.IsMandatoryTutorialInProgress())
             return;
 
-        (ScreenManager.Instance.DailyRewardModal as DailyRewardModal).confirmCallback = new Action(ClaimDailyReward);
-        (ScreenManager.Instance.DailyRewardModal as DailyRewardModal).setData(dailyRewards, GetClampedDayInRow(PlayerProfile.Instance.GetDaysInRow_DailyReward()));
-        (ScreenManager.Instance.DailyRewardModal as DailyRewardModal).Open();
+        (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).confirmCallback = new Action(ClaimDailyReward);
+        (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).setData(dailyRewards, GetClampedDayInRow(PlayerProfile.Instance.GetDaysInRow_DailyReward()));
+        (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).Open();
     }
 
     public DailyRewardEntry GetActiveDayEntry(int activeDay)
@@ -280,7 +280,7 @@ public class DailyRewardsContainer : MonoBehaviour
 
     private void GiveRewards(ItemsCollection itemsCollection)
     {
-        (((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(true));
+        ((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(true);
 
         if (itemsCollection != null && itemsCollection.Count > 0)
         {
@@ -304,26 +304,26 @@ public class DailyRewardsContainer : MonoBehaviour
                     PlayerProfile.Instance.SetDaysInRow_DailyReward(PlayerProfile.Instance.GetDaysInRow_DailyReward() + 1, true);
                     PlayerInventory.Instance.LoadPlayerInventory(() =>
                     {
-                        (((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(false));
+                        ((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(false);
                         (ScreenManager.Instance as TDFScreenManager).topUI.refresh();
                     }, 
                     (Exception ex) =>
                     {
-                        (((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(false));
+                        ((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(false);
                         (ScreenManager.Instance as TDFScreenManager).topUI.refresh();
                     });
                 }, null);
             }
             else
             {
-                (((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(false));
-                (ScreenManager.Instance.DailyRewardModal as DailyRewardModal).StopLoadingAndRestoreButton();
+                ((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(false);
+                (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).StopLoadingAndRestoreButton();
             }
         },
         (Exception ex) =>
         {
-            (((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(false));
-            (ScreenManager.Instance.DailyRewardModal as DailyRewardModal).StopLoadingAndRestoreButton();
+            ((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(false);
+            (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).StopLoadingAndRestoreButton();
         });
     }
 
@@ -343,7 +343,7 @@ public class DailyRewardsContainer : MonoBehaviour
             }
             else
             {
-                (ScreenManager.Instance.DailyRewardModal as DailyRewardModal).StopLoadingAndRestoreButton();
+                (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).StopLoadingAndRestoreButton();
             }
         },  showAnimation: false, pendingTransactionPlace: "DailyReward");
     }

@@ -349,7 +349,7 @@ namespace Selrolor.TdF
 
 				// Only values above NONE force a speciality; anything else leaves all types
 				// allowed.
-				CyclistType forcedSpeciality = (StaticData.CyclistToGive_ForcedType > (int)CyclistType.NONE) ? ((CyclistType)StaticData.CyclistToGive_ForcedType) : CyclistType.NONE;
+				CyclistType forcedSpeciality = (StaticData.CyclistToGive_ForcedType > (int)CyclistType.UNKNOWN) ? ((CyclistType)StaticData.CyclistToGive_ForcedType) : CyclistType.UNKNOWN;
 
 				List<int> boughtCyclists = PlayerInventory.Instance.BoughtCyclistsIds;
 				List<CyclistStaticData> allStandardCyclists = GameDataManager.Instance.CyclistsStaticDataList.FindAll(c => c.AvailableInShop && boughtCyclists.Contains(c.CyclistId));
@@ -380,7 +380,7 @@ namespace Selrolor.TdF
 				}
 
 				//filter out by speciality if forced
-				if (forcedSpeciality != CyclistType.NONE)
+				if (forcedSpeciality != CyclistType.UNKNOWN)
                 {
 					availableSilver = availableSilver.FindAll(c => c.Type == forcedSpeciality);
 					availableGold = availableGold.FindAll(c => c.Type == forcedSpeciality);
@@ -502,7 +502,7 @@ namespace Selrolor.TdF
 			bool hasValidContent = true;
 			// The returned list replaces any previous bike-part data. A null or empty result makes
 			// the promotion invalid.
-			BikePartsSpecialData = BikeManager.RandomizeBikePartRewards(StaticData.BikePartsAmountToGive, 1000, forceEqual: false, BikePartType.FRAME, BikeFrameType.ultrarace, -1, false);
+			BikePartsSpecialData = BikeManager.RandomizeBikePartRewards(StaticData.BikePartsAmountToGive, 1000, onlyRequiredType: false, BikePartType.FRAME, 1000, -1, false);
 
 			if (BikePartsSpecialData == null || BikePartsSpecialData.Count <= 0)
 			{
@@ -532,7 +532,7 @@ namespace Selrolor.TdF
         {
 			//additional
 			if (StaticData.AdditionalBoostersAmountToGive > 0) { AdditionalBoostersSpecialData = BoostersManager.Instance.SelectNeededBoosters(StaticData.AdditionalBoostersAmountToGive); }
-			if (StaticData.AdditionalBikePartsAmountToGive > 0) { AdditionalBikePartsSpecialData = BikeManager.RandomizeBikePartRewards(StaticData.AdditionalBikePartsAmountToGive, 1000, forceEqual: false, BikePartType.FRAME, BikeFrameType.ultrarace, -1, false); }
+			if (StaticData.AdditionalBikePartsAmountToGive > 0) { AdditionalBikePartsSpecialData = BikeManager.RandomizeBikePartRewards(StaticData.AdditionalBikePartsAmountToGive, 1000, onlyRequiredType: false, BikePartType.FRAME, 1000, -1, false); }
 		}
 
 		/// <summary>
