@@ -35,7 +35,7 @@ namespace Selrolor.TdF {
         /// entries.
         /// </summary>
         void SetupBooster(BoosterType boosterType, int index) {
-            if(boosterType == BoosterType.None) {
+            if(boosterType == BoosterType.NONE) {
                 iconList[index - 1].gameObject.SetActive(false);
             } else {
                 iconList[index - 1].gameObject.SetActive(true);
