@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Forms the groups from the riders' positions every update: riders of one group stay together
-/// while the gap to the rider ahead is at most GROUPS_SPLITTING_GAP, riders of different groups
-/// join once the gap closes to GROUPS_MERGING_GAP. The largest group is the peloton; groups ahead
-/// of it are the escape (the front one) and its chasers, groups behind it are laggers. It also
-/// keeps each rider's intermediate times, taken every INTERMEDIATE_TIMES_CHECK_FREQUENCY tiles.
+/// Forms the race's groups from the riders' positions every update (see GroupFormation, with the
+/// GROUPS_SPLITTING_GAP and GROUPS_MERGING_GAP of Globals) and keeps each rider's intermediate
+/// times, taken every INTERMEDIATE_TIMES_CHECK_FREQUENCY tiles.
 /// </summary>
 public static class GroupManager
 {
@@ -83,53 +81,28 @@ public static class GroupManager
             return;
         riding.Sort((a, b) => b.Position.x.CompareTo(a.Position.x));
 
-        List<List<Cyclist>> members = new List<List<Cyclist>>();
-        List<Cyclist> current = new List<Cyclist> { riding[0] };
-        members.Add(current);
-        for (int i = 1; i < riding.Count; i++)
+        float[] positions = new float[riding.Count];
+        bool[] wereTogether = new bool[riding.Count];
+        for (int i = 0; i < riding.Count; i++)
         {
-            Cyclist ahead = riding[i - 1];
-            Cyclist rider = riding[i];
-            float gap = ahead.Position.x - rider.Position.x;
-            bool together = ahead.Group == rider.Group ? gap <= Globals.GROUPS_SPLITTING_GAP : gap <= Globals.GROUPS_MERGING_GAP;
-            if (!together)
-            {
-                current = new List<Cyclist>();
-                members.Add(current);
-            }
-            current.Add(rider);
+            positions[i] = riding[i].Position.x;
+            wereTogether[i] = i > 0 && riding[i - 1].Group == riding[i].Group;
         }
-
-        int pelotonIndex = 0;
-        for (int i = 1; i < members.Count; i++)
-        {
-            if (members[i].Count > members[pelotonIndex].Count)
-                pelotonIndex = i;
-        }
+        int[] groupOfRider = GroupFormation.Form(positions, wereTogether, Globals.GROUPS_SPLITTING_GAP, Globals.GROUPS_MERGING_GAP);
+        int pelotonIndex = GroupFormation.PelotonIndex(groupOfRider);
 
         List<Group> groups = new List<Group>();
-        for (int i = 0; i < members.Count; i++)
+        for (int i = 0; i < riding.Count; i++)
         {
-            Group group = new Group(GroupType.UNKNOWN);
-            group.Cyclists = members[i];
-            group.Refresh();
-            groups.Add(group);
+            if (groupOfRider[i] == groups.Count)
+                groups.Add(new Group(GroupType.UNKNOWN));
+            groups[groupOfRider[i]].Cyclists.Add(riding[i]);
         }
-        Group peloton = groups[pelotonIndex];
-        peloton.Type = GroupType.PELOTON;
         for (int i = 0; i < groups.Count; i++)
-        {
-            if (i == pelotonIndex)
-                continue;
-            if (i > pelotonIndex)
-                groups[i].Type = GroupType.LAGGERS;
-            else if (i == 0)
-                groups[i].Type = GroupType.ECHAPE;
-            else if (i == 1)
-                groups[i].Type = GroupType.BREAK_2ND_CATEGORY;
-            else
-                groups[i].Type = groups[i].GroupEnding - peloton.GroupBegining > Globals.GROUPS_SPLITTING_GAP * 3f ? GroupType.ATTACK : GroupType.FOLLOWERS;
-        }
+            groups[i].Refresh();
+        Group peloton = groups[pelotonIndex];
+        for (int i = 0; i < groups.Count; i++)
+            groups[i].Type = GroupFormation.TypeOf(i, pelotonIndex, groups[i].GroupEnding, peloton.GroupBegining, Globals.GROUPS_SPLITTING_GAP);
 
         // A player rider slowing down the group ahead brakes the group right in front of his own.
         Cyclist slowing = controller.PlayerCyclistDoingSlowDownGroupAhead;

@@ -1,20 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Text.RegularExpressions;
 using UnityEngine;
 
 /// <summary>
-/// A stage's road as the riders see it: the tile row of road types read from the stage's TMX map
-/// text (one tile is one road element), the heights and tilts derived from it, and the gates of
-/// the stage's data placed along it, the last one being the finishing line.
+/// A stage's road as the riders see it: the road of the stage's TMX map text (one tile is one road
+/// element, see MapRoad) and the gates of the stage's data placed along it, the last one being the
+/// finishing line.
 /// </summary>
 public class Map
 {
-    public const float LIGHT_SLOPE_DEGREES = 3f;
-    public const float HARD_SLOPE_DEGREES = 6f;
-    const int AVERAGE_ROAD_TYPE_RADIUS = 3;
-
     public EtapeData EtapeData;
     public MapSpritesReferences SpritesReferences;
     public GameObject RoadParent;
@@ -36,10 +30,7 @@ public class Map
 
     public EtapeGateData LastGateData { get { return FinishingLine != null ? FinishingLine.Data : null; } }
 
-    MapRoadType[] roadTypes;
-    MapRoadType[] averageRoadTypes;
-    float[] tilts;
-    float[] heights;
+    public MapRoad Road { get; private set; }
 
     public Map(EtapeData etapeData, string mapText, MapSpritesReferences spritesReferences = null)
     {
@@ -48,7 +39,8 @@ public class Map
         RoadElementWidthInSceneValues = MapHelpers.PixelValueToSceneValue(SpritesReferences.RoadElementWidth);
         RoadParent = new GameObject("Road");
 
-        ReadRoad(mapText);
+        Road = new MapRoad(mapText, RoadElementWidthInSceneValues);
+        LengthInTiles = Road.LengthInTiles;
         BuildGates();
 
         LengthInSceneValue = FinishingLine.Position.x;
@@ -60,111 +52,9 @@ public class Map
         {
             int[] raw = new int[LengthInTiles];
             for (int i = 0; i < LengthInTiles; i++)
-                raw[i] = Mathf.RoundToInt(heights[i] * 10f);
+                raw[i] = Mathf.RoundToInt(Road.GetRoadHeight(i * RoadElementWidthInSceneValues) * 10f);
             EtapeData.StaticData.RawData = raw;
         }
-    }
-
-    /// <summary>
-    /// The first row of the CSV layer holds one road type per tile; the map's width gives the
-    /// number of tiles.
-    /// </summary>
-    void ReadRoad(string mapText)
-    {
-        List<string> row = new List<string>();
-        if (!string.IsNullOrEmpty(mapText))
-        {
-            Match data = Regex.Match(mapText, "<data[^>]*>(.*?)</data>", RegexOptions.Singleline);
-            if (data.Success)
-            {
-                foreach (string line in data.Groups[1].Value.Split('\n'))
-                {
-                    string trimmed = line.Trim().TrimEnd(',');
-                    if (trimmed.Length > 0)
-                    {
-                        row.AddRange(trimmed.Split(','));
-                        break;
-                    }
-                }
-            }
-            Match width = Regex.Match(mapText, "<map[^>]*\\swidth=\"(\\d+)\"");
-            if (width.Success)
-            {
-                int w = int.Parse(width.Groups[1].Value, CultureInfo.InvariantCulture);
-                if (w > 0 && row.Count > w)
-                    row.RemoveRange(w, row.Count - w);
-            }
-        }
-        Helpers.AssertError(row.Count > 0, "Map::ReadRoad - no road found in the map text");
-        if (row.Count == 0)
-            row.Add(MapRoadType_TMXMapping.GetMapRoadString(MapRoadType.FLAT));
-
-        LengthInTiles = row.Count;
-        MapRoadType[] baseTypes = new MapRoadType[LengthInTiles];
-        for (int i = 0; i < LengthInTiles; i++)
-        {
-            MapRoadType type = MapRoadType_TMXMapping.GetMapRoadType(row[i].Trim());
-            baseTypes[i] = type == MapRoadType.SECOND_TYPE_OF_ROAD_BEGINING || type == MapRoadType.SECOND_TYPE_OF_ROAD_ENDING ? MapRoadType.FLAT : type;
-        }
-
-        roadTypes = new MapRoadType[LengthInTiles];
-        tilts = new float[LengthInTiles];
-        heights = new float[LengthInTiles + 1];
-        for (int i = 0; i < LengthInTiles; i++)
-        {
-            MapRoadType type = baseTypes[i];
-            bool begins = i == 0 || baseTypes[i - 1] != type;
-            bool ends = i == LengthInTiles - 1 || baseTypes[i + 1] != type;
-            roadTypes[i] = WithEdge(type, begins, ends);
-            tilts[i] = TiltOf(type);
-            heights[i + 1] = heights[i] + RoadElementWidthInSceneValues * Mathf.Tan(tilts[i] * Mathf.Deg2Rad);
-        }
-
-        averageRoadTypes = new MapRoadType[LengthInTiles];
-        for (int i = 0; i < LengthInTiles; i++)
-        {
-            float sum = 0f;
-            int count = 0;
-            for (int j = Math.Max(0, i - AVERAGE_ROAD_TYPE_RADIUS); j <= Math.Min(LengthInTiles - 1, i + AVERAGE_ROAD_TYPE_RADIUS); j++)
-            {
-                sum += tilts[j];
-                count++;
-            }
-            averageRoadTypes[i] = TypeOfTilt(sum / count);
-        }
-    }
-
-    static MapRoadType WithEdge(MapRoadType type, bool begins, bool ends)
-    {
-        switch (type)
-        {
-            case MapRoadType.LIGHT_ASC: return begins ? MapRoadType.LIGHT_ASC_BEGIN : ends ? MapRoadType.LIGHT_ASC_END : type;
-            case MapRoadType.LIGHT_DESC: return begins ? MapRoadType.LIGHT_DESC_BEGIN : ends ? MapRoadType.LIGHT_DESC_END : type;
-            case MapRoadType.HARD_ASC: return begins ? MapRoadType.HARD_ASC_BEGIN : ends ? MapRoadType.HARD_ASC_END : type;
-            case MapRoadType.HARD_DESC: return begins ? MapRoadType.HARD_DESC_BEGIN : ends ? MapRoadType.HARD_DESC_END : type;
-        }
-        return type;
-    }
-
-    static float TiltOf(MapRoadType type)
-    {
-        switch (type)
-        {
-            case MapRoadType.LIGHT_ASC: return LIGHT_SLOPE_DEGREES;
-            case MapRoadType.HARD_ASC: return HARD_SLOPE_DEGREES;
-            case MapRoadType.LIGHT_DESC: return -LIGHT_SLOPE_DEGREES;
-            case MapRoadType.HARD_DESC: return -HARD_SLOPE_DEGREES;
-        }
-        return 0f;
-    }
-
-    static MapRoadType TypeOfTilt(float tilt)
-    {
-        if (tilt >= (LIGHT_SLOPE_DEGREES + HARD_SLOPE_DEGREES) / 2f) return MapRoadType.HARD_ASC;
-        if (tilt >= LIGHT_SLOPE_DEGREES / 2f) return MapRoadType.LIGHT_ASC;
-        if (tilt <= -(LIGHT_SLOPE_DEGREES + HARD_SLOPE_DEGREES) / 2f) return MapRoadType.HARD_DESC;
-        if (tilt <= -LIGHT_SLOPE_DEGREES / 2f) return MapRoadType.LIGHT_DESC;
-        return MapRoadType.FLAT;
     }
 
     /// <summary>
@@ -217,7 +107,7 @@ public class Map
         GameplayController controller = GameplayController.Instance;
         if (controller != null)
         {
-            MapRoadType slope = averageRoadTypes[tile];
+            MapRoadType slope = Road.GetAverageRoadType(tile);
             bool hard = slope == MapRoadType.HARD_ASC;
             bool light = slope == MapRoadType.LIGHT_ASC;
             if (gateData == null || gateData.StaticData.Type == EtapeGateType.GATE_TYPE_RESTOCK)
@@ -256,23 +146,17 @@ public class Map
 
     public MapRoadType GetRoadType(int tile)
     {
-        return roadTypes[Mathf.Clamp(tile, 0, LengthInTiles - 1)];
+        return Road.GetRoadType(tile);
     }
 
     public MapRoadType GetAverageRoadType(int tile)
     {
-        return averageRoadTypes[Mathf.Clamp(tile, 0, LengthInTiles - 1)];
+        return Road.GetAverageRoadType(tile);
     }
 
     public float GetRoadHeight(float positionX)
     {
-        float tilePosition = positionX / RoadElementWidthInSceneValues;
-        if (tilePosition <= 0f)
-            return heights[0];
-        if (tilePosition >= LengthInTiles)
-            return heights[LengthInTiles];
-        int tile = (int)tilePosition;
-        return Mathf.Lerp(heights[tile], heights[tile + 1], tilePosition - tile);
+        return Road.GetRoadHeight(positionX);
     }
 
     /// <summary>
@@ -280,6 +164,6 @@ public class Map
     /// </summary>
     public float GetRoadTilt(float positionX)
     {
-        return tilts[Mathf.Clamp(GetRoadTile(positionX), 0, LengthInTiles - 1)];
+        return Road.GetRoadTilt(positionX);
     }
 }

@@ -13,31 +13,15 @@ public class StatisticsHelper : Singleton<StatisticsHelper>
     public Cyclist[] MountainRanking = new Cyclist[0];
     public Cyclist[] AdditionalRanking = new Cyclist[0];
 
-    static readonly int[] IntermediateSprintPoints = { 20, 17, 15, 13, 11, 10, 9, 8, 7, 6, 5, 4, 3, 2, 1 };
-    static readonly int[] FlatFinishPoints = { 50, 30, 20, 18, 16, 14, 12, 10, 8, 7, 6, 5, 4, 3, 2 };
-    static readonly int[] MediumMountainFinishPoints = { 30, 25, 22, 19, 17, 15, 13, 11, 9, 7, 6, 5, 4, 3, 2 };
-    static readonly int[] HighMountainFinishPoints = { 20, 17, 15, 13, 11, 10, 9, 8, 7, 6, 5, 4, 3, 2, 1 };
-    static readonly int[] MountainHCPoints = { 20, 15, 12, 10, 8, 6, 4, 2 };
-    static readonly int[] Mountain1Points = { 10, 8, 6, 4, 2, 1 };
-    static readonly int[] Mountain2Points = { 5, 3, 2, 1 };
-    static readonly int[] Mountain3Points = { 2, 1 };
-    static readonly int[] Mountain4Points = { 1 };
-
     /// <summary>
     /// Sprint points for the rider finishing at rankIndex (0 is first; -1 asks for the winner's
     /// points). The finish line is a sprint too; its scale follows the stage's finish type.
     /// </summary>
     public static int SprintPointForGate(EtapeStaticData etape, EtapeGateStaticData gate, int rankIndex, int competitionRawType)
     {
-        if (gate == null || !gate.IsSprintGate() && !gate.IsFinishLine)
+        if (gate == null)
             return 0;
-        int[] table = IntermediateSprintPoints;
-        if (gate.IsFinishLine || gate.Type == EtapeGateType.GATE_TYPE_FINISH_LINE)
-        {
-            EtapeFinishType finish = etape != null ? etape.FinishType : EtapeFinishType.ETAPE_FINISH_FLAT;
-            table = finish == EtapeFinishType.ETAPE_FINISH_HIGH_MOUNTAIN ? HighMountainFinishPoints : finish == EtapeFinishType.ETAPE_FINISH_MEDIUM_MOUNTAIN ? MediumMountainFinishPoints : FlatFinishPoints;
-        }
-        return PointsAt(table, rankIndex);
+        return GatePoints.Sprint(gate.Type, gate.IsFinishLine, etape != null ? etape.FinishType : EtapeFinishType.ETAPE_FINISH_FLAT, rankIndex);
     }
 
     /// <summary>
@@ -45,24 +29,7 @@ public class StatisticsHelper : Singleton<StatisticsHelper>
     /// </summary>
     public static int MountainPointForGate(EtapeStaticData etape, EtapeGateStaticData gate, int rankIndex, int competitionRawType)
     {
-        if (gate == null)
-            return 0;
-        switch (gate.Type)
-        {
-            case EtapeGateType.GATE_TYPE_MOUNTAIN_HC: return PointsAt(MountainHCPoints, rankIndex);
-            case EtapeGateType.GATE_TYPE_MOUNTAIN_1: return PointsAt(Mountain1Points, rankIndex);
-            case EtapeGateType.GATE_TYPE_MOUNTAIN_2: return PointsAt(Mountain2Points, rankIndex);
-            case EtapeGateType.GATE_TYPE_MOUNTAIN_3: return PointsAt(Mountain3Points, rankIndex);
-            case EtapeGateType.GATE_TYPE_MOUNTAIN_4: return PointsAt(Mountain4Points, rankIndex);
-        }
-        return 0;
-    }
-
-    static int PointsAt(int[] table, int rankIndex)
-    {
-        if (rankIndex < 0)
-            rankIndex = 0;
-        return rankIndex < table.Length ? table[rankIndex] : 0;
+        return gate != null ? GatePoints.Mountain(gate.Type, rankIndex) : 0;
     }
 
     /// <summary>
