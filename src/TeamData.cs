@@ -32,7 +32,7 @@ public class TeamData
     /// </summary>
     public int MultiplayerStaffMechanicLevel;
 
-    public TeamData(TeamStaticData data, bool isPlayerTeam, bool isMultiplayerTeam, int[] cyclistIds = null, int _multiForcedJerseyId = -1, float _overridenStrength = -1f)
+    public TeamData(TeamStaticData data = null, bool isPlayerTeam = false, bool isMultiplayerTeam = false, int[] cyclistIds = null, int _multiForcedJerseyId = -1, float _overridenStrength = -1f)
     {
         StaticData = data;
         overridenStrength = _overridenStrength;
