@@ -113,7 +113,7 @@ public class CyclistConditionHandler
                     {
                         isMountain = rival.MatchData.GameplaySetupIsMountain;
                     }
-                    TutorialData td = TutorialController.Instance.CurrentTutorialData;
+                    TutorialData td = Tutorial.TutorialController.Instance.CurrentTutorialData;
                     isOneVsOne = td != null && td.StaticData.TutorialType == TutorialType.ONE_ON_ONE && td.CurrentStep <= 15;
                 }
 

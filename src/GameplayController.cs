@@ -535,7 +535,7 @@ public class GameplayController : MonoBehaviour
             return;
 
         // During the head-to-head tutorial the game is never auto-paused.
-        bool playingHeadToHead = Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && IsMultiplayer && Singleton<TutorialController>.Instance.CurrentTutorialData != null;
+        bool playingHeadToHead = Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && IsMultiplayer && Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData != null;
         // Auto-pause happens only mid-race, with gameplay UI visible, no win animation running, no
         // faster finish triggered and no mandatory tutorial in progress. Resuming never unpauses
         // here; the player does that through the pause UI.
@@ -1175,7 +1175,7 @@ public class GameplayController : MonoBehaviour
     public void PlayWinAnimation(Cyclist cyclist)
     {
         // The win animation is skipped during the head-to-head tutorial.
-        if (Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && IsMultiplayer && Singleton<TutorialController>.Instance.CurrentTutorialData != null)
+        if (Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && IsMultiplayer && Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData != null)
             return;
 
         // The current speed is saved here and restored in EndWinAnimation. If this method is

@@ -180,7 +180,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 		{
 			currentTutorialData = null;
 		}
-		Singleton<TutorialController>.Instance.SetCurrentTutorial(currentTutorialData);
+		Singleton<Tutorial.TutorialController>.Instance.SetCurrentTutorial(currentTutorialData);
 		base.TransitionIn();
 	}
 
@@ -188,7 +188,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 	{
 		// The tutorial controller is cleared both here and in endTransitionOut, so it never points
 		// at this screen's tutorial after leaving.
-		Singleton<TutorialController>.Instance.SetCurrentTutorial(null);
+		Singleton<Tutorial.TutorialController>.Instance.SetCurrentTutorial(null);
 		base.TransitionOut(_nextScreen, callbacks);
 	}
 
@@ -200,7 +200,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 	public override void endTransitionOut()
 	{
 		Disable();
-		Singleton<TutorialController>.Instance.SetCurrentTutorial(null);
+		Singleton<Tutorial.TutorialController>.Instance.SetCurrentTutorial(null);
 		base.endTransitionOut();
 	}
 

@@ -145,10 +145,10 @@ public class InGameOverlayUIController : MonoBehaviour
 
         if (started && GameplayController.Instance.IsMultiplayer && Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode)
         {
-            bool hasCurrentTutorialData = Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && Singleton<TutorialController>.Instance.CurrentTutorialData != null;
+            bool hasCurrentTutorialData = Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData != null;
             if (hasCurrentTutorialData)
             {
-                currentTutorialData = Singleton<TutorialController>.Instance.CurrentTutorialData;
+                currentTutorialData = Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData;
 
                 // In a head-to-head tutorial, reaching the race start moves past step 2.
                 if (currentTutorialData != null && currentTutorialData.CurrentStep == 2)
@@ -309,12 +309,12 @@ public class InGameOverlayUIController : MonoBehaviour
                 return;
         }
 
-        bool hasCurrentTutorialData = Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && Singleton<TutorialController>.Instance.CurrentTutorialData != null;
+        bool hasCurrentTutorialData = Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData != null;
         bool allowsFastForwardChange = false;
         if (hasCurrentTutorialData)
         {
             allowsFastForwardChange = true;
-            TutorialData currentTutorialData = Singleton<TutorialController>.Instance.CurrentTutorialData;
+            TutorialData currentTutorialData = Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData;
             if (currentTutorialData != null && currentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE)
             {
                 // In the one-on-one tutorial, the speed is only left unchanged from step 6 on. At
@@ -759,7 +759,7 @@ public class InGameOverlayUIController : MonoBehaviour
 
     public void ShowPauseButton(bool show = true)
     {
-        bool hasCurrentTutorialData = Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && Singleton<TutorialController>.Instance.CurrentTutorialData != null;
+        bool hasCurrentTutorialData = Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData != null;
 
         // The pause button stays hidden during head-to-head tutorials and mandatory tutorials,
         // even when show is asked for.

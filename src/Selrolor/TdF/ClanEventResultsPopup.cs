@@ -133,7 +133,7 @@ namespace Selrolor.TdF
 
             Open();
 
-            TutorialData resultPopupMockTutorialData = TutorialController.Instance.CurrentTutorialData;
+            TutorialData resultPopupMockTutorialData = Tutorial.TutorialController.Instance.CurrentTutorialData;
             // When the win tutorial is waiting at step 8, it is moved two steps ahead, to step 10,
             // because this popup stands in for the steps a real race would have passed through.
             if (resultPopupMockTutorialData != null && resultPopupMockTutorialData.StaticData.TutorialType == TutorialType.CLAN_EVENT_WIN && resultPopupMockTutorialData.CurrentStep == 8)
@@ -370,7 +370,7 @@ namespace Selrolor.TdF
                 ((ScreenManager.Instance as TDFScreenManager).StageScreen as StagesScreen).RefreshStageContent();
 
                 //mock to make tutorial work without new game race play-through
-                TutorialData resultPopupMockTutorialData = TutorialController.Instance.CurrentTutorialData;
+                TutorialData resultPopupMockTutorialData = Tutorial.TutorialController.Instance.CurrentTutorialData;
                 // If the fail tutorial is at step 0, it is moved past that step so it can go on
                 // without a new race.
                 if (resultPopupMockTutorialData != null && resultPopupMockTutorialData.StaticData.TutorialType == TutorialType.CLAN_EVENT_FAIL && resultPopupMockTutorialData.CurrentStep == 0)
@@ -397,12 +397,12 @@ namespace Selrolor.TdF
             {
                 // A new fail tutorial is only set when one is not already current, so a running
                 // one is not restarted.
-                if (TutorialController.Instance.CurrentTutorialData == null || TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType != TutorialType.CLAN_EVENT_FAIL)
+                if (Tutorial.TutorialController.Instance.CurrentTutorialData == null || Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType != TutorialType.CLAN_EVENT_FAIL)
                 {
                     TutorialData newTutorialData = GameDataManager.Instance.TutorialState.GetTutorialOfTypeIfNotFinished(TutorialType.CLAN_EVENT_FAIL);
                     if (newTutorialData != null)
                     {
-                        TutorialController.Instance.SetCurrentTutorial(newTutorialData);
+                        Tutorial.TutorialController.Instance.SetCurrentTutorial(newTutorialData);
                         // Setting this timer starts the polling in UpdateTutorial. It stays at
                         // zero otherwise.
                         tutorialUpdateTimer = 0.5f;
@@ -424,7 +424,7 @@ namespace Selrolor.TdF
                     // repeats every 0.5 s for as long as the popup is active.
                     tutorialUpdateTimer = 0.5f;
 
-                    TutorialData currentTutorialData = TutorialController.Instance.CurrentTutorialData;
+                    TutorialData currentTutorialData = Tutorial.TutorialController.Instance.CurrentTutorialData;
                     
                     if (tutorialTextBox != null)
                     {

@@ -109,7 +109,7 @@ namespace Selrolor.TdF {
 				return;
 			}
 
-			bool isOngoingStaffTutorial = TutorialController.Instance.CurrentTutorialData != null && TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.STAFF;
+			bool isOngoingStaffTutorial = Tutorial.TutorialController.Instance.CurrentTutorialData != null && Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.STAFF;
 			if (AreStaffUpgradeRequirementsMet(data) || forceForTutorial || isOngoingStaffTutorial) {
 				StaffLevelStaticData nextLevel = data.GetNextLevelStaticDataAllowNull();
 				if (nextLevel != null) {

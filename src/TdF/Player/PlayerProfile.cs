@@ -607,7 +607,7 @@ namespace TdF.Player
         public void SetNationality(string nationality)
         {
             SetProperty("Nationality", nationality);
-            if (!Tutorial.TutorialController.IsMandatoryTutorialInProgress())
+            if (!global::TutorialController.IsMandatoryTutorialInProgress())
             {
                 UpdateProfile(null, null);
             }
@@ -1213,7 +1213,7 @@ namespace TdF.Player
 
             OnLeagueScoreSet(score);
 
-            if (!Tutorial.TutorialController.IsMandatoryTutorialInProgress() && save)
+            if (!global::TutorialController.IsMandatoryTutorialInProgress() && save)
             {
                 UpdateProfile(null, null);
             }
@@ -1263,7 +1263,7 @@ namespace TdF.Player
         public void SetCurrentHeadToHeadMatches(int count)
         {
             SetProperty("Matches", count);
-            if (!Tutorial.TutorialController.IsMandatoryTutorialInProgress())
+            if (!global::TutorialController.IsMandatoryTutorialInProgress())
             {
                 UpdateProfile(null, null);
             }
@@ -1591,7 +1591,7 @@ namespace TdF.Player
 
         public bool IsStarterPackAvailable()
         {
-            if (!Tutorial.TutorialController.IsMandatoryTutorialInProgress() && !GetStartedPackFinishedAndCollected())
+            if (!global::TutorialController.IsMandatoryTutorialInProgress() && !GetStartedPackFinishedAndCollected())
             {
                 if (GetStarterPackEndDate() > ServerTime.Now)
                 {
