@@ -13,7 +13,6 @@ using System.Linq;
 using System.Text;
 using TdF;
 using TdF.ResourcesManagement.Loading;
-using TdF.UI;
 using Tutorial;
 using UnityEngine;
 using UnityEngine.SceneManagement;
