@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using TdF.Localization;
 using Selrolor.TdF;
 using TdF.Player;
+using TdF.ResourcesManagement;
 
 namespace Selrolor.FenvaLin
 {
