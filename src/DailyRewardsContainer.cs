@@ -273,7 +273,7 @@ public class DailyRewardsContainer : MonoBehaviour
 
             if (collectedBikeParts != null && collectedBikeParts.Count > 0)
             {
-                (ScreenManager.Instance.BikePartsReceivedInfoPopup as TdF.BikePartsReceivedInfoPopup).Setup(collectedBikeParts);
+                (ScreenManager.Instance.BikePartsReceivedInfoPopup as Selrolor.TdF.BikePartsReceivedInfoPopup).Setup(collectedBikeParts);
             }
         }
     }
