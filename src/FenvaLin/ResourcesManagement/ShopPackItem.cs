@@ -253,7 +253,7 @@ namespace TdF.ResourcesManagement
         public List<BikePartItemReward> GenerateBikePartsReward()
         {
             // MaxNumberOfBikeParts is cast to int before being passed on.
-            return Selrolor.TdF.BikeManager.RandomizeBikePartRewards((int) MaxNumberOfBikeParts);
+            return Selrolor.TdF.BikeManager.RandomizeBikePartRewards((int) MaxNumberOfBikeParts, int.MaxValue);
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TdF.Localization;
 using Selrolor.TdF;
+using TdF.ResourcesManagement;
 using TdF.Player;
 
 namespace Selrolor.FenvaLin

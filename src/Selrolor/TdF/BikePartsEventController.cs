@@ -39,7 +39,7 @@ namespace Selrolor.TdF
                 {
                     if (eventData != null)
                     {
-                        eventData.SendEventAnalytics();
+                        eventData.SendEventAnalytics(null, 0, 0);
                     }
                     ForceSetupNewEvent();
                     return;

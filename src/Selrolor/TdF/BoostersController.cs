@@ -176,7 +176,7 @@ namespace Selrolor.TdF
         private void OnBossterEndDrag(BoosterType boosterType, bool selectedBooster, PointerEventData eventData)
         {
             // Dragging an empty slot does nothing.
-            if (boosterType == BoosterType.None)
+            if (boosterType == BoosterType.NONE)
             {
                 return;
             }

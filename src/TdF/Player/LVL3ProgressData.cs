@@ -226,7 +226,7 @@ namespace TdF.Player
         {
           for (int i = 0; i < TourTeamsJsonObjects.Count; i++)
           {
-            TeamData teamData = new TeamData(null);
+            TeamData teamData = new TeamData(null, false, false);
             teamData.LoadFromJsonObject(TourTeamsJsonObjects[i], -1);
             TourTeamsJson.Add(teamData.SaveToJson());
           }
@@ -236,7 +236,7 @@ namespace TdF.Player
         {
           for (int i = 0; i < TourTeamsJson.Count; i++)
           {
-            TeamData teamData = new TeamData(null);
+            TeamData teamData = new TeamData(null, false, false);
             teamData.LoadFromJson(TourTeamsJson[i]);
             TourTeamsJsonObjects.Add(teamData.SaveToJsonObject());
           }
