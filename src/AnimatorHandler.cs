@@ -190,12 +190,14 @@ public enum EtapeGateType
 
 public enum EtapeSubType
 {
+    NORMAL = 0,
     NORMAL_FLAT = 1,
     NORMAL_BUMPY = 2,
     NORMAL_MOUNTAIN = 3,
     TIME_TRIAL = 4,
     TEAM_TIME_TRIAL = 5,
     CLOBBERSTONE = 6,
+    VALLOIRE = 7,
 }
 
 public enum EtapeType

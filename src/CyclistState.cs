@@ -243,7 +243,7 @@ public abstract class CyclistState
         // changes.
         if (cyclist.IsPlayerCyclist == true && CyclistStateHandler.GetMainActionType(cyclist.State.GetActionType()) != mainAction && showNotifications == true)
         {
-            bool IsPlayingHeadToHead = GameDataManager.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && TutorialController.Instance.CurrentTutorialData != null && TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == DataManager.TutorialType.ONE_ON_ONE;
+            bool IsPlayingHeadToHead = GameDataManager.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && TutorialController.Instance.CurrentTutorialData != null && TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE;
             // The selection bubble is always shown. The autoplay notification is hidden in
             // head-to-head play and in the in-game tutorial.
             GameplayUI.Instance.ActionSelection.ActionSelectedController.Show(mainAction, cyclist, GameplayController.Instance.AutoplayOn);
@@ -269,8 +269,8 @@ public abstract class CyclistState
             return;
         }
 
-        bool IsPlayingHeadToHead = GameDataManager.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && TutorialController.Instance.CurrentTutorialData != null && TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == DataManager.TutorialType.ONE_ON_ONE;
-        bool IsPlayingClanEvent = GameDataManager.Instance.MultiplayerStateData.IsPlayingClanEvent && GameplayController.Instance.IsMultiplayer && TutorialController.Instance.CurrentTutorialData != null && TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == DataManager.TutorialType.CLAN_EVENT_WIN;
+        bool IsPlayingHeadToHead = GameDataManager.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode && GameplayController.Instance.IsMultiplayer && TutorialController.Instance.CurrentTutorialData != null && TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE;
+        bool IsPlayingClanEvent = GameDataManager.Instance.MultiplayerStateData.IsPlayingClanEvent && GameplayController.Instance.IsMultiplayer && TutorialController.Instance.CurrentTutorialData != null && TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.CLAN_EVENT_WIN;
 
         // The notification is shown before the overrides below, so it reflects the requested
         // action rather than the one applied.
