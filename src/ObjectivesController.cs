@@ -159,7 +159,7 @@ public class ObjectivesController : MonoBehaviour
 
     public void ContinueToNextCompetitionClicked()
     {
-        ScreenManager.Instance.GoToUILevel(3, 1);
+        ScreenManager.Instance.GoToUILevel(3, 1, null);
         Singleton<GameDataManager>.Instance.CareerStateData.SetSelectedCompetition(Singleton<PlayerProfile>.Instance.GetSeasonCurrentCompetitionId());
     }
 
