@@ -115,6 +115,7 @@ public class GameplayControllerHandlerNormal : GameplayControllerHandlerGeneric
         cyclistObject.transform.SetParent(parent.transform, false);
         Cyclist cyclist = isPlayerCyclist ? (Cyclist)cyclistObject.AddComponent<CyclistPlayer>() : cyclistObject.AddComponent<CyclistNPC>();
         cyclist.SetAssignedId(id);
+        cyclist.Group = adapter.Peloton;
         cyclist.Data = data;
         adapter.Cyclists.Add(cyclist);
         if (isPlayerCyclist)
