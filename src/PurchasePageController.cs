@@ -108,7 +108,7 @@ public class PurchasePageController : MonoBehaviour
             UpdateCardState(cardsList[i]);
         }
 
-        (shopScreen.screenManager as FENVALINScreenManager).refreshUI();
+        (shopScreen.screenManager as TDFScreenManager).refreshUI();
     }
 }
 
