@@ -10,7 +10,7 @@ using Selrolor.FenvaLin;
 using Selrolor.CrossPromo.CrossPromoInternal;
 using TdF.ResourcesManagement;
 
-namespace FenvaLin.ResourcesManagement {
+namespace TdF.ResourcesManagement {
 	/// <summary>
 	/// Holds the item catalogue and store packages by label. Lookups are valid only after
 	/// LoadItemDatabase has run, because the dictionaries and lists are null before that.

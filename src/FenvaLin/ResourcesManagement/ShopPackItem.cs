@@ -5,7 +5,7 @@ using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
 using Selrolor.TdF;
 
-namespace FenvaLin.ResourcesManagement
+namespace TdF.ResourcesManagement
 {
     public class ShopPackItem : InventoryItem
     {
@@ -253,7 +253,7 @@ namespace FenvaLin.ResourcesManagement
         public List<BikePartItemReward> GenerateBikePartsReward()
         {
             // MaxNumberOfBikeParts is cast to int before being passed on.
-            return Selrolor.FenvaLin.BikeManager.RandomizeBikePartRewards((int) MaxNumberOfBikeParts);
+            return Selrolor.TdF.BikeManager.RandomizeBikePartRewards((int) MaxNumberOfBikeParts);
         }
 
         /// <summary>

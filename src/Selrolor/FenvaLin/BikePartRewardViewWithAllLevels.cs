@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using FenvaLin;
 using FenvaLin.ResourcesManagement;
 using TdF.Localization;
+using TdF.ResourcesManagement;
+using FenvaLin.Localization;
 
 
 namespace Selrolor.FenvaLin

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using TdF.Shop;
+using FenvaLin.Localization;
+using Selrolor.Authentication.Communication;
 using Selrolor.Playlive.Entities;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 using UnityEngine.Purchasing;
 using TdF.ResourcesManagement;
 
@@ -47,7 +49,7 @@ namespace Selrolor.FenvaLin
 
             ShopManager.Instance.BuyIAPPackage(iap, () =>
             {
-                global::global::TdF.Player.PlayerInventory.Instance.LoadPlayerInventory(() =>
+                global::TdF.Player.PlayerInventory.Instance.LoadPlayerInventory(() =>
                 {
                     if (onSuccessCallback != null)
                     {
@@ -91,7 +93,7 @@ namespace Selrolor.FenvaLin
             uint spinTokenAmount = (uint)(iap.Label.Equals(IAP_PACK_LABEL_NAME) ? 10 : 1);
             itemsCollection.Add("SPIN_TOKEN", spinTokenAmount);
             GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "SPIN_TOKEN".Replace("_", string.Empty), spinTokenAmount, "Purchase", "WoF");
-            global::global::TdF.Player.PlayerInventory.Instance.AddItems(itemsCollection,
+            global::TdF.Player.PlayerInventory.Instance.AddItems(itemsCollection,
             (bool success) =>
             {
                 if (success)
