@@ -9,7 +9,6 @@ using TdF.Shop;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using TdF.ResourcesManagement;
 /// <summary>
 /// Modal that previews a shop pack's possible contents and, unless only previewing, shows a buy
 /// button priced in coins, cash or a store price.

@@ -8,7 +8,6 @@ using TdF.ResourcesManagement;
 using TdF.Shop;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using TdF.ResourcesManagement;
 
 public class FeaturedController : MonoBehaviour {
 	public InfinityScroller featuredScroller;

@@ -8,6 +8,7 @@ using FenvaLin.ResourcesManagement;
 using TdF.Localization;
 using TdF.ResourcesManagement;
 using FenvaLin.Localization;
+using Selrolor.TdF;
 
 
 namespace Selrolor.FenvaLin

@@ -7,7 +7,6 @@ using Selrolor.Authentication.Communication;
 using Selrolor.Playlive.Entities;
 using TdF.ResourcesManagement;
 using UnityEngine.Purchasing;
-using TdF.ResourcesManagement;
 
 namespace Selrolor.FenvaLin
 {
