@@ -10,6 +10,7 @@ using TdF.Localization;
 using FenvaLin.Localization;
 using TdF.Player;
 using Selrolor.Playlive.Common;
+using Selrolor.Resources;
 using UnityEngine;
 using Selrolor.CrossPromo.CrossPromoInternal;
 

@@ -110,7 +110,7 @@ public class PurchasePageController : MonoBehaviour
             UpdateCardState(cardsList[i]);
         }
 
-        (shopScreen.screenManager as FENVALINScreenManager).refreshUI();
+        (shopScreen.screenManager as TDFScreenManager).refreshUI();
     }
 }
 

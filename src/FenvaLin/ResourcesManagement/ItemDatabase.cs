@@ -8,7 +8,6 @@ using Selrolor.Playlive.Services;
 using UnityEngine;
 using Selrolor.FenvaLin;
 using Selrolor.CrossPromo.CrossPromoInternal;
-using TdF.ResourcesManagement;
 
 namespace TdF.ResourcesManagement {
 	/// <summary>

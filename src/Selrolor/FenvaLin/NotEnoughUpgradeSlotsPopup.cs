@@ -98,9 +98,9 @@ namespace Selrolor.FenvaLin
                                     Helpers.ShowWaitingPopup(false);
                                     Close();
 
-                                    (ScreenManager.Instance as FENVALINScreenManager).topUI.refresh();
+                                    (ScreenManager.Instance as TDFScreenManager).topUI.refresh();
                                     PlayliveManager.Instance.HandleErrors(ex);
-                                    (ScreenManager.Instance as FENVALINScreenManager).ShowServerErrorPopup();
+                                    (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                                 });
                         },                    
                         (ex) =>
@@ -162,8 +162,8 @@ namespace Selrolor.FenvaLin
                                     Helpers.ShowWaitingPopup(false);
                                     Close();
 
-                                    (ScreenManager.Instance as FENVALINScreenManager).topUI.refresh();
-                                    (ScreenManager.Instance as FENVALINScreenManager).ShowServerErrorPopup();
+                                    (ScreenManager.Instance as TDFScreenManager).topUI.refresh();
+                                    (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                                 });
 
                                 // The sink event is sent right after the removal succeeds, without
@@ -177,8 +177,8 @@ namespace Selrolor.FenvaLin
                                 Helpers.ShowWaitingPopup(false);
                                 Close();
 
-                                (ScreenManager.Instance as FENVALINScreenManager).topUI.refresh();
-                                (ScreenManager.Instance as FENVALINScreenManager).ShowServerErrorPopup();
+                                (ScreenManager.Instance as TDFScreenManager).topUI.refresh();
+                                (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                             }
                         });
                     }
@@ -209,8 +209,8 @@ namespace Selrolor.FenvaLin
         {
             Helpers.ShowWaitingPopup(false);
 
-            (ScreenManager.Instance as FENVALINScreenManager).topUI.refresh();
-            ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).Refresh();
+            (ScreenManager.Instance as TDFScreenManager).topUI.refresh();
+            ((ScreenManager.Instance as TDFScreenManager).TeamManagment as TeamManagmentScreen).Refresh();
             Close();
         }
 
