@@ -4,7 +4,6 @@ using GameAnalyticsSDK;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using I2.Loc;
 using Selrolor.TdF;
 using Selrolor.TdF.Main.Common;
 using TdF.Shop;

@@ -2,7 +2,6 @@ using GameAnalyticsSDK;
 
 using System;
 using System.Collections.Generic;
-using I2.Loc;
 using Selrolor.TdF;
 using UnityEngine;
 using UnityEngine.UI;

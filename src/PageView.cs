@@ -3,7 +3,6 @@ using System.Collections.Generic;
 #pragma warning disable 0618
 
 using DG.Tweening;
-using I2.Loc;
 using TdF.Player;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using I2.Loc;
 using Selrolor.TdF;
 using Selrolor.TdF.Shop;
 using UnityEngine;
