@@ -14,7 +14,7 @@ namespace Selrolor.Social.Clans
         /// <summary>
         /// The callback reports whether storing the message succeeded.
         /// </summary>
-        void SetNewMessage(string _message, Action<bool> _onMessageStored, bool forIAPMade);
+        void SetNewMessage(string _message, Action<bool> _onMessageStored, bool forIAPMade = false);
 
         void GetData(bool useCache, Action<List<ClanChatMessageData>> callback);
         void Reset();
