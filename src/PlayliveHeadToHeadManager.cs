@@ -9,7 +9,6 @@ using Selrolor.Playlive.Services;
 using TdF.Localization;
 using FenvaLin.Localization;
 using TdF.Player;
-using Selrolor.Playlive.Common;
 using Selrolor.Resources;
 using UnityEngine;
 using Selrolor.CrossPromo.CrossPromoInternal;

@@ -20,7 +20,7 @@ public class RateAppModalController : AbstractModalController
 	public void RateTapped()
 	{
 		Singleton<RateAppHelper>.Instance.AppRatedDontShowAnymore = true;
-		Singleton<PlayerProfile>.Instance.SaveRateAppData();
+		Singleton<PlayerProfile>.Instance.SaveRateAppData(true);
 		Close();
 		Application.OpenURL(Globals.RATE_APP_LINK);
 	}

@@ -9,6 +9,7 @@ using TdF.Localization;
 using TdF.ResourcesManagement;
 using FenvaLin.Localization;
 using Selrolor.TdF;
+using TdF.ResourcesManagement.Loading;
 
 
 namespace Selrolor.FenvaLin
