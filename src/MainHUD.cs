@@ -6,8 +6,6 @@ using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Services;
 using Selrolor.Social.Clans;
 using Selrolor.TdF;
-using Selrolor.TdF.Configuration;
-using Selrolor.TdF.Localization;
 using TdF;
 using TdF.Player;
 using TMPro;

@@ -5,9 +5,7 @@ using TMPro;
 using Selrolor.TdF;
 using TdF.Player;
 using UnityEngine.UI;
-using Unibus.Util;
 using DG.Tweening;
-using Selrolor.TdF.Tutorial;
 
 public class TeamManagmentScreen : AbstractScreen
 {

@@ -8,8 +8,6 @@ using UnityEngine.Purchasing;
 using GameAnalyticsSDK;
 using Selrolor.FenvaLin;
 using TdF.Shop;
-using Selrolor.Advertising;
-using FenvaLin.Localization;
 using Zenject;
 
 namespace Selrolor.FenvaLin

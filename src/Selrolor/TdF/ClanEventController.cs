@@ -1,7 +1,5 @@
-using Selrolor.Authentication.Descriptors;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Services;
-using Selrolor.Playlive.Services.Requests;
 using Selrolor.Social;
 using Selrolor.Social.Clans;
 using System;

@@ -1,7 +1,6 @@
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using Selrolor.Playlive.Common;
 using Selrolor.Playlive.Entities;
 using Zenject;
 using Selrolor.Social.Clans;
@@ -11,7 +10,6 @@ using Selrolor.UI;
 using System;
 using GameAnalyticsSDK;
 using TdF.ResourcesManagement;
-using Selrolor.Playlive.Models;
 using UnityEngine;
 using Selrolor.CrossPromo.CrossPromoInternal;
 
