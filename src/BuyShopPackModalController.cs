@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TdF.Localization;
 using FenvaLin.ResourcesManagement;
-using FenvaLin.Localization;
 using TdF.ResourcesManagement;
 using TdF.Shop;
 using TMPro;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TMPro;
 using TdF.Localization;
-using FenvaLin.Localization;
 using TdF.Player;
 using FenvaLin.ResourcesManagement.Loading;
 using UnityEngine;

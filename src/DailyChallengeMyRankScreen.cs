@@ -7,7 +7,6 @@ using Selrolor.TdF;
 using Selrolor.Playlive.Entities;
 using TdF.Localization;
 using TMPro;
-using Selrolor.Playlive.Protocol.JSON;
 using TdF.Player;
 using TdF.ResourcesManagement.Loading;
 

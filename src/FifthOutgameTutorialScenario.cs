@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
-using Selrolor.Playlive.Authentication;
 using Selrolor.TdF;
-using Selrolor.Playlive.Services.UI;
 using Selrolor.FenvaLin;
 
 /// <summary>

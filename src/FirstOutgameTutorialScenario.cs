@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
-using Selrolor.Playlive.Authentication;
 using Selrolor.TdF;
 
 /// <summary>

@@ -1,11 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Selrolor.TdF;
-using UI.CareerObjectives;
 using DG.Tweening;
 using TMPro;
-using TdF.UI.CareerObjectives;
-using TdF.Scene.Loading;
 using TdF.ResourcesManagement.Loading;
 using TdF.Localization;
 using Selrolor.Playlive.Request;

@@ -8,7 +8,6 @@ using TdF.ResourcesManagement.Loading;
 using TdF.Localization;
 using TdF.Player;
 using UnityEngine.SceneManagement;
-using Selrolor.Playlive.Common;
 using UnityEngine.Events;
 using System.Linq;
 using FenvaLin.ResourcesManagement.Loading;

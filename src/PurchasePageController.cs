@@ -11,7 +11,6 @@ using FenvaLin.ResourcesManagement;
 using TdF.Localization;
 using TdF.Shop;
 using TdF.ResourcesManagement;
-using FenvaLin.Localization;
 
 /// <summary>
 /// Creates purchase cards in a container, one for each store product of the hard currency shop

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using GameAnalyticsSDK;
 using Selrolor.Playlive.Entities;
-using Selrolor.Playlive.Responses;
 using Selrolor.TdF;
 using System;
 using System.Collections;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Selrolor.Playlive.Entities;
 using TdF.Localization;
-using TdF.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -2,7 +2,6 @@ using GameAnalyticsSDK;
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
 using TdF.Localization;
-using FenvaLin.Localization;
 using TdF.Player;
 using TMPro;
 using UnityEngine;

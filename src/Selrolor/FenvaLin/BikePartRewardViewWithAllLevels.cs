@@ -7,7 +7,6 @@ using FenvaLin;
 using TdF.ResourcesManagement;
 using TdF.Localization;
 using TdF.ResourcesManagement;
-using FenvaLin.Localization;
 using Selrolor.TdF;
 using TdF.ResourcesManagement.Loading;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Selrolor.Playlive.Entities;
 using TdF.Localization;
-using FenvaLin.Localization;
 using TdF.Player;
 using TdF.Shop;
 using TMPro;

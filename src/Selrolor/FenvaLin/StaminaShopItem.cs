@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using FenvaLin;
 using TdF.Player;
 using TdF.Localization;
-using FenvaLin.Localization;
 
 namespace Selrolor.FenvaLin
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using TdF.Shop;
-using FenvaLin.Localization;
-using Selrolor.Authentication.Communication;
 using Selrolor.Playlive.Entities;
 using TdF.ResourcesManagement;
 using UnityEngine.Purchasing;

@@ -1,6 +1,5 @@
 using Selrolor.Social.Clans;
 using System.Collections.Generic;
-using TdF.Clans;
 using TMPro;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using TdF;
 using TdF.Localization;
 using TdF.Player;
 using TdF.ResourcesManagement;
-using TdF.UI.Common;
 using UnityEngine;
 using System;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Selrolor.Playlive.Common;
 using Selrolor.Playlive.Entities;
 using TdF;
 using TdF.Localization;

@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Assertions;
-using UHFPS.Tools;
 using Selrolor.TdF;
 using TdF;
 using TdF.Localization;
 using TdF.Player;
 using Selrolor.Social.Clans;
 using TMPro;
-using Selrolor.Playlive.Common;
 using Selrolor.Playlive.Entities;
 using Selrolor.CrossPromo.CrossPromoInternal;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Selrolor.TdF;
 using TdF.Player;
 using UnityEngine;
-using UnityStandardAssets.ImageEffects;
 using Selrolor.FenvaLin;
 
 

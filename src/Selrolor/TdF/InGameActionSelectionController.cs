@@ -9,7 +9,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Selrolor.CrossPromo.CrossPromoInternal;
 
 namespace Selrolor.TdF

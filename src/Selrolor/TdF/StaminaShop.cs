@@ -1,5 +1,4 @@
 using Selrolor.TdF;
-using Selrolor.TdF.Shop;
 using UnityEngine;
 using UnityEngine.UI;
 using Selrolor.FenvaLin;
