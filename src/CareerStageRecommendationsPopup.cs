@@ -1,19 +1,50 @@
+using System.Collections.Generic;
 using TMPro;
+using UnityEngine;
 
 /// <summary>
-/// Shows a career stage, from its start city to its end city, before the player prepares the team
-/// for it.
+/// Recommendations for a stage: the rider specialities that suit it, one label each; labels beyond
+/// the stage's list are hidden.
 /// </summary>
 public class CareerStageRecommendationsPopup : AbstractModalController
 {
-	public TextMeshProUGUI stageLabel;
+	[SerializeField]
+	private TextMeshProUGUI stageNameLabel;
+	[SerializeField]
+	private List<TextMeshProUGUI> specialityLabels = new List<TextMeshProUGUI>();
 
-	public void Setup(EtapeStaticData stage)
+	public EtapeStaticData StaticData { get; private set; }
+
+	public void Setup(EtapeStaticData staticData)
 	{
-		if (stageLabel != null)
+		StaticData = staticData;
+		if (stageNameLabel != null)
 		{
-			stageLabel.text = stage.StartCity + " - " + stage.EndCity;
+			stageNameLabel.text = staticData.Name;
 		}
-		Open();
+		List<CyclistType> specialities = staticData.RecommendedRiderSpecialities ?? new List<CyclistType>();
+		for (int i = 0; i < specialityLabels.Count; i++)
+		{
+			bool shown = i < specialities.Count;
+			specialityLabels[i].gameObject.SetActive(shown);
+			if (shown)
+			{
+				specialityLabels[i].text = Helpers.GetSpecialityName(specialities[i]);
+			}
+		}
+		ScreenManager.Instance.OpenInteractiveElement(this);
+	}
+
+	protected override void Update()
+	{
+		if (Input.GetKeyDown(KeyCode.Escape))
+		{
+			Close();
+		}
+	}
+
+	public override void TransitionOut(UIManager.IInteractiveElement _nextScreen = null, List<System.Action> callbacks = null)
+	{
+		Disable();
 	}
 }

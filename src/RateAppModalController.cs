@@ -1,21 +1,40 @@
+using System.Collections.Generic;
+using UnityEngine;
 using Selrolor.TdF;
 using TdF.Player;
-using UnityEngine;
 
 /// <summary>
-/// Asks the player to rate the game. Rating opens the store page and the question is not asked
-/// again; closing leaves it to be asked another time.
+/// Asks the player to rate the game. Rating opens the store page and the question is never asked
+/// again; "not now" starts the count of sessions the question waits for.
 /// </summary>
 public class RateAppModalController : AbstractModalController
 {
-	[SerializeField]
-	private string storeUrl;
-
-	public override void onConfirm()
+	protected override void Update()
 	{
-		RateAppHelper.Instance.AppRatedDontShowAnymore = true;
-		PlayerProfile.Instance.SaveRateAppData(true);
-		Application.OpenURL(storeUrl);
-		base.onConfirm();
+		if (Input.GetKeyDown(KeyCode.Escape))
+		{
+			NotNowTapped();
+		}
+	}
+
+	public void RateTapped()
+	{
+		Singleton<RateAppHelper>.Instance.AppRatedDontShowAnymore = true;
+		Singleton<PlayerProfile>.Instance.SaveRateAppData(true);
+		Close();
+		Application.OpenURL(Globals.RATE_APP_LINK);
+	}
+
+	public void NotNowTapped()
+	{
+		PlayerStateData playerState = Singleton<GameDataManager>.Instance.PlayerStateData;
+		playerState.SessionNumberFromNotLiked = 0;
+		playerState.ShouldBeSaved = true;
+		Close();
+	}
+
+	public override void TransitionOut(UIManager.IInteractiveElement _nextScreen = null, List<System.Action> callbacks = null)
+	{
+		Disable();
 	}
 }

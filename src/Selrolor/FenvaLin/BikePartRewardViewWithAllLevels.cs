@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using FenvaLin;
 using TdF.ResourcesManagement;
 using TdF.Localization;
+using TdF.ResourcesManagement;
 using Selrolor.TdF;
 using TdF.ResourcesManagement.Loading;
 
