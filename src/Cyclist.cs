@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Selrolor.TdF;
+using Selrolor.FenvaLin;
 
 /// <summary>
 /// This class represents a virtual model of a cyclist in the Tour de France 2014 game.
@@ -829,7 +830,7 @@ public abstract class Cyclist : MonoBehaviour
             }
             else
             {
-                cyclistStrategyHandler = new CyclistTeammateStrategyHandler(this, null, poi, rival);
+                cyclistStrategyHandler = new CyclistTeammateStrategyHandler(this, null, poi, rival, executor);
             }
         }
         // Revalidation runs only when an objective was given, so the Awake call with a null

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Selrolor.FenvaLin;
+using Selrolor.TdF;
 using Selrolor.Playlive.Entities;
 using TdF.Localization;
 using TMPro;
 using Selrolor.Playlive.Protocol.JSON;
-using Selrolor.TdF;
 using TdF.Player;
 
 /// <summary>

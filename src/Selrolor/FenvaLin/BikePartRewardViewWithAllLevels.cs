@@ -4,8 +4,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using FenvaLin;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 using TdF.Localization;
+using Selrolor.TdF;
 
 
 namespace Selrolor.FenvaLin

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using TdF.Shop;
 using Selrolor.Playlive.Entities;
-using FenvaLin.ResourcesManagement;
-using UnityEngine.Purchasing;
 using TdF.ResourcesManagement;
+using UnityEngine.Purchasing;
 
 namespace Selrolor.FenvaLin
 {
@@ -47,7 +46,7 @@ namespace Selrolor.FenvaLin
 
             ShopManager.Instance.BuyIAPPackage(iap, () =>
             {
-                global::global::TdF.Player.PlayerInventory.Instance.LoadPlayerInventory(() =>
+                global::TdF.Player.PlayerInventory.Instance.LoadPlayerInventory(() =>
                 {
                     if (onSuccessCallback != null)
                     {
@@ -58,7 +57,7 @@ namespace Selrolor.FenvaLin
                 (Exception ex) =>
                 {
                     PlayliveManager.Instance.HandleErrors(ex);
-                    (ScreenManager.Instance as FENVALINScreenManager).ShowServerErrorPopup();
+                    (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                     if (onFailCallback != null)
                     {
                         onFailCallback();
@@ -91,7 +90,7 @@ namespace Selrolor.FenvaLin
             uint spinTokenAmount = (uint)(iap.Label.Equals(IAP_PACK_LABEL_NAME) ? 10 : 1);
             itemsCollection.Add("SPIN_TOKEN", spinTokenAmount);
             GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "SPIN_TOKEN".Replace("_", string.Empty), spinTokenAmount, "Purchase", "WoF");
-            global::global::TdF.Player.PlayerInventory.Instance.AddItems(itemsCollection,
+            global::TdF.Player.PlayerInventory.Instance.AddItems(itemsCollection,
             (bool success) =>
             {
                 if (success)

@@ -259,8 +259,6 @@ namespace Selrolor.Playlive.Server
             }
             if (sent.Properties != null)
                 foreach (var kv in sent.Properties) profile.Properties[kv.Key] = PlainJson.Copy(kv.Value);
-            if (sent.Inventory != null)
-                foreach (var kv in sent.Inventory) inventory[kv.Key] = kv.Value;
             state.Profiles.Add(profile);
             state.Inventories[profile.Id] = inventory;
             Changed();
@@ -443,7 +441,7 @@ namespace Selrolor.Playlive.Server
                 transaction.Status = data.Fulfillment.PriceReal == "to_invalidate" ? "invalidated" : "rejected";
                 Changed();
             }
-            throw new NotQualifiedException("The " + store + " purchase is not paid");
+            throw new InvalidOperationException("The " + store + " purchase is not paid");
         }
 
         public IList<IAPTransaction> GetIAPTransactions(string profileId)
