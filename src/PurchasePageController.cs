@@ -7,9 +7,11 @@ using Selrolor.FenvaLin;
 using TMPro;
 using FenvaLin;
 using Selrolor.Playlive.Entities;
-using TdF.ResourcesManagement;
+using FenvaLin.ResourcesManagement;
 using TdF.Localization;
 using TdF.Shop;
+using TdF.ResourcesManagement;
+using FenvaLin.Localization;
 
 /// <summary>
 /// Creates purchase cards in a container, one for each store product of the hard currency shop

@@ -2,6 +2,7 @@ using GameAnalyticsSDK;
 using Selrolor.Playlive.Entities;
 using Selrolor.FenvaLin;
 using TdF.Localization;
+using FenvaLin.Localization;
 using TdF.Player;
 using TMPro;
 using UnityEngine;

@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using FenvaLin;
 using TdF.ResourcesManagement;
 using TdF.Localization;
+using TdF.ResourcesManagement;
+using FenvaLin.Localization;
 using Selrolor.TdF;
 using TdF.ResourcesManagement.Loading;
 

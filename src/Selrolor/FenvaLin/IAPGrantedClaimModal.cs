@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Selrolor.Playlive.Entities;
 using TdF.Localization;
+using FenvaLin.Localization;
 using TdF.Player;
 using TdF.Shop;
 using TMPro;

@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using Vectrosity;
 using TdF.Player;
 using Selrolor.TdF;
+using Selrolor.Authorization;
 
 #region Promotions
 
