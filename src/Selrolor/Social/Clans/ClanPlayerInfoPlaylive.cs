@@ -96,7 +96,7 @@ namespace Selrolor.Social.Clans
 			// handler passed.
 			if(!_isSuccessful)
 			{
-				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.REQUEST_ERROR_TXT));
+				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.CLANS_ERROR_SERVER_GETTING_CURRENCY));
 			}
 			// The flag and the list are reset only after invoking, so a callback that asks again
 			// here joins this list and is discarded.
@@ -129,7 +129,7 @@ namespace Selrolor.Social.Clans
 		{
 			if(!_isSuccessful)
 			{
-				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.COIN_REQUEST_ERROR_TXT));
+				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.CLANS_ERROR_SERVER_SETTING_CURRENCY));
 			}
 			if(onCurrencyAmountRemoved != null) onCurrencyAmountRemoved(_isSuccessful);
 			waitingForRemovedPlayliveCurrency = false;
@@ -146,7 +146,7 @@ namespace Selrolor.Social.Clans
 			{
 				if(string.IsNullOrEmpty(_playerProfileID))
 				{
-					Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.PLAYER_PROFILE_NOT_LOADED_ERROR_TXT));
+					Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.CLANS_ERROR_NO_PLAYER_PROFILE_YET));
 				}
 				return _playerProfileID;
 			}
@@ -197,7 +197,7 @@ namespace Selrolor.Social.Clans
 		{
 			if(!_isSuccesful)
 			{
-				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.PROFILE_REQUEST_ERROR_TXT));
+				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.CLANS_ERROR_SERVER_LOADING_PROFILE));
 			}
 			else
 			{
@@ -237,7 +237,7 @@ namespace Selrolor.Social.Clans
 		{
 			if(!_isSuccessful)
 			{
-				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.LEAVE_CLAN_ERROR_TXT));
+				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.CLANS_ERROR_SERVER_LEAVING_CLAN));
 			}
 			// The reset happens before the callbacks, so they already see the player outside a
 			// clan.
@@ -273,7 +273,7 @@ namespace Selrolor.Social.Clans
 		{
 			if(!_isSuccessful)
 			{
-				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.SET_CLAN_ERROR_TXT));
+				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.CLANS_ERROR_SERVER_SETTING_PLAYER_CLAN));
 			}
 			if(onSetPlayerOnClan != null) onSetPlayerOnClan(_isSuccessful);
 			waitingForPlayliveSetPlayerOnClan = false;
@@ -304,7 +304,7 @@ namespace Selrolor.Social.Clans
 		{
 			if(!_isSuccessful)
 			{
-				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.GET_TROPHY_COUNT_ERROR_TXT));
+				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.CLANS_ERROR_SERVER_GETTING_TROPHY_COUNT));
 			}
 			if(onTrophyCountReceived != null) onTrophyCountReceived(_trophyCount);
 			waitingForGetPlayliveTrophyCount = false;

@@ -41,7 +41,7 @@ namespace Selrolor.Social.Clans
 		{
 			if(!_isSuccessful)
 			{
-				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.GET_CLANS_SCORES_ERROR_TXT));
+				Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)LocKey.CLANS_ERROR_SERVER_GETTING_CLANS_SCORES));
 				// A null list signals failure to the caller.
 				if(onReceivedClansScoresCallback != null) onReceivedClansScoresCallback(null);
 				return;

@@ -17,17 +17,17 @@ namespace Selrolor.Social.Clans
 			TimeSpan ts = time.Subtract(DateTime.Now);
 			if (ts.TotalHours < 1)
 			{
-				return string.Format("{0} {1}", (int)ts.TotalMinutes, LocalizationService.GetTranslationByKey((int)LocKey.LAST_LOGGED_IN_MINUTES_TXT));
+				return string.Format("{0} {1}", (int)ts.TotalMinutes, LocalizationService.GetTranslationByKey((int)LocKey.CLANS_MINUTES));
 			}
 			else if (ts.TotalDays < 1)
 			{
 
-				return string.Format("{0} {1}", (int)ts.TotalHours, LocalizationService.GetTranslationByKey((int)LocKey.LAST_LOGGED_IN_HOURS_TXT));
+				return string.Format("{0} {1}", (int)ts.TotalHours, LocalizationService.GetTranslationByKey((int)LocKey.CLANS_HOURS));
 
 			}
 			else
 			{
-				return string.Format("{0} {1}", (int)ts.TotalDays, LocalizationService.GetTranslationByKey((int)LocKey.LAST_LOGGED_IN_DAYS_TXT));
+				return string.Format("{0} {1}", (int)ts.TotalDays, LocalizationService.GetTranslationByKey((int)LocKey.CLANS_DAYS));
 			}
 		}
 	}
