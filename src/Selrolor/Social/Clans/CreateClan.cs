@@ -305,7 +305,7 @@ namespace Selrolor.Social.Clans
             {
                 RemoveClanCreationCostFromTheCurrentPlayer(clanCreationInfo.ClanPrice, 0, OnRemovedCurrencyCallback);
                 GameAnalytics.NewResourceEvent(global::GameAnalyticsSDK.GAResourceFlowType.Sink,
-                    PlayerData.CurrencyConfigData.CurrencyTypes[0].Name.Replace("_",string.Empty),
+                    kVirtualCurrency.C_SOFT.Replace("_",string.Empty),
                     clanCreationInfo.ClanPrice, "Club", "Creation");
             }
 
