@@ -1,6 +1,4 @@
-using I2.Loc;
 using Selrolor.TdF;
-using Selrolor.TdF.Shop;
 using UnityEngine;
 using UnityEngine.UI;
 using Selrolor.FenvaLin;
