@@ -223,7 +223,7 @@ public class TutorialController : MonoBehaviour
                 // completion steps above have been started.
                 Coroutiner.CallMethodWithDelay(() =>
                 {
-                    Selrolor.FenvaLin.GameDataManager.Instance.PlayerStateData.CheckForPromotions(null, PromotionWhenToStart.ON_TUTORIAL_END);
+                    GameDataManager.Instance.PlayerStateData.CheckForPromotions(null, PromotionWhenToStart.ON_TUTORIAL_END);
                 }, 2f);
 
                 break;

@@ -521,7 +521,7 @@ namespace TdF.Player
                     PromotionData data = CurrentPlayerPromotions[i];
                     // This value is always replaced in one of the two branches below.
                     string key = "CurrPromo" + i;
-                    if (data.StaticData.Type != TdF.PromotionType.IAP_CLAN)
+                    if (data.StaticData.Type != Selrolor.TdF.PromotionType.IAP_CLAN)
                     {
                         key = "CurrPromo" + subPromosCount;
                         subPromosCount++;
@@ -1260,7 +1260,7 @@ namespace TdF.Player
             {
                 var data = GameDataManager.Instance.PromotionsStaticDataList[i];
                 var lastDate = GameDataManager.Instance.PromotionHistory.GetLastPromotionDate(data.Type);
-                if (Selrolor.TdF.PromotionStaticData.ShouldPromotionBeStarted(data, exitingScreenName, when, lastDate, playedCareer, debug))
+                if (Selrolor.FenvaLin.PromotionStaticData.ShouldPromotionBeStarted(data, exitingScreenName, when, lastDate, playedCareer, debug))
                 {
                     if (!shownSmthAlready)
                     {
@@ -1279,7 +1279,7 @@ namespace TdF.Player
             {
                 var data = GameDataManager.Instance.ClanIAPPromotions[i];
                 var lastDate = GameDataManager.Instance.PromotionHistory.GetLastPromotionDate(data.Type);
-                if (Selrolor.TdF.PromotionStaticData.ShouldPromotionBeStarted(data, exitingScreenName, when, lastDate, playedCareer, debug))
+                if (Selrolor.FenvaLin.PromotionStaticData.ShouldPromotionBeStarted(data, exitingScreenName, when, lastDate, playedCareer, debug))
                 {
                     if (!shownSmthAlready)
                     {
@@ -1306,10 +1306,10 @@ namespace TdF.Player
         private void StartPromotion(PromotionData promotionData, PromotionStaticData staticData)
         {
             CurrentPlayerPromotions.Add(promotionData);
-            GameDataManager.Instance.PromotionHistory.SetGenericPromotionSeen(staticData.Type, promotionData.StaticData.Type == TdF.PromotionType.IAP_CLAN);
+            GameDataManager.Instance.PromotionHistory.SetGenericPromotionSeen(staticData.Type, promotionData.StaticData.Type == Selrolor.TdF.PromotionType.IAP_CLAN);
             GameDataManager.Instance.PromotionHistory.SetAmountOfTimePromotionNotBought(staticData.Type, false);
             GameDataManager.Instance.PromotionHistory.SetPlayerPromoTier(staticData.Type, staticData.LowerTierId);
-            if (promotionData.StaticData.Type != TdF.PromotionType.IAP_CLAN && promotionData.StaticData.Id != 205)
+            if (promotionData.StaticData.Type != Selrolor.TdF.PromotionType.IAP_CLAN && promotionData.StaticData.Id != 205)
             {
                 ScreenManager.Instance.CombinedPromotionPopup.Setup(promotionData, false, false);
             }
