@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Services;
@@ -136,46 +137,35 @@ namespace Game.Tests
         {
             DeviceLogin();
             Profile profile = CreateProfile();
-            string items = Path.Combine(AppContext.BaseDirectory, "data", "Playlive", "items.json");
-            string saved = File.Exists(items) ? File.ReadAllText(items) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(items));
-            File.WriteAllText(items, "[{\"Label\":\"TestSlot\",\"Content\":{\"Prices\":[{\"C_SOFT\":100}]}}]");
-            try
-            {
-                var grant = new ModificationOrder { ProfileId = profile.Id, ToAdd = new ItemsCollection { { "C_SOFT", 150 } } };
-                IRequest<Inventory> granting = Registry.InventoryRequestFactory.PrepareModifyInventoryRequest(grant);
-                Run(granting.Send());
-                Assert.Equal(150u, granting.Result.Items["C_SOFT"]);
+            // An item of the served catalogue (data/Playlive/items.json) sold for coins only.
+            IRequest<IList<Item>> catalog = Registry.ItemResourceRequestFactory.PrepareGetResourcesRequest(new ResourceCriteria());
+            IEnumerator manual = catalog.Send();
+            while (manual.MoveNext()) { }
+            Item item = catalog.Result.First(i => i.Content.Prices.Count > 0 && i.Content.Prices[0].Keys.SequenceEqual(new[] { "C_SOFT" }));
+            Price price = item.Content.Prices[0];
 
-                var criteria = new ResourceCriteria();
-                criteria.SetFieldFilter(ResourceFields.Label, "TestSlot");
-                IRequest<IList<Item>> catalog = Registry.ItemResourceRequestFactory.PrepareGetResourcesRequest(criteria);
-                IEnumerator manual = catalog.Send();
-                while (manual.MoveNext()) { }
-                Item slot = catalog.Result[0];
-                BuyOrder order = BuyOrder.CreateItemBuyOrder();
-                order.ProfileId = profile.Id;
-                order.PurchasableLabel = slot.Label;
-                order.RequestedPrice = slot.Content.Prices[0];
-                IRequest<BuyTransaction> buy = Registry.ExchangeRequestFactory.PrepareBuyRequest(order, Guid.NewGuid().ToString());
-                Run(buy.Send());
-                Assert.True(buy.IsSuccessful, buy.Error?.ToString());
+            var grant = new ModificationOrder { ProfileId = profile.Id, ToAdd = new ItemsCollection { { "C_SOFT", price["C_SOFT"] + 50 } } };
+            IRequest<Inventory> granting = Registry.InventoryRequestFactory.PrepareModifyInventoryRequest(grant);
+            Run(granting.Send());
+            Assert.Equal(price["C_SOFT"] + 50, granting.Result.Items["C_SOFT"]);
 
-                IRequest<Inventory> after = Registry.InventoryRequestFactory.PrepareGetInventoryRequest(profile.Id);
-                Run(after.Send());
-                Assert.Equal(50u, after.Result.Items["C_SOFT"]);
-                Assert.Equal(1u, after.Result.Items[slot.Label]);
+            BuyOrder order = BuyOrder.CreateItemBuyOrder();
+            order.ProfileId = profile.Id;
+            order.PurchasableLabel = item.Label;
+            order.RequestedPrice = price;
+            IRequest<BuyTransaction> buy = Registry.ExchangeRequestFactory.PrepareBuyRequest(order, Guid.NewGuid().ToString());
+            Run(buy.Send());
+            Assert.True(buy.IsSuccessful, buy.Error?.ToString());
 
-                IRequest<BuyTransaction> again = Registry.ExchangeRequestFactory.PrepareBuyRequest(order, Guid.NewGuid().ToString());
-                Run(again.Send());
-                Assert.False(again.IsSuccessful);
-                Assert.IsType<Selrolor.Playlive.InvalidOperationException>(again.Error);
-            }
-            finally
-            {
-                if (saved == null) File.Delete(items);
-                else File.WriteAllText(items, saved);
-            }
+            IRequest<Inventory> after = Registry.InventoryRequestFactory.PrepareGetInventoryRequest(profile.Id);
+            Run(after.Send());
+            Assert.Equal(50u, after.Result.Items["C_SOFT"]);
+            Assert.Equal(1u, after.Result.Items[item.Label]);
+
+            IRequest<BuyTransaction> again = Registry.ExchangeRequestFactory.PrepareBuyRequest(order, Guid.NewGuid().ToString());
+            Run(again.Send());
+            Assert.False(again.IsSuccessful);
+            Assert.IsType<Selrolor.Playlive.InvalidOperationException>(again.Error);
         }
     }
 }
