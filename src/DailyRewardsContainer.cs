@@ -273,7 +273,7 @@ public class DailyRewardsContainer : MonoBehaviour
 
             if (collectedBikeParts != null && collectedBikeParts.Count > 0)
             {
-                (ScreenManager.Instance.BikePartsReceivedInfoPopup as TdF.BikePartsReceivedInfoPopup).Setup(collectedBikeParts);
+                (ScreenManager.Instance.BikePartsReceivedInfoPopup as Selrolor.TdF.BikePartsReceivedInfoPopup).Setup(collectedBikeParts);
             }
         }
     }
@@ -345,7 +345,7 @@ public class DailyRewardsContainer : MonoBehaviour
             {
                 (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).StopLoadingAndRestoreButton();
             }
-        },  showAnimation: false, pendingTransactionPlace: "DailyReward");
+        },  callCallbackOnlyAfterFinishingOpening: false, rewardSourceAnalyticEvent: "DailyReward");
     }
 
     public void RefreshExtraRewards()

@@ -142,7 +142,7 @@ public class MultiEventData
         });
     }
 
-    private void FetchCurrentLeaderboardsRanks(Action callback)
+    public void FetchCurrentLeaderboardsRanks(Action callback)
     {
         GetRankOrNull(yellowJerseyLeaderboard, yellow =>
         {

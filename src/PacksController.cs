@@ -291,10 +291,10 @@ public class PacksController : MonoBehaviour
     private static ShopPackReward GetRandomRewardForSelectedCard(ShopPackItem shopPackItem)
     {
         return new ShopPackReward(
-            cyclist: shopPackItem.GenerateCyclistRewardedSlow(useSpecificCyclistProbabilities: true),
-            bikeParts: shopPackItem.GenerateBikePartsReward(),
-            softCurrency: shopPackItem.GenerateSoftCurrencyReward(),
-            softCurrencyMultiplier: SOFT_CURRENCY_MULTIPLIER
+            shopPackItem.GenerateCyclistRewardedSlow(),
+            shopPackItem.GenerateBikePartsReward(),
+            shopPackItem.GenerateSoftCurrencyReward(),
+            SOFT_CURRENCY_MULTIPLIER
         );
     }
 
@@ -356,7 +356,7 @@ public class PacksController : MonoBehaviour
                                     ServiceLocator.Instance.PlayerBehaviour.PackPurchased(shopPackItem.NameLocId);
 
                                     ((ScreenManager.Instance as TDFScreenManager).ShopScreen as ShopScreen).packsController.UpdateNotificationIconState();
-                                    (ScreenManager.Instance as TDFScreenManager).topUI.ShowShopNotificationIfNeeded();
+                                    (ScreenManager.Instance as TDFScreenManager).topUI.ShowShopNotificationIfNeeded(false);
                                 });
                             });
                     }
@@ -366,7 +366,7 @@ public class PacksController : MonoBehaviour
             {
                 // Soft currency modal only when the first price has a C_SOFT entry; any other
                 // price, including a missing one, shows the hard currency modal.
-                ScreenManager.Instance.NotEnoughCashModal.SetModalType(shopPackItem != null && shopPackItem.Prices != null && shopPackItem.Prices.Count > 0 && shopPackItem.Prices[0].ContainsKey("C_SOFT") ? NotEnoughCashModalController.CashModalType.CURRENCY_SOFT : NotEnoughCashModalController.CashModalType.CURRENCY_HARD);
+                ScreenManager.Instance.NotEnoughCashModal.SetModalType(shopPackItem != null && shopPackItem.Prices != null && shopPackItem.Prices.Count > 0 && shopPackItem.Prices[0].ContainsKey("C_SOFT") ? NotEnoughCashModalController.CashModalType.COIN : NotEnoughCashModalController.CashModalType.CASH);
                 ScreenManager.Instance.NotEnoughCashModal.Open();
             }
         }

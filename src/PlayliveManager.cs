@@ -132,7 +132,7 @@ public class PlayliveManager : Singleton<PlayliveManager> {
 		else {
 			// server call
 			StartCoroutine(trainingRequests.LoadStaticDataCoroutine(
-				itemNamePrefix: itemNamePrefix,
+				dataType: itemNamePrefix,
 				onSuccess: onSuccess,
 				onFail: (ex) => this.HandleErrors(ex, onFail)
 			));

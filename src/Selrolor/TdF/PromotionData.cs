@@ -552,7 +552,7 @@ namespace Selrolor.TdF
 					|| (!currencyShouldBeSoft && PlayerInventory.Instance.HardCurrencyAmount < StaticData.PriceQuantity))
 				{
 					//show pop-up
-					ScreenManager.Instance.NotEnoughCashModal.SetModalType(currencyShouldBeSoft ? NotEnoughCashModalController.CashModalType.Soft : NotEnoughCashModalController.CashModalType.Hard, true);
+					ScreenManager.Instance.NotEnoughCashModal.SetModalType(currencyShouldBeSoft ? NotEnoughCashModalController.CashModalType.COIN : NotEnoughCashModalController.CashModalType.CASH, true);
 					ScreenManager.Instance.OpenInteractiveElement(ScreenManager.Instance.NotEnoughCashModal);
 				}
 				else
@@ -734,7 +734,7 @@ namespace Selrolor.TdF
 			GameDataManager.Instance.PromotionHistory.SetLastPromotionDate(StaticData.Type, ServerTime.Now);
 
 			//save state data since this is not done by server
-			global::TdF.Player.PlayerProfile.Instance.SavePlayerStateData(null, true, null, saveInModifiables: false);
+			global::TdF.Player.PlayerProfile.Instance.SavePlayerStateData(null, true, null, saveLater: false);
 
 			//analytics
 			HandleAnalytics(false, true, fromPopup, fromMainHub);

@@ -134,7 +134,7 @@ namespace TdF.Player
             return playerProfile;
         }
 
-        public void UpdateProfile(Action callback, Action errorCallback = null)
+        public void UpdateProfile(Action callback = null, Action errorCallback = null)
         {
             if (callback != null)
             {
