@@ -416,7 +416,7 @@ public class CyclistDetailScreen : AbstractScreen
             GameAnalytics.NewDesignEvent("Selling:SellConfirmed");
 
             SellingCyclistsBlockers canSellCyclist = Singleton<PlayliveManager>.Instance.CanSellCyclist(cyclistId);
-            if (canSellCyclist == SellingCyclistsBlockers.OK)
+            if (canSellCyclist == SellingCyclistsBlockers.NONE)
             {
                 Singleton<PlayliveManager>.Instance.SellCyclist(cyclistId,
                     delegate ()

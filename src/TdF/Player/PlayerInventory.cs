@@ -249,7 +249,7 @@ namespace TdF.Player
 		}
 
 		public void RemoveItems(ItemsCollection items,
-			Action<bool> callback,
+			Action<bool> callback = null,
 			Action<Exception> errorCallback = null,
 			string idempotencyId = null)
 		{

@@ -1186,7 +1186,7 @@ namespace TdF.Player
         /// With clampToMax the result is capped at the maximum. Without it the result can go above
         /// the maximum, and it is only floored at 0.
         /// </summary>
-        public void RefillTourTickets(int amountOfTours, bool clampToMax, System.Action callback, System.Action errorCallback)
+        public void RefillTourTickets(int amountOfTours, bool clampToMax, System.Action callback, System.Action errorCallback = null)
         {
             if (clampToMax)
             {
@@ -1249,7 +1249,7 @@ namespace TdF.Player
         /// Starts at most one regular promotion and at most one clan promotion per call, taking the
         /// first eligible one of each in list order. Nothing starts during the mandatory tutorial.
         /// </summary>
-        public void CheckForPromotions(string exitingScreenName, PromotionWhenToStart when, bool playedCareer, bool debug)
+        public void CheckForPromotions(string exitingScreenName, PromotionWhenToStart when, bool playedCareer = false, bool debug = false)
         {
             if (TutorialController.IsMandatoryTutorialInProgress())
             {
