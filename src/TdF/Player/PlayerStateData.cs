@@ -811,7 +811,7 @@ namespace TdF.Player
             TeamDataList = new List<TeamData>();
             for (int i = 0; i < 5; ++i)
             {
-                TeamDataList.Add(new TeamData());
+                TeamDataList.Add(new TeamData(null, true, false));
             }
             BusyCyclistsList = new List<int>();
         }
