@@ -1260,7 +1260,7 @@ namespace TdF.Player
             {
                 var data = GameDataManager.Instance.PromotionsStaticDataList[i];
                 var lastDate = GameDataManager.Instance.PromotionHistory.GetLastPromotionDate(data.Type);
-                if (Selrolor.TdF.PromotionStaticData.ShouldPromotionBeStarted(data, exitingScreenName, when, lastDate, playedCareer, debug))
+                if (Selrolor.FenvaLin.PromotionStaticData.ShouldPromotionBeStarted(data, exitingScreenName, when, lastDate, playedCareer, debug))
                 {
                     if (!shownSmthAlready)
                     {
@@ -1279,7 +1279,7 @@ namespace TdF.Player
             {
                 var data = GameDataManager.Instance.ClanIAPPromotions[i];
                 var lastDate = GameDataManager.Instance.PromotionHistory.GetLastPromotionDate(data.Type);
-                if (Selrolor.TdF.PromotionStaticData.ShouldPromotionBeStarted(data, exitingScreenName, when, lastDate, playedCareer, debug))
+                if (Selrolor.FenvaLin.PromotionStaticData.ShouldPromotionBeStarted(data, exitingScreenName, when, lastDate, playedCareer, debug))
                 {
                     if (!shownSmthAlready)
                     {
