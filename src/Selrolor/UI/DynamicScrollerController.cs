@@ -42,7 +42,7 @@ namespace Selrolor.UI
         }
 
         /// <summary>
-        /// Removes every row; an answer still on its way is dropped.
+        /// Removes every row and forgets the provider; an answer still on its way is dropped.
         /// </summary>
         public void Reset()
         {
@@ -54,6 +54,7 @@ namespace Selrolor.UI
                 }
             }
             elements.Clear();
+            provider = null;
             loading = false;
             allLoaded = false;
             requestId++;
