@@ -3,7 +3,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using TdF.Localization;
 using Selrolor.TdF;
+using TdF.ResourcesManagement;
 using TdF.Player;
+using TdF.ResourcesManagement;
 
 namespace Selrolor.FenvaLin
 {
