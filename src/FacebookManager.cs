@@ -109,7 +109,7 @@ public class FacebookManager : Singleton<FacebookManager> {
     /// Logout from FB instance.
     /// </summary>
     /// <param name="callback">Callback.</param>
-    public void Logout(Callback callback) {
+    public void Logout(Callback callback = null) {
 
         // Cached friends and profile are dropped so the next GetFriends refetches for whoever logs
         // in next.
@@ -619,7 +619,7 @@ public class FacebookManager : Singleton<FacebookManager> {
     /// <param name="description">Description parameter.</param>
     /// <param name="level">Level parameter.</param>
     /// <param name="success">Success parameter.</param>
-    public void LogFacebookEvent(string eventName, string description, int level, bool success = true, float? valueToSum = null) {
+    public void LogFacebookEvent(string eventName, string description = null, int level = -1, bool success = true, float? valueToSum = null) {
         // Logged only when the FACEBOOK consent is accepted; a negative level leaves out fb_level,
         // as the AppOpen call with -1 does.
         if (ServiceLocator.Instance.GDPR.IsAccepted(GDPRDependantServices.FACEBOOK)) {

@@ -274,7 +274,7 @@ namespace Selrolor.TdF
             }
             else if (currentActionUpgradeData != null)
             {
-                titleLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_MY_ACTIONS") + ": " + CyclistStateHandler.GetActionName(currentActionUpgradeData.StaticData.ActionType);
+                titleLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_MY_ACTIONS") + ": " + CyclistStateHandler.GetActionName(currentActionUpgradeData.StaticData.ActionType, false);
                 CyclistStateHandler.LoadCorrectIcon(icon, currentActionUpgradeData.StaticData.ActionType);
                 icon.rectTransform.pivot = new Vector2(0.5f, 0.0f);
             }
