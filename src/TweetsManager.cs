@@ -50,7 +50,7 @@ public class TweetsManager : Singleton<TweetsManager>
         lastStageObjectiveAchieved = lastPlayedEtapeObjective.IsAchieved();
         playerAlmostLostLastStage = competitionStateData.PlayerAlmostLostLastStage;
 		playerAlmostWonLastStage = competitionStateData.PlayerAlmostWonLastStage;
-        lastStageType = competitionStateData.LastStageWasFlat ? CareerTweetData.StageTypeFinished.FLAT : CareerTweetData.StageTypeFinished.NOT_FLAT;
+        lastStageType = competitionStateData.LastStageWasFlat ? CareerTweetData.StageTypeFinished.FLAT : CareerTweetData.StageTypeFinished.MOUNTAIN;
         firstCompetitionFinished = Singleton<PlayerProfile>.Instance.GetSeasonNumber() == 1 && competitionStateData.StaticData.CompetitionId == 1001 && !competitionStateData.IsInProgress ? CareerTweetData.CompetitionFinished.YES : CareerTweetData.CompetitionFinished.NO;
         tdfCompetitionFinished = competitionStateData.StaticData.CompetitionId == 1002 && !competitionStateData.IsInProgress ? CareerTweetData.CompetitionFinished.YES : CareerTweetData.CompetitionFinished.NO;
         vueltaCompetitionFinished = competitionStateData.StaticData.CompetitionId == 1003 && !competitionStateData.IsInProgress ? CareerTweetData.CompetitionFinished.YES : CareerTweetData.CompetitionFinished.NO;
