@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -16,6 +17,7 @@ namespace Selrolor.TdF
 		public int WeatherId;
 		public WeatherConfigStaticData WeatherConfigReference;
 		public string TabBGLink;
+		public List<ClanEventsStageConfigStaticData> StagesEtapeId = new List<ClanEventsStageConfigStaticData>();
 
 		private string _eventNameLocalized;
 		/// <summary>
@@ -59,5 +61,19 @@ namespace Selrolor.TdF
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// One stage of a club event, in order: its stage and weather, and what a win or a loss there
+	/// gives.
+	/// </summary>
+	public class ClanEventsStageConfigStaticData
+	{
+		public long StageId;
+		public float StageDifficultyOverrider = 1f;
+		public int WeatherId;
+		public WeatherConfigStaticData WeatherConfigReference;
+		public ClanEventGameplayRewardData RewardsForWinning = new ClanEventGameplayRewardData();
+		public ClanEventGameplayRewardData RewardsForFailing = new ClanEventGameplayRewardData();
 	}
 }
