@@ -696,7 +696,7 @@ public static class SaveHelper
 	/// </summary>
 	public static void LoadStaticEtapeGatesAndMessages(EtapeStaticData etape)
 	{
-		TextAsset map = Resources.Load(MAPS_RESOURCES_PATH + etape.MapFileName) as TextAsset;
+		TextAsset map = UnityEngine.Resources.Load(MAPS_RESOURCES_PATH + etape.MapFileName) as TextAsset;
 		if (map == null)
 		{
 			throw new Exception("SaveHelper - no map " + etape.MapFileName + " for stage " + etape.EtapeId);
