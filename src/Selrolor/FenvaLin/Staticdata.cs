@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using Vectrosity;
 using TdF.Player;
 using Selrolor.TdF;
-using Selrolor.Authorization;
 
 #region Promotions
 
