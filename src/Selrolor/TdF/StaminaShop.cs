@@ -1,4 +1,5 @@
 using Selrolor.TdF;
+using Selrolor.TdF.Shop;
 using UnityEngine;
 using UnityEngine.UI;
 using Selrolor.FenvaLin;
