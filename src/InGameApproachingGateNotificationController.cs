@@ -43,7 +43,7 @@ public class InGameApproachingGateNotificationController : MonoBehaviour
         // the same image.
         icon.sprite = GameplayController.Instance.CompetitionType == CompetitionType.ITALY_RULES_COMPETITION ? defaultItalyIcon : defaultIcon;
 
-        string minimapIconSpriteName = GameplayController.Instance.CompetitionType == CompetitionType.TDF_RULES_COMPETITION ? "minimapgates-tdf" : "minimapgates-lv";
+        string minimapIconSpriteName = GameplayController.Instance.CompetitionType == CompetitionType.TOUR_DE_FRANCE_RULES_COMPETITION ? "minimapgates-tdf" : "minimapgates-lv";
         string spriteCode = null;
         switch (forGate.StaticData.Type)
         {

@@ -87,7 +87,7 @@ public class TopologyPinController : MonoBehaviour
 			}
 			// Mountain and other gates load a numbered sprite; anything not matched uses "4", and
 			// the in-game tutorials always use "2".
-			string folder = (competitionType == CompetitionType.TDF_RULES_COMPETITION) ? "minimapgates-tdf" : "minimapgates-lv";
+			string folder = (competitionType == CompetitionType.TOUR_DE_FRANCE_RULES_COMPETITION) ? "minimapgates-tdf" : "minimapgates-lv";
 			string arg = "4";
 			if (type == EtapeGateType.GATE_TYPE_MOUNTAIN_3)
 			{

@@ -60,7 +60,7 @@ namespace Selrolor.TdF
             price.text = (marketData.costOfRequest / marketData.ammountOfElementsInRequest).ToString();
 
             bikePartImage.rectTransform.anchoredPosition =
-                new Vector2(item.Type == BikePartType.Wheels ? 15 : 0, 0);
+                new Vector2(item.Type == BikePartType.WHEEL ? 15 : 0, 0);
 
             SetStateOfButtonAndDescription(marketData.costOfRequest);
 

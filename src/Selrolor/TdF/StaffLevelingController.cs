@@ -83,7 +83,7 @@ namespace Selrolor.TdF
                 for (int i = 0; i < staffLevelingDataList.Count; i++)
                 {
                     StaffCardView component = UnityEngine.Object.Instantiate(staffCardPrefab, cardsParent).GetComponent<StaffCardView>();
-                    component.BuildCard(staffLevelingDataList[i], null, isForPopup: false);
+                    component.BuildCard(staffLevelingDataList[i], null, forUpgradePopup: false);
                     Helpers.ResetAnchorsPositionAndSize(component.transform.GetComponent<RectTransform>());
                     cardList.Add(component);
                 }
