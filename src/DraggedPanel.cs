@@ -39,6 +39,10 @@ public class DraggedPanel : MonoBehaviour {
     private bool dragEnabled = true;
 
     void Awake() {
+        // Pages given as contents in the inspector count as fixed pages.
+        if (fixedContents.Count == 0 && contents != null) {
+            fixedContents.AddRange(contents);
+        }
         Init();
     }
 
