@@ -69,7 +69,7 @@ public class FifthOutgameTutorialScenario : AbstractOutgameTutorialScenario
         else if (CurrentStep == 1)
         {
             Helpers.ShowWaitingPopup(false);
-            (screenManager.DailyChallengeScreen as DailyChallengeScreen).SetupTutorialGlows(false, false);
+            (screenManager.DailyChallengeScreen as DailyChallengeScreen).SetupTutorialGlows(false, false, false);
             screenManager.topUI.ShowTutorialGlow(false, true);
 
             if (!GameDataManager.Instance.MultiplayerStateData.DailyChallengeIsOngoing() ||
@@ -135,7 +135,7 @@ public class FifthOutgameTutorialScenario : AbstractOutgameTutorialScenario
                 var lvlData = data.GetNextLevelStaticDataAllowNull();
                 // Falls back to a price of 1000 when the action has no next level.
                 int action_price = lvlData == null ? 1000 : lvlData.PriceSoft;
-                (ScreenManager.Instance as TDFScreenManager).topUI.AnimateSoftCurrencyBy(-action_price, 1f);
+                (ScreenManager.Instance as TDFScreenManager).topUI.AnimateSoftCurrencyBy(-action_price, 1f, 0);
                 ((ScreenManager.Instance as TDFScreenManager).TeamManagment as TeamManagmentScreen).Refresh();
                 Next();
             }

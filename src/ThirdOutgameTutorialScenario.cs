@@ -198,7 +198,7 @@ public class ThirdOutgameTutorialScenario : AbstractOutgameTutorialScenario
 						TrainingManager.Instance.SpeedUpTraining(cyclistId, () =>
 						{
 							PlayerInventory.Instance.AddCurrencies(0, (int)1, success => { (screenManager.TeamManagment as TeamManagmentScreen).Refresh(); screenManager.topUI.refresh(); }, ex => { (screenManager.TeamManagment as TeamManagmentScreen).Refresh(); screenManager.topUI.refresh();});
-						});
+						}, null);
 					};
 
 					// A training already in progress is only sped up. If none was started or
@@ -288,7 +288,7 @@ public class ThirdOutgameTutorialScenario : AbstractOutgameTutorialScenario
 					Selrolor.TdF.BikeManager.Instance.AddFakeUpgrade();
 					// The displayed cost is the start price of the next pedal part. It is only
 					// animated; the real upgrade happens in step 11.
-					var nextPart = GameDataManager.Instance.BikeStaticData.GetNextPart(BikePartType.PEDAL);
+					var nextPart = GameDataManager.Instance.BikeStaticData.GetNextPart(BikePartType.PEDAL, 1);
 					var bikeUpgade = Selrolor.TdF.BikeManager.Instance.FindBikeUpgradeFromBikePart(nextPart);
 					var price = bikeUpgade.UpgradeStartPriceSoftCurrency;
 					screenManager.topUI.AnimateSoftCurrencyBy(-price, 1, 0);
@@ -340,7 +340,7 @@ public class ThirdOutgameTutorialScenario : AbstractOutgameTutorialScenario
 					int cyclistId = ScreenManager.Instance.UpgradePopup.CyclistId;
 					if (cyclistId <= 0)
 						cyclistId = PlayerInventory.Instance.GetOwnedCyclists()[0].CyclistId;
-					TdF.ResourcesManagement.BikePartItem part = GameDataManager.Instance.BikeStaticData.GetPart(BikePartType.PEDAL);
+					TdF.ResourcesManagement.BikePartItem part = GameDataManager.Instance.BikeStaticData.GetPart(BikePartType.PEDAL, 1);
 					// UpgradeBikeForCyclist takes the label of the cyclist that owns the bike, not
 					// the cyclist id.
 					string labelOfBike = Selrolor.TdF.BikeManager.Instance.GetCurrentBikeForCyclist(cyclistId).GetCyclistLabelThatHasThisBike();
@@ -434,7 +434,7 @@ public class ThirdOutgameTutorialScenario : AbstractOutgameTutorialScenario
                     Selrolor.TdF.ActionsLevelingManager.Instance.UpgradeAction(fakeAction, () =>
                     {
                         Selrolor.TdF.ActionsLevelingManager.Instance.SpeedUpAllExistingUpgrades();
-                    });
+                    }, null);
 				}
 
 				screenManager.Change(screenManager.MainScreen);

@@ -47,7 +47,7 @@ namespace Selrolor.Authentication
 
             switch (GuestAccountType)
             {
-                case InitialAccountType.Temporary:
+                case InitialAccountType.TemporaryAccount:
                     guestAccountCreator = new TemporaryAccountCreator(Registry.AccountRequestFactory);
                     break;
                 default:

@@ -141,7 +141,7 @@ namespace Selrolor.TdF
 			}
 			// The profile setters above pass false so nothing is saved one by one. This single
 			// UpdateProfile call persists them.
-			PlayerProfile.Instance.UpdateProfile ();
+			PlayerProfile.Instance.UpdateProfile (null);
 		}
 
 		public void SendAllToServer(Action callback = null, Action<Exception> errorCallback = null)
@@ -607,7 +607,7 @@ namespace Selrolor.TdF
 								PlayerProfile.Instance.SetBikeUpgradesFromLastWeek(PlayerProfile.Instance.GetBikeUpgradesFromLastWeek() + 1, false);
 								PlayerProfile.Instance.SetBikeUpgradesFromLastMonth(PlayerProfile.Instance.GetBikeUpgradesFromLastMonth() + 1, false);
 								PlayerProfile.Instance.SetBikeUpgradesTotal(PlayerProfile.Instance.GetBikeUpgradesTotal() + 1, false);
-								PlayerProfile.Instance.UpdateProfile();
+								PlayerProfile.Instance.UpdateProfile(null);
 
 								NotificationScheduler.RescheduleLocalNotification();
 

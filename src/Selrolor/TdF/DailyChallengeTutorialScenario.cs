@@ -229,7 +229,7 @@ namespace Selrolor.TdF
                 if (!step0SetupDone && ssm.currentScreen != ssm.DailyChallengeScreen)
                     step0SetupDone = (ssm.EventsScreen as EventsScreen).GoToDailyChallengeLVL2();
 
-                (ssm.DailyChallengeScreen as DailyChallengeScreen).SetupTutorialGlows(true, false);
+                (ssm.DailyChallengeScreen as DailyChallengeScreen).SetupTutorialGlows(true, false, false);
 
                 //to step 3
                 if (ssm.currentScreen == ssm.DailyChallengeScreen)
@@ -248,7 +248,7 @@ namespace Selrolor.TdF
             {
                 ssm.CareerResultsPopup.transform.parent.gameObject.SetActive(false);
                 Helpers.ShowWaitingPopup(false);
-                (ssm.DailyChallengeScreen as DailyChallengeScreen).SetupTutorialGlows(true, false);
+                (ssm.DailyChallengeScreen as DailyChallengeScreen).SetupTutorialGlows(true, false, false);
 
                 if (!GameDataManager.Instance.MultiplayerStateData.DailyChallengeIsOngoing())
                 {
@@ -258,7 +258,7 @@ namespace Selrolor.TdF
             else if (CurrentStep == 4)
             {
                 ssm.CareerResultsPopup.transform.parent.gameObject.SetActive(false);
-                (ssm.DailyChallengeScreen as DailyChallengeScreen).SetupTutorialGlows(false, true);
+                (ssm.DailyChallengeScreen as DailyChallengeScreen).SetupTutorialGlows(false, true, false);
 
                 if (!GameDataManager.Instance.MultiplayerStateData.DailyChallengeIsOngoing())
                 {
@@ -316,7 +316,7 @@ namespace Selrolor.TdF
             else if (CurrentStep == 8)
             {
                 Helpers.ShowWaitingPopup(false);
-                (ssm.DailyChallengeScreen as DailyChallengeScreen).SetupTutorialGlows(false, false);
+                (ssm.DailyChallengeScreen as DailyChallengeScreen).SetupTutorialGlows(false, false, false);
                 Next();
             }
         }

@@ -86,7 +86,7 @@ namespace Selrolor.TdF
                 }
                 else
                 {
-                    PlayerProfile.Instance.UpdateProfile();
+                    PlayerProfile.Instance.UpdateProfile(null);
                 }
             }
         }
