@@ -972,7 +972,7 @@ public static class Helpers {
     /// anchors are then stretched to the whole parent, leaving the rect exactly filling it with no
     /// offsets.
     /// </summary>
-    public static void ResetAnchorsPositionAndSize(RectTransform rt) {
+    public static void ResetAnchorsPositionAndSize(this RectTransform rt) {
         if (rt != null) {
             rt.anchorMin = Vector2.zero;
             rt.anchorMax = Vector2.zero;

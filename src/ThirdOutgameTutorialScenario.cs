@@ -219,7 +219,7 @@ public class ThirdOutgameTutorialScenario : AbstractOutgameTutorialScenario
 							TrainingManager.Instance.TrainCyclist(tsd, 1, () => { speedUp(); });
 						}, 0.5f);
 					}
-				});
+				}, null);
 
 				(screenManager.TeamManagment as TeamManagmentScreen).GoToBikeTab();
 				Next();
