@@ -12,7 +12,7 @@ public class AbstractModalController : InteractiveElement
 	public Button buttonClose;
 	public Button confirmButton;
 	[SerializeField]
-	protected TextMeshProUGUI bodyTextLabel;
+	protected TextMeshProUGUI bodyTextMesh;
 
 	public Action confirmCallback;
 	public Action cancelCallback;
@@ -68,9 +68,9 @@ public class AbstractModalController : InteractiveElement
 
 	public void SetBodyText(string text)
 	{
-		if (bodyTextLabel != null)
+		if (bodyTextMesh != null)
 		{
-			bodyTextLabel.text = text;
+			bodyTextMesh.text = text;
 		}
 	}
 }

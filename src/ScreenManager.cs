@@ -695,7 +695,7 @@ public class ScreenManager : MonoBehaviour {
 		}
 	}
 
-	public void SubscribeToScreenEnter(ScreenChangedDelegate d, bool unsubscribe) {
+	public void SubscribeToScreenEnter(ScreenChangedDelegate d, bool unsubscribe = false) {
 		if(unsubscribe)
 		{
 			screenEnterObservers -= d;

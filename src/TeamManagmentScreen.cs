@@ -104,7 +104,7 @@ public class TeamManagmentScreen : AbstractScreen
             }
         }
 
-        Selrolor.TdF.Controller.Instance.InitCheck();
+        global::Controller.Instance.InitCheck();
         BikeScreen.Build();
         GoToCorrectTab();
         TeamPageView.PageChangedCallback = UpdateNotifications;
@@ -133,7 +133,7 @@ public class TeamManagmentScreen : AbstractScreen
                 tutorialUpdateTimer = 0.5f;
                 if (tutorialTextBox != null)
                 {
-                    TutorialData td = Tutorial.TutorialController.Instance.CurrentTutorialData;
+                    TutorialData td = global::Tutorial.TutorialController.Instance.CurrentTutorialData;
                     if (td != null && td.StaticData.TutorialType == TutorialType.STAFF)
                     {
                         // The box is set up and Hide(true) is applied first. Hide(false) then
@@ -213,19 +213,19 @@ public class TeamManagmentScreen : AbstractScreen
 
         if (PlayerInventory.IsStaffAvailable() && !anyStaffDone)
         {
-            if (Tutorial.TutorialController.Instance.CurrentTutorialData != null
-                && Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.STAFF)
+            if (global::Tutorial.TutorialController.Instance.CurrentTutorialData != null
+                && global::Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.STAFF)
             {
                 return true;
             }
 
-            if (Tutorial.TutorialController.Instance.CurrentTutorialData == null
-                || Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType != TutorialType.STAFF)
+            if (global::Tutorial.TutorialController.Instance.CurrentTutorialData == null
+                || global::Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType != TutorialType.STAFF)
             {
                 TutorialData td = GameDataManager.Instance.TutorialState.GetTutorialOfTypeIfNotFinished(TutorialType.STAFF);
                 if (td != null)
                 {
-                    Tutorial.TutorialController.Instance.SetCurrentTutorial(td);
+                    global::Tutorial.TutorialController.Instance.SetCurrentTutorial(td);
                     return true;
                 }
             }
@@ -646,9 +646,9 @@ public class TeamManagmentScreen : AbstractScreen
         bool isOngoingStaffTutorial = false;
         // Steps 0–3 of the STAFF tutorial count as ongoing. During those steps the slot limit and
         // the coin check are both skipped.
-        if (Tutorial.TutorialController.Instance.CurrentTutorialData != null
-            && Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.STAFF
-            && !(Tutorial.TutorialController.Instance.CurrentTutorialData.CurrentStep > 3))
+        if (global::Tutorial.TutorialController.Instance.CurrentTutorialData != null
+            && global::Tutorial.TutorialController.Instance.CurrentTutorialData.StaticData.TutorialType == TutorialType.STAFF
+            && !(global::Tutorial.TutorialController.Instance.CurrentTutorialData.CurrentStep > 3))
         {
             isOngoingStaffTutorial = true;
         }

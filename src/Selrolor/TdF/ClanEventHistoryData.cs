@@ -87,7 +87,7 @@ namespace Selrolor.TdF
 
                 // when finished with current event reset tutorial partly
                 TutorialData data = Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData;
-                if (data != null && data.StaticData.TutorialType == Selrolor.TdF.TutorialType.CLAN_EVENT_WIN)
+                if (data != null && data.StaticData.TutorialType == TutorialType.CLAN_EVENT_WIN)
                 {
                     data.Reset();
                 }

@@ -699,7 +699,7 @@ namespace Selrolor.TdF {
                 int lastValue = 0;
                 // One row per benefit name of this staff type. Every row shares the same values.
                 for (int i = 0; i < upgradeDataRows.Count && i < list.Count; ++i) {
-                    SetUpgradeBenefitsRow(forMaxed, lastBenefitValue, currentBenefitValueMax, nextLevelBenefit, lastValue, LocalizationManager.Instance.GetLocalizedString(list[i]), levelStaticData.BenefitParamsMetric, null, staffData.StaticData.StaffType == Selrolor.Playlive.Entities.StaffType.MANAGER);
+                    SetUpgradeBenefitsRow(forMaxed, lastBenefitValue, currentBenefitValueMax, nextLevelBenefit, lastValue, LocalizationManager.Instance.GetLocalizedString(list[i]), levelStaticData.BenefitParamsMetric, null, staffData.StaticData.StaffType == StaffType.MANAGER);
                     lastValue++;
                 }
 

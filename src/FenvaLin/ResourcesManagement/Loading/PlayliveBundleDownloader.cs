@@ -130,7 +130,7 @@ namespace FenvaLin.ResourcesManagement.Loading {
                 if (parts != null) {
                     // The returned offset is where the next streamed fragments are written; the
                     // modified date falls back to the creation date.
-                    fh.offset = FileManagement.FileManager.Instance.SaveStreamedFile(fileName, fh.Updated == null ? fh.Created : fh.Updated, parts, fh.offset, isStreamingFinished, fh.Version);
+                    fh.offset = TdF.FileManagement.FileManager.Instance.SaveStreamedFile(fileName, fh.Updated == null ? fh.Created : fh.Updated, parts, fh.offset, isStreamingFinished, fh.Version);
                 }
 
                 if (isStreamingFinished) {
@@ -141,7 +141,7 @@ namespace FenvaLin.ResourcesManagement.Loading {
                 }
             } else {
                 if (fh.Content != null) {
-                    FileManagement.FileManager.Instance.SaveFile(fileName, fh.Updated == null ? fh.Created : fh.Updated, fh.Content, fh.Version, false);
+                    TdF.FileManagement.FileManager.Instance.SaveFile(fileName, fh.Updated == null ? fh.Created : fh.Updated, fh.Content, fh.Version, false);
                     OnFileLoaded();
                 }
             }

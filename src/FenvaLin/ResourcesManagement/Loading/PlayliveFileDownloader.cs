@@ -60,7 +60,11 @@ namespace FenvaLin.ResourcesManagement.Loading {
             filesToLoad = new List<string>(files);
         }
 
-        public virtual void RunDownloadingProcess(Action onSuccess, Action<Exception> onFail, Action<PlayliveFileDownloader> onStart = null) {
+        public void RunDownloadingProcess(Action onSuccess, Action<Exception> onFail) {
+            RunDownloadingProcess(onSuccess, onFail, null);
+        }
+
+        public virtual void RunDownloadingProcess(Action onSuccess, Action<Exception> onFail, Action<PlayliveFileDownloader> onStart) {
             OnDownloadingStart = onStart;
             onDownloadingDone = onSuccess;
             onDownloadingFail = onFail;
