@@ -7,7 +7,6 @@ using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Logging;
 using Selrolor.Playlive.Services;
 using TdF.Localization;
-using FenvaLin.Localization;
 using TdF.Player;
 using Selrolor.Resources;
 using UnityEngine;
