@@ -116,7 +116,7 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour
         {
             jerseySpritesLoadInitialized = true;
             var compType = multiplayerData.MultiEventsData[TournamentType].StaticData.Type;
-            var jerseySpriteName = compType == CompetitionType.ITALY_RULES_COMPETITION ? "rankings-buttons-italy" : compType == CompetitionType.TdF ? "rankings-buttons-tdf" : "rankings-buttons-lv";
+            var jerseySpriteName = compType == CompetitionType.ITALY_RULES_COMPETITION ? "rankings-buttons-italy" : compType == CompetitionType.TOUR_DE_FRANCE_RULES_COMPETITION ? "rankings-buttons-tdf" : "rankings-buttons-lv";
             if (TimeRankingJerseyImage != null)
             {
                 SpriteLoader.LoadSprite(TimeRankingJerseyImage, jerseySpriteName, "time");

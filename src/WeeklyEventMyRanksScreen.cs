@@ -79,7 +79,7 @@ public class WeeklyEventMyRanksScreen : MonoBehaviour
             {
                 jerseySpritesLoadInitialized = true;
                 var compType = multiplayerData.MultiEventsData[TournamentType].StaticData.Type;
-                var jerseySpriteName = compType == CompetitionType.ITALY_RULES_COMPETITION ? "weekly-event-jerseys-it-gfx" : compType == CompetitionType.TdF ? "weekly-event-jerseys-tdf-gfx" : "weekly-event-jerseys-lv-gfx";
+                var jerseySpriteName = compType == CompetitionType.ITALY_RULES_COMPETITION ? "weekly-event-jerseys-it-gfx" : compType == CompetitionType.TOUR_DE_FRANCE_RULES_COMPETITION ? "weekly-event-jerseys-tdf-gfx" : "weekly-event-jerseys-lv-gfx";
                 if (TimeRankingRewardJerseyImage != null)
                 {
                     SpriteLoader.LoadSprite(TimeRankingRewardJerseyImage, jerseySpriteName, "yellowRanks");

@@ -239,7 +239,7 @@ namespace Selrolor.TdF
 				{
 					// Types other than the two below keep whatever logo sprite was there before,
 					// though the logo parent is shown.
-					if(eventStaticData.Type == CompetitionType.TOUR_DE_FRANCE_COMPETITION)
+					if(eventStaticData.Type == CompetitionType.TOUR_DE_FRANCE_RULES_COMPETITION)
 					{
 						SpriteLoader.LoadSprite(logoImage, "logos-default-gfx", "LOGO_TOUR_DE_FRANCE_2016");
 					}
