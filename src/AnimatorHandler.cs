@@ -256,6 +256,7 @@ public enum GroupType
 {
     UNKNOWN,
     LAGGERS,
+    SLOW,
     PELOTON,
     FOLLOWERS,
     ATTACK,

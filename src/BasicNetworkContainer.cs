@@ -11,20 +11,24 @@ public class BasicNetworkContainer
     public FeedForwardNetwork BasicNetwork;
 
     /// <summary>
-    /// Fully connected layers with a bias per neuron and a sigmoid activation.
+    /// Fully connected layers, from the input side; each layer has its activation (sigmoid unless
+    /// given: "tanh", "linear").
     /// </summary>
     public class FeedForwardNetwork
     {
         /// <summary>
-        /// Weights[layer][neuron][input]; the last input weight of each neuron is its bias.
+        /// Weights[layer][neuron][input]; a neuron's extra last weight is its bias.
         /// </summary>
         public List<double[][]> Weights = new List<double[][]>();
+        public List<string> Activations = new List<string>();
 
         public void Compute(double[] inputs, double[] outputs)
         {
             double[] values = inputs;
-            foreach (double[][] layer in Weights)
+            for (int l = 0; l < Weights.Count; l++)
             {
+                double[][] layer = Weights[l];
+                string activation = l < Activations.Count ? Activations[l] : "sigmoid";
                 double[] next = new double[layer.Length];
                 for (int n = 0; n < layer.Length; n++)
                 {
@@ -32,7 +36,7 @@ public class BasicNetworkContainer
                     double sum = w.Length > values.Length ? w[values.Length] : 0d;
                     for (int i = 0; i < values.Length && i < w.Length; i++)
                         sum += w[i] * values[i];
-                    next[n] = 1d / (1d + Math.Exp(-sum));
+                    next[n] = activation == "linear" ? sum : activation == "tanh" ? Math.Tanh(sum) : 1d / (1d + Math.Exp(-sum));
                 }
                 values = next;
             }

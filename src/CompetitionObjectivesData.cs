@@ -19,6 +19,19 @@ public class CompetitionObjectivesData
 
     public List<BikePartItemReward> SelectedBikeRewards = new List<BikePartItemReward>();
 
+    /// <summary>
+    /// Set when the progress changed since the last save.
+    /// </summary>
+    public bool ShouldBeSaved { get; set; }
+
+    /// <summary>
+    /// Objectives met, as a count out of the performance levels (5).
+    /// </summary>
+    public int Performance
+    {
+        get { return objectives.Count > 0 ? DoneCount * Globals.NUMBER_OF_COMPETITION_OBJECTIVES_PERFORMANCE_LEVELS / objectives.Count : 0; }
+    }
+
     public CompetitionObjectivesData(CompetitionStateData _competition)
     {
         competition = _competition;
@@ -80,6 +93,7 @@ public class CompetitionObjectivesData
             objectives[i].CurrentValue = 0;
         claimedLevels = 0;
         SelectedBikeRewards = new List<BikePartItemReward>();
+        ShouldBeSaved = true;
     }
 
     /// <summary>
@@ -104,6 +118,7 @@ public class CompetitionObjectivesData
                 case CareerObjectiveType.DEFEND_MOUNTAIN_RANKING_JERSEY: if (bestMountainPlace == 1) o.CurrentValue++; break;
             }
         }
+        ShouldBeSaved = true;
         if (IsThereAnythingToClaim() && SelectedBikeRewards.Count == 0 && StaticObjectives() != null && StaticObjectives().RewardBikeCount > 0)
             SelectedBikeRewards = ShortenBikePartsList(BikeManager.RandomizeBikePartRewards(StaticObjectives().RewardBikeCount, 1));
     }
@@ -127,6 +142,7 @@ public class CompetitionObjectivesData
             items = BikeManager.ParseBikeRewardsToItemsCollection(SelectedBikeRewards, items);
         claimedLevels++;
         SelectedBikeRewards = new List<BikePartItemReward>();
+        ShouldBeSaved = true;
 
         Action save = () =>
         {

@@ -32,7 +32,7 @@ public class CyclistPlayer : Cyclist
         // replaces a followed cyclist that carries the same data.
         if (GameplayController.Instance.GameCamera.CameraFollowedCyclist.Data == Data)
         {
-            GameplayController.Instance.GameCamera.SetCameraFollowedCyclist(this); //update the camera reference to the current cyclist (in case the camera was instantiated after the cyclist)
+            GameplayController.Instance.GameCamera.SetCameraFollowedCyclist(this, true); //update the camera reference to the current cyclist (in case the camera was instantiated after the cyclist)
         }
     }
 
