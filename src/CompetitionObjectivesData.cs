@@ -17,12 +17,26 @@ public class CompetitionObjectivesData
     private List<CompetitionObjectivesSingleData> objectives = new List<CompetitionObjectivesSingleData>();
     private int claimedLevels;
 
-    public List<BikePartItemReward> SelectedBikeRewards = new List<BikePartItemReward>();
+    private List<BikePartItemReward> selectedBikeRewards = new List<BikePartItemReward>();
 
     /// <summary>
     /// Set when the progress changed since the last save.
     /// </summary>
     public bool ShouldBeSaved { get; set; }
+
+    /// <summary>
+    /// The bike parts of the level to claim, drawn once the level is reached.
+    /// </summary>
+    public List<BikePartItemReward> SelectedBikeRewards
+    {
+        get
+        {
+            CompetitionObjectivesStaticData s = StaticObjectives();
+            if (IsThereAnythingToClaim() && selectedBikeRewards.Count == 0 && s != null && s.RewardBikeCount > 0)
+                selectedBikeRewards = ShortenBikePartsList(BikeManager.RandomizeBikePartRewards(s.RewardBikeCount, 1));
+            return selectedBikeRewards;
+        }
+    }
 
     /// <summary>
     /// Objectives met, as a count out of the performance levels (5).
@@ -92,7 +106,7 @@ public class CompetitionObjectivesData
         for (int i = 0; i < objectives.Count; i++)
             objectives[i].CurrentValue = 0;
         claimedLevels = 0;
-        SelectedBikeRewards = new List<BikePartItemReward>();
+        selectedBikeRewards = new List<BikePartItemReward>();
         ShouldBeSaved = true;
     }
 
@@ -119,8 +133,6 @@ public class CompetitionObjectivesData
             }
         }
         ShouldBeSaved = true;
-        if (IsThereAnythingToClaim() && SelectedBikeRewards.Count == 0 && StaticObjectives() != null && StaticObjectives().RewardBikeCount > 0)
-            SelectedBikeRewards = ShortenBikePartsList(BikeManager.RandomizeBikePartRewards(StaticObjectives().RewardBikeCount, 1));
     }
 
     /// <summary>
@@ -141,7 +153,7 @@ public class CompetitionObjectivesData
         if (SelectedBikeRewards != null && SelectedBikeRewards.Count > 0)
             items = BikeManager.ParseBikeRewardsToItemsCollection(SelectedBikeRewards, items);
         claimedLevels++;
-        SelectedBikeRewards = new List<BikePartItemReward>();
+        selectedBikeRewards = new List<BikePartItemReward>();
         ShouldBeSaved = true;
 
         Action save = () =>

@@ -37,7 +37,9 @@ public class StatisticsHelper : Singleton<StatisticsHelper>
     /// </summary>
     public void UpdateRankings(List<Cyclist> cyclists)
     {
-        TimeRanking = cyclists.OrderBy(c => c.VirtualTotalTime).ThenBy(c => c.AssignedId).ToArray();
+        // Riders on the same time are ranked by their order over the finishing line.
+        EtapeGateData finish = GameplayController.Instance != null && GameplayController.Instance.Map != null ? GameplayController.Instance.Map.LastGateData : null;
+        TimeRanking = cyclists.OrderBy(c => c.VirtualTotalTime).ThenBy(c => FinishPlace(finish, c)).ThenBy(c => c.AssignedId).ToArray();
         SprintRanking = cyclists.OrderByDescending(c => c.VirtualSprintPoints).ThenBy(c => Array.IndexOf(TimeRanking, c)).ToArray();
         MountainRanking = cyclists.OrderByDescending(c => c.VirtualMountainPoints).ThenBy(c => Array.IndexOf(TimeRanking, c)).ToArray();
         for (int i = 0; i < TimeRanking.Length; i++)
@@ -55,6 +57,12 @@ public class StatisticsHelper : Singleton<StatisticsHelper>
         AdditionalRanking = TimeRanking.OrderBy(c => c.VirtualLaVueltaCombinedRankingPoints).ThenBy(c => c.VirtualTimeRankingPosition).ToArray();
         for (int i = 0; i < AdditionalRanking.Length; i++)
             AdditionalRanking[i].VirtualAdditionalRankingPosition = i;
+    }
+
+    static int FinishPlace(EtapeGateData finish, Cyclist cyclist)
+    {
+        int place = finish != null ? finish.Ranking.IndexOf(cyclist.AssignedId) : -1;
+        return place >= 0 ? place : int.MaxValue;
     }
 
     /// <summary>
