@@ -312,7 +312,7 @@ public class CareerResultsPopup : AbstractModalController
       else if (bikePartsAmountToGive > 0)
       {
         additionalBikeParts = Singleton<AdsManager>.Instance.rewardsConfiguration.additionalBikeParts;
-        bikePartReward.ShowRewardVideoButton(Singleton<AdsManager>.Instance.rewardsConfiguration.additionalBikeParts);
+        bikePartReward.ShowRewardVideoButton(Singleton<AdsManager>.Instance.rewardsConfiguration.additionalBikeParts, 0f);
       }
     }
   }

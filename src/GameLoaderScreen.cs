@@ -254,7 +254,7 @@ public class GameLoaderScreen : AbstractScreen
                 EtapeGateStaticData gateStaticData = etapeData.StaticData.EtapeGatesStaticData[j];
 
                 // Finish gates are left out of both totals.
-                if (gateStaticData.Type != GateType.FINISH)
+                if (gateStaticData.Type != EtapeGateType.GATE_TYPE_FINISH_LINE)
                 {
                     gateMountainPointsSum += StatisticsHelper.MountainPointForGate(etapeData.StaticData, gateStaticData, -1, type);
                     gateSprintPointsSum += StatisticsHelper.SprintPointForGate(etapeData.StaticData, gateStaticData, -1, type);

@@ -331,7 +331,7 @@ public class InGameActionButton : MonoBehaviour, IPointerDownHandler, IPointerUp
             // Keeps the button raised and its label at the default colour for 0.4 s after a click,
             // even if it is being hidden.
             clickedTimer = 0.4f;
-            GameplayUI.Instance.ActionSelection.ActionTriggered(Action, forCyclist);
+            GameplayUI.Instance.ActionSelection.ActionTriggered(Action, forCyclist, false);
         }
     }
 

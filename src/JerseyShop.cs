@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selrolor.TdF;
+using Selrolor.TdF.Main.Common;
 using TdF.Shop;
 using TdF.Player;
 using UnityEngine;

@@ -476,7 +476,7 @@ public class MainHUD : MonoBehaviour
 					{
 						Singleton<PlayerProfile>.Instance.ClanGoalHistory = new ClanGoalHistory();
 					}
-					Singleton<PlayerProfile>.Instance.LoadClanGoalHistory(forceLoad: false, temporaryClanMembersList);
+					Singleton<PlayerProfile>.Instance.LoadClanGoalHistory(saveIfNeeded: false, temporaryClanMembersList);
 					if (Singleton<PlayerProfile>.Instance.ClanGoalHistory.GetClanGoalWhereThereIsSomethingToClaim() == null)
 					{
 						Singleton<PlayerProfile>.Instance.ClanGoalHistory.GetCurrentClanGoal(temporaryClanMembersList);
@@ -485,12 +485,12 @@ public class MainHUD : MonoBehaviour
 					{
 						Singleton<PlayerProfile>.Instance.ClanEventHistory = new ClanEventHistoryData();
 					}
-					Singleton<PlayerProfile>.Instance.LoadClanEventHistory(forceLoad: false, temporaryClanMembersList);
+					Singleton<PlayerProfile>.Instance.LoadClanEventHistory(saveIfNeeded: false, temporaryClanMembersList);
 					if (Singleton<PlayerProfile>.Instance.ClanEventHistory.GetClanEventWhereThereIsSomethingToClaim() == null)
 					{
 						// Falls back to the current event only when nothing is waiting to be
 						// claimed.
-						Singleton<PlayerProfile>.Instance.ClanEventHistory.GetCurrentClanEvent(ignoreDateRange: true);
+						Singleton<PlayerProfile>.Instance.ClanEventHistory.GetCurrentClanEvent(endPreviousIfNeeded: true);
 					}
 					Singleton<ServiceLocator>.Instance.ClubIAPInfo.Refresh(null);
 				}
@@ -500,7 +500,7 @@ public class MainHUD : MonoBehaviour
 				"LeagueInternalName",
 				"ClanData",
 				"ClanEventData"
-			}, PlayliveManager.ResourcesInitializer, forceLoad: true));
+			}, PlayliveManager.ResourcesInitializer, clearMembersListBeforeFillingWithData: true));
 		}
 	}
 

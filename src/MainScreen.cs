@@ -573,7 +573,7 @@ public class MainScreen : AbstractScreen
 										// LeagueLevel is 1-based, while the training table is
 										// indexed from 0. Valid training levels run from 1 to the
 										// count of that league's list.
-										int leagueId = cyclistStaticData.LeagueLevel - 1;
+										int leagueId = (int)cyclistStaticData.LeagueLevel - 1;
 
 										if ((leagueId >= 0) && (Singleton<TrainingManager>.Instance.TrainingStaticDataList.Count > leagueId) &&
 											(trainingLevel > 0) && (trainingLevel <= Singleton<TrainingManager>.Instance.TrainingStaticDataList[leagueId].Count))
@@ -587,7 +587,7 @@ public class MainScreen : AbstractScreen
 												ScreenManager.Instance.SpecialEventCyclistRewardInfoModal.Setup(cyclistStaticData);
 												ScreenManager.Instance.SpecialEventCyclistRewardInfoModal.SetTrainedRiderState(
 													title: Singleton<LocalizationManager>.Instance.GetLocalizedString("ID_CUSTOM_REWARD_POPUP_TITLE"),
-													message: Singleton<LocalizationManager>.Instance.GetLocalizedString("ID_CUSTOM_REWARD_POPUP_DESCRIPTION").Replace("{1}", "\n" + cyclistStaticData.Name).Replace("{2}", trainingLevel.ToString()),
+													description: Singleton<LocalizationManager>.Instance.GetLocalizedString("ID_CUSTOM_REWARD_POPUP_DESCRIPTION").Replace("{1}", "\n" + cyclistStaticData.Name).Replace("{2}", trainingLevel.ToString()),
 													trainingLevel: trainingLevel);
 											}, (ex) =>
 											{

@@ -20,7 +20,9 @@ public class NotEnoughCashModalController : AbstractModalController
     {
         CASH,
         COIN,
-        BIKE_PARTS
+        BIKE_PARTS,
+        UPGRADE_PART,
+        UPGRADE_PARTS_MULTI
     }
 
     public TextMeshProUGUI titleLabel;
@@ -58,6 +60,8 @@ public class NotEnoughCashModalController : AbstractModalController
                 buttonLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_GET_MORE_COINS");
                 break;
             case CashModalType.BIKE_PARTS:
+            case CashModalType.UPGRADE_PART:
+            case CashModalType.UPGRADE_PARTS_MULTI:
                 titleLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_BIKE_PARTS_TITLE");
                 contentLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_BIKE_PARTS_DESCRIPTION");
                 buttonLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_NOT_ENOUGH_BIKE_PARTS_BUTTON");

@@ -92,7 +92,7 @@ public class StagesScreen : AbstractScreen
 	{
 		if (InReplace)
 		{
-			currentTeamController.ToTeamManagment(relative: false);
+			currentTeamController.ToTeamManagment(force: false);
 			replacementController.gameObject.SetActive(value: false);
 			return this;
 		}
@@ -302,7 +302,7 @@ public class StagesScreen : AbstractScreen
 
 	public override void TransitionOut(UIManager.IInteractiveElement _nextScreen, List<Action> callbacks = null)
 	{
-		teamController.ToTeamManagment(relative: true);
+		teamController.ToTeamManagment(force: true);
 		base.TransitionOut(_nextScreen, callbacks);
 	}
 
@@ -392,7 +392,7 @@ public class StagesScreen : AbstractScreen
 			SceneRedirector.LoadScene("Gameplay", "gameplay-scene");
 			GameDataManager.Instance.CareerStateData.HandleWinRatioAnalytics();
 			GameAnalytics.NewDesignEvent("Career:Competition_" + selectedCompetition.StaticData.NameLocalizationId + ":EtapeNumber_" + id);
-			GameDataManager.Instance.DailyTasksOfPlayer.HandleTask(DailyTaskType.PLAY_X_CAREER);
+			GameDataManager.Instance.DailyTasksOfPlayer.HandleTask(DailyTaskType.PLAY_X_CAREER, 1);
 		}
 		else
 		{
@@ -503,7 +503,7 @@ public class StagesScreen : AbstractScreen
 		// Rankings exist only after the first stage has been played.
 		if (selectedCompetition.CurrentEtapeNumber > 1)
 		{
-			rankingController.Build(isLastStage: false);
+			rankingController.Build(showGameplayRankings: false);
 		}
 		teamController.ShowTeamSets();
 		CareerTeamController.Build();
@@ -614,7 +614,7 @@ public class StagesScreen : AbstractScreen
 				if (TutorialController.IsMandatoryTutorialInProgress())
 				{
 					string tourVO = string.Empty;
-					etapeModel = new EtapeData(GameplayController.GenerateRandomEtapeStaticDataHelper(snowAllowed: true, out tourVO));
+					etapeModel = new EtapeData(GameplayController.GenerateRandomEtapeStaticDataHelper(isTutorial: true, out tourVO));
 				}
 				stageController.buildStage(number, etapeModel, competitionType, competitionRawType, completed, competitionStateData.GetStageObjective(number));
 				stageController.PrepareGatesData();

@@ -762,7 +762,7 @@ public class TDFScreenManager : ScreenManager
                     // The replacement is taken from the cyclists the player has bought. If none
                     // matches, the constructor gets null, and the StaticData check below keeps the
                     // team unchanged.
-                    cyclistData = new CyclistData(GameDataManager.Instance.CyclistsStaticDataList.Find(cyclist => cyclistIds.Contains(cyclist.CyclistId) && cyclist.LeagueLevel == LeagueCategory.SILVER));
+                    cyclistData = new CyclistData(GameDataManager.Instance.CyclistsStaticDataList.Find(cyclist => cyclistIds.Contains(cyclist.CyclistId) && cyclist.LeagueLevel == LeagueCategory.SILVER), null);
                     if (cyclistData != null && cyclistData.StaticData != null)
                     {
                         GameDataManager.Instance.PlayerStateData.ReplaceCyclist(0,2, cyclistData);
@@ -1027,7 +1027,7 @@ public class TDFScreenManager : ScreenManager
         // Two separate checks: platform maintenance opens the maintenance modal, and game
         // maintenance may open a confirm dialog.
         Coroutiner.StartCoroutine(PlayliveManager.Instance.GetPlayliveMaintenanceInfo(ShowMaintenancePopup));
-        PlayliveManager.Instance.GetGameMaintenanceInfo(ShowReloadGameNeededPopup);
+        PlayliveManager.Instance.GetGameMaintenanceInfo(ShowReloadGameNeededPopup, false);
     }
 
     private void ShowReloadGameNeededPopup(bool gameMaintenanceOngoing, bool forceUpdateNeeded, bool reloadNeeded)

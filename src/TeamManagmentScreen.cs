@@ -582,7 +582,7 @@ public class TeamManagmentScreen : AbstractScreen
                        (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                        Debug.LogError("TryToTrainCyclist - error: " + (ex != null ? ex.ToString() : "(exception is null)"));
                    }
-                    , IAPvariant: 1);
+                    );
                 }
             }
         }
@@ -696,7 +696,7 @@ public class TeamManagmentScreen : AbstractScreen
                          (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                          Debug.LogError("TryToUpgradeStaff - error: " + (ex != null ? ex.ToString() : "(exception is null)"));
                      }
-                     , speedUp: true
+                     , fromSpeedUp: true
                      );
             }
         }
@@ -794,7 +794,7 @@ public class TeamManagmentScreen : AbstractScreen
                          (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                          Debug.LogError("TryToUpgradeWeather - error: " + (ex != null ? ex.ToString() : "(exception is null)"));
                      }
-                     , speedUp: true
+                     , fromSpeedUp: true
                      );
             }
         }
@@ -905,7 +905,7 @@ public class TeamManagmentScreen : AbstractScreen
                          (ScreenManager.Instance as TDFScreenManager).ShowServerErrorPopup();
                          Debug.LogError("TryToUpgradeAction - error: " + (ex != null ? ex.ToString() : "(exception is null)"));
                      }
-                     , speedUp: true
+                     , fromSpeedUp: true
                      );
             }
         }

@@ -385,7 +385,7 @@ public class TutorialResultsPopup : AbstractModalController
             // This produces the currency name "CSOFT" for the analytics resource event.
             GameAnalytics.NewResourceEvent(GAResourceFlowType.Source, "C_SOFT".Replace("_", string.Empty), softAmountToGive, "Reward", "Tutorial");
 
-            (ScreenManager.Instance as TDFScreenManager).topUI.AnimateSoftCurrencyBy(softAmountToGive);
+            (ScreenManager.Instance as TDFScreenManager).topUI.AnimateSoftCurrencyBy(softAmountToGive, 1.5f, 0.7f);
         }
         else
         {

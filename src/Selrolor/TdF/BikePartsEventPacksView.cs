@@ -98,7 +98,7 @@ namespace Selrolor.TdF
                 BikePartsRewardStaticData packRewardStaticData = this.staticData.GetPackReward(index);
                 if(packRewardStaticData != null)
                 {
-                    ScreenManager.Instance.BuyShopPackModal.setDataForBikePartsPack(packRewardStaticData.RewardPack, packRewardStaticData.SoftReward, packRewardStaticData.HardReward, canBuy: true);
+                    ScreenManager.Instance.BuyShopPackModal.setDataForBikePartsPack(packRewardStaticData.RewardPack, packRewardStaticData.SoftReward, packRewardStaticData.HardReward, justPreview: false);
                     ScreenManager.Instance.BuyShopPackModal.Open();
                 }
             }

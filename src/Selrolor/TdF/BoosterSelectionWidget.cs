@@ -64,7 +64,7 @@ namespace Selrolor.TdF {
             }
 
             //the clans view is active, closing
-            if (isVisible && !forced && ClanSystem.CurrentView != ClanSystem.ClanViewState.ProfileView) {
+            if (isVisible && !forced && ClanSystem.CurrentView != ClanView.None) {
                 CloseClicked();
             }
         }

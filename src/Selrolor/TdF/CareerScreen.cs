@@ -136,7 +136,7 @@ namespace Selrolor.TdF
                 DraggedPanel.GoToElement(DraggedPanel.contents[arrayIndex]);
             }
 
-            string currentCompetitionId = Singleton<global::TdF.Player.PlayerProfile>.Instance.GetSeasonCurrentCompetitionId();
+            int currentCompetitionId = Singleton<global::TdF.Player.PlayerProfile>.Instance.GetSeasonCurrentCompetitionId();
             // The competition's Order is used directly as the stage number for positioning.
             int stepUINumber = Singleton<GameDataManager>.Instance.CareerStateData.FindCompetitionStaticData(currentCompetitionId).Order;
             GoToStep(stepUINumber);

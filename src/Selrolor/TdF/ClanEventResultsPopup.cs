@@ -96,7 +96,7 @@ namespace Selrolor.TdF
                 cyclist.inTemSet = false;
                 cyclist.isAbleToTraining = false;
                 cyclist.forceShow();
-                cyclist.buildCard(new CyclistData(GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == CyclistsToShow[i])), true);
+                cyclist.buildCard(new CyclistData(GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == CyclistsToShow[i]), null), true);
             }
         }
 

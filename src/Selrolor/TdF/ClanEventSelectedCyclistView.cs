@@ -30,7 +30,7 @@ namespace Selrolor.TdF
         private CyclistData cyclist;
         private Action<int> tappedCallback;
 
-        public void Setup(CyclistData _cyclist, Action<int> _tappedCallback)
+        public void Setup(CyclistData _cyclist, Action<int> _tappedCallback = null)
         {
             cyclist = _cyclist;
             tappedCallback = _tappedCallback;

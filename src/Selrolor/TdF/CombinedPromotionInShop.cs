@@ -181,9 +181,9 @@ namespace Selrolor.TdF
             // With no data the tap falls through to buying a token pack on the wheel of fortune
             // screen.
             if(data != null)
-                ScreenManager.Instance.CombinedPromotionPopup.Setup(data, shownFromShop:true);
+                ScreenManager.Instance.CombinedPromotionPopup.Setup(data, _fromShop: true, _fromMainHub: false);
             else
-                (ScreenManager.Instance as TDFScreenManager).WheelOfFortuneScreen.PurchaseTokenPack();
+                ((ScreenManager.Instance as TDFScreenManager).WheelOfFortuneScreen as WheelOfFortuneScreen).PurchaseTokenPack();
         }
 
         /// <summary>

@@ -142,7 +142,7 @@ namespace Selrolor.TdF
                 // currentPromotionId; the popup opens only when those agree.
                 PromotionData foundData = Singleton<GameDataManager>.Instance.PlayerStateData.CurrentPlayerPromotions.Find(p => p.StaticData.Id == currentPromotionId);
                 if (foundData != null)
-                    ScreenManager.Instance.CombinedPromotionPopup.Setup(foundData, shownFromShop: false, shownFromMainHub: true);
+                    ScreenManager.Instance.CombinedPromotionPopup.Setup(foundData, _fromShop: false, _fromMainHub: true);
                 // Zero makes the banner move on to the next promotion on the next frame after a
                 // tap.
                 exchangeContentTimer = 0;

@@ -62,7 +62,7 @@ namespace Selrolor.TdF
                     Helpers.ResetAnchorsPositionAndSize(cyclistCardView.GetComponent<RectTransform>());
                 }
                 cyclistCardView.IsForScoutingPopup = true;
-                cyclistCardView.buildCard(data, isForPopup: true);
+                cyclistCardView.buildCard(data, isPlayerCyclist: true);
                 cyclistCardView.HideAllStates();
                 if (bikeCardView == null)
                 {
@@ -73,7 +73,7 @@ namespace Selrolor.TdF
                 // Both cards come from the same prefab and the same data. The only difference is
                 // the IsForBike flag set here, before buildCard is called.
                 bikeCardView.IsForBike = true;
-                bikeCardView.buildCard(data, isForPopup: true);
+                bikeCardView.buildCard(data, isPlayerCyclist: true);
                 bikeCardView.HideAllStates();
                 rewardsParent.SetActive(value: false);
                 if (rewards != null)

@@ -229,6 +229,14 @@ namespace Selrolor.TdF
             return slotStaticData.Number - 1;
         }
 
+        /// <summary>
+        /// Draws the slot again with the upgrade it holds.
+        /// </summary>
+        public void Refresh()
+        {
+            Refresh(currentBikeUpgradeData, currentTrainingData, currentActionUpgradeData, currentStaffUpgradeData, currentWeatherUpgradeData);
+        }
+
         public void Refresh(BikeUpgradeData _currentBikeUpgradeData, TrainingState _currentTrainingData, ActionLevelingData _currentActionUpgradeData, StaffLevelingData _currentStaffUpgradeData, WeatherLevelingData _currentWeatherUpgradeData)
         {
             currentBikeUpgradeData = _currentBikeUpgradeData;
