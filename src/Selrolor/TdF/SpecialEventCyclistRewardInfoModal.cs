@@ -62,7 +62,7 @@ namespace Selrolor.TdF
 
                 this.cyclistCardView.IsForScoutingPopup = true;
 
-                this.cyclistCardView.buildCard(new CyclistData(cyclist), true);
+                this.cyclistCardView.buildCard(new CyclistData(cyclist, null), true);
                 // The card is display only; its action button is switched off.
                 this.cyclistCardView.actionButton.enabled = false;
                 this.cyclistCardView.ShowBottomLevelValue();
