@@ -4,8 +4,8 @@ using Selrolor.TdF;
 using TdF.Player;
 
 /// <summary>
-/// Asks the player to rate the game. Rating opens the store page and the question is never asked
-/// again; "not now" starts the count of sessions the question waits for.
+/// Asks the player to rate the game. Confirming opens the store page and the question is never
+/// asked again; cancelling ("not now") starts the count of sessions the question waits for.
 /// </summary>
 public class RateAppModalController : AbstractModalController
 {
@@ -13,24 +13,24 @@ public class RateAppModalController : AbstractModalController
 	{
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{
-			NotNowTapped();
+			onCancel();
 		}
 	}
 
-	public void RateTapped()
+	public override void onConfirm()
 	{
 		Singleton<RateAppHelper>.Instance.AppRatedDontShowAnymore = true;
 		Singleton<PlayerProfile>.Instance.SaveRateAppData(true);
-		Close();
 		Application.OpenURL(Globals.RATE_APP_LINK);
+		base.onConfirm();
 	}
 
-	public void NotNowTapped()
+	public override void onCancel()
 	{
 		PlayerStateData playerState = Singleton<GameDataManager>.Instance.PlayerStateData;
 		playerState.SessionNumberFromNotLiked = 0;
 		playerState.ShouldBeSaved = true;
-		Close();
+		base.onCancel();
 	}
 
 	public override void TransitionOut(UIManager.IInteractiveElement _nextScreen = null, List<System.Action> callbacks = null)
