@@ -242,7 +242,7 @@ public class PlayliveManager : Singleton<PlayliveManager> {
 		));
     }
 
-	public void InvalidateIAPTransaction(string transactionId, Action callback) {
+	public void InvalidateIAPTransaction(string transactionId, Action callback = null) {
 		StartCoroutine(iapRequests.InvalidateTransaction(transactionId, callback));
     }
 
