@@ -1,5 +1,12 @@
 using System;
 using System.IO;
+#if RACE_FLOW
+using System.Linq;
+using System.Reflection;
+using FenvaLin.ResourcesManagement.Loading;
+using TdF.Loaders.Behaviours;
+using TdF.ResourcesManagement;
+#endif
 using UnityEngine;
 using Xunit;
 
@@ -87,5 +94,91 @@ namespace Game.Tests
             Assert.Equal(new[] { 0, 0 }, GroupFormation.Form(stretched, new[] { false, true }, SplittingGap, MergingGap));
             Assert.Equal(new[] { 0, 1 }, GroupFormation.Form(stretched, new[] { false, false }, SplittingGap, MergingGap));
         }
+
+#if RACE_FLOW
+        // The whole race through GameplayController: needs the game's core (GameDataManager,
+        // PlayerProfile, the screens) in the build; define RACE_FLOW once it is.
+        [Fact]
+        public void ACareerStageRunsThroughTheFrameLoopFromStartToFinish()
+        {
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "race-" + Guid.NewGuid().ToString("N")));
+            EngineLoop.Reset();
+
+            // The start scene's loading: sign-in, the files (the spreadsheets of data/), static
+            // data, items, player.
+            new GameObject("PlayliveSDK").AddComponent<PlayliveSDK>();
+            DownloadedSpreadsheetData.Clear();
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data", "Spreadsheets"), "*.json"))
+                DownloadedSpreadsheetData.SaveSpreadsheet(Path.GetFileNameWithoutExtension(file), File.ReadAllText(file));
+            DownloadedSpreadsheetData.SpreadsheetsLoaded = true;
+            RunStep(new GameObject("AccountLoading").AddComponent<AccountLoading>());
+            RunStep(new GameObject("StaticDataLoading").AddComponent<StaticDataLoading>());
+            RunStep(new GameObject("ItemDatabaseLoading").AddComponent<ItemDatabaseLoading>());
+            RunStep(new GameObject("PlayerLoading").AddComponent<PlayerLoading>());
+            GameDataManager data = GameDataManager.Instance;
+
+            // The career: the selected competition started with a team, its first stage chosen.
+            CompetitionStateData competition = data.CareerStateData.GetSelectedCompetition();
+            competition.InitializeWithTeam(new TeamData(data.TeamsStaticDataList.Last(), false, false), true);
+            competition.SelectedEtapeId = competition.CurrentEtapeId;
+
+            // The stage's environment art is a bundle the server serves; placeholders stand for it.
+            Singleton<AssetBundleManager>.Instance.LoadAssetBundleManifest();
+            string bundles = Path.Combine(AppContext.BaseDirectory, "data", "TestBundles");
+            Directory.CreateDirectory(bundles);
+            foreach (string environment in data.AvailableEnvironments)
+                File.WriteAllBytes(Path.Combine(bundles, "environment-" + environment.ToLower() + "-Standalone"), new byte[] { 0 });
+
+            // The gameplay scene's controller with what the scene sets on it.
+            GameObject root = new GameObject("GameplayController");
+            root.SetActive(false);
+            GameplayController race = root.AddComponent<GameplayController>();
+            race.MainCamera = new GameObject("MainCamera").AddComponent<Camera>();
+            race.CyclistCamera = new GameObject("CyclistCamera").AddComponent<Camera>();
+            race.ForegroundsCamera = new GameObject("ForegroundsCamera").AddComponent<Camera>();
+            SetField(race, "weatherFogEffectParent", new GameObject("Fog"));
+            SetField(race, "weatherParticleRainEffect", new GameObject("Rain").AddComponent<ParticleSystem>());
+            SetField(race, "weatherParticleSnowEffect", new GameObject("Snow").AddComponent<ParticleSystem>());
+            root.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => race.ScenePreparationStarted, 300));
+            EngineLoop.RunFrames(2);
+            // The road is the selected stage's, with its gates and the finish.
+            EtapeData stage = competition.GetSelectedEtapeData();
+            Assert.Same(stage, race.Map.EtapeData);
+            Assert.Equal(stage.EtapeGatesData.Count(g => g.StaticData.Type != EtapeGateType.GATE_TYPE_START_LINE), race.Map.Gates.Count);
+
+            race.StartGame();
+            race.SetFastForwardingSpeed(4f);
+            Assert.True(EngineLoop.RunUntil(() => race.Finished, 20000));
+
+            // Every rider crossed every gate, in order of time, and the finish scored the winner.
+            Map map = race.Map;
+            foreach (Gate gate in map.Gates)
+            {
+                Assert.Equal(race.Cyclists.Count, gate.Data.Ranking.Distinct().Count());
+                for (int i = 1; i < gate.Data.CyclistsTime.Count; i++)
+                    Assert.True(gate.Data.CyclistsTime[i] >= gate.Data.CyclistsTime[i - 1]);
+            }
+            Cyclist winner = race.GetCyclistById(map.LastGateData.Ranking[0]);
+            Assert.True(winner.VirtualSprintPoints >= GatePoints.Sprint(EtapeGateType.GATE_TYPE_FINISH_LINE, true, stage.StaticData.FinishType, 0));
+            Cyclist[] general = Singleton<StatisticsHelper>.Instance.TimeRanking;
+            Assert.Same(winner, general[0]);
+            Assert.True(general.Zip(general.Skip(1), (a, b) => a.VirtualTotalTime <= b.VirtualTotalTime).All(ok => ok));
+            Assert.Equal(winner.VirtualTotalTime, winner.Data.TotalTime);
+            Assert.Equal(stage.StaticData.EtapeId, competition.LastPlayedGameplayStage);
+            EngineLoop.Reset();
+        }
+
+        void RunStep(LoadingBehaviour step)
+        {
+            step.StartCoroutine(step.LoadingProcess(null, null));
+            Assert.True(EngineLoop.RunUntil(() => step.LoadingProgress >= 1f, 300), step.name);
+        }
+
+        static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+#endif
     }
 }
