@@ -113,7 +113,9 @@ public enum CyclistActionType
     OFFENSIVE_ESCAPE_FROM_PELOTON_HELPER,
     RECOVER_AWAIT_NEXT_GROUP,
     RECOVER_TRY_TO_FINISH_THE_STAGE,
-    RECOVER_BRING_SUPPLIES
+    RECOVER_BRING_SUPPLIES,
+    NONE,
+    START
 }
 
 public enum CyclistType
@@ -188,12 +190,14 @@ public enum EtapeGateType
 
 public enum EtapeSubType
 {
+    NORMAL = 0,
     NORMAL_FLAT = 1,
     NORMAL_BUMPY = 2,
     NORMAL_MOUNTAIN = 3,
     TIME_TRIAL = 4,
     TEAM_TIME_TRIAL = 5,
     CLOBBERSTONE = 6,
+    VALLOIRE = 7,
 }
 
 public enum EtapeType
@@ -254,6 +258,8 @@ public enum GroupType
     LAGGERS,
     PELOTON,
     FOLLOWERS,
+    ATTACK,
+    BREAK_2ND_CATEGORY,
     ECHAPE
 }
 

@@ -3,7 +3,8 @@ using FenvaLin.ResourcesManagement.Loading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
+using TdF.ResourcesManagement.Loading;
 
 /// <summary>
 /// Shows a bike part reward icon and amount, always using the level-2 part image of the given type.

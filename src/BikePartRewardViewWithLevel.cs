@@ -2,7 +2,8 @@ using FenvaLin.ResourcesManagement.Loading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
+using TdF.ResourcesManagement.Loading;
 
 /// <summary>
 /// Shows a bike part reward with its amount and level label, and the icon for that level.

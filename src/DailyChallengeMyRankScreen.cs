@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Selrolor.FenvaLin;
+using Selrolor.TdF;
 using Selrolor.Playlive.Entities;
 using TdF.Localization;
 using TMPro;
 using Selrolor.Playlive.Protocol.JSON;
-using Selrolor.TdF;
 using TdF.Player;
+using TdF.ResourcesManagement.Loading;
 
 /// <summary>
 /// Shows the daily challenge title with its countdown, the three reward tiers with the player's own

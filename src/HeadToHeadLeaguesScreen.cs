@@ -180,7 +180,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 		{
 			currentTutorialData = null;
 		}
-		Singleton<TutorialController>.Instance.SetCurrentTutorial(currentTutorialData);
+		Singleton<Tutorial.TutorialController>.Instance.SetCurrentTutorial(currentTutorialData);
 		base.TransitionIn();
 	}
 
@@ -188,7 +188,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 	{
 		// The tutorial controller is cleared both here and in endTransitionOut, so it never points
 		// at this screen's tutorial after leaving.
-		Singleton<TutorialController>.Instance.SetCurrentTutorial(null);
+		Singleton<Tutorial.TutorialController>.Instance.SetCurrentTutorial(null);
 		base.TransitionOut(_nextScreen, callbacks);
 	}
 
@@ -200,7 +200,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 	public override void endTransitionOut()
 	{
 		Disable();
-		Singleton<TutorialController>.Instance.SetCurrentTutorial(null);
+		Singleton<Tutorial.TutorialController>.Instance.SetCurrentTutorial(null);
 		base.endTransitionOut();
 	}
 
@@ -231,7 +231,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 			Singleton<GameDataManager>.Instance.MultiplayerStateData.StartMultiplayerWithCorrectTeam(Singleton<GameDataManager>.Instance.MultiplayerStateData.SelectedTeamNumber);
 			// Tickets are taken only after the mode state is set and before the save, so the
 			// stored state includes the spent passes.
-			Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(num2, alreadyConsumed: false);
+			Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(num2);
 			Singleton<PlayliveManager>.Instance.PlayRivalStarted(Singleton<PlayliveManager>.Instance.GetCurrentHeadToHeadRival());
 			Singleton<GameDataManager>.Instance.MultiplayerStateData.Save(alsoLeaderboardEntry: true);
 			GameAnalytics.NewDesignEvent("OneOnOne:Play");

@@ -1,7 +1,8 @@
-using FenvaLin.ResourcesManagement;
+using TdF.ResourcesManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using FenvaLin.ResourcesManagement.Loading;
+using TdF.ResourcesManagement.Loading;
 
 namespace Selrolor.FenvaLin
 {
@@ -16,7 +17,7 @@ namespace Selrolor.FenvaLin
         [SerializeField]
         private UnityEngine.UI.Image Icon;
 
-        public void SetRewardIcon(WoFRewardFenvaLin reward, bool freeConfig)
+        public void SetRewardIcon(TdF.WoFRewardTdF reward, bool freeConfig)
         {
             // Bike parts always use a generic part icon on a visible background, so no other flag
             // matters for them.

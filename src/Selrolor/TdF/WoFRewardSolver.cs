@@ -1,5 +1,4 @@
 using Selrolor.Authentication;
-using Selrolor.Playlive.Common.DTO;
 using GameAnalyticsSDK;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using TdF.ResourcesManagement;
 using UnityEngine;
 using Selrolor.WheelOfFortune;
 using Selrolor.Playlive.Entities;
-using FenvaLin.ResourcesManagement;
 
 namespace Selrolor.TdF
 {
