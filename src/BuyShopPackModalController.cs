@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TdF.Localization;
+using FenvaLin.ResourcesManagement;
 using TdF.ResourcesManagement;
 using TdF.Shop;
 using TMPro;
