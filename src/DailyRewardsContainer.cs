@@ -345,7 +345,7 @@ public class DailyRewardsContainer : MonoBehaviour
             {
                 (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).StopLoadingAndRestoreButton();
             }
-        },  showAnimation: false, pendingTransactionPlace: "DailyReward");
+        },  callCallbackOnlyAfterFinishingOpening: false, rewardSourceAnalyticEvent: "DailyReward");
     }
 
     public void RefreshExtraRewards()
