@@ -13,7 +13,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour
     {
-        // padding (RectOffset) waits for the engine's RectOffset.
+        public RectOffset padding { get; set; } = new RectOffset();
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
