@@ -257,6 +257,7 @@ public enum GroupType
     UNKNOWN,
     LAGGERS,
     PELOTON,
+    SLOW,
     FOLLOWERS,
     ATTACK,
     BREAK_2ND_CATEGORY,

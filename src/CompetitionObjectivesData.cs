@@ -50,6 +50,12 @@ public class CompetitionObjectivesData
 
     int DoneCount { get { return objectives.Count(o => o.IsDone); } }
 
+    /// <summary>Stars out of 5: the share of objectives met.</summary>
+    public int Performance { get { return objectives.Count > 0 ? DoneCount * 5 / objectives.Count : 0; } }
+
+    /// <summary>Set when the progress changes; cleared once saved.</summary>
+    public bool ShouldBeSaved;
+
     public bool AllDone { get { return objectives.Count > 0 && claimedLevels >= objectives.Count; } }
 
     public bool IsThereAnythingToClaim()
@@ -88,6 +94,7 @@ public class CompetitionObjectivesData
     /// </summary>
     public void UpdateAfterStage(int bestStagePlace, int teamSprintPoints, int teamMountainPoints, int bestTimePlace, int bestSprintPlace, int bestMountainPlace)
     {
+        ShouldBeSaved = true;
         foreach (CompetitionObjectivesSingleData o in objectives)
         {
             switch (o.Type)

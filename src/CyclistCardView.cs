@@ -896,7 +896,7 @@ public class CyclistCardView : MonoBehaviour
 		// The detail screen is not opened during a mandatory tutorial.
 		if (!TutorialController.IsMandatoryTutorialInProgress())
 		{
-			CyclistDetailScreen.DetailContent showMode = ((!IsForBikeUpgrade) ? CyclistDetailScreen.DetailContent.GENERAL : CyclistDetailScreen.DetailContent.BIKE_UPGRADE);
+			CyclistDetailScreen.DetailContent showMode = ((!IsForBikeUpgrade) ? CyclistDetailScreen.DetailContent.Main : CyclistDetailScreen.DetailContent.Bike);
 			((ScreenManager.Instance as TDFScreenManager).CyclistDetailScreen as CyclistDetailScreen).Setup(cyclistModel, Singleton<PlayliveManager>.Instance.GetCyclistStatisticsData(cyclistModel.StaticData.CyclistId), showMode);
 			ScreenManager.Instance.Change((ScreenManager.Instance as TDFScreenManager).CyclistDetailScreen);
 		}

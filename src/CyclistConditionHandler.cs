@@ -163,7 +163,7 @@ public class CyclistConditionHandler
                 return;
             }
 
-            if (cyclist.Team.StrategyExecutor.ExecutorStrategy.Objective.Type == ObjectiveType.STAGE_RESULT)
+            if (cyclist.Team.StrategyExecutor.ExecutorStrategy.Objective.Type == CyclistAIObjectiveType.WIN_BY_FINAL_SPRINT)
             {
                 RefilledEnergyAlready = true;
                 VirtualEnergy += 3500f;

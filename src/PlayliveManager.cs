@@ -242,7 +242,7 @@ public class PlayliveManager : Singleton<PlayliveManager> {
 		));
     }
 
-	public void InvalidateIAPTransaction(string transactionId, Action callback) {
+	public void InvalidateIAPTransaction(string transactionId, Action callback = null) {
 		StartCoroutine(iapRequests.InvalidateTransaction(transactionId, callback));
     }
 
@@ -401,7 +401,7 @@ public class PlayliveManager : Singleton<PlayliveManager> {
 	/// maintenance-ended popup). Every path, including parse errors and request failure, calls it
 	/// exactly once when it is non-null, and at most one flag is true.
 	/// </summary>
-	public void GetGameMaintenanceInfo(Action<bool, bool, bool> callback, bool rightAfterLaunch) {
+	public void GetGameMaintenanceInfo(Action<bool, bool, bool> callback, bool rightAfterLaunch = false) {
 		StartCoroutine(GetGameMaintenanceSetting(
 			customResource => {
 				try {

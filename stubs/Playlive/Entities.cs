@@ -51,8 +51,8 @@ namespace Selrolor.Playlive.Entities
         public string TemplateLabel;
         public Dictionary<string, object> Properties = new Dictionary<string, object>();
         public ItemsCollection Inventory;
-        public DateTime Created;
-        public DateTime Updated;
+        public DateTime? Created;
+        public DateTime? Updated;
     }
 
     public class Inventory
@@ -274,8 +274,8 @@ namespace Selrolor.Playlive.Entities
         public string Id;
         public string LeaderboardId;
         public string ProfileId;
-        public long Value;
-        public uint Rank;
+        public int? Value;
+        public int? Rank;
         public Profile Profile;
         public DateTime Created;
         public DateTime Updated;

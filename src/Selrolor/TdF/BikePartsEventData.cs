@@ -307,13 +307,13 @@ namespace Selrolor.TdF
                         {
                             // The popup's callback goes back to the main menu only if no bike
                             // parts event is still running by the time the player claims.
-                            ScreenManager.Instance.BikePartsEventClaimPopup.Setup(rewardClaimed: () =>
+                            ScreenManager.Instance.BikePartsEventClaimPopup.Setup(_callback: () =>
                             {
                                 if (!Singleton<GameDataManager>.Instance.MultiplayerStateData.IsBikePartsEventOngoing())
                                 {
                                     SceneRedirector.LoadScene("MainMenu", "menu-scene");
                                 }
-                            }, wonPackId: packId, bikeParts: allParts, softReward: softCurrencyReward, hardReward: hardCurrencyReward);
+                            }, popupTitleLocId: packId, bikePartsReward: allParts, softReward: softCurrencyReward, hardReward: hardCurrencyReward);
                             // The player's event data is updated before the current event is set
                             // to null.
                             Singleton<GameDataManager>.Instance.MultiplayerStateData.UpdatePlayerBikePartsEventData();

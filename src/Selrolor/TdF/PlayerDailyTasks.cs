@@ -456,7 +456,7 @@ namespace Selrolor.TdF
 			}
 		}
 
-		public void HandleTask( DailyTaskType type, int changeBy )
+		public void HandleTask( DailyTaskType type, int changeBy = 1 )
 		{
 			bool reset = false;
 

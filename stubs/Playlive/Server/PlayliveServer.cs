@@ -664,7 +664,7 @@ namespace Selrolor.Playlive.Server
                 ClanId = c.Id, LeaderboardId = c.Id, ProfileId = c.Id,
                 Value = state.Scores.Where(s => s.LeaderboardId == c.Id).Sum(s => s.Value), Updated = c.Updated
             }).OrderByDescending(s => s.Value).ToList();
-            for (int i = 0; i < scores.Count; i++) scores[i].Rank = (uint)i + 1;
+            for (int i = 0; i < scores.Count; i++) scores[i].Rank = i + 1;
             IEnumerable<ClanScore> page = scores.Skip((int)offset);
             return (limit > 0 ? page.Take((int)limit) : page).ToList();
         }
@@ -701,7 +701,7 @@ namespace Selrolor.Playlive.Server
                 score = new Score { Id = NewId(), LeaderboardId = leaderboardId, ProfileId = profileId, Created = Now };
                 state.Scores.Add(score);
             }
-            score.Value = value;
+            score.Value = (int)value;
             score.Updated = Now;
             Changed();
             return Ranked(leaderboardId, null).Find(s => s.ProfileId == profileId);
@@ -713,7 +713,7 @@ namespace Selrolor.Playlive.Server
                 .OrderByDescending(s => s.Value).ThenBy(s => s.Updated).Select(PlainJson.Copy).ToList();
             for (int i = 0; i < ranked.Count; i++)
             {
-                ranked[i].Rank = (uint)i + 1;
+                ranked[i].Rank = i + 1;
                 Profile p = state.Profiles.Find(x => x.Id == ranked[i].ProfileId);
                 if (p != null)
                 {
