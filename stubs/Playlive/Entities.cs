@@ -259,7 +259,7 @@ namespace Selrolor.Playlive.Entities
         public string Status;
         public string PriceReal;
         public string StoreTransactionId;
-        public DateTime Created;
+        public DateTime? Created;
     }
 
     public class Leaderboard
