@@ -256,8 +256,8 @@ public enum GroupType
 {
     UNKNOWN,
     LAGGERS,
-    PELOTON,
     SLOW,
+    PELOTON,
     FOLLOWERS,
     ATTACK,
     BREAK_2ND_CATEGORY,
