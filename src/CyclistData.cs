@@ -122,7 +122,7 @@ public class CyclistData
 
 	public string Name => StaticData.Name;
 
-	public CyclistData(CyclistStaticData data, TeamData teamData = null)
+	public CyclistData(CyclistStaticData data, TeamData teamData)
 	{
 		StaticData = data;
 		TeamData = teamData;

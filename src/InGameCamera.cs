@@ -85,7 +85,7 @@ public class InGameCamera
     /// Ignored during the win animation so nothing can pull the camera off the winner. Only one
     /// cyclist carries the indicator at a time: the previous one is switched off first.
     /// </summary>
-    public void SetCameraFollowedCyclist(Cyclist c, bool ShowIndicator = true, bool resetOffsets = false)
+    public void SetCameraFollowedCyclist(Cyclist c, bool ShowIndicator, bool resetOffsets = false)
     {
         if (isInWinAnimation)
         {

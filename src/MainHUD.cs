@@ -614,7 +614,7 @@ public class MainHUD : MonoBehaviour
 		return AnyPromotionOngoingButNotSeen() || Singleton<ServiceLocator>.Instance.Info.AnyCyclistPackUnseen();
 	}
 
-	public void AnimateSoftCurrencyBy(int amount, float time = 1f, float delay = 0f)
+	public void AnimateSoftCurrencyBy(int amount, float time, float delay)
 	{
 		currencyController.AnimateBy(amount, time, delay);
 	}

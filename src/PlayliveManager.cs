@@ -401,7 +401,7 @@ public class PlayliveManager : Singleton<PlayliveManager> {
 	/// maintenance-ended popup). Every path, including parse errors and request failure, calls it
 	/// exactly once when it is non-null, and at most one flag is true.
 	/// </summary>
-	public void GetGameMaintenanceInfo(Action<bool, bool, bool> callback, bool rightAfterLaunch = false) {
+	public void GetGameMaintenanceInfo(Action<bool, bool, bool> callback, bool rightAfterLaunch) {
 		StartCoroutine(GetGameMaintenanceSetting(
 			customResource => {
 				try {

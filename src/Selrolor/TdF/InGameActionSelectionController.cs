@@ -774,7 +774,7 @@ namespace Selrolor.TdF
             DisableDraggingVisuals();
         }
 
-        public void ActionTriggered(CyclistActionType action, Cyclist cyclist, bool forSingleCyclistOnly = false)
+        public void ActionTriggered(CyclistActionType action, Cyclist cyclist, bool forSingleCyclistOnly)
         {
             GameplayController.Instance.PlayerLeader.Team.ActionChosenByPlayer(action, cyclist, false, true, false, forSingleCyclistOnly);
             GameAnalytics.NewDesignEvent("Gameplay:Actions:" + CyclistActionHelpers.GetShortDebugName(action));

@@ -456,7 +456,7 @@ namespace Selrolor.TdF
 			}
 		}
 
-		public void HandleTask( DailyTaskType type, int changeBy = 1 )
+		public void HandleTask( DailyTaskType type, int changeBy )
 		{
 			bool reset = false;
 

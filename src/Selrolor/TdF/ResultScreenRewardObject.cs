@@ -344,7 +344,7 @@ namespace Selrolor.TdF
         /// A positive value shows a flat bonus. Otherwise the percent is shown rounded to a whole
         /// number.
         /// </summary>
-        public void ShowRewardVideoButton(int value, float percent = 0f)
+        public void ShowRewardVideoButton(int value, float percent)
         {
             rewardedAdButton.SetActive(true);
 
