@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using TdF.ResourcesManagement.Loading;
 using TdF.ResourcesManagement;
 using Selrolor.TdF;
-using DigitalOpus.MB.Core;
 using TdF.Player;
 using TdF.Localization;
 using TMPro;
