@@ -63,5 +63,54 @@ namespace Game.Tests
             Assert.True(leftBehind == null);
             Assert.True(loader == null);
         }
+
+        [Fact]
+        public void ScreenManagerGetsTheConfirmModalByNameFromTheModalManager()
+        {
+            // The scene's modals sit under the ModalManager, inactive until opened.
+            var modals = new GameObject("Modals");
+            var confirmObject = new GameObject("GenericConfirmModal");
+            confirmObject.transform.SetParent(modals.transform);
+            var confirm = confirmObject.AddComponent<GenericConfirmationPopup>();
+            confirmObject.SetActive(false);
+            var modalManager = modals.AddComponent<ModalManager>();
+            var screenManager = new GameObject("ScreenManager").AddComponent<ScreenManager>();
+
+            // The first-commit ScreenManager asks the ModalManager for "GenericConfirmModal".
+            Assert.Same(modalManager, ModalManager.Instance);
+            Assert.Same(confirm, screenManager.ConfirmModal);
+            Assert.Same(confirm, screenManager.ConfirmModal);
+            Assert.Null(ModalManager.Instance.GetModal<GenericConfirmationPopup>("NoSuchModal"));
+
+            // Opened through the screen manager, confirmed by the player: closed, the answer given.
+            bool? answer = null;
+            screenManager.OpenInteractiveElement(confirm);
+            confirm.Setup("Title", "Sure?", "Yes", "No", (yes) => answer = yes);
+            Assert.True(confirmObject.activeSelf);
+            Assert.True(screenManager.ElementEnabled);
+            confirm.CustomConfirm();
+            Assert.True(answer);
+            Assert.False(confirmObject.activeSelf);
+            Assert.False(screenManager.ElementEnabled);
+        }
+
+        [Fact]
+        public void ManagerIsCreatedOnFirstUseAndFoundAgainAfterASceneChange()
+        {
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<TdF.Account.DeviceLogin>());
+
+            // No scene holds the first-commit DeviceLogin: the first use creates it.
+            TdF.Account.DeviceLogin first = TdF.Account.DeviceLogin.Instance;
+            Assert.NotNull(first);
+            first.HasAccountCreated = true;
+
+            SceneManager.LoadScene("MainMenu");
+            EngineLoop.RunFrames(2);
+
+            // Kept across the scene change and found again, not created a second time.
+            Assert.Same(first, Singleton<TdF.Account.DeviceLogin>.Instance);
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<TdF.Account.DeviceLogin>());
+            Assert.True(TdF.Account.DeviceLogin.Instance.HasAccountCreated);
+        }
     }
 }
