@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using TdF.Player;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Engine")]
+    public class StartTests
+    {
+        [Fact]
+        public void StartLoadsToTheMainMenuAndASecondStartFindsTheSameProfile()
+        {
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N")));
+            EngineLoop.Reset();
+            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+            Assert.Equal(Globals.OUTGAME_SCENE_NAME, SceneManager.GetActiveScene().name);
+            string profileId = PlayerProfile.Instance.GetProfile().Id;
+            Assert.False(string.IsNullOrEmpty(profileId));
+            // The default profile template's riders are in the player's inventory.
+            Assert.Equal(5, PlayerInventory.Instance.BoughtCyclistsIds.Count);
+
+            EngineLoop.Reset();
+            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+            Assert.Equal(profileId, PlayerProfile.Instance.GetProfile().Id);
+            EngineLoop.Reset();
+        }
+    }
+}
