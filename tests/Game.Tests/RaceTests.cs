@@ -95,6 +95,23 @@ namespace Game.Tests
             Assert.Equal(new[] { 0, 1 }, GroupFormation.Form(stretched, new[] { false, false }, SplittingGap, MergingGap));
         }
 
+        [Fact]
+        public void AnAiNetworkReadFromItsEncogTextComputesItsOutputs()
+        {
+            // Two inputs and a bias feeding one sigmoid output (layers are listed output first).
+            string eg = "encog,BasicNetwork,java,3.0.0,1,0\n[BASIC]\n[BASIC:NETWORK]\ninputCount=2\nlayerCounts=1,3\n" +
+                "layerFeedCounts=1,2\nweightIndex=0,3\nweights=2,-2,0.5\n[BASIC:ACTIVATION]\n\"org.encog.engine.network.activation.ActivationSigmoid\"\n";
+            BasicNetworkContainer network = EgReader.LoadNeuralNetwork(eg);
+            Assert.Equal(new[] { true, true }, network.InputsList);
+            double[] output = new double[1];
+            network.BasicNetwork.Compute(new[] { 1d, 0.5d }, output);
+            Assert.Equal(1d / (1d + Math.Exp(-1.5d)), output[0], 6);
+
+            DownloadedEncogData.SaveNeuralNetwork("tdf2016_static_cyclist_strategy_escape", network);
+            Assert.Same(network, DownloadedEncogData.GetNeuralNetwork("tdf2016_static_cyclist_strategy_escape"));
+            Assert.Null(EgReader.LoadNeuralNetwork(string.Empty));
+        }
+
 #if RACE_FLOW
         // The whole race through GameplayController: needs the game's core (GameDataManager,
         // PlayerProfile, the screens) in the build; define RACE_FLOW once it is.
