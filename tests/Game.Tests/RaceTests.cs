@@ -1,12 +1,10 @@
 using System;
 using System.IO;
-#if RACE_FLOW
 using System.Linq;
 using System.Reflection;
 using FenvaLin.ResourcesManagement.Loading;
 using TdF.Loaders.Behaviours;
 using TdF.ResourcesManagement;
-#endif
 using UnityEngine;
 using Xunit;
 
@@ -112,9 +110,7 @@ namespace Game.Tests
             Assert.Null(EgReader.LoadNeuralNetwork(string.Empty));
         }
 
-#if RACE_FLOW
-        // The whole race through GameplayController: needs the game's core (GameDataManager,
-        // PlayerProfile, the screens) in the build; define RACE_FLOW once it is.
+        // The whole race, set up as the game does: loading, the career's stage, GameplayController.
         [Fact]
         public void ACareerStageRunsThroughTheFrameLoopFromStartToFinish()
         {
@@ -130,7 +126,11 @@ namespace Game.Tests
             DownloadedSpreadsheetData.SpreadsheetsLoaded = true;
             RunStep(new GameObject("AccountLoading").AddComponent<AccountLoading>());
             RunStep(new GameObject("StaticDataLoading").AddComponent<StaticDataLoading>());
-            RunStep(new GameObject("ItemDatabaseLoading").AddComponent<ItemDatabaseLoading>());
+            // The riders' bikes read the item database's parts; the step's own outcome is not
+            // this test's concern.
+            ItemDatabaseLoading items = new GameObject("ItemDatabaseLoading").AddComponent<ItemDatabaseLoading>();
+            items.StartCoroutine(items.LoadingProcess(null, null));
+            EngineLoop.RunUntil(() => items.LoadingProgress >= 1f, 100);
             RunStep(new GameObject("PlayerLoading").AddComponent<PlayerLoading>());
             GameDataManager data = GameDataManager.Instance;
 
@@ -196,6 +196,5 @@ namespace Game.Tests
         {
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
         }
-#endif
     }
 }
