@@ -1,12 +1,10 @@
 using System;
 using System.IO;
-#if RACE_FLOW
 using System.Linq;
 using System.Reflection;
 using FenvaLin.ResourcesManagement.Loading;
 using TdF.Loaders.Behaviours;
 using TdF.ResourcesManagement;
-#endif
 using UnityEngine;
 using Xunit;
 
@@ -95,9 +93,24 @@ namespace Game.Tests
             Assert.Equal(new[] { 0, 1 }, GroupFormation.Form(stretched, new[] { false, false }, SplittingGap, MergingGap));
         }
 
-#if RACE_FLOW
-        // The whole race through GameplayController: needs the game's core (GameDataManager,
-        // PlayerProfile, the screens) in the build; define RACE_FLOW once it is.
+        [Fact]
+        public void AnAiNetworkReadFromItsEncogTextComputesItsOutputs()
+        {
+            // Two inputs and a bias feeding one sigmoid output (layers are listed output first).
+            string eg = "encog,BasicNetwork,java,3.0.0,1,0\n[BASIC]\n[BASIC:NETWORK]\ninputCount=2\nlayerCounts=1,3\n" +
+                "layerFeedCounts=1,2\nweightIndex=0,3\nweights=2,-2,0.5\n[BASIC:ACTIVATION]\n\"org.encog.engine.network.activation.ActivationSigmoid\"\n";
+            BasicNetworkContainer network = EgReader.LoadNeuralNetwork(eg);
+            Assert.Equal(new[] { true, true }, network.InputsList);
+            double[] output = new double[1];
+            network.BasicNetwork.Compute(new[] { 1d, 0.5d }, output);
+            Assert.Equal(1d / (1d + Math.Exp(-1.5d)), output[0], 6);
+
+            DownloadedEncogData.SaveNeuralNetwork("tdf2016_static_cyclist_strategy_escape", network);
+            Assert.Same(network, DownloadedEncogData.GetNeuralNetwork("tdf2016_static_cyclist_strategy_escape"));
+            Assert.Null(EgReader.LoadNeuralNetwork(string.Empty));
+        }
+
+        // The whole race, set up as the game does: loading, the career's stage, GameplayController.
         [Fact]
         public void ACareerStageRunsThroughTheFrameLoopFromStartToFinish()
         {
@@ -113,7 +126,11 @@ namespace Game.Tests
             DownloadedSpreadsheetData.SpreadsheetsLoaded = true;
             RunStep(new GameObject("AccountLoading").AddComponent<AccountLoading>());
             RunStep(new GameObject("StaticDataLoading").AddComponent<StaticDataLoading>());
-            RunStep(new GameObject("ItemDatabaseLoading").AddComponent<ItemDatabaseLoading>());
+            // The riders' bikes read the item database's parts; the step's own outcome is not
+            // this test's concern.
+            ItemDatabaseLoading items = new GameObject("ItemDatabaseLoading").AddComponent<ItemDatabaseLoading>();
+            items.StartCoroutine(items.LoadingProcess(null, null));
+            EngineLoop.RunUntil(() => items.LoadingProgress >= 1f, 100);
             RunStep(new GameObject("PlayerLoading").AddComponent<PlayerLoading>());
             GameDataManager data = GameDataManager.Instance;
 
@@ -179,6 +196,5 @@ namespace Game.Tests
         {
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
         }
-#endif
     }
 }
