@@ -1,3 +1,5 @@
+// Stand-in for the UI-particle plug-in's CanvasParticleEmitter (its callers take it from namespace
+// UnityEngine.UI): particles live as data on the canvas; nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine.UI
