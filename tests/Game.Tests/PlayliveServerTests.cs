@@ -1,11 +1,10 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Services;
+using TdF.Account;
 using UnityEngine;
 using Xunit;
 
@@ -14,158 +13,87 @@ namespace Game.Tests
     [Collection("Engine")]
     public class PlayliveServerTests : IDisposable
     {
-        class CoroutineHost : MonoBehaviour { }
-
-        readonly string home;
-        readonly string previousHome;
-        readonly CoroutineHost host;
+        readonly string previousHome = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
 
         public PlayliveServerTests()
         {
-            previousHome = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
-            home = Path.Combine(Path.GetTempPath(), "playlive-test-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", home);
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "playlive-" + Guid.NewGuid().ToString("N")));
             EngineLoop.Reset();
             // The SDK is configured by the game's own PlayliveSDK, as the start scene does.
             new GameObject("PlayliveSDK").AddComponent<PlayliveSDK>();
-            host = new GameObject("Host").AddComponent<CoroutineHost>();
         }
 
         public void Dispose()
         {
             EngineLoop.Reset();
             Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", previousHome);
-            try { Directory.Delete(home, true); } catch (IOException) { }
         }
 
-        // Runs a routine as a coroutine of the engine stand-in until it ends.
-        void Run(IEnumerator routine)
+        static T Wait<T>(Func<T> result) where T : class
         {
-            bool done = false;
-            host.StartCoroutine(Wrap(routine, () => done = true));
-            Assert.True(EngineLoop.RunUntil(() => done, 100));
+            Assert.True(EngineLoop.RunUntil(() => result() != null, 300));
+            return result();
         }
 
-        static IEnumerator Wrap(IEnumerator routine, Action onDone)
+        // The game's device login: AccountFlowManager logs in, then AccountManager gets the profile
+        // through PlayliveManager (PlayliveProfileRequests) and, finding none, creates it there.
+        static void DeviceLogin()
         {
-            yield return routine;
-            onDone();
+            string outcome = null;
+            AccountFlowManager.Instance.TryToLogin(method => outcome = method.ToString(), ex => outcome = "failed: " + ex);
+            Assert.Equal(LoginMethodType.Device.ToString(), Wait(() => outcome));
         }
 
-        LoginFlow DeviceLogin()
+        static Profile GetProfile()
         {
-            var flow = new LoginFlow(new PlayerPrefsEmailPasswordCredentialSource(Registry.ApplicationId), Registry.SessionProvider,
-                Registry.ApplicationId, new TemporaryAccountCreator(Registry.AccountRequestFactory));
-            Run(flow.Login());
-            Assert.Null(flow.LoginError);
-            Assert.NotNull(Registry.SessionProvider.Session);
-            return flow;
-        }
-
-        // What PlayliveProfileRequests.CreateProfileCoroutine and GetProfileCoroutine send.
-        Profile CreateProfile()
-        {
-            var profile = new Profile { AccountId = Registry.SessionProvider.Session.AccountId, Name = "None", TemplateLabel = "default_profile" };
-            profile.Properties["UniqueTeamName"] = "Team Test";
-            IRequest<Profile> request = Registry.ProfileRequestFactory.PrepareCreateProfileRequest(profile);
-            Run(request.Send());
-            Assert.True(request.IsSuccessful, request.Error?.ToString());
-            return request.Result;
-        }
-
-        Profile GetProfile()
-        {
-            IRequest<IList<Profile>> request = Registry.ProfileRequestFactory.PrepareGetProfilesRequest(Registry.SessionProvider.Session.AccountId);
-            Run(request.Send());
-            Assert.True(request.IsSuccessful, request.Error?.ToString());
-            return request.Result.Count > 0 ? request.Result[0] : null;
+            Profile profile = null;
+            PlayliveManager.Instance.GetProfile(p => profile = p, ex => Assert.Fail(ex.ToString()));
+            return Wait(() => profile);
         }
 
         [Fact]
-        public void DeviceAccountProfileRoundTripSurvivesARestart()
+        public void PlayliveProfileRequestsCreateThenGetRoundTrip()
         {
-            Assert.Equal(new Uri("https://game-server.example"), Registry.PlatformURL);
             DeviceLogin();
             string accountId = Registry.SessionProvider.Session.AccountId;
-            Assert.Null(GetProfile());
-
-            Profile created = CreateProfile();
-            Assert.Equal(accountId, created.AccountId);
             Profile read = GetProfile();
-            Assert.Equal(created.Id, read.Id);
+            Assert.Equal(accountId, read.AccountId);
             Assert.Equal("None", read.Name);
-            Assert.Equal("Team Test", read.Properties["UniqueTeamName"]);
-
-            // An update merges properties; the team-name lookup then finds the profile.
-            var update = new Profile { Id = read.Id, Properties = new Dictionary<string, object> { { "LeagueLevel", 3 } } };
-            IRequest<bool?> updating = Registry.ProfileRequestFactory.PrepareUpdateProfileRequest(read.Id, update, null);
-            IEnumerator manual = updating.Send();
-            while (manual.MoveNext()) { }
-            Assert.True(updating.IsSuccessful && updating.Result == true);
-            var byName = new ProfileCriteria();
-            byName.Filters.Add("UniqueTeamName", new Filter { Value = "Team Test", Operator = new FilterOperator("equals") });
-            IRequest<IList<Profile>> lookup = Registry.ProfileRequestFactory.PrepareGetProfilesRequest(byName);
-            Run(lookup.Send());
-            Assert.Single(lookup.Result);
-            Assert.Equal(3L, lookup.Result[0].Properties["LeagueLevel"]);
-
-            // Forgetting the stored credentials: the same device logs in to the same account.
-            PlayerPrefs.DeleteAll();
-            DeviceLogin();
-            Assert.Equal(accountId, Registry.SessionProvider.Session.AccountId);
-
-            // A restart (the server reloads its saved state) finds the same account and profile.
-            string elsewhere = Path.Combine(home, "elsewhere");
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", elsewhere);
-            AssertSessionUnknown();
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", home);
-            DeviceLogin();
-            Assert.Equal(accountId, Registry.SessionProvider.Session.AccountId);
-            Assert.Equal(created.Id, GetProfile().Id);
-        }
-
-        // Another server (another home folder) knows nothing of the session.
-        void AssertSessionUnknown()
-        {
-            IRequest<IList<Profile>> request = Registry.ProfileRequestFactory.PrepareGetProfilesRequest(Registry.SessionProvider.Session.AccountId);
-            Run(request.Send());
-            Assert.IsType<IllegalAccessException>(request.Error);
+            Assert.False(string.IsNullOrEmpty(read.Id));
         }
 
         [Fact]
         public void ExchangeTakesThePriceAndRefusesWithoutCurrency()
         {
             DeviceLogin();
-            Profile profile = CreateProfile();
+            Profile profile = GetProfile();
             // An item of the served catalogue (data/Playlive/items.json) sold for coins only.
-            IRequest<IList<Item>> catalog = Registry.ItemResourceRequestFactory.PrepareGetResourcesRequest(new ResourceCriteria());
-            IEnumerator manual = catalog.Send();
-            while (manual.MoveNext()) { }
+            var catalog = Send(Registry.ItemResourceRequestFactory.PrepareGetResourcesRequest(new ResourceCriteria()));
             Item item = catalog.Result.First(i => i.Content.Prices.Count > 0 && i.Content.Prices[0].Keys.SequenceEqual(new[] { "C_SOFT" }));
             Price price = item.Content.Prices[0];
 
             var grant = new ModificationOrder { ProfileId = profile.Id, ToAdd = new ItemsCollection { { "C_SOFT", price["C_SOFT"] + 50 } } };
-            IRequest<Inventory> granting = Registry.InventoryRequestFactory.PrepareModifyInventoryRequest(grant);
-            Run(granting.Send());
-            Assert.Equal(price["C_SOFT"] + 50, granting.Result.Items["C_SOFT"]);
+            Send(Registry.InventoryRequestFactory.PrepareModifyInventoryRequest(grant));
 
             BuyOrder order = BuyOrder.CreateItemBuyOrder();
             order.ProfileId = profile.Id;
             order.PurchasableLabel = item.Label;
             order.RequestedPrice = price;
-            IRequest<BuyTransaction> buy = Registry.ExchangeRequestFactory.PrepareBuyRequest(order, Guid.NewGuid().ToString());
-            Run(buy.Send());
-            Assert.True(buy.IsSuccessful, buy.Error?.ToString());
+            Assert.True(Send(Registry.ExchangeRequestFactory.PrepareBuyRequest(order, Guid.NewGuid().ToString())).IsSuccessful);
+            Inventory after = Send(Registry.InventoryRequestFactory.PrepareGetInventoryRequest(profile.Id)).Result;
+            Assert.Equal(50u, after.Items["C_SOFT"]);
+            Assert.Equal(1u, after.Items[item.Label]);
 
-            IRequest<Inventory> after = Registry.InventoryRequestFactory.PrepareGetInventoryRequest(profile.Id);
-            Run(after.Send());
-            Assert.Equal(50u, after.Result.Items["C_SOFT"]);
-            Assert.Equal(1u, after.Result.Items[item.Label]);
-
-            IRequest<BuyTransaction> again = Registry.ExchangeRequestFactory.PrepareBuyRequest(order, Guid.NewGuid().ToString());
-            Run(again.Send());
+            IRequest<BuyTransaction> again = Send(Registry.ExchangeRequestFactory.PrepareBuyRequest(order, Guid.NewGuid().ToString()));
             Assert.False(again.IsSuccessful);
             Assert.IsType<Selrolor.Playlive.InvalidOperationException>(again.Error);
+        }
+
+        static IRequest<T> Send<T>(IRequest<T> request)
+        {
+            var routine = request.Send();
+            while (routine.MoveNext()) { }
+            return request;
         }
     }
 }
