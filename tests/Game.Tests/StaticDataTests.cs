@@ -6,23 +6,20 @@ using TdF.ResourcesManagement;
 using UnityEngine;
 using Xunit;
 
-#if STATIC_DATA_FULL_LOAD
 using System.Reflection;
 using FenvaLin.ResourcesManagement.Loading;
 using Selrolor.TdF;
 using TdF.Loaders.Behaviours;
 using TdF.Localization;
 using TdF.ResourcesManagement.Loading;
-#endif
 
 namespace Game.Tests
 {
     /// <summary>
     /// The static-data tables of data/ as the game reads them: every spreadsheet parses into rows
     /// and is served by the stand-in server under its name; the minimal localization table and the
-    /// stage maps are found through Resources. With STATIC_DATA_FULL_LOAD defined (once
-    /// GameDataManager and the loading steps are in the build), the spreadsheets go through the
-    /// files step and GameDataManager.Load fills every table, and SaveHelper keeps saved data.
+    /// stage maps are found through Resources; through the files step GameDataManager.Load fills
+    /// every table; SaveHelper keeps saved data.
     /// </summary>
     [Collection("Engine")]
     public class StaticDataTests
@@ -76,7 +73,6 @@ namespace Game.Tests
             }
         }
 
-#if STATIC_DATA_FULL_LOAD
         [Fact]
         public void StaticDataLoadingFillsEveryTableFromData()
         {
@@ -169,6 +165,5 @@ namespace Game.Tests
             Assert.Equal("{\"a\":1}", SaveHelper.LoadData(tag));
             Assert.Equal("2026-01-02 03:04:05", SaveHelper.LoadTimestamp(tag));
         }
-#endif
     }
 }
