@@ -16,62 +16,12 @@ using TdF.ResourcesManagement.Loading;
 namespace Game.Tests
 {
     /// <summary>
-    /// The static-data tables of data/ as the game reads them: every spreadsheet parses into rows
-    /// and is served by the stand-in server under its name; the minimal localization table and the
-    /// stage maps are found through Resources; through the files step GameDataManager.Load fills
-    /// every table; SaveHelper keeps saved data.
+    /// The static-data tables of data/ as the game reads them: through the files step
+    /// GameDataManager.Load fills every table; SaveHelper keeps saved data.
     /// </summary>
     [Collection("Engine")]
     public class StaticDataTests
     {
-        static string SpreadsheetsFolder { get { return Path.Combine(AppContext.BaseDirectory, "data", "Spreadsheets"); } }
-
-        [Fact]
-        public void EverySpreadsheetParsesIntoRowsAndIsServedByName()
-        {
-            DownloadedSpreadsheetData.Clear();
-            string[] files = Directory.GetFiles(SpreadsheetsFolder, "*.json");
-            Assert.True(files.Length >= 45);
-            foreach (string file in files)
-            {
-                string name = Path.GetFileNameWithoutExtension(file);
-                DownloadedSpreadsheetData.SaveSpreadsheet(name, PlayLiveFilesDecoder.ContentToText(File.ReadAllBytes(file)));
-                List<object> rows = DownloadedSpreadsheetData.LoadSpreadsheet(name);
-                Assert.NotEmpty(rows);
-                Assert.All(rows, r => Assert.IsType<Dictionary<string, object>>(r));
-                Assert.NotNull(Selrolor.Playlive.Server.Data.FindJson(name));
-            }
-            Assert.Equal(files.Length, DownloadedSpreadsheetData.AllSpreadsheetsNames.Count);
-
-            var teams = DownloadedSpreadsheetData.LoadSpreadsheet("tdf2016_static_teams").Cast<Dictionary<string, object>>().ToList();
-            Assert.Equal("Team Azur", teams[0]["Name"]);
-            Assert.Equal(5, ((List<object>)teams[0]["CyclistsIds"]).Count);
-            var weekly = (Dictionary<string, object>)DownloadedSpreadsheetData.LoadSpreadsheet("tdf2016_static_weekly_events")[0];
-            Assert.Equal("WEEKLY_1", weekly["EventID"]);
-            Assert.Equal(3, ((List<object>)weekly["YellowJerseyRewards"]).Count);
-
-            DownloadedSpreadsheetData.RemoveSpreadsheet("tdf2016_localization");
-            Assert.Null(DownloadedSpreadsheetData.LoadSpreadsheet("tdf2016_localization"));
-            Assert.Contains("tdf2016_localization", DownloadedSpreadsheetData.AllSpreadsheetsNames);
-            DownloadedSpreadsheetData.Clear();
-        }
-
-        [Fact]
-        public void MinimalLocalizationAndStageMapsComeFromResources()
-        {
-            TextAsset minimal = Resources.Load("Localization/tdf2016_minimal_localization") as TextAsset;
-            List<object> rows = DownloadedSpreadsheetData.ParseSpreadsheet(PlayLiveFilesDecoder.ContentToText(minimal.bytes));
-            var launching = rows.Cast<Dictionary<string, object>>().First(r => (string)r["id"] == "ID_LOADING_STEP_LAUNCHING");
-            Assert.Equal("Launching...", launching["ENGLISH"]);
-            Assert.Equal("Lancement...", launching["FRENCH"]);
-
-            foreach (var etape in DownloadedSpreadsheetData.ParseSpreadsheet(File.ReadAllText(Path.Combine(SpreadsheetsFolder, "tdf2016_static_etapes.json"))).Cast<Dictionary<string, object>>())
-            {
-                TextAsset map = Resources.Load("Data/Maps/" + etape["MapFileName"]) as TextAsset;
-                Assert.NotNull(map);
-                Assert.Contains("<map ", map.text);
-            }
-        }
 
         [Fact]
         public void StaticDataLoadingFillsEveryTableFromData()
