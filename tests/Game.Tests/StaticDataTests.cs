@@ -22,7 +22,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class StaticDataTests
     {
-
         [Fact]
         public void StaticDataLoadingFillsEveryTableFromData()
         {
