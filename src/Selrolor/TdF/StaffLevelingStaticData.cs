@@ -11,30 +11,9 @@ namespace Selrolor.TdF
 		public List<StaffLevelStaticData> LevelsList = new List<StaffLevelStaticData>();
 	}
 
-	public class StaffLevelStaticData
+	public class StaffLevelStaticData : UpgradeLevelStaticData
 	{
-		public int Level;
-		public int RequirementPlayerXP;
-		public int RequirementManagerLevel;
-		public int RequirementMechanicLevel;
-		public int RequirementDoctorLevel;
-		public int RequirementCoachLevel;
-		public int PriceSoft;
-		public float PriceSpeedUpMultiplier;
-		public int UpgradeTimeInSeconds;
 		public float BenefitValue;
 		public int BenefitParamsMetric;
-
-		private List<UpgradeRequirementsData> requirements;
-
-		public List<UpgradeRequirementsData> GetRequirements()
-		{
-			return requirements ?? (requirements = UpgradeRequirementsData.FromLevels(0, 0, 0, RequirementPlayerXP, RequirementManagerLevel, RequirementMechanicLevel, RequirementDoctorLevel, RequirementCoachLevel));
-		}
-
-		public bool AreAllRequirementsMet()
-		{
-			return UpgradeRequirementsData.AreAllMet(GetRequirements());
-		}
 	}
 }
