@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using TdF.Localization;
+using TdF.Player;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The texts the code asks for by key come from the localization table read at the start.
+    /// </summary>
+    [Collection("Engine")]
+    public class LocalizationTests
+    {
+        [Fact]
+        public void ANewTeamIsNamedFromThePrefixTextAndALanguageChangeSwitchesTheTable()
+        {
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "loc-" + Guid.NewGuid().ToString("N")));
+            EngineLoop.Reset();
+            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+
+            // PlayerProfile names a team without a name from ID_NAME_PREFIX and the digits of its id.
+            string digits = PlayerProfile.Instance.GetProfile().Id.Substring(8);
+            Assert.Equal("TEAM" + digits, PlayerProfile.Instance.UniqueTeamName);
+
+            LocalizationManager.Instance.ChangeLanguage(Language.FRENCH);
+            Assert.Equal("Téléchargement des données...", LocalizationManager.Instance.GetLocalizedString("ID_LOADING_STEP_FILES"));
+            Assert.Equal("Victories: {1}", LocalizationManager.Instance.GetLocalizedString("ID_STATISTICS_VICTORIES"));
+            EngineLoop.Reset();
+        }
+    }
+}
