@@ -1,11 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using FenvaLin.ResourcesManagement.Loading;
-using TdF.Loaders.Behaviours;
-using TdF.ResourcesManagement;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -110,66 +107,29 @@ namespace Game.Tests
             Assert.Null(EgReader.LoadNeuralNetwork(string.Empty));
         }
 
-        // The whole race, set up as the game does: loading, the career's stage, GameplayController.
+        // The whole race, set up as the game does: the start, the career's stage launched from the
+        // stages screen, the gameplay scene's GameplayController.
         [Fact]
         public void ACareerStageRunsThroughTheFrameLoopFromStartToFinish()
         {
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "race-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
-
-            // The start scene's loading: sign-in, the files (the spreadsheets of data/), static
-            // data, items, player.
-            new GameObject("PlayliveSDK").AddComponent<PlayliveSDK>();
-            DownloadedSpreadsheetData.Clear();
-            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data", "Spreadsheets"), "*.json"))
-                DownloadedSpreadsheetData.SaveSpreadsheet(Path.GetFileNameWithoutExtension(file), File.ReadAllText(file));
-            DownloadedSpreadsheetData.SpreadsheetsLoaded = true;
-            RunStep(new GameObject("AccountLoading").AddComponent<AccountLoading>());
-            RunStep(new GameObject("StaticDataLoading").AddComponent<StaticDataLoading>());
-            // The riders' bikes read the item database's parts; the step's own outcome is not
-            // this test's concern.
-            ItemDatabaseLoading items = new GameObject("ItemDatabaseLoading").AddComponent<ItemDatabaseLoading>();
-            items.StartCoroutine(items.LoadingProcess(null, null));
-            EngineLoop.RunUntil(() => items.LoadingProgress >= 1f, 100);
-            RunStep(new GameObject("PlayerLoading").AddComponent<PlayerLoading>());
+            Race.StartToMainMenu();
             GameDataManager data = GameDataManager.Instance;
 
-            // The career: the selected competition started with a team, its first stage chosen.
+            // The career (its stages built as the careers list builds them): the selected
+            // competition started with a team, its first stage launched.
+            data.CareerStateData.InitInside();
             CompetitionStateData competition = data.CareerStateData.GetSelectedCompetition();
             competition.InitializeWithTeam(new TeamData(data.TeamsStaticDataList.Last(), false, false), true);
-            competition.SelectedEtapeId = competition.CurrentEtapeId;
+            Race.Screen<StagesScreen>().toGame(1);
+            GameplayController race = Race.Run();
 
-            // The stage's environment art is a bundle the server serves; placeholders stand for it.
-            Singleton<AssetBundleManager>.Instance.LoadAssetBundleManifest();
-            string bundles = Path.Combine(AppContext.BaseDirectory, "data", "TestBundles");
-            Directory.CreateDirectory(bundles);
-            foreach (string environment in data.AvailableEnvironments)
-                File.WriteAllBytes(Path.Combine(bundles, "environment-" + environment.ToLower() + "-Standalone"), new byte[] { 0 });
-
-            // The gameplay scene's controller with what the scene sets on it.
-            GameObject root = new GameObject("GameplayController");
-            root.SetActive(false);
-            GameplayController race = root.AddComponent<GameplayController>();
-            race.MainCamera = new GameObject("MainCamera").AddComponent<Camera>();
-            race.CyclistCamera = new GameObject("CyclistCamera").AddComponent<Camera>();
-            race.ForegroundsCamera = new GameObject("ForegroundsCamera").AddComponent<Camera>();
-            SetField(race, "weatherFogEffectParent", new GameObject("Fog"));
-            SetField(race, "weatherParticleRainEffect", new GameObject("Rain").AddComponent<ParticleSystem>());
-            SetField(race, "weatherParticleSnowEffect", new GameObject("Snow").AddComponent<ParticleSystem>());
-            root.SetActive(true);
-            Assert.True(EngineLoop.RunUntil(() => race.ScenePreparationStarted, 300));
-            EngineLoop.RunFrames(2);
-            // The road is the selected stage's, with its gates and the finish.
-            EtapeData stage = competition.GetSelectedEtapeData();
-            Assert.Same(stage, race.Map.EtapeData);
-            Assert.Equal(stage.EtapeGatesData.Count(g => g.StaticData.Type != EtapeGateType.GATE_TYPE_START_LINE), race.Map.Gates.Count);
-
-            race.StartGame();
-            race.SetFastForwardingSpeed(4f);
-            Assert.True(EngineLoop.RunUntil(() => race.Finished, 20000));
+            // The road is the first stage's, with its gates and the finish.
+            EtapeData stage = competition.EtapesDataList[0];
+            Map map = race.Map;
+            Assert.Same(stage, map.EtapeData);
+            Assert.Equal(stage.EtapeGatesData.Count(g => g.StaticData.Type != EtapeGateType.GATE_TYPE_START_LINE), map.Gates.Count);
 
             // Every rider crossed every gate, in order of time, and the finish scored the winner.
-            Map map = race.Map;
             foreach (Gate gate in map.Gates)
             {
                 Assert.Equal(race.Cyclists.Count, gate.Data.Ranking.Distinct().Count());
@@ -183,18 +143,77 @@ namespace Game.Tests
             Assert.True(general.Zip(general.Skip(1), (a, b) => a.VirtualTotalTime <= b.VirtualTotalTime).All(ok => ok));
             Assert.Equal(winner.VirtualTotalTime, winner.Data.TotalTime);
             Assert.Equal(stage.StaticData.EtapeId, competition.LastPlayedGameplayStage);
+            Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.STAGE);
             EngineLoop.Reset();
         }
+    }
 
-        void RunStep(LoadingBehaviour step)
+    /// <summary>
+    /// The set-up the race tests share: the program's start up to the main menu; after a launch,
+    /// the gameplay scene's controller as the scene holds it, its race run from start to end.
+    /// </summary>
+    static class Race
+    {
+        public static void StartToMainMenu()
         {
-            step.StartCoroutine(step.LoadingProcess(null, null));
-            Assert.True(EngineLoop.RunUntil(() => step.LoadingProgress >= 1f, 300), step.name);
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "race-" + Guid.NewGuid().ToString("N")));
+            EngineLoop.Reset();
+            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
         }
 
-        static void SetField(object target, string name, object value)
+        /// <summary>
+        /// A screen's component on an inactive object, its serialized fields set.
+        /// </summary>
+        public static T Screen<T>(params (string, object)[] fields) where T : Component
         {
-            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+            GameObject screen = new GameObject(typeof(T).Name);
+            screen.SetActive(false);
+            T component = screen.AddComponent<T>();
+            foreach ((string name, object value) in fields)
+                StartScene.SetField(component, name, value);
+            return component;
+        }
+
+        /// <summary>
+        /// The launched race: the gameplay scene loads, its controller prepares the stage, and the
+        /// race runs fast-forwarded until every rider has finished.
+        /// </summary>
+        public static GameplayController Run()
+        {
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == Globals.GAMEPLAY_SCENE_NAME, 300));
+            GameObject root = new GameObject("GameplayController");
+            root.SetActive(false);
+            GameplayController race = root.AddComponent<GameplayController>();
+            race.MainCamera = new GameObject("MainCamera").AddComponent<Camera>();
+            race.CyclistCamera = new GameObject("CyclistCamera").AddComponent<Camera>();
+            race.ForegroundsCamera = new GameObject("ForegroundsCamera").AddComponent<Camera>();
+            StartScene.SetField(race, "weatherFogEffectParent", new GameObject("Fog"));
+            StartScene.SetField(race, "weatherParticleRainEffect", new GameObject("Rain").AddComponent<ParticleSystem>());
+            StartScene.SetField(race, "weatherParticleSnowEffect", new GameObject("Snow").AddComponent<ParticleSystem>());
+            root.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => race.ScenePreparationStarted, 300));
+            EngineLoop.RunFrames(2);
+            race.StartGame();
+            race.SetFastForwardingSpeed(4f);
+            Assert.True(EngineLoop.RunUntil(() => race.Finished, 20000));
+            return race;
+        }
+
+        /// <summary>
+        /// The player's best place at the finish (1: a stage won).
+        /// </summary>
+        public static int BestPlace(GameplayController race)
+        {
+            return race.Map.LastGateData.Ranking.FindIndex(id => race.PlayerCyclists.Exists(c => c.AssignedId == id)) + 1;
+        }
+
+        /// <summary>
+        /// The race leaves for the menus, which open on the given screen.
+        /// </summary>
+        public static void BackToMenu(TDFScreenManager.ScreenToRedirectType screen)
+        {
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == Globals.OUTGAME_SCENE_NAME, 300));
+            Assert.Equal(screen, TDFScreenManager.SCREEN_TO_REDIRECT);
         }
     }
 }
