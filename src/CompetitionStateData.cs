@@ -245,10 +245,26 @@ public class CompetitionStateData
             int index = EtapesDataList.IndexOf(etape);
             CurrentEtapeId = index >= 0 && index + 1 < EtapesDataList.Count ? EtapesDataList[index + 1].StaticData.EtapeId : -1L;
             EnergyPointsAvailable += Globals.OVERNIGHT_RECOVERY_ENERGY_POINTS_FOR_WHOLE_TEAM;
+            if (CurrentEtapeId == -1L && PlayerTeam != null)
+                CompetitionFinished();
         }
         if (CurrentEtapeId != -1L)
             SelectedEtapeId = CurrentEtapeId;
         shouldBeSaved = true;
+    }
+
+    /// <summary>
+    /// The last stage is ridden: each of the player's riders keeps his final places (time, sprint,
+    /// mountain) among all the competition's riders in his statistics.
+    /// </summary>
+    void CompetitionFinished()
+    {
+        List<CyclistData> riders = TourCyclists;
+        foreach (CyclistData rider in PlayerTeam.Cyclists)
+        {
+            Singleton<PlayliveManager>.Instance.GetCyclistStatisticsData(rider.StaticData.CyclistId).CompetitionFinishedUpdate(StaticData.CompetitionId,
+                riders.Count(c => c.TotalTime < rider.TotalTime) + 1, riders.Count(c => c.SprintPoints > rider.SprintPoints) + 1, riders.Count(c => c.MountainPoints > rider.MountainPoints) + 1);
+        }
     }
 
     #region saving

@@ -237,7 +237,7 @@ public class DailyChallengeData
 
     private void FetchCurrentLeaderboards(Action callback, Action<Exception> errorCallback)
     {
-        FetchLeaderboards(LEADERBOARD_NAME, callback, errorCallback);
+        FetchLeaderboardsFromStaticData(callback, errorCallback);
     }
 
     private void FetchLeaderboards(string leaderboardName, Action callback, Action<Exception> errorCallback)

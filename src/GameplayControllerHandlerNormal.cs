@@ -256,6 +256,11 @@ public class GameplayControllerHandlerNormal : GameplayControllerHandlerGeneric
 
         EtapeGateData finish = adapter.Map.LastGateData;
         int bestStagePlace = finish.Ranking.FindIndex(id => players.Exists(c => c.AssignedId == id)) + 1;
+        if (!adapter.IsTutorial)
+        {
+            for (int i = 0; i < players.Count; i++)
+                Singleton<PlayliveManager>.Instance.GetCyclistStatisticsData(players[i].Data.StaticData.CyclistId).StageFinishedUpdate(finish.Ranking.IndexOf(players[i].AssignedId) + 1);
+        }
         bool playerWon = bestStagePlace == 1;
         float timeFaking = adapter.Map.EtapeData.StaticData.TimeFakingMultiplicator > 0f ? adapter.Map.EtapeData.StaticData.TimeFakingMultiplicator : 1f;
         int secondPlaceGap = finish.CyclistsTime.Count > 1 ? (int)((finish.CyclistsTime[1] - finish.CyclistsTime[0]) * timeFaking) : int.MaxValue;
@@ -267,7 +272,15 @@ public class GameplayControllerHandlerNormal : GameplayControllerHandlerGeneric
         }
 
         adapter.SendAnalytics("Finish", true, true, true, playerWon);
+        StageResultReached(bestStagePlace, sprintPointsGathered, mountainPointsGathered);
         adapter.StartCoroutine(StageFinished());
+    }
+
+    /// <summary>
+    /// The stage's result handed to the mode that launched the race (none for a career stage).
+    /// </summary>
+    protected virtual void StageResultReached(int bestStagePlace, int sprintPointsGathered, int mountainPointsGathered)
+    {
     }
 
     /// <summary>

@@ -179,6 +179,16 @@ public class MultiEventData
         if (PolkaScore < 0 && polkaDotJerseyLeaderboard != null) SubmitScoreToLeaderboard(polkaDotJerseyLeaderboard, 0, s => polkaRank = s);
     }
 
+    /// <summary>
+    /// Adds a race's victories and points to every jersey leaderboard the player has joined.
+    /// </summary>
+    public void SubmitScores(int yellowScore, int greenScore, int polkaScore)
+    {
+        if (YellowScore >= 0 && yellowJerseyLeaderboard != null) SubmitScoreToLeaderboard(yellowJerseyLeaderboard, YellowScore + yellowScore, s => yellowRank = s);
+        if (GreenScore >= 0 && greenJerseyLeaderboard != null) SubmitScoreToLeaderboard(greenJerseyLeaderboard, GreenScore + greenScore, s => greenRank = s);
+        if (PolkaScore >= 0 && polkaDotJerseyLeaderboard != null) SubmitScoreToLeaderboard(polkaDotJerseyLeaderboard, PolkaScore + polkaScore, s => polkaRank = s);
+    }
+
     public void GetYellowScores(int limit, int offset, Action<List<Score>> callback)
     {
         GetScores(yellowJerseyLeaderboard, limit, offset, callback);

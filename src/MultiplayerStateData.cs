@@ -431,6 +431,13 @@ public class MultiplayerStateData
         }
     }
 
+    public void LaunchPackEventStage()
+    {
+        SetPlayingMode(packEvent: true);
+        CurrentPackEventData.NumberOfTries++;
+        Launch(CurrentPackEventData.StaticData.StaminaCost, CurrentPackEventData.StaticData.StageEtapeId);
+    }
+
     public EtapeStaticData FindPackEventEtapeData()
     {
         return Data.CareerStaticData.FindEtapeStaticData(CurrentPackEventData.StaticData.StageEtapeId);

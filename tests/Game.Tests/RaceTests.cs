@@ -115,11 +115,8 @@ namespace Game.Tests
             Race.StartToMainMenu();
             GameDataManager data = GameDataManager.Instance;
 
-            // The career (its stages built as the careers list builds them): the selected
-            // competition started with a team, its first stage launched.
-            data.CareerStateData.InitInside();
-            CompetitionStateData competition = data.CareerStateData.GetSelectedCompetition();
-            competition.InitializeWithTeam(new TeamData(data.TeamsStaticDataList.Last(), false, false), true);
+            // The career: the selected competition started with a team, its first stage launched.
+            CompetitionStateData competition = Race.StartCompetition(new TeamData(data.TeamsStaticDataList.Last(), false, false));
             Race.Screen<StagesScreen>().toGame(1);
             GameplayController race = Race.Run();
 
@@ -159,6 +156,18 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "race-" + Guid.NewGuid().ToString("N")));
             EngineLoop.Reset();
             Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+        }
+
+        /// <summary>
+        /// The career's selected competition, its stages built as the careers list builds them,
+        /// started with the team.
+        /// </summary>
+        public static CompetitionStateData StartCompetition(TeamData team)
+        {
+            GameDataManager.Instance.CareerStateData.InitInside();
+            CompetitionStateData competition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
+            competition.InitializeWithTeam(team, true);
+            return competition;
         }
 
         /// <summary>
