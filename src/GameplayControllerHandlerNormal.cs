@@ -227,8 +227,9 @@ public class GameplayControllerHandlerNormal : GameplayControllerHandlerGeneric
     }
 
     /// <summary>
-    /// Final rankings, the riders' results written back to their data, the competition told which
-    /// stage was ridden, then the results.
+    /// Final rankings, the riders' results written back to their data, the player's riders' places
+    /// in their statistics, the competition told which stage was ridden, the mode that launched
+    /// the race given its result, then the results.
     /// </summary>
     protected virtual void OnEveryoneFinished()
     {
