@@ -7,8 +7,9 @@ using UnityEngine.UI;
 namespace Selrolor.TdF {
     /// <summary>
     /// Part choice of a bike upgrade: one tab per part type (in BikePartType order). Choosing a
-    /// type reports it; the upgrade button hands on the next level of that part when the
-    /// requirements are met.
+    /// type reports it; the upgrade button hands on the bike's current part of that type (its users
+    /// step to the next level themselves) when the requirements are met, and none at the maximum
+    /// level.
     /// </summary>
     public class BikeManagementController : MonoBehaviour {
         [SerializeField] private List<Button> partTypeButtons = new List<Button>();
@@ -78,7 +79,9 @@ namespace Selrolor.TdF {
             if (bike == null) {
                 return null;
             }
-            return Singleton<GameDataManager>.Instance.BikeStaticData.GetPart(type, bike.GetCurrentLevel(type) + 1);
+            BikeStaticData bikeStaticData = Singleton<GameDataManager>.Instance.BikeStaticData;
+            int level = bike.GetCurrentLevel(type);
+            return level < bikeStaticData.GetMaximumLevel(type) ? bikeStaticData.GetPart(type, level) : null;
         }
     }
 }
