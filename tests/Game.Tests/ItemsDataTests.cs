@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.Reflection;
+using Selrolor.Playlive;
+using Selrolor.Playlive.Entities;
+using Selrolor.TdF;
+using Selrolor.WheelOfFortune;
+using TdF.Player;
+using TdF.ResourcesManagement;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Jobs that rest on the server's catalogue and the files it serves (data/Playlive, data/Resources,
+    /// data/CrossPromo): bike part upgrades, shop packs, clan creation and its logo, the cross promo.
+    /// </summary>
+    [Collection("Engine")]
+    public class ItemsDataTests : IDisposable
+    {
+        readonly string previousHome;
+
+        public ItemsDataTests()
+        {
+            previousHome = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "itemsdata-" + Guid.NewGuid().ToString("N")));
+            EngineLoop.Reset();
+            // The start logs in and loads the item database and the player.
+            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", previousHome);
+        }
+
+        // Gives every unset scene reference of a component (a public or [SerializeField] field of a
+        // GameObject or component type) a new child object and every unset list an empty one, as the
+        // saved scene holds them; the children's references are filled the same way, depth levels down.
+        // A reference of the screen manager's type is the scene's one.
+        static T Fill<T>(T component, int depth = 2) where T : Component
+        {
+            for (Type type = component.GetType(); type != typeof(MonoBehaviour) && type != null; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type fieldType = field.FieldType;
+                    if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>) && field.GetValue(component) == null)
+                    {
+                        field.SetValue(component, Activator.CreateInstance(fieldType));
+                        continue;
+                    }
+                    bool reference = fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract);
+                    if (!reference || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.GetValue(component) as UnityEngine.Object != null)
+                    {
+                        continue;
+                    }
+                    if (fieldType.IsInstanceOfType(ScreenManager.Instance))
+                    {
+                        field.SetValue(component, ScreenManager.Instance);
+                        continue;
+                    }
+                    var child = new GameObject(field.Name);
+                    child.transform.SetParent(component.transform, false);
+                    if (fieldType == typeof(GameObject))
+                    {
+                        field.SetValue(component, child);
+                        continue;
+                    }
+                    Component value = child.GetComponent(fieldType) ?? child.AddComponent(fieldType);
+                    field.SetValue(component, value);
+                    if (depth > 1 && value is MonoBehaviour)
+                    {
+                        Fill(value, depth - 1);
+                    }
+                }
+            }
+            return component;
+        }
+
+        // Grants items on the server, as a reward would, and reloads the player's inventory.
+        static void Grant(ItemsCollection items)
+        {
+            var grant = new ModificationOrder { ProfileId = PlayerProfile.Instance.GetProfile().Id, IdempotencyId = Guid.NewGuid().ToString(), ToAdd = items };
+            IRequest<Inventory> granting = Registry.InventoryRequestFactory.PrepareModifyInventoryRequest(grant);
+            PlayerInventory.Instance.StartCoroutine(granting.Send());
+            Assert.True(EngineLoop.RunUntil(() => granting.IsFinished, 300));
+            Assert.True(granting.IsSuccessful, granting.Error?.ToString());
+            string outcome = null;
+            PlayerInventory.Instance.LoadPlayerInventory(() => outcome = "loaded", ex => outcome = ex.ToString());
+            Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
+            Assert.Equal("loaded", outcome);
+        }
+
+        [Fact]
+        public void BikePartUpgradeFromLevelOneStartsForTheNextLevelsPriceAndParts()
+        {
+            Grant(new ItemsCollection { { "C_SOFT", 300 }, { "I_BikePart_Frame_2", 4 } });
+            MenuScene();
+            BikeData bike = BikeManager.Instance.GetCurrentBikeForCyclist(2);
+            Assert.Equal(1, bike.GetCurrentLevel(BikePartType.FRAME));
+
+            // The upgrade popup's part choice: the frame tab, then the upgrade button.
+            var controller = new GameObject("BikeManagement").AddComponent<BikeManagementController>();
+            var upgradeButton = new GameObject("Upgrade").AddComponent<Button>();
+            typeof(BikeManagementController).GetField("upgradeButton", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, upgradeButton);
+            BikePartItem chosen = null;
+            controller.Reset(part => chosen = part, () => bike, () => 2, (type, none) => { }, () => true, () => { });
+            controller.SelectPartType(BikePartType.FRAME);
+            Assert.True(upgradeButton.interactable);
+            upgradeButton.onClick.Invoke();
+            Assert.Equal("I_BikePart_Frame_1", chosen.label);
+
+            // What TeamManagmentScreen.BikeUpgradeSelectedCallback does with the chosen part.
+            Assert.True(BikeManager.Instance.IsUpgradePurchasable(bike, chosen));
+            bool started = false;
+            BikeManager.Instance.UpgradeBikeForCyclist("I_Cyclist_2", chosen, () => started = true);
+            Assert.True(EngineLoop.RunUntil(() => started, 300));
+
+            Assert.Equal("I_BikePart_Frame_2", BikeManager.Instance.GetCyclistBikeUpgradeData("I_Cyclist_2").PartToBeGranted);
+            Assert.Equal(0, PlayerInventory.Instance.SoftCurrencyAmount);
+            Assert.Equal(0, PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.FRAME, 2));
+        }
+        // The menu scene's screen manager with its top bar and shop screen, left inactive so that
+        // only what the test calls runs, and the shop's modals.
+        static TDFScreenManager MenuScene()
+        {
+            var screens = new GameObject("ScreenManager");
+            screens.SetActive(false);
+            var screenManager = screens.AddComponent<TDFScreenManager>();
+            ScreenManager.Instance = screenManager;
+            var shopObject = new GameObject("ShopScreen");
+            shopObject.transform.SetParent(screens.transform);
+            screenManager.ShopScreen = Fill(shopObject.AddComponent<ShopScreen>());
+            Fill(screenManager, 3);
+
+            var modals = new GameObject("Modals");
+            modals.SetActive(false);
+            Fill(Child<BuyShopPackModalController>(modals, "BuyShopPackModal"));
+            Fill(Child<PackOpenModalController>(modals, "PackOpenModal"));
+            modals.AddComponent<ModalManager>();
+            modals.SetActive(true);
+            return screenManager;
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child.AddComponent<T>();
+        }
+
+        [Fact]
+        public void ThePackCardsAreBuiltAndAPackBoughtWithCoinsLandsInTheInventory()
+        {
+            Grant(new ItemsCollection { { "C_SOFT", 1000 } });
+            var shop = (ShopScreen)MenuScene().ShopScreen;
+            var packsObject = new GameObject("Packs");
+            packsObject.SetActive(false);
+            var packs = packsObject.AddComponent<PacksController>();
+            packs.cardPrefab = Fill(Child<ShopPackCardView>(packsObject, "PackCard"), 3);
+            packs.cardsContainer = Child<RectTransform>(packsObject, "Cards");
+            packs.cardsList = new List<ShopPackCardView>();
+            packs.shopScreen = shop;
+            shop.packsController = packs;
+            packsObject.SetActive(true);
+            EngineLoop.RunFrames(2);
+
+            // The four packs shown in the shop, each with its coin reward.
+            Assert.Equal(4, packs.cardsList.Count);
+            ShopPackCardView bronze = packs.cardsList.Find(c => c.ShopPackItem.NameLocId == "I_ShopPack_Bronze");
+            Assert.Equal("200", bronze.CoinsReward.text);
+
+            bronze.onConfirm();
+            ScreenManager.Instance.BuyShopPackModal.onConfirm();
+            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.BoughtCyclistsIds.Count == 6, 300));
+            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount >= 100 && PlayerInventory.Instance.SoftCurrencyAmount <= 400, 300));
+        }
+        [Fact]
+        public void TheWheelsPackSliceGivesThePack()
+        {
+            MenuScene();
+            WoFConfiguration wheel = GameDataManager.Instance.WheelOfFortuneConfigs[0];
+            WoFRewardTdF packSlice = wheel.RewardsList.OfType<WoFRewardTdF>().First(r => r.IsPack);
+            Assert.Equal("I_ShopPack_Bronze", packSlice.Name);
+
+            string outcome = null;
+            new WoFRewardSolver().GiveRewardToPlayer(packSlice, wheel, () => outcome = "given", () => outcome = "failed");
+            Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
+            Assert.Equal("given", outcome);
+            // The pack's rider is the player's.
+            Assert.Equal(6, PlayerInventory.Instance.BoughtCyclistsIds.Count);
+        }
+    }
+}
