@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Reflection;
+using Selrolor.CrossPromo;
+using Selrolor.CrossPromo.CrossPromoInternal;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using Selrolor.TdF;
@@ -195,6 +197,27 @@ namespace Game.Tests
             Assert.Equal("given", outcome);
             // The pack's rider is the player's.
             Assert.Equal(6, PlayerInventory.Instance.BoughtCyclistsIds.Count);
+        }
+        [Fact]
+        public void TheCrossPromoFetchesItsConfigAndShowsItsPopupOnLaunch()
+        {
+            // The menu scene's cross-promo config with its handler and popup prefabs.
+            var configObject = new GameObject("SelrolorCrossPromoConfig");
+            configObject.SetActive(false);
+            var config = configObject.AddComponent<SelrolorCrossPromoConfig>();
+            var handler = Child<SelrolorCrossPromo>(configObject, "Handler").gameObject;
+            var popupPrefab = Fill(Child<SelrolorCrossPromoPopup>(configObject, "Popup"));
+            typeof(SelrolorCrossPromoConfig).GetField("handlerPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(config, handler);
+            typeof(SelrolorCrossPromoConfig).GetField("popupPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(config, popupPrefab.gameObject);
+            configObject.SetActive(true);
+
+            // What TDFScreenManager.HandleCrossPromo does on the first entry to the menu.
+            SelrolorCrossPromo.Instance.SetSafetyBlockageEnd();
+            SelrolorCrossPromo.Instance.GameLaunched();
+            Func<SelrolorCrossPromoPopup> shown = () => UnityEngine.Object.FindObjectsOfType<SelrolorCrossPromoPopup>().FirstOrDefault(p => p != popupPrefab);
+            Assert.True(EngineLoop.RunUntil(() => shown() != null, 300));
+            // The promo's image, downloaded from the config's link.
+            Assert.Equal(256, shown().GetComponentInChildren<Image>().sprite.rect.width);
         }
     }
 }
