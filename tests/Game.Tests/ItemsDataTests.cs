@@ -7,6 +7,7 @@ using Selrolor.CrossPromo;
 using Selrolor.CrossPromo.CrossPromoInternal;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
+using Selrolor.Social.Clans;
 using Selrolor.TdF;
 using Selrolor.WheelOfFortune;
 using TdF.Player;
@@ -14,6 +15,7 @@ using TdF.ResourcesManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Zenject;
 
 namespace Game.Tests
 {
@@ -218,6 +220,42 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => shown() != null, 300));
             // The promo's image, downloaded from the config's link.
             Assert.Equal(256, shown().GetComponentInChildren<Image>().sprite.rect.width);
+        }
+        [Fact]
+        public void AClanIsCreatedWithItsDefaultLogo()
+        {
+            // The clan scene: its context with the two installers, the bridge to the player's profile
+            // and the creation form.
+            var scene = new GameObject("ClanScene");
+            scene.SetActive(false);
+            var context = scene.AddComponent<SceneContext>();
+            context.autoRun = false;
+            context.Installers.Add(Fill(Child<ClansMainInstaller>(scene, "ClansMainInstaller")));
+            context.Installers.Add(Child<ClanCreateInstaller>(scene, "ClanCreateInstaller"));
+            Child<ClanDataBrigde>(scene, "ClanDataBridge");
+            var form = Fill(Child<CreateClan>(scene, "CreateClan"));
+            form.gameObject.SetActive(false);
+            scene.SetActive(true);
+            context.Run();
+            EngineLoop.RunFrames(1);
+
+            // A new player's form is ready once the coins and the logos are in, with the default logo.
+            form.gameObject.SetActive(true);
+            FieldInfo coins = typeof(CreateClan).GetField("playerCurrencyAmount", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.True(EngineLoop.RunUntil(() => (float)coins.GetValue(form) == 0, 300));
+            Image logo = (Image)typeof(CreateClan).GetField("clanLogoImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            Assert.True(EngineLoop.RunUntil(() => logo.sprite != null, 300));
+
+            // With the clan's price in coins, the form opened again creates the clan.
+            Grant(new ItemsCollection { { "C_SOFT", (uint)ClanCreationInfo.Default.ClanPrice } });
+            form.gameObject.SetActive(false);
+            form.gameObject.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => (float)coins.GetValue(form) == ClanCreationInfo.Default.ClanPrice, 300));
+            form.GetComponentsInChildren<InputField>()[0].text = "Riders";
+            form.GetComponentsInChildren<InputField>()[1].text = "A clan";
+            ((Button)typeof(CreateClan).GetField("clanCreationButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).onClick.Invoke();
+            FieldInfo created = typeof(CreateClan).GetField("createdClanID", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty((string)created.GetValue(form)), 300));
         }
     }
 }
