@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Selrolor.CrossPromo;
 using Selrolor.CrossPromo.CrossPromoInternal;
@@ -101,35 +101,6 @@ namespace Game.Tests
             Assert.Equal("loaded", outcome);
         }
 
-        [Fact]
-        public void BikePartUpgradeFromLevelOneStartsForTheNextLevelsPriceAndParts()
-        {
-            Grant(new ItemsCollection { { "C_SOFT", 300 }, { "I_BikePart_Frame_2", 4 } });
-            MenuScene();
-            BikeData bike = BikeManager.Instance.GetCurrentBikeForCyclist(2);
-            Assert.Equal(1, bike.GetCurrentLevel(BikePartType.FRAME));
-
-            // The upgrade popup's part choice: the frame tab, then the upgrade button.
-            var controller = new GameObject("BikeManagement").AddComponent<BikeManagementController>();
-            var upgradeButton = new GameObject("Upgrade").AddComponent<Button>();
-            typeof(BikeManagementController).GetField("upgradeButton", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, upgradeButton);
-            BikePartItem chosen = null;
-            controller.Reset(part => chosen = part, () => bike, () => 2, (type, none) => { }, () => true, () => { });
-            controller.SelectPartType(BikePartType.FRAME);
-            Assert.True(upgradeButton.interactable);
-            upgradeButton.onClick.Invoke();
-            Assert.Equal("I_BikePart_Frame_1", chosen.label);
-
-            // What TeamManagmentScreen.BikeUpgradeSelectedCallback does with the chosen part.
-            Assert.True(BikeManager.Instance.IsUpgradePurchasable(bike, chosen));
-            bool started = false;
-            BikeManager.Instance.UpgradeBikeForCyclist("I_Cyclist_2", chosen, () => started = true);
-            Assert.True(EngineLoop.RunUntil(() => started, 300));
-
-            Assert.Equal("I_BikePart_Frame_2", BikeManager.Instance.GetCyclistBikeUpgradeData("I_Cyclist_2").PartToBeGranted);
-            Assert.Equal(0, PlayerInventory.Instance.SoftCurrencyAmount);
-            Assert.Equal(0, PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.FRAME, 2));
-        }
         // The menu scene's screen manager with its top bar and shop screen, left inactive so that
         // only what the test calls runs, and the shop's modals.
         static TDFScreenManager MenuScene()
@@ -159,6 +130,51 @@ namespace Game.Tests
             return child.AddComponent<T>();
         }
 
+        // The upgrade popup's part choice for the bike, its upgrade button handing the part on.
+        static Button BikeManagement(BikeData bike, Action<BikePartItem> partSelected)
+        {
+            var controller = new GameObject("BikeManagement").AddComponent<BikeManagementController>();
+            var upgradeButton = new GameObject("Upgrade").AddComponent<Button>();
+            typeof(BikeManagementController).GetField("upgradeButton", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, upgradeButton);
+            controller.Reset(partSelected, () => bike, () => 2, (type, none) => { }, () => true, () => { });
+            controller.SelectPartType(BikePartType.FRAME);
+            return upgradeButton;
+        }
+
+        [Fact]
+        public void BikePartUpgradeFromLevelOneStartsForTheNextLevelsPriceAndParts()
+        {
+            Grant(new ItemsCollection { { "C_SOFT", 300 }, { "I_BikePart_Frame_2", 4 } });
+            MenuScene();
+            BikeData bike = BikeManager.Instance.GetCurrentBikeForCyclist(2);
+            Assert.Equal(1, bike.GetCurrentLevel(BikePartType.FRAME));
+
+            // The frame tab, then the upgrade button.
+            BikePartItem chosen = null;
+            Button upgradeButton = BikeManagement(bike, part => chosen = part);
+            Assert.True(upgradeButton.interactable);
+            upgradeButton.onClick.Invoke();
+            Assert.Equal("I_BikePart_Frame_1", chosen.label);
+
+            // What TeamManagmentScreen.BikeUpgradeSelectedCallback does with the chosen part.
+            Assert.True(BikeManager.Instance.IsUpgradePurchasable(bike, chosen));
+            bool started = false;
+            BikeManager.Instance.UpgradeBikeForCyclist("I_Cyclist_2", chosen, () => started = true);
+            Assert.True(EngineLoop.RunUntil(() => started, 300));
+
+            Assert.Equal("I_BikePart_Frame_2", BikeManager.Instance.GetCyclistBikeUpgradeData("I_Cyclist_2").PartToBeGranted);
+            Assert.Equal(0, PlayerInventory.Instance.SoftCurrencyAmount);
+            Assert.Equal(0, PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.FRAME, 2));
+        }
+
+        [Fact]
+        public void TheBikeUpgradeButtonStaysOffAtTheMaximumLevel()
+        {
+            var bike = new BikeData(null, true);
+            bike.AssignDifferentLevels(GameDataManager.Instance.BikeStaticData.GetMaximumLevel(BikePartType.FRAME));
+            Assert.False(BikeManagement(bike, part => { }).interactable);
+        }
+
         [Fact]
         public void ThePackCardsAreBuiltAndAPackBoughtWithCoinsLandsInTheInventory()
         {
@@ -185,6 +201,7 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.BoughtCyclistsIds.Count == 6, 300));
             Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount >= 100 && PlayerInventory.Instance.SoftCurrencyAmount <= 400, 300));
         }
+
         [Fact]
         public void TheWheelsPackSliceGivesThePack()
         {
@@ -200,6 +217,7 @@ namespace Game.Tests
             // The pack's rider is the player's.
             Assert.Equal(6, PlayerInventory.Instance.BoughtCyclistsIds.Count);
         }
+
         [Fact]
         public void TheCrossPromoFetchesItsConfigAndShowsItsPopupOnLaunch()
         {
@@ -221,6 +239,7 @@ namespace Game.Tests
             // The promo's image, downloaded from the config's link.
             Assert.Equal(256, shown().GetComponentInChildren<Image>().sprite.rect.width);
         }
+
         [Fact]
         public void AClanIsCreatedWithItsDefaultLogo()
         {
