@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Selrolor.Playlive;
+using Selrolor.Playlive.Entities;
+using Selrolor.Social.Clans;
+using Selrolor.TdF;
+using Selrolor.UI;
+using TdF.Player;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SocialPlatforms.GameCenter;
+using UnityEngine.UI;
+using Xunit;
+using Zenject;
+
+namespace Game.Tests
+{
+    [Collection("Engine")]
+    public class ClanAndSocialTests : IDisposable
+    {
+        readonly string previousHome = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
+
+        public ClanAndSocialTests()
+        {
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "clans-" + Guid.NewGuid().ToString("N")));
+            EngineLoop.Reset();
+            ClanSystem.Reset();
+            ClanSystem.ClearCurrentView();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            ClanSystem.Reset();
+            ClanSystem.ClearCurrentView();
+            GameCenterPlatform.SetStandInUser(null, null);
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", previousHome);
+        }
+
+        static T Add<T>(string name, Transform parent = null) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            if (parent != null)
+                go.transform.SetParent(parent);
+            return go.AddComponent<T>();
+        }
+
+        static FieldInfo Field(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+        }
+
+        // Sets a serialized field as the scene would have.
+        static void SetField(object target, string name, object value)
+        {
+            Field(target, name).SetValue(target, value);
+        }
+
+        static IRequest<T> Send<T>(IRequest<T> request)
+        {
+            PlayliveCoroutineHandler.Instance.StartCoroutine(request.Send());
+            Assert.True(EngineLoop.RunUntil(() => request.IsFinished, 300));
+            Assert.True(request.IsSuccessful, request.Error?.ToString());
+            return request;
+        }
+
+        // The start logs the player in and loads his profile.
+        static string StartedPlayer()
+        {
+            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+            return PlayerProfile.Instance.GetProfile().Id;
+        }
+
+        // A second player: another profile on the stand-in server.
+        static string OtherPlayer(string name)
+        {
+            return Send(Registry.ProfileRequestFactory.PrepareCreateProfileRequest(new Profile { Name = name })).Result.Id;
+        }
+
+        // The clan is made as the game's clan creation makes it, through PlayliveCoroutineHandler.
+        static string CreateClan(string ownerId, string name)
+        {
+            string clanId = null;
+            PlayliveCoroutineHandler.Instance.StartCoroutine(PlayliveCoroutineHandler.Instance.CreateClan(ownerId,
+                new ClanBasicInfo(name, 0, "", 0, "FR"), (id, ok, error) => clanId = ok ? id : "failed: " + error));
+            Assert.True(EngineLoop.RunUntil(() => clanId != null, 300));
+            Assert.DoesNotContain("failed", clanId);
+            return clanId;
+        }
+
+        [Fact]
+        public void OwnerKicksAMemberAndTheClanLosesHim()
+        {
+            string ownerId = StartedPlayer();
+            string clanId = CreateClan(ownerId, "Owners");
+            string memberId = OtherPlayer("Member");
+            bool? joined = null;
+            PlayliveCoroutineHandler.Instance.StartCoroutine(PlayliveCoroutineHandler.Instance.SetPlayerClanID(memberId, clanId, ok => joined = ok));
+            Assert.True(EngineLoop.RunUntil(() => joined != null, 300));
+            Assert.True(joined);
+            ClanSystem.myID = ownerId;
+            ClanSystem.myClansID = clanId;
+            ClanSystem.clanOwner = true;
+
+            // The main scene's bridge, and the screens with the detail screen's kick popup. The screens
+            // stay disabled: their own loading (modals, clan info, logos, members) is not this job.
+            Add<ClanDataBrigde>("ClanDataBrigde");
+            GameObject screens = new GameObject("Screens");
+            screens.SetActive(false);
+            TDFScreenManager screenManager = Add<TDFScreenManager>("ScreenManager", screens.transform);
+            ScreenManager.Instance = screenManager;
+            screenManager.ClanScreen = Add<ClanScreenController>("ClanScreen", screens.transform);
+            ClanDetailController detail = Add<ClanDetailController>("ClanDetail", screens.transform);
+            ClanKickOutConfirmationPopup popup = Add<ClanKickOutConfirmationPopup>("KickOutPopup", detail.transform);
+            SetField(popup, "playersName", Add<TextMeshProUGUI>("Name", popup.transform));
+            SetField(popup, "playersFans", Add<TextMeshProUGUI>("Fans", popup.transform));
+            Button confirm = Add<Button>("Confirm", popup.transform);
+            SetField(detail, "kickOutPanel", popup);
+            SetField(detail, "confirmKickoutButton", confirm);
+            SetField(detail, "cancelKickoutButton", Add<Button>("Cancel", popup.transform));
+
+            // The member's row, given the detail screen's popup opener as OnReceivedClanMembers gives it.
+            ClanMemberListElementView row = Add<ClanMemberListElementView>("MemberRow");
+            foreach (string text in new[] { "memberRank", "memberName", "memberTrophyCount" })
+                SetField(row, text, Add<TextMeshProUGUI>(text, row.transform));
+            SetField(row, "myImage", Add<Image>("Panel", row.transform));
+            Button kick = Add<Button>("Kick", row.transform);
+            SetField(row, "kickOutButton", kick);
+            Image pending = Add<Image>("Pending", row.transform);
+            SetField(row, "pendingKickImage", pending);
+            var openPopup = (Action<ClanMemberInfo, Action<bool>>)typeof(ClanDetailController)
+                .GetMethod("OpenKickOutConfirmationPopup", BindingFlags.Instance | BindingFlags.NonPublic)
+                .CreateDelegate(typeof(Action<ClanMemberInfo, Action<bool>>), detail);
+            EngineLoop.RunFrames(1);
+            row.SetData(clanId, new ClanMemberInfo(memberId, "Member", 1, 0, clanId, false), true, openPopup);
+
+            kick.onClick.Invoke();
+            confirm.onClick.Invoke();
+            Assert.True(pending.gameObject.activeSelf);
+
+            // The kick is sent with no callback; a few frames let it reach the server.
+            EngineLoop.RunFrames(10);
+            List<ClanMemberInfo> members = null;
+            PlayliveCoroutineHandler.Instance.StartCoroutine(PlayliveCoroutineHandler.Instance.GetClanMembers(clanId,
+                (list, ok) => members = list, new List<Profile>(), null));
+            Assert.True(EngineLoop.RunUntil(() => members != null, 300));
+            Assert.Equal(ownerId, Assert.Single(members).MemberID);
+        }
+    }
+}
