@@ -17,6 +17,7 @@ public class ClansMainInstaller : MonoInstaller<ClansMainInstaller>
 		Container.BindInstance<Selrolor.UI.IPopup>(popup);
 		Container.Bind<Selrolor.Social.Clans.IClanLogoNotifier>().To<Selrolor.Social.Clans.ClanLogoNotifier>().FromInstance(Selrolor.Social.Clans.ClanLogoManager.Notifier);
 		Container.Bind<Selrolor.Social.Clans.IClanListService>().To<Selrolor.Social.Clans.ClanListFromPlaylive>().AsSingle();
+		Container.Bind<Selrolor.Social.Clans.IClanVsClanLeaderboardService>().To<Selrolor.Social.Clans.ClanVsClanLeaderboardFromPlaylive>().AsSingle();
 		// Getter and setter resolve to the same location object, so values set through one are
 		// seen through the other.
 		Container.Bind<Selrolor.Social.ILocationGetter>().To<TDF_ClanLocation>().FromInstance(TDF_ClanLocationManager.Location);

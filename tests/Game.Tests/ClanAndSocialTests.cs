@@ -149,5 +149,52 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => members != null, 300));
             Assert.Equal(ownerId, Assert.Single(members).MemberID);
         }
+
+        [Fact]
+        public void ClubVsClubLeaderboardListsTheClubsInScoreOrder()
+        {
+            string ownerId = StartedPlayer();
+            string low = CreateClan(ownerId, "Low");
+            string otherId = OtherPlayer("Other");
+            string high = CreateClan(otherId, "High");
+            Send(Registry.ScoreRequestFactory.PrepareSubmitScoreRequest(low, ownerId, 10));
+            Send(Registry.ScoreRequestFactory.PrepareSubmitScoreRequest(high, otherId, 30));
+
+            // The leaderboard scene: its installer, the screen with its list and a row prefab.
+            ClansMainInstaller installer = Add<ClansMainInstaller>("Installer");
+            PopupFadingAnimation messages = Add<PopupFadingAnimation>("Popup");
+            SetField(installer, "popup", messages);
+            GameObject screen = new GameObject("VsClanLeaderboard");
+            screen.SetActive(false);
+            ClanVsClanLeaderboardController controller = screen.AddComponent<ClanVsClanLeaderboardController>();
+            foreach (string text in new[] { "LeaderboardEndsIn", "PlayerClanNameView", "PlayerClanTrophyCountView", "PlayerClanRankView" })
+                SetField(controller, text, Add<TextMeshProUGUI>(text, screen.transform));
+            SetField(controller, "ClanInfo", Add<Button>("ClanInfo", screen.transform));
+            SetField(controller, "ClanLogoView", Add<Image>("ClanLogo", screen.transform));
+            DynamicScrollerController list = Add<DynamicScrollerController>("List", screen.transform);
+            SetField(controller, "ClanVsClanLeaderboardList", list);
+            RectTransform content = Add<RectTransform>("Content", list.transform);
+            SetField(list, "content", content);
+            ClanScoreListElementView rowPrefab = Add<ClanScoreListElementView>("Row", screen.transform);
+            foreach (string text in new[] { "ClanNameView", "ClanTrophyCountView", "ClanRankView" })
+                SetField(rowPrefab, text, Add<TextMeshProUGUI>(text, rowPrefab.transform));
+            SetField(rowPrefab, "ClanInfo", Add<Button>("ClanInfo", rowPrefab.transform));
+            SetField(list, "elementPrefab", rowPrefab);
+            GameObject context = new GameObject("SceneContext");
+            context.SetActive(false);
+            context.AddComponent<SceneContext>().Installers.Add(installer);
+            context.SetActive(true);
+
+            // The chat's leaderboard button opens the view for the player's clan.
+            ClanSystem.LoadClanView(ClanView.VsClanLeaderboard, false, low);
+            screen.SetActive(true);
+
+            Assert.True(EngineLoop.RunUntil(() => list.ElementCount == 2, 300));
+            // Each row shows its rank and the club's trophies.
+            Func<ClanScoreListElementView, string> shown = r => ((TextMeshProUGUI)Field(r, "ClanRankView").GetValue(r)).text + ":" + ((TextMeshProUGUI)Field(r, "ClanTrophyCountView").GetValue(r)).text;
+            var rows = content.GetComponentsInChildren<ClanScoreListElementView>(true);
+            Assert.True(EngineLoop.RunUntil(() => rows.All(r => shown(r) != ":"), 300));
+            Assert.Equal(new[] { "1:30", "2:10" }, rows.Select(shown));
+        }
     }
 }

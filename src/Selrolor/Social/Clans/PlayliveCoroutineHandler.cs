@@ -463,7 +463,7 @@ namespace Selrolor.Social.Clans
             if (getClansScores.IsSuccessful)
             {
                 if (_onPlayliveScoresReceived != null)
-                    _onPlayliveScoresReceived(getClansScores.Result as List<Score>, _first, true);
+                    _onPlayliveScoresReceived(new List<Score>(getClansScores.Result), _first, true);
             }
             else
             {
