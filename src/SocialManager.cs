@@ -23,6 +23,7 @@ public class SocialManager : Singleton<SocialManager>
 
     public void Auth( bool silent = false )
     {
+        Social.localUser.Authenticate(ProcessAuthentication);
     }
     
     private void ProcessAuthentication(bool success)

@@ -196,5 +196,21 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => rows.All(r => shown(r) != ":"), 300));
             Assert.Equal(new[] { "1:30", "2:10" }, rows.Select(shown));
         }
+
+        [Fact]
+        public void SignedInGameCenterUserIsKeptAndScoresAreReported()
+        {
+            SocialManager social = Singleton<SocialManager>.Instance;
+            // Its Start signs in silently, and nobody is signed in: scores are dropped.
+            EngineLoop.RunFrames(1);
+            Assert.False(SocialManager.IsLoggedIn());
+
+            GameCenterPlatform.SetStandInUser("G:42", "Rider");
+            // The GameCenter button signs in when nobody is.
+            social.OnGameCenterButtonClick();
+            Assert.True(SocialManager.IsLoggedIn());
+            social.ReportLeaderboardScore(1234, JerseyType.TIME_RANKING_JERSEY);
+            Assert.Equal(1234d, GameCenterPlatform.StandInReported("LEADERBOARD_ID_COMPETITION_GENERAL"));
+        }
     }
 }
