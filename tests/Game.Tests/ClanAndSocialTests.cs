@@ -201,7 +201,7 @@ namespace Game.Tests
         public void SignedInGameCenterUserIsKeptAndScoresAreReported()
         {
             SocialManager social = Singleton<SocialManager>.Instance;
-            // Its Start signs in silently, and nobody is signed in: scores are dropped.
+            // Its Start signs in silently, and nobody is signed in yet.
             EngineLoop.RunFrames(1);
             Assert.False(SocialManager.IsLoggedIn());
 
