@@ -16,8 +16,8 @@ namespace Selrolor.Playlive
     }
 
     /// <summary>
-    /// A prepared call. Send() runs it when first stepped (so it completes within the frame it is
-    /// yielded in) and can be yielded in a coroutine or stepped by hand.
+    /// A prepared call. Send() runs it when stepped the second time, so that yielded in a coroutine it
+    /// answers on the next frame, as a network call does; it can also be stepped by hand.
     /// </summary>
     public class PlayliveRequest<T> : IRequest<T>
     {
@@ -37,6 +37,7 @@ namespace Selrolor.Playlive
 
         public IEnumerator Send()
         {
+            yield return null;
             Execute();
             yield break;
         }
