@@ -116,7 +116,17 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-        public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
+        public Component[] GetComponents(Type type) { return Typed(type, components.Where(c => !c.destroyed && type.IsInstanceOfType(c))); }
+
+        // As in Unity, an array of a component type asked for by Type is an array of that type.
+        static Component[] Typed(Type type, IEnumerable<Component> found)
+        {
+            Component[] all = found.ToArray();
+            if (!type.IsSubclassOf(typeof(Component))) return all;
+            Array typed = Array.CreateInstance(type, all.Length);
+            Array.Copy(all, typed, all.Length);
+            return (Component[])typed;
+        }
 
         IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
@@ -136,6 +146,9 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
+            // The object itself is searched whether active or not, as in Unity.
+            Component own = GetComponent(type);
+            if (own != null) return own;
             foreach (GameObject g in SelfAndDescendants(includeInactive))
             {
                 Component c = g.GetComponent(type);
@@ -150,7 +163,7 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
-            return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
+            return Typed(type, SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents(type)));
         }
 
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
@@ -172,7 +185,7 @@ namespace UnityEngine
         public Component[] GetComponentsInParent(Type type) { return GetComponentsInParent(type, false); }
         public Component[] GetComponentsInParent(Type type, bool includeInactive)
         {
-            return SelfAndAncestors().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents(type)).ToArray();
+            return Typed(type, SelfAndAncestors().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents(type)));
         }
 
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
