@@ -137,7 +137,7 @@ namespace Selrolor.Playlive.Services
         IEnumerator Login();
         IEnumerator PersistAccount();
         IEnumerator DisableAccountPersistence();
-        IEnumerator ResumeMerging(LoginData keep, LoginData drop);
+        IEnumerator ResumeMerging(LoginData drop, LoginData keep);
     }
 
     public class LoginFlow : ILoginFlow
@@ -159,7 +159,8 @@ namespace Selrolor.Playlive.Services
             this.guestCreator = guestCreator;
         }
 
-        /// <summary>Logs in with the stored guest credentials, creating the device's guest account first when there are none.</summary>
+        /// <summary>Logs in with the stored guest credentials, creating the device's guest account first when there are none;
+        /// a signed-in Facebook user linked to the account makes it a Facebook session.</summary>
         public IEnumerator Login()
         {
             LoginError = null;
@@ -171,7 +172,8 @@ namespace Selrolor.Playlive.Services
                 if (error != null) { LoginError = error; yield break; }
                 credentials.Save(credential);
             }
-            IRequest<Session> login = global::Selrolor.Playlive.Registry.AccountRequestFactory.PrepareLoginRequest(credential.EmailAddress, credential.Password);
+            new FacebookCredentialsProvider(applicationId).TryGetCredentials(out MobileOAuthLoginData oauth, out Exception unused);
+            var login = new PlayliveRequest<Session>(s => s.Login(credential.EmailAddress, credential.Password, oauth));
             yield return login.Send();
             if (login.IsSuccessful) sessions.Session = login.Result;
             else LoginError = login.Error;
@@ -198,8 +200,8 @@ namespace Selrolor.Playlive.Services
             else PersistentAccountDisableError = request.Error;
         }
 
-        /// <summary>Continues after ManualMergeRequired: the account of `keep` goes on (with the social account linked to it).</summary>
-        public IEnumerator ResumeMerging(LoginData keep, LoginData drop)
+        /// <summary>Continues after ManualMergeRequired: the progress of `drop` is dropped, the account of `keep` goes on (with the social account linked to it).</summary>
+        public IEnumerator ResumeMerging(LoginData drop, LoginData keep)
         {
             PersistentAccountCreationError = null;
             MobileOAuthLoginData oauth = (keep as MobileOAuthLoginData) ?? (drop as MobileOAuthLoginData);

@@ -29,7 +29,6 @@ namespace Selrolor.Playlive.Services
     public interface IAccountRequestFactory
     {
         IRequest<PlayerAccount> PrepareCreateTemporaryAccountRequest(string deviceId);
-        IRequest<Session> PrepareLoginRequest(string email, string password);
     }
 
     public interface IOAuthRequestFactory
@@ -136,7 +135,6 @@ namespace Selrolor.Playlive.Services
     class AccountRequestFactory : IAccountRequestFactory
     {
         public IRequest<PlayerAccount> PrepareCreateTemporaryAccountRequest(string deviceId) { return new PlayliveRequest<PlayerAccount>(s => s.CreateTemporaryAccount(deviceId)); }
-        public IRequest<Session> PrepareLoginRequest(string email, string password) { return new PlayliveRequest<Session>(s => s.Login(email, password)); }
     }
 
     class OAuthRequestFactory : IOAuthRequestFactory

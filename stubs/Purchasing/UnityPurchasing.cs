@@ -134,6 +134,8 @@ namespace UnityEngine.Purchasing
     {
         // When set, the next purchase is paid: the product gets a receipt and goes to ProcessPurchase. It resets itself.
         public static bool NextPurchaseSucceeds;
+        // The receipts (their "json" part) issued as paid, which the server stand-in's validation accepts once each.
+        internal static readonly HashSet<string> PaidReceipts = new HashSet<string>();
 
         IStoreListener listener;
         List<Product> productList = new List<Product>();
@@ -155,9 +157,9 @@ namespace UnityEngine.Purchasing
             }
             NextPurchaseSucceeds = false;
             string transaction = Guid.NewGuid().ToString("N");
-            string payload = MiniJSON.JsonEncode(new Dictionary<string, object> {
-                { "json", MiniJSON.JsonEncode(new Dictionary<string, object> { { "orderId", transaction }, { "productId", product.definition.storeSpecificId } }) },
-                { "signature", string.Empty } });
+            string json = MiniJSON.JsonEncode(new Dictionary<string, object> { { "orderId", transaction }, { "productId", product.definition.storeSpecificId } });
+            PaidReceipts.Add(json);
+            string payload = MiniJSON.JsonEncode(new Dictionary<string, object> { { "json", json }, { "signature", string.Empty } });
             product.transactionID = transaction;
             product.receipt = MiniJSON.JsonEncode(new Dictionary<string, object> {
                 { "Store", "StandInStore" }, { "TransactionID", transaction }, { "Payload", payload } });

@@ -1,6 +1,6 @@
 // Stand-in for the Playlive platform server: in process, no network. Accounts and sessions,
 // profiles, inventories, exchange, item upgrades, messages, relations, clans, scores and
-// leaderboards, IAP validation (always unpaid) and resources served from data/. State is kept in
+// leaderboards, IAP validation (unpaid unless the billing stand-in issued the receipt as paid) and resources served from data/. State is kept in
 // memory and saved to a JSON file under Application.persistentDataPath.
 using System;
 using System.Collections.Generic;
@@ -143,7 +143,7 @@ namespace Selrolor.Playlive.Server
             foreach (var a in amounts)
             {
                 uint n = a.Value * times;
-                inventory[a.Key] -= n;
+                if ((inventory[a.Key] -= n) == 0) inventory.Remove(a.Key);
                 record[a.Key] = (record.TryGetValue(a.Key, out uint r) ? r : 0) + n;
             }
         }
@@ -176,14 +176,14 @@ namespace Selrolor.Playlive.Server
             return account;
         }
 
-        public Session Login(string email, string password)
+        /// <summary>With the social user that is signed in on the device and linked to the account, the session carries the provider.</summary>
+        public Session Login(string email, string password, MobileOAuthLoginData oauth = null)
         {
             PlayerAccount account = state.Accounts.Find(a => a.Email == email);
             if (account == null) throw new UndefinedObjectException("No account for " + email);
             if (account.Password != password) throw new IllegalAccessException("Wrong password");
-            var session = new Session { Id = NewId(), AccountId = account.Id, Created = Now };
-            state.Sessions.Add(session);
-            return session;
+            bool linked = oauth != null && state.OAuths.Exists(o => o.AccountId == account.Id && o.ProviderName == oauth.Provider.Value && o.UserId == oauth.UserId);
+            return NewSession(account, linked ? oauth.Provider.Value : null, linked ? oauth.AccessToken : null);
         }
 
         public IList<AccountOAuth> GetAuthentications(Criteria criteria)
@@ -430,7 +430,8 @@ namespace Selrolor.Playlive.Server
             return transaction;
         }
 
-        /// <summary>Receipt validation: no store can be asked here, so every receipt is unpaid and refused.</summary>
+        /// <summary>Receipt validation: a receipt that the billing stand-in issued as paid is accepted once and grants the
+        /// package's content; every other receipt is unpaid and refused.</summary>
         public IAPTransaction ValidateIAP(string store, IAPValidationData data)
         {
             Caller();
@@ -439,6 +440,14 @@ namespace Selrolor.Playlive.Server
             if (transaction != null)
             {
                 transaction.PriceReal = data.Fulfillment.PriceReal;
+                if (data is IAPValidationDataGoogle google && UnityEngine.Purchasing.StandInStore.PaidReceipts.Remove(google.Message))
+                {
+                    transaction.Status = "successful";
+                    IAPPackage package = Data.Resources<IAPPackage>().Find(p => p.Id == transaction.PackageId);
+                    Give(InventoryOf(transaction.ProfileId), package.Content.AddedValue.ToDictionary(v => v.ItemLabel, v => v.Quantity), null);
+                    Changed();
+                    return transaction;
+                }
                 transaction.Status = data.Fulfillment.PriceReal == "to_invalidate" ? "invalidated" : "rejected";
                 Changed();
             }
