@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using TdF.Shop;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using Selrolor.Playlive;
+using Selrolor.Social.Clans;
+using Selrolor.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -28,6 +33,15 @@ namespace Game.Tests
             typeof(IAPManager).GetField("m_StoreController", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(Selrolor.Playlive.Services.SessionProvider).GetProperty("Session").SetValue(Selrolor.Playlive.Registry.SessionProvider, null);
             Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+        }
+
+        // Another device: its own device id and preferences, the same server.
+        static void NewDevice()
+        {
+            File.Delete(Path.Combine(Application.HomeFolder, "device-id"));
+            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Save();
+            Restart();
         }
 
         static void SetField(object target, string name, object value)
@@ -69,6 +83,125 @@ namespace Game.Tests
             Assert.Equal("done", outcome);
         }
 
+        // The clan scene: its context with the installers it holds, the bridge to the player's profile,
+        // and its screens (inactive until opened).
+        static GameObject ClanScene()
+        {
+            new GameObject("ClanDataBridge").AddComponent<ClanDataBrigde>();
+            var scene = new GameObject("Clans");
+            scene.SetActive(false);
+            var main = scene.AddComponent<ClansMainInstaller>();
+            SetField(main, "popup", scene.AddComponent<PopupFadingAnimation>());
+            SetField(main, "clanChatServiceProvider", scene.AddComponent<ClanChatPlayliveAndPhoton>());
+            var context = scene.AddComponent<Zenject.SceneContext>();
+            context.Installers.Add(main);
+            context.Installers.Add(scene.AddComponent<ClanCreateInstaller>());
+            foreach (Type screen in new[] { typeof(CreateClan), typeof(ClanChatController) })
+            {
+                var child = new GameObject(screen.Name);
+                child.transform.SetParent(scene.transform);
+                child.SetActive(false);
+                Fill(child.AddComponent(screen));
+            }
+            scene.SetActive(true);
+            EngineLoop.RunFrames(1);
+            return scene;
+        }
+
+        // Gives each unset field of a screen that holds a scene object a fresh one, as the scene would.
+        static void Fill(Component screen)
+        {
+            foreach (FieldInfo field in screen.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                bool component = typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract;
+                if (field.GetValue(screen) != null || !(component || field.FieldType == typeof(GameObject))) continue;
+                var child = new GameObject(field.Name);
+                child.transform.SetParent(screen.transform);
+                field.SetValue(screen, component ? child.AddComponent(field.FieldType) : child);
+            }
+        }
+
+        // A service as the scene's clan-creation screen has it injected.
+        static T Service<T>(GameObject clans)
+        {
+            CreateClan screen = clans.GetComponentInChildren<CreateClan>(true);
+            return (T)typeof(CreateClan).GetProperties(BindingFlags.Instance | BindingFlags.NonPublic).First(p => p.PropertyType == typeof(T)).GetValue(screen);
+        }
+
+        static string NewClan(GameObject clans, string name)
+        {
+            string clanId = null;
+            Service<IClanCreateService>(clans).TryToCreateAClan(new ClanBasicInfo(name, 1, "Riders", 0, "FR"), id => clanId = id);
+            Assert.True(EngineLoop.RunUntil(() => clanId != null, 300));
+            return clanId;
+        }
+
+        static List<ClanMemberInfo> Members(GameObject clans, string clanId)
+        {
+            List<ClanMemberInfo> members = null;
+            Service<IClanInfoGetter>(clans).GetClanMembers(clanId, (list, ok) => members = list);
+            Assert.True(EngineLoop.RunUntil(() => members != null, 300));
+            return members;
+        }
+
+        [Fact]
+        public void CreatingAClanReadsThePlayersCoinsAndMakesThePlayerItsOwner()
+        {
+            StartFresh();
+            GameObject clans = ClanScene();
+            var player = Service<ICurrentPlayerInfoGetterAndSetter>(clans);
+            bool loaded = false;
+            player.LoadPlayerProfile(() => loaded = true);
+            Assert.True(loaded);
+
+            bool? given = null;
+            PlayerInventory.Instance.AddItems(new Selrolor.Playlive.Entities.ItemsCollection { { "C_SOFT", 12000 } }, ok => given = ok);
+            Assert.True(EngineLoop.RunUntil(() => given != null, 300));
+            int coins = -1;
+            player.GetCurrentPlayerCurrency(amount => coins = amount);
+            Assert.True(EngineLoop.RunUntil(() => coins >= 0, 300));
+            Assert.Equal(12000, coins);
+
+            string clanId = NewClan(clans, "LES GRIMPEURS");
+            Assert.NotEmpty(clanId);
+            Assert.Equal(PlayerProfile.Instance.GetProfile().Id, Assert.Single(Members(clans, clanId)).MemberID);
+        }
+
+        [Fact]
+        public void APlayerJoinsAnotherPlayersClanAndLeavesIt()
+        {
+            StartFresh();
+            string clanId = NewClan(ClanScene(), "LES ROULEURS");
+            NewDevice();
+            GameObject clans = ClanScene();
+            var player = Service<ICurrentPlayerInfoGetterAndSetter>(clans);
+            player.LoadPlayerProfile(() => { });
+
+            bool? joined = null;
+            player.SetCurrentPlayerClanID(clanId, ok => joined = ok);
+            Assert.True(EngineLoop.RunUntil(() => joined != null, 300));
+            Assert.True(joined);
+            Assert.Equal(2, Members(clans, clanId).Count);
+
+            bool? left = null;
+            player.CurrentPlayerLeavesClan(clanId, ok => left = ok);
+            Assert.True(EngineLoop.RunUntil(() => left != null, 300));
+            Assert.True(left);
+            Assert.Single(Members(clans, clanId));
+        }
+
+        [Fact]
+        public void OpeningTheClanChatShowsTheClanOnFirstOpening()
+        {
+            StartFresh();
+            GameObject clans = ClanScene();
+            NewClan(clans, "LES SPRINTEURS");
+            ClanChatController chat = clans.GetComponentInChildren<ClanChatController>(true);
+            chat.gameObject.SetActive(true);
+            var name = (TMPro.TextMeshProUGUI)typeof(ClanChatController).GetField("ClanName", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(chat);
+            Assert.True(EngineLoop.RunUntil(() => name.text == "LES SPRINTEURS", 300));
+        }
+
         [Fact]
         public void FacebookSignInOnASecondDeviceKeepingTheOnlineProgressOpensTheFirstDevicesProfile()
         {
@@ -78,12 +211,8 @@ namespace Game.Tests
             var loading = new GameObject("Loading");
             Await((ok, fail) => TdF.Account.AccountFlowManager.Instance.AttachFacebook(loading, ok, fail));
 
-            // The second device: its own device id and preferences, the same server.
             Facebook.Unity.FB.SetStandInUser(null, null);
-            File.Delete(Path.Combine(Application.HomeFolder, "device-id"));
-            PlayerPrefs.DeleteAll();
-            PlayerPrefs.Save();
-            Restart();
+            NewDevice();
             Assert.NotEqual(online, PlayerProfile.Instance.GetProfile().Id);
 
             var merge = Modal<AbstractModalController>("MergeModal");
