@@ -117,6 +117,7 @@ namespace Game.Tests
                 if (field.GetValue(screen) != null || !(component || field.FieldType == typeof(GameObject))) continue;
                 var child = new GameObject(field.Name);
                 child.transform.SetParent(screen.transform);
+                if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(field.FieldType)) child.AddComponent<UnityEngine.UI.Image>();
                 field.SetValue(screen, component ? child.AddComponent(field.FieldType) : child);
             }
         }
@@ -200,6 +201,25 @@ namespace Game.Tests
             chat.gameObject.SetActive(true);
             var name = (TMPro.TextMeshProUGUI)typeof(ClanChatController).GetField("ClanName", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(chat);
             Assert.True(EngineLoop.RunUntil(() => name.text == "LES SPRINTEURS", 300));
+        }
+
+        [Fact]
+        public void TheLoginScreenChecksATypedTeamNameAndHidesItsLoadingOverlay()
+        {
+            StartFresh();
+            var screen = new GameObject("LoginScreen");
+            screen.SetActive(false);
+            var login = screen.AddComponent<LoginScreen>();
+            Fill(login);
+            screen.SetActive(true);
+            EngineLoop.RunFrames(2);
+
+            login.InputField.text = "Les Echappes";
+            login.ValidateTeamName();
+            Assert.True(login.Loading.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => !login.Loading.activeSelf, 300));
+            Assert.True(login.GreenTick.activeSelf);
+            Assert.True(login.ConfirmButton.interactable);
         }
 
         [Fact]
