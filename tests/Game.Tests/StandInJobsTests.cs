@@ -222,6 +222,49 @@ namespace Game.Tests
             Assert.True(login.ConfirmButton.interactable);
         }
 
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child.AddComponent<T>();
+        }
+
+        // The main menu's screen manager with its first screen, the wheel of fortune, a transition
+        // screen and a panel, as the menu scene holds them.
+        static TDFScreenManager MainMenu()
+        {
+            Modal<AbstractModalController>("NoInternetModal");
+            var menu = new GameObject("ScreenManager");
+            menu.SetActive(false);
+            var manager = menu.AddComponent<TDFScreenManager>();
+            manager.screenList = new AbstractScreen[0];
+            manager.currentScreen = manager.MainScreen = Child<AbstractScreen>(menu, "MainScreen");
+            var wheel = new GameObject("WheelOfFortuneScreen");
+            wheel.transform.SetParent(menu.transform);
+            wheel.AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
+            Fill(manager.WheelOfFortuneScreen = wheel.AddComponent<Selrolor.TdF.WheelOfFortuneScreen>());
+            Child<TransitionScreen>(menu, "Transition");
+            Child<InteractiveElement>(menu, "Panel");
+            menu.SetActive(true);
+            return manager;
+        }
+
+        [Fact]
+        public void TheMainMenuStartsWithItsFirstScreenInAndTheWheelOfFortuneReady()
+        {
+            StartFresh();
+            PlayliveManager.Instance.OnSessionExpiredException = null;
+            TDFScreenManager menu = MainMenu();
+            EngineLoop.RunFrames(3);
+
+            Assert.True(menu.MainScreen.gameObject.activeSelf);
+            Assert.False(menu.GetComponentInChildren<TransitionScreen>(true).gameObject.activeSelf);
+            Assert.False(menu.transform.Find("Panel").gameObject.activeSelf);
+            Assert.NotNull(menu.WheelOfFortuneScreen.GetComponent<Selrolor.WheelOfFortune.WheelOfFortune>().GetCurrentConfiguration());
+            // The server-error, no-internet and session-expiry popups are wired.
+            Assert.NotNull(PlayliveManager.Instance.OnSessionExpiredException);
+        }
+
         [Fact]
         public void FacebookSignInOnASecondDeviceKeepingTheOnlineProgressOpensTheFirstDevicesProfile()
         {
