@@ -108,18 +108,43 @@ namespace Game.Tests
             return scene;
         }
 
-        // Gives each unset field of a screen that holds a scene object a fresh one, as the scene would.
-        static void Fill(Component screen)
+        // Gives each unset field of a screen that holds scene objects (lists too) fresh ones, as the
+        // scene would, and fills the components made so, a few levels down.
+        static void Fill(Component screen, int depth = 3)
         {
-            foreach (FieldInfo field in screen.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            // The fields of the screen's own classes, not those its bases hold for the screen manager.
+            var fields = new List<FieldInfo>();
+            for (Type t = screen.GetType(); t.Assembly == typeof(AbstractScreen).Assembly && t != typeof(AbstractScreen) && t != typeof(InteractiveElement); t = t.BaseType)
+                fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+            foreach (FieldInfo field in fields)
             {
-                bool component = typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract;
-                if (field.GetValue(screen) != null || !(component || field.FieldType == typeof(GameObject))) continue;
-                var child = new GameObject(field.Name);
-                child.transform.SetParent(screen.transform);
-                if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(field.FieldType)) child.AddComponent<UnityEngine.UI.Image>();
-                field.SetValue(screen, component ? child.AddComponent(field.FieldType) : child);
+                object value = field.GetValue(screen);
+                bool list = field.FieldType.IsArray || field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>);
+                Type type = field.FieldType.IsArray ? field.FieldType.GetElementType() : list ? field.FieldType.GetGenericArguments()[0] : field.FieldType;
+                bool scene = typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract;
+                if (!(scene || list && value == null) || (list ? value != null && ((System.Collections.IList)value).Count > 0 : !(value == null || value is UnityEngine.Object o && o == null))) continue;
+                var made = Enumerable.Range(0, !list ? 1 : scene || type.IsValueType ? 10 : 0).Select(i => scene ? Made(screen, field.Name, type, depth) : Activator.CreateInstance(type)).ToArray();
+                if (!list) field.SetValue(screen, made[0]);
+                else
+                {
+                    var items = (System.Collections.IList)Activator.CreateInstance(field.FieldType.IsArray ? type.MakeArrayType() : field.FieldType, field.FieldType.IsArray ? new object[] { made.Length } : new object[0]);
+                    for (int i = 0; i < made.Length; i++) if (field.FieldType.IsArray) items[i] = made[i]; else items.Add(made[i]);
+                    field.SetValue(screen, items);
+                }
             }
+        }
+
+        static object Made(Component screen, string name, Type type, int depth)
+        {
+            if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
+                return type == typeof(Material) ? new Material((Shader)null) : Activator.CreateInstance(type, true);
+            var child = new GameObject(name);
+            child.transform.SetParent(screen.transform);
+            if (type == typeof(GameObject)) return child;
+            if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(type)) child.AddComponent<UnityEngine.UI.Image>();
+            Component made = child.GetComponent(type) ?? child.AddComponent(type);
+            if (depth > 0) Fill(made, depth - 1);
+            return made;
         }
 
         // A service as the scene's clan-creation screen has it injected.
@@ -226,6 +251,8 @@ namespace Game.Tests
         {
             var child = new GameObject(name);
             child.transform.SetParent(parent.transform);
+            // Screens and panels are drawn on their own canvas.
+            child.AddComponent<Canvas>();
             return child.AddComponent<T>();
         }
 
@@ -245,6 +272,15 @@ namespace Game.Tests
             Fill(manager.WheelOfFortuneScreen = wheel.AddComponent<Selrolor.TdF.WheelOfFortuneScreen>());
             Child<TransitionScreen>(menu, "Transition");
             Child<InteractiveElement>(menu, "Panel");
+            Fill(manager.ShopScreen = Child<ShopScreen>(menu, "ShopScreen"));
+            Fill(manager.CyclistDetailScreen = Child<CyclistDetailScreen>(menu, "CyclistDetailScreen"));
+            manager.TeamManagment = Child<AbstractScreen>(menu, "TeamManagement");
+            Fill(manager.topUI = Child<MainHUD>(menu, "TopUI"));
+            manager.TutorialController = Child<TutorialController>(menu, "Tutorial");
+            manager.LoadingScreen = new GameObject("Loading");
+            manager.AnimatorFade = menu.AddComponent<Animator>();
+            Fill(manager.TeamWidget = Child<TeamSelectionWidget>(menu, "TeamWidget"));
+            Fill(manager.BoostersWidget = Child<Selrolor.TdF.BoosterSelectionWidget>(menu, "BoostersWidget"));
             menu.SetActive(true);
             return manager;
         }
@@ -263,6 +299,49 @@ namespace Game.Tests
             Assert.NotNull(menu.WheelOfFortuneScreen.GetComponent<Selrolor.WheelOfFortune.WheelOfFortune>().GetCurrentConfiguration());
             // The server-error, no-internet and session-expiry popups are wired.
             Assert.NotNull(PlayliveManager.Instance.OnSessionExpiredException);
+        }
+
+        [Fact]
+        public void SellingARiderPaysTheRewardAndTheRiderLeavesTheTeam()
+        {
+            StartFresh();
+            bool? given = null;
+            PlayerInventory.Instance.AddItems(new Selrolor.Playlive.Entities.ItemsCollection { { "I_Cyclist_7", 1 } }, ok => given = ok);
+            Assert.True(EngineLoop.RunUntil(() => given != null, 300));
+            int coins = ServerAmount("C_SOFT");
+            Assert.Contains(7, PlayerInventory.Instance.BoughtCyclistsIds);
+
+            var popup = Modal<Selrolor.TdF.SellRiderConfirmationPopup>("SellRiderConfirmationPopupModal");
+            Fill(popup);
+            // Each reward label sits in its row, which the popup shows or hides.
+            foreach (string label in new[] { "softRewardLabel", "hardRewardLabel", "bikePartsRewardLabel" })
+            {
+                var row = new GameObject("Row");
+                row.transform.SetParent(popup.transform);
+                var cell = new GameObject("Cell");
+                cell.transform.SetParent(row.transform);
+                var text = (Component)typeof(Selrolor.TdF.SellRiderConfirmationPopup).GetField(label, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(popup);
+                text.transform.SetParent(cell.transform);
+            }
+            var card = new GameObject("CyclistCard");
+            card.SetActive(false);
+            Fill(card.AddComponent<CyclistCardView>());
+            SetField(popup, "cardPrefab", card);
+            var claim = Modal<Selrolor.TdF.BikePartsEventClaimPopup>("BikePartsEventClaimModal");
+            Fill(claim);
+            // One reward view per kind of bike part.
+            var views = (System.Collections.IList)typeof(Selrolor.TdF.BikePartsEventClaimPopup).GetField("bikeRewards", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(claim);
+            while (views.Count > Enum.GetValues(typeof(BikePartType)).Length) views.RemoveAt(views.Count - 1);
+            TDFScreenManager menu = MainMenu();
+            EngineLoop.RunFrames(3);
+
+            var detail = (CyclistDetailScreen)menu.CyclistDetailScreen;
+            SetField(detail, "cyclistData", new CyclistData(GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == 7), null));
+            int reward = PlayliveManager.Instance.GetSellingCyclistReward(7).SoftReward;
+            detail.SellCyclistTapped();
+            popup.ConfirmTapped();
+            Assert.True(EngineLoop.RunUntil(() => !PlayerInventory.Instance.BoughtCyclistsIds.Contains(7), 600));
+            Assert.Equal(coins + reward, ServerAmount("C_SOFT"));
         }
 
         [Fact]
