@@ -138,8 +138,11 @@ namespace Game.Tests
         {
             if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
                 return type == typeof(Material) ? new Material((Shader)null) : Activator.CreateInstance(type, true);
+            // Each in a holder of its own, as a prefab nests its parts.
+            var holder = new GameObject(name);
+            holder.transform.SetParent(screen.transform);
             var child = new GameObject(name);
-            child.transform.SetParent(screen.transform);
+            child.transform.SetParent(holder.transform);
             if (type == typeof(GameObject)) return child;
             if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(type)) child.AddComponent<UnityEngine.UI.Image>();
             Component made = child.GetComponent(type) ?? child.AddComponent(type);
@@ -256,6 +259,20 @@ namespace Game.Tests
             return child.AddComponent<T>();
         }
 
+        // A rider card as its prefab holds it.
+        static GameObject Card()
+        {
+            var card = new GameObject("CyclistCard", typeof(RectTransform));
+            card.SetActive(false);
+            Fill(card.AddComponent<CyclistCardView>());
+            return card;
+        }
+
+        static TeamController TeamOf(TDFScreenManager menu)
+        {
+            return (TeamController)typeof(TeamSelectionWidget).GetField("teamController", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu.TeamWidget);
+        }
+
         // The main menu's screen manager with its first screen, the wheel of fortune, a transition
         // screen and a panel, as the menu scene holds them.
         static TDFScreenManager MainMenu()
@@ -280,6 +297,9 @@ namespace Game.Tests
             manager.LoadingScreen = new GameObject("Loading");
             manager.AnimatorFade = menu.AddComponent<Animator>();
             Fill(manager.TeamWidget = Child<TeamSelectionWidget>(menu, "TeamWidget"));
+            CardsScroller riders = TeamOf(manager).replacmentController.scroller;
+            Fill(riders);
+            riders.cardPrefab = Card();
             Fill(manager.BoostersWidget = Child<Selrolor.TdF.BoosterSelectionWidget>(menu, "BoostersWidget"));
             menu.SetActive(true);
             return manager;
@@ -302,6 +322,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ChoosingTheTeamListsThePlayersRidersAndHidesTheSpareCards()
+        {
+            StartFresh();
+            TDFScreenManager menu = MainMenu();
+            EngineLoop.RunFrames(3);
+
+            TeamController team = TeamOf(menu);
+            team.ToReplaceCards();
+            var cards = team.replacmentController.scroller.cardPrefabList.Select(c => c.GetComponent<CyclistCardView>()).ToList();
+            var shown = cards.Where(c => c.gameObject.activeSelf).Select(c => c.cyclistModel.StaticData.CyclistId);
+            Assert.Equal(PlayerInventory.Instance.BoughtCyclistsIds.OrderBy(id => id), shown.OrderBy(id => id));
+            Assert.Equal(cards.Count - 5, cards.Count(c => !c.gameObject.activeSelf));
+        }
+
+        [Fact]
         public void SellingARiderPaysTheRewardAndTheRiderLeavesTheTeam()
         {
             StartFresh();
@@ -313,20 +348,7 @@ namespace Game.Tests
 
             var popup = Modal<Selrolor.TdF.SellRiderConfirmationPopup>("SellRiderConfirmationPopupModal");
             Fill(popup);
-            // Each reward label sits in its row, which the popup shows or hides.
-            foreach (string label in new[] { "softRewardLabel", "hardRewardLabel", "bikePartsRewardLabel" })
-            {
-                var row = new GameObject("Row");
-                row.transform.SetParent(popup.transform);
-                var cell = new GameObject("Cell");
-                cell.transform.SetParent(row.transform);
-                var text = (Component)typeof(Selrolor.TdF.SellRiderConfirmationPopup).GetField(label, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(popup);
-                text.transform.SetParent(cell.transform);
-            }
-            var card = new GameObject("CyclistCard");
-            card.SetActive(false);
-            Fill(card.AddComponent<CyclistCardView>());
-            SetField(popup, "cardPrefab", card);
+            SetField(popup, "cardPrefab", Card());
             var claim = Modal<Selrolor.TdF.BikePartsEventClaimPopup>("BikePartsEventClaimModal");
             Fill(claim);
             // One reward view per kind of bike part.
