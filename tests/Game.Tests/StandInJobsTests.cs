@@ -367,6 +367,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheCashPageListsTheLightningBoltPacksOfTheStore()
+        {
+            StartFresh();
+            var cashPage = new GameObject("CashPage");
+            cashPage.SetActive(false);
+            var page = cashPage.AddComponent<PurchasePageController>();
+            Fill(page);
+            page.cardPrefab.AddComponent<PurchaseCardView>().currentContent = new PurchaseCardView.PurchaseContentView
+            {
+                confirmButton = Child<UnityEngine.UI.Button>(page.cardPrefab, "Buy"),
+                blocker = new GameObject("Blocker")
+            };
+            cashPage.SetActive(true);
+            EngineLoop.RunFrames(2);
+
+            Assert.Equal(new[] { "bolts_1", "bolts_2", "bolts_3", "bolts_4" }, page.cardsList.Select(card => card.purchaseModel.storeId));
+            Assert.False(page.ShopNotInitializedCorrectlyInfoParent.activeSelf);
+        }
+
+        [Fact]
         public void FacebookSignInOnASecondDeviceKeepingTheOnlineProgressOpensTheFirstDevicesProfile()
         {
             StartFresh();
