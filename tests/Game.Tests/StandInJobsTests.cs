@@ -96,16 +96,22 @@ namespace Game.Tests
             var context = scene.AddComponent<Zenject.SceneContext>();
             context.Installers.Add(main);
             context.Installers.Add(scene.AddComponent<ClanCreateInstaller>());
-            foreach (Type screen in new[] { typeof(CreateClan), typeof(ClanChatController) })
-            {
-                var child = new GameObject(screen.Name);
-                child.transform.SetParent(scene.transform);
-                child.SetActive(false);
-                Fill(child.AddComponent(screen));
-            }
+            Hidden<CreateClan>("CreateClan", scene);
+            Hidden<ClanChatController>("ClanChat", scene);
             scene.SetActive(true);
             EngineLoop.RunFrames(1);
             return scene;
+        }
+
+        // A screen as the scene holds it, inactive until shown.
+        static T Hidden<T>(string name, GameObject parent = null) where T : Component
+        {
+            var holder = new GameObject(name);
+            if (parent != null) holder.transform.SetParent(parent.transform);
+            holder.SetActive(false);
+            T screen = holder.AddComponent<T>();
+            Fill(screen);
+            return screen;
         }
 
         // Gives each unset field of a screen that holds scene objects (lists too) fresh ones, as the
@@ -235,11 +241,8 @@ namespace Game.Tests
         public void TheLoginScreenChecksATypedTeamNameAndHidesItsLoadingOverlay()
         {
             StartFresh();
-            var screen = new GameObject("LoginScreen");
-            screen.SetActive(false);
-            var login = screen.AddComponent<LoginScreen>();
-            Fill(login);
-            screen.SetActive(true);
+            var login = Hidden<LoginScreen>("LoginScreen");
+            login.gameObject.SetActive(true);
             EngineLoop.RunFrames(2);
 
             login.InputField.text = "Les Echappes";
@@ -370,16 +373,13 @@ namespace Game.Tests
         public void TheCashPageListsTheLightningBoltPacksOfTheStore()
         {
             StartFresh();
-            var cashPage = new GameObject("CashPage");
-            cashPage.SetActive(false);
-            var page = cashPage.AddComponent<PurchasePageController>();
-            Fill(page);
+            var page = Hidden<PurchasePageController>("CashPage");
             page.cardPrefab.AddComponent<PurchaseCardView>().currentContent = new PurchaseCardView.PurchaseContentView
             {
                 confirmButton = Child<UnityEngine.UI.Button>(page.cardPrefab, "Buy"),
                 blocker = new GameObject("Blocker")
             };
-            cashPage.SetActive(true);
+            page.gameObject.SetActive(true);
             EngineLoop.RunFrames(2);
 
             Assert.Equal(new[] { "bolts_1", "bolts_2", "bolts_3", "bolts_4" }, page.cardsList.Select(card => card.purchaseModel.storeId));
