@@ -8,7 +8,6 @@ using TdF.ResourcesManagement;
 using TdF.Shop;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using Selrolor.Playlive;
 using Selrolor.Social.Clans;
 using Selrolor.UI;
 using Xunit;
