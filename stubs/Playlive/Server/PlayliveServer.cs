@@ -1,7 +1,8 @@
 // Stand-in for the Playlive platform server: in process, no network. Accounts and sessions,
 // profiles, inventories, exchange, item upgrades, messages, relations, clans, scores and
-// leaderboards, IAP validation (unpaid unless the billing stand-in issued the receipt as paid) and resources served from data/. State is kept in
-// memory and saved to a JSON file under Application.persistentDataPath.
+// leaderboards, IAP validation (unpaid unless the billing stand-in issued the receipt as paid) and
+// resources served from data/. State is kept in memory and saved to a JSON file under
+// Application.persistentDataPath.
 using System;
 using System.Collections.Generic;
 using System.IO;
