@@ -434,5 +434,23 @@ namespace Game.Tests
             Assert.Equal("paid", outcome);
             Assert.Equal(bolts + 100, ServerAmount("C_HARD"));
         }
+
+        [Fact]
+        public void AReceiptTheStoreDidNotIssueIsRefusedAndGrantsNothing()
+        {
+            StartFresh();
+            var package = ItemDatabase.Instance.GetIAP("IAP_Bolts_1");
+            int bolts = ServerAmount("C_HARD");
+            Selrolor.Playlive.Entities.IAPTransaction started = null;
+            PlayliveManager.Instance.StartIAPTransaction(package, t => started = t, (ex, prepared) => { });
+            Assert.True(EngineLoop.RunUntil(() => started != null, 300));
+
+            string outcome = null;
+            var forged = new System.Collections.Hashtable { { "json", "{\"orderId\":\"forged\",\"productId\":\"bolts_1\"}" }, { "signature", "" } };
+            PlayliveManager.Instance.IAPBuy(started.Id, forged, "1.99 USD", t => outcome = "paid", (ex, prepared) => outcome = "refused");
+            Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
+            Assert.Equal("refused", outcome);
+            Assert.Equal(bolts, ServerAmount("C_HARD"));
+        }
     }
 }
