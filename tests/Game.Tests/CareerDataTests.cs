@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Selrolor.TdF;
+using TdF.Player;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The career, jerseys, promotions and daily rewards as data/ numbers and fills them: the
+    /// game loaded by the start scene, then the screens' own handlers.
+    /// </summary>
+    [Collection("Engine")]
+    public class CareerDataTests
+    {
+        static void Start(string name)
+        {
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N")));
+            EngineLoop.Reset();
+            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child.AddComponent<T>();
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            return Child<RectTransform>(parent, name).gameObject;
+        }
+
+        // A screen as the menu scene holds it: a canvas and an animator under the screen manager.
+        static T Screen<T>(GameObject menu, string name) where T : AbstractScreen
+        {
+            GameObject screen = Child(menu, name);
+            screen.AddComponent<Canvas>();
+            screen.AddComponent<Animator>();
+            return screen.AddComponent<T>();
+        }
+
+        // The objects a scene gives a behaviour's serialized fields: a child object for each object
+        // field, a child with the component for each component field (its own fields filled in
+        // turn), empty lists.
+        static T Filled<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject go = Child(parent, name);
+            T component = (T)go.AddComponent(typeof(T));
+            Fill(component, 2);
+            return component;
+        }
+
+        static void Fill(Component component, int depth)
+        {
+            for (Type type = component.GetType(); type != null && type.Assembly != typeof(GameObject).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || field.GetValue(component) != null && !(field.GetValue(component) is UnityEngine.Object))
+                        continue;
+                    if (field.GetValue(component) as UnityEngine.Object != null)
+                        continue;
+                    Type t = field.FieldType;
+                    if (t == typeof(GameObject))
+                        field.SetValue(component, Child(component.gameObject, field.Name));
+                    else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && depth > 0)
+                    {
+                        GameObject go = Child(component.gameObject, field.Name);
+                        Component child = go.GetComponent(t) ?? go.AddComponent(t);
+                        field.SetValue(component, child);
+                        Fill(child, depth - 1);
+                    }
+                    else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                        field.SetValue(component, Activator.CreateInstance(t));
+                }
+            }
+        }
+
+        // The menu scene's screen manager (its own start is the menu's, not these tests') and
+        // modal manager holding the given modals.
+        static TDFScreenManager Menu(params AbstractModalController[] modals)
+        {
+            GameObject menu = new GameObject("TDFScreenManager");
+            menu.SetActive(false);
+            TDFScreenManager screens = Filled<TDFScreenManager>(menu, "Screens");
+            ScreenManager.Instance = screens;
+            GameObject modalRoot = new GameObject("ModalManager");
+            modalRoot.SetActive(false);
+            ModalManager modalManager = modalRoot.AddComponent<ModalManager>();
+            modalManager.modals = modals.ToList();
+            modalRoot.SetActive(true);
+            return screens;
+        }
+
+        static T Modal<T>(string name) where T : AbstractModalController
+        {
+            GameObject root = new GameObject(name);
+            root.SetActive(false);
+            root.AddComponent<RectTransform>();
+            T modal = root.AddComponent<T>();
+            Fill(modal, 2);
+            return modal;
+        }
+
+        static void Grant(string item, uint amount)
+        {
+            bool? added = null;
+            PlayerInventory.Instance.AddItems(new Selrolor.Playlive.Entities.ItemsCollection { { item, amount } }, ok => added = ok);
+            Assert.True(EngineLoop.RunUntil(() => added != null, 300));
+            Assert.True(added);
+        }
+
+        static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        // The career screen opens on the season's first competition, 1001, unlocked, and its card
+        // leads to that competition with its stages.
+        [Fact]
+        public void TheCareerScreenOpensOnCompetition1001AndItsStages()
+        {
+            Start("career");
+
+            GameObject card = new GameObject("CompetitionStepCard");
+            card.AddComponent<RectTransform>();
+            card.AddComponent<LayoutElement>();
+            CompetitionStepCardView view = card.AddComponent<CompetitionStepCardView>();
+            view.careerLabel = Child<TextMeshProUGUI>(card, "CareerLabel");
+            view.competitionStepLabel = Child<TextMeshProUGUI>(card, "CompetitionStepLabel");
+            view.progressLabel = Child<TextMeshProUGUI>(Child(card, "Progress"), "ProgressLabel");
+            view.warningLabel = Child<TextMeshProUGUI>(card, "WarningLabel");
+            view.finishToUnlockLabel = Child<TextMeshProUGUI>(card, "FinishToUnlockLabel");
+            view.mainButton = Child<Button>(card, "MainButton");
+            view.warningContainer = Child(card, "Warning");
+            view.lockPanel = Child(card, "Lock");
+            view.commingSoonPanel = Child(card, "ComingSoon");
+            view.LetsGoParent = Child(card, "LetsGo");
+            view.Logo = Child<Image>(card, "Logo");
+            view.ImageCompetition = Child<Image>(card, "ImageCompetition");
+            view.LockImage = Child<Image>(card, "LockImage");
+            SetField(view, "performanceStars", new List<StarView>());
+            SetField(view, "rewardsAwaitingButton", Child(card, "RewardsAwaiting"));
+
+            // The menu's screen manager, the career screen with its card list and the stages screen.
+            GameObject menu = new GameObject("ScreenManager");
+            menu.SetActive(false);
+            ScreenManager screens = menu.AddComponent<ScreenManager>();
+            CareerScreen screen = Screen<CareerScreen>(menu, "CareerScreen");
+            GameObject scroll = Child(screen.gameObject, "Scroll");
+            DraggedPanel panel = Child(scroll, "Content").AddComponent<DraggedPanel>();
+            panel.scroll = scroll.AddComponent<ScrollRect>();
+            panel.contents = new List<RectTransform>();
+            CareersCardsList cards = panel.gameObject.AddComponent<CareersCardsList>();
+            cards.spacingPrefab = new GameObject("Spacing");
+            cards.spacingPrefab.AddComponent<RectTransform>();
+            cards.cardPrefab = card;
+            cards.contentPanel = panel.GetComponent<RectTransform>();
+            cards.parentTransform = cards.contentPanel;
+            cards.draggedPanel = panel;
+            screen.DraggedPanel = panel;
+            screen.CareerCardList = cards;
+            screen.LeftArrow = Child(screen.gameObject, "LeftArrow");
+            screen.RightArrow = Child(screen.gameObject, "RightArrow");
+            AbstractScreen stagesPage = Screen<AbstractScreen>(menu, "StagesScreen");
+            cards.targetScreen = stagesPage;
+            screens.screenList = new[] { screen, stagesPage };
+            screens.currentScreen = screen;
+            menu.SetActive(true);
+            EngineLoop.RunFrames(2);
+
+            screen.TransitionIn();
+            EngineLoop.RunFrames(2);
+
+            // The season's competition, 1001, is the open card; the next is locked.
+            Assert.Equal(1001, PlayerProfile.Instance.GetSeasonCurrentCompetitionId());
+            Assert.Equal(3, cards.CareerStepsCards.Count);
+            CompetitionStepCardView first = cards.CareerStepsCards[0];
+            Assert.False(first.lockPanel.activeSelf);
+            Assert.True(first.LetsGoParent.activeSelf);
+            Assert.True(cards.CareerStepsCards[1].lockPanel.activeSelf);
+
+            // A tap on its card selects it and opens its stages.
+            first.mainButton.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => screens.currentScreen == stagesPage, 300));
+            CompetitionStateData competition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
+            Assert.Equal(1001, competition.StaticData.CompetitionId);
+            Assert.Equal(new long[] { 100101, 100102, 100103, 100104 }, competition.EtapesDataList.Select(e => e.StaticData.EtapeId));
+
+            // Choosing the first stage starts its race.
+            StagesScreen stages = stagesPage.gameObject.AddComponent<StagesScreen>();
+            int tickets = GameDataManager.Instance.PlayerStateData.TourTickets;
+            stages.toGame(1);
+            Assert.Equal(100101, competition.SelectedEtapeId);
+            Assert.Equal(tickets - competition.EtapesDataList[0].StaticData.StaminaCost, GameDataManager.Instance.PlayerStateData.TourTickets);
+            EngineLoop.Reset();
+        }
+
+        // The team wears the default jersey, 23, free and so owned; another is chosen in the
+        // jersey shop (its card's tap handler) and bought with hard currency. Every rival gets a
+        // jersey.
+        [Fact]
+        public void AJerseyIsChosenInTheShopAndBought()
+        {
+            Start("jersey");
+            Assert.Equal(23, GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey.JerseyDataId);
+            Assert.Contains(23, PlayerProfile.Instance.GetBoughtJerseysIds());
+            foreach (char c in "@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]")
+                Assert.NotNull(GameDataManager.Instance.JerseysStaticDataList.Find(j => j.JerseyDataId == JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName(c + "Rival")));
+            Grant("C_HARD", 1000);
+
+            BuyJerseyModal buy = Modal<BuyJerseyModal>("BuyJerseyModal");
+            buy.PrefabCard = new GameObject("JerseyCard");
+            buy.PrefabCard.AddComponent<RectTransform>();
+            Fill(buy.PrefabCard.AddComponent<JerseyCardView>(), 1);
+            Menu(buy);
+            GameObject root = new GameObject("JerseyShop");
+            root.SetActive(false);
+            JerseyShop shop = root.AddComponent<JerseyShop>();
+
+            // A tap on a jersey card not owned opens the buy modal; confirming buys it.
+            JerseyStaticData chosen = GameDataManager.Instance.JerseysStaticDataList.Find(j => j.JerseyDataId == 11);
+            typeof(JerseyShop).GetMethod("CardSelected", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(shop, new object[] { chosen });
+            Assert.True(buy.gameObject.activeSelf);
+            buy.onConfirm();
+            Assert.True(EngineLoop.RunUntil(() => PlayerProfile.Instance.GetBoughtJerseysIds().Contains(11), 300));
+            Assert.Equal(1000 - chosen.Cost, PlayerInventory.Instance.HardCurrencyAmount);
+            EngineLoop.Reset();
+        }
+    }
+}
