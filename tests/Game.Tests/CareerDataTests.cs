@@ -49,12 +49,13 @@ namespace Game.Tests
 
         // The objects a scene gives a behaviour's serialized fields: a child object for each object
         // field, a child with the component for each component field (its own fields filled in
-        // turn), empty lists.
+        // turn; the screen manager is the menu's one; a screen has its canvas and animator, is
+        // built and has no transition screens), empty lists.
         static T Filled<T>(GameObject parent, string name) where T : Component
         {
             GameObject go = Child(parent, name);
             T component = (T)go.AddComponent(typeof(T));
-            Fill(component, 2);
+            Fill(component, 3);
             return component;
         }
 
@@ -71,12 +72,19 @@ namespace Game.Tests
                     Type t = field.FieldType;
                     if (t == typeof(GameObject))
                         field.SetValue(component, Child(component.gameObject, field.Name));
-                    else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && depth > 0)
+                    else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !typeof(ScreenManager).IsAssignableFrom(t) && depth > 0
+                        && !(component is AbstractScreen && typeof(AbstractScreen).IsAssignableFrom(t)))
                     {
                         GameObject go = Child(component.gameObject, field.Name);
                         Component child = go.GetComponent(t) ?? go.AddComponent(t);
                         field.SetValue(component, child);
                         Fill(child, depth - 1);
+                        if (child is AbstractScreen screen)
+                        {
+                            go.AddComponent<Canvas>();
+                            go.AddComponent<Animator>();
+                            screen.Build();
+                        }
                     }
                     else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
                         field.SetValue(component, Activator.CreateInstance(t));
@@ -84,14 +92,16 @@ namespace Game.Tests
             }
         }
 
-        // The menu scene's screen manager (its own start is the menu's, not these tests') and
-        // modal manager holding the given modals.
+        // The menu scene's screen manager (its own start is the menu's, not these tests') on the
+        // main screen, and the modal manager holding the given modals.
         static TDFScreenManager Menu(params AbstractModalController[] modals)
         {
             GameObject menu = new GameObject("TDFScreenManager");
             menu.SetActive(false);
             TDFScreenManager screens = Filled<TDFScreenManager>(menu, "Screens");
             ScreenManager.Instance = screens;
+            screens.currentScreen = Screen<AbstractScreen>(new GameObject("Canvas"), "MainScreen");
+            screens.currentScreen.Build();
             GameObject modalRoot = new GameObject("ModalManager");
             modalRoot.SetActive(false);
             ModalManager modalManager = modalRoot.AddComponent<ModalManager>();
@@ -233,6 +243,36 @@ namespace Game.Tests
             buy.onConfirm();
             Assert.True(EngineLoop.RunUntil(() => PlayerProfile.Instance.GetBoughtJerseysIds().Contains(11), 300));
             Assert.Equal(1000 - chosen.Cost, PlayerInventory.Instance.HardCurrencyAmount);
+            EngineLoop.Reset();
+        }
+    
+        // At launch the starter promotion is offered at the new player's tier (5) and shown; bought,
+        // its contents are given without taking any cash, and the purchase stays in its history.
+        [Fact]
+        public void APromotionIsTriggeredShownBoughtAndKeptInHistory()
+        {
+            Start("promotion");
+            CombinedPromotionPopup popup = Modal<CombinedPromotionPopup>("CombinedPromotionPopupModal");
+            Menu(popup);
+
+            // The player, still at the new player's tier, last saw a starter promotion four days ago.
+            GameDataManager.Instance.PromotionHistory.SetLastPromotionDate(1, ServerTime.Now.AddDays(-4));
+            GameDataManager.Instance.PlayerStateData.CheckForPromotions(null, PromotionWhenToStart.GAME_LAUNCH);
+            PromotionData offered = Assert.Single(GameDataManager.Instance.PlayerStateData.CurrentPlayerPromotions);
+            Assert.Equal(1, offered.StaticData.Id);
+            Assert.True(popup.gameObject.activeSelf);
+
+            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+            int hard = PlayerInventory.Instance.HardCurrencyAmount;
+            UnityEngine.Purchasing.StandInStore.NextPurchaseSucceeds = true;
+            popup.ConfirmTapped();
+            Assert.True(EngineLoop.RunUntil(() => GameDataManager.Instance.PromotionHistory.GetAmountOfBoughtPromotion(offered.StaticData.Type) == 1, 600));
+            Assert.True(PlayerInventory.Instance.SoftCurrencyAmount >= soft + offered.StaticData.SoftCurrencyToGive);
+            Assert.True(PlayerInventory.Instance.HardCurrencyAmount >= hard + offered.StaticData.HardCurrencyToGive);
+
+            // The history is saved in the profile: a new load finds the purchase.
+            PlayerProfile.Instance.LoadPromotionHistoryData();
+            Assert.Equal(1, PlayerProfile.Instance.PromotionHistory.GetAmountOfBoughtPromotion(offered.StaticData.Type));
             EngineLoop.Reset();
         }
     }
