@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Selrolor.TdF;
 using TdF.Player;
+using TdF.Shop;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -251,6 +252,9 @@ namespace Game.Tests
         [Fact]
         public void APromotionIsTriggeredShownBoughtAndKeptInHistory()
         {
+            // A launch finds no store connection (IAPManager keeps it in statics across starts).
+            foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+                typeof(IAPManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Start("promotion");
             CombinedPromotionPopup popup = Modal<CombinedPromotionPopup>("CombinedPromotionPopupModal");
             Menu(popup);
