@@ -279,5 +279,60 @@ namespace Game.Tests
             Assert.Equal(1, PlayerProfile.Instance.PromotionHistory.GetAmountOfBoughtPromotion(offered.StaticData.Type));
             EngineLoop.Reset();
         }
+    
+        // On day 3 of the streak the claim gives the day's one reward, its bike parts, and the
+        // bonus slot picked the day before (slot 3) gives its reward.
+        [Fact]
+        public void ADailyRewardClaimGivesTheDaysRewardAndTheBonusPicked()
+        {
+            Start("dailyreward");
+            int today = DailyRewardsContainer.GetCurrentDay();
+            PlayerProfile.Instance.SetDaysInRow_DailyReward(3);
+            PlayerProfile.Instance.SetDayOfLastDailyReward(today - 1);
+            // The game's daily reward service (its locator is internal to the game).
+            Type locator = typeof(GameDataManager).Assembly.GetType("Selrolor.TdF.ServiceLocator");
+            object services = locator.BaseType.GetProperty("Instance").GetValue(null);
+            IDailyRewardService service = (IDailyRewardService)locator.GetProperty("DailyReward").GetValue(services);
+            service.SetExtraRewardForDay(today - 1, 3);
+
+            ClaimDailyRewardModal modal = Modal<ClaimDailyRewardModal>("ClaimDailyRewardModal");
+            GameObject[] slots = Enumerable.Range(1, 3).Select(i => Child(modal.gameObject, "Slot" + i)).ToArray();
+            SetField(modal, "extraParents", slots.Select(g => g.transform).ToList());
+            SetField(modal, "extraQuantities", slots.Select(g => Child<TextMeshProUGUI>(g, "Quantity")).ToList());
+            SetField(modal, "extraBikePartLevels", slots.Select(g => Child<TextMeshProUGUI>(Child(g, "Level"), "Label")).ToList());
+            SetField(modal, "extraIcons", slots.Select(g => Child<Image>(g, "Icon")).ToList());
+            SetField(modal, "selectedStates", slots.Select(g => Child(g, "Selected")).ToList());
+            TDFScreenManager screens = Menu(modal, Modal<BikePartsReceivedInfoPopup>("BikePartsReceivedInfoPopupModal"));
+            screens.DailyTasksScreen = Screen<DailyTasksScreen>(new GameObject("DailyTasksCanvas"), "DailyTasksScreen");
+            GameObject hub = new GameObject("MainScreen");
+            hub.SetActive(false);
+            DailyRewardsContainer rewards = Filled<DailyRewardsContainer>(hub, "DailyRewards");
+            List<DailyRewardEntry> days = Enumerable.Range(1, 7).Select(d => Filled<DailyRewardEntry>(rewards.gameObject, "Day" + d)).ToList();
+            SetField(rewards, "dailyRewardEntries", days);
+            hub.SetActive(true);
+            Assert.True(rewards.Setup());
+            // Day 3 shows the reward its claim gives.
+            Assert.Equal("+ 2", ((TextMeshProUGUI)typeof(DailyRewardEntry).GetField("RewardValue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(days[2])).text);
+
+            DailyRewardData day3 = GameDataManager.Instance.DailyRewardsList.Find(r => r.DayInRow == 3);
+            int bonus = service.GetExtraRewardForDay(today - 1);
+            string bonusItem = day3.GetExtraRewardItemLabel(bonus, service.GetExtraRewardDataForDay(today - 1).SelectedBikePartLevel);
+            Assert.NotNull(bonusItem);
+            int bonusAmount = day3.GetExtraRewardAmount(bonus);
+            int had = PlayerInventory.Instance.GetAmountOfItemsPlayerHas(bonusItem);
+            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+            int parts = Singleton<BikeManager>.Instance.GetTotalAmountOfBikeParts();
+
+            rewards.OnDailyRewardPressed();
+            Assert.True(modal.gameObject.activeSelf);
+            modal.onConfirm();
+            Assert.True(EngineLoop.RunUntil(() => PlayerProfile.Instance.GetDaysInRow_DailyReward() == 4, 600));
+            EngineLoop.RunFrames(10);
+            Assert.Equal(today, PlayerProfile.Instance.GetDayOfLastDailyReward());
+            Assert.True(PlayerInventory.Instance.GetAmountOfItemsPlayerHas(bonusItem) >= had + bonusAmount);
+            Assert.True(Singleton<BikeManager>.Instance.GetTotalAmountOfBikeParts() >= parts + day3.bikePartsAmount);
+            Assert.Equal(soft + (bonusItem == "C_SOFT" ? bonusAmount : 0), PlayerInventory.Instance.SoftCurrencyAmount);
+            EngineLoop.Reset();
+        }
     }
 }
