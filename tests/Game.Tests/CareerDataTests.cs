@@ -129,6 +129,11 @@ namespace Game.Tests
             Assert.True(added);
         }
 
+        static object Get(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
         static void SetField(object target, string name, object value)
         {
             target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
@@ -206,12 +211,43 @@ namespace Game.Tests
             Assert.Equal(1001, competition.StaticData.CompetitionId);
             Assert.Equal(new long[] { 100101, 100102, 100103, 100104 }, competition.EtapesDataList.Select(e => e.StaticData.EtapeId));
 
+            // The first stage recommends sprinters: the team's one sprinter scores two points.
+            List<CyclistData> riders = GameDataManager.Instance.PlayerStateData.TeamDataList[0].Cyclists;
+            Assert.Equal(1, riders.Count(c => c.StaticData.Type == CyclistType.SPRINTER));
+            Assert.Equal(2, CareerTeamController.SetupCompatibilityBar(null, riders));
+
             // Choosing the first stage starts its race.
             StagesScreen stages = stagesPage.gameObject.AddComponent<StagesScreen>();
             int tickets = GameDataManager.Instance.PlayerStateData.TourTickets;
             stages.toGame(1);
             Assert.Equal(100101, competition.SelectedEtapeId);
             Assert.Equal(tickets - competition.EtapesDataList[0].StaticData.StaminaCost, GameDataManager.Instance.PlayerStateData.TourTickets);
+            EngineLoop.Reset();
+        }
+
+        // The objectives of competition 1001, as its stages screen shows them: its four stages by
+        // kind, its objective; it is the season's competition, so no button leads to the next.
+        [Fact]
+        public void TheObjectivesOfCompetition1001AreShown()
+        {
+            Start("objectives");
+            Menu();
+            GameObject root = new GameObject("StagesScreen");
+            root.SetActive(false);
+            ObjectivesController objectives = Filled<ObjectivesController>(root, "Objectives");
+            CompetitionThumbView listing = Filled<CompetitionThumbView>(root, "StageTypeListing");
+            listing.type = EtapeSubType.NORMAL_FLAT;
+            listing.iconList = Enumerable.Range(1, 7).Select(i => Child(listing.gameObject, "Icon" + i)).ToList();
+            SetField(objectives, "typeOfStageListingPrefab", listing.gameObject);
+            SetField(objectives, "bikePartsRewardPrefab", Filled<BikePartRewardUI>(root, "BikePartReward").gameObject);
+            root.SetActive(true);
+
+            CompetitionStateData competition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
+            Assert.Equal(1001, competition.StaticData.CompetitionId);
+            typeof(ObjectivesController).GetMethod("setStateData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(objectives, new object[] { competition });
+            Assert.Equal("4", ((TextMeshProUGUI)Get(objectives, "etapesCountLabel")).text);
+            Assert.Equal(competition.StaticData.Name, ((TextMeshProUGUI)Get(objectives, "objectiveLabel")).text);
+            Assert.False(((GameObject)Get(objectives, "continueToNextCompetitionButton")).activeSelf);
             EngineLoop.Reset();
         }
 
