@@ -27,6 +27,14 @@ namespace Game.Tests
             Assert.True(StartScene.Run(StartScene.Build(), () => { }));
         }
 
+        // A scene object as it is before the scene is switched on.
+        static GameObject Inactive(string name)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            return go;
+        }
+
         static T Child<T>(GameObject parent, string name) where T : Component
         {
             GameObject child = new GameObject(name);
@@ -97,14 +105,12 @@ namespace Game.Tests
         // main screen, and the modal manager holding the given modals.
         static TDFScreenManager Menu(params AbstractModalController[] modals)
         {
-            GameObject menu = new GameObject("TDFScreenManager");
-            menu.SetActive(false);
+            GameObject menu = Inactive("TDFScreenManager");
             TDFScreenManager screens = Filled<TDFScreenManager>(menu, "Screens");
             ScreenManager.Instance = screens;
             screens.currentScreen = Screen<AbstractScreen>(new GameObject("Canvas"), "MainScreen");
             screens.currentScreen.Build();
-            GameObject modalRoot = new GameObject("ModalManager");
-            modalRoot.SetActive(false);
+            GameObject modalRoot = Inactive("ModalManager");
             ModalManager modalManager = modalRoot.AddComponent<ModalManager>();
             modalManager.modals = modals.ToList();
             modalRoot.SetActive(true);
@@ -113,8 +119,7 @@ namespace Game.Tests
 
         static T Modal<T>(string name) where T : AbstractModalController
         {
-            GameObject root = new GameObject(name);
-            root.SetActive(false);
+            GameObject root = Inactive(name);
             root.AddComponent<RectTransform>();
             T modal = root.AddComponent<T>();
             Fill(modal, 2);
@@ -167,8 +172,7 @@ namespace Game.Tests
             SetField(view, "rewardsAwaitingButton", Child(card, "RewardsAwaiting"));
 
             // The menu's screen manager, the career screen with its card list and the stages screen.
-            GameObject menu = new GameObject("ScreenManager");
-            menu.SetActive(false);
+            GameObject menu = Inactive("ScreenManager");
             ScreenManager screens = menu.AddComponent<ScreenManager>();
             CareerScreen screen = Screen<CareerScreen>(menu, "CareerScreen");
             GameObject scroll = Child(screen.gameObject, "Scroll");
@@ -232,8 +236,7 @@ namespace Game.Tests
         {
             Start("objectives");
             Menu();
-            GameObject root = new GameObject("StagesScreen");
-            root.SetActive(false);
+            GameObject root = Inactive("StagesScreen");
             ObjectivesController objectives = Filled<ObjectivesController>(root, "Objectives");
             CompetitionThumbView listing = Filled<CompetitionThumbView>(root, "StageTypeListing");
             listing.type = EtapeSubType.NORMAL_FLAT;
@@ -269,8 +272,7 @@ namespace Game.Tests
             buy.PrefabCard.AddComponent<RectTransform>();
             Fill(buy.PrefabCard.AddComponent<JerseyCardView>(), 1);
             Menu(buy);
-            GameObject root = new GameObject("JerseyShop");
-            root.SetActive(false);
+            GameObject root = Inactive("JerseyShop");
             JerseyShop shop = root.AddComponent<JerseyShop>();
 
             // A tap on a jersey card not owned opens the buy modal; confirming buys it.
@@ -290,8 +292,7 @@ namespace Game.Tests
         {
             Start("rival");
             Menu();
-            GameObject root = new GameObject("LeaguesScreen");
-            root.SetActive(false);
+            GameObject root = Inactive("LeaguesScreen");
             LeaguesScreenGroupRanking group = Filled<LeaguesScreenGroupRanking>(root, "GroupRanking");
             SetField(group, "rankingRowPrefab", Filled<RankingDetailContainer>(root, "RankingRow").gameObject);
             root.SetActive(true);
@@ -372,8 +373,7 @@ namespace Game.Tests
             SetField(modal, "selectedStates", slots.Select(g => Child(g, "Selected")).ToList());
             TDFScreenManager screens = Menu(modal, Modal<BikePartsReceivedInfoPopup>("BikePartsReceivedInfoPopupModal"));
             screens.DailyTasksScreen = Screen<DailyTasksScreen>(new GameObject("DailyTasksCanvas"), "DailyTasksScreen");
-            GameObject hub = new GameObject("MainScreen");
-            hub.SetActive(false);
+            GameObject hub = Inactive("MainScreen");
             DailyRewardsContainer rewards = Filled<DailyRewardsContainer>(hub, "DailyRewards");
             List<DailyRewardEntry> days = Enumerable.Range(1, 7).Select(d => Filled<DailyRewardEntry>(rewards.gameObject, "Day" + d)).ToList();
             SetField(rewards, "dailyRewardEntries", days);
