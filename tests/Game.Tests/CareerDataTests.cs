@@ -1,0 +1,406 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Selrolor.TdF;
+using TdF.Player;
+using TdF.Shop;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The career, jerseys, promotions and daily rewards as data/ numbers and fills them: the
+    /// game loaded by the start scene, then the screens' own handlers.
+    /// </summary>
+    [Collection("Engine")]
+    public class CareerDataTests
+    {
+        static void Start(string name)
+        {
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N")));
+            EngineLoop.Reset();
+            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+        }
+
+        // A scene object as it is before the scene is switched on.
+        static GameObject Inactive(string name)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            return go;
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child.AddComponent<T>();
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            return Child<RectTransform>(parent, name).gameObject;
+        }
+
+        // A screen as the menu scene holds it: a canvas and an animator under the screen manager.
+        static T Screen<T>(GameObject menu, string name) where T : AbstractScreen
+        {
+            GameObject screen = Child(menu, name);
+            screen.AddComponent<Canvas>();
+            screen.AddComponent<Animator>();
+            return screen.AddComponent<T>();
+        }
+
+        // The objects a scene gives a behaviour's serialized fields: a child object for each object
+        // field, a child with the component for each component field (its own fields filled in
+        // turn; the screen manager is the menu's one; a screen has its canvas and animator, is
+        // built and has no transition screens), empty lists.
+        static T Filled<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject go = Child(parent, name);
+            T component = (T)go.AddComponent(typeof(T));
+            Fill(component, 3);
+            return component;
+        }
+
+        static void Fill(Component component, int depth)
+        {
+            for (Type type = component.GetType(); type != null && type.Assembly != typeof(GameObject).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || field.GetValue(component) != null && !(field.GetValue(component) is UnityEngine.Object))
+                        continue;
+                    if (field.GetValue(component) as UnityEngine.Object != null)
+                        continue;
+                    Type t = field.FieldType;
+                    if (t == typeof(GameObject))
+                        field.SetValue(component, Child(component.gameObject, field.Name));
+                    else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !typeof(ScreenManager).IsAssignableFrom(t) && depth > 0
+                        && !(component is AbstractScreen && typeof(AbstractScreen).IsAssignableFrom(t)))
+                    {
+                        GameObject go = Child(component.gameObject, field.Name);
+                        Component child = go.GetComponent(t) ?? go.AddComponent(t);
+                        field.SetValue(component, child);
+                        Fill(child, depth - 1);
+                        if (child is AbstractScreen screen)
+                        {
+                            go.AddComponent<Canvas>();
+                            go.AddComponent<Animator>();
+                            screen.Build();
+                        }
+                    }
+                    else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                        field.SetValue(component, Activator.CreateInstance(t));
+                }
+            }
+        }
+
+        // The menu scene's screen manager (its own start is the menu's, not these tests') on the
+        // main screen, and the modal manager holding the given modals.
+        static TDFScreenManager Menu(params AbstractModalController[] modals)
+        {
+            GameObject menu = Inactive("TDFScreenManager");
+            TDFScreenManager screens = Filled<TDFScreenManager>(menu, "Screens");
+            ScreenManager.Instance = screens;
+            screens.currentScreen = Screen<AbstractScreen>(new GameObject("Canvas"), "MainScreen");
+            screens.currentScreen.Build();
+            GameObject modalRoot = Inactive("ModalManager");
+            ModalManager modalManager = modalRoot.AddComponent<ModalManager>();
+            modalManager.modals = modals.ToList();
+            modalRoot.SetActive(true);
+            return screens;
+        }
+
+        static T Modal<T>(string name) where T : AbstractModalController
+        {
+            GameObject root = Inactive(name);
+            root.AddComponent<RectTransform>();
+            T modal = root.AddComponent<T>();
+            Fill(modal, 2);
+            return modal;
+        }
+
+        static void Grant(string item, uint amount)
+        {
+            bool? added = null;
+            PlayerInventory.Instance.AddItems(new Selrolor.Playlive.Entities.ItemsCollection { { item, amount } }, ok => added = ok);
+            Assert.True(EngineLoop.RunUntil(() => added != null, 300));
+            Assert.True(added);
+        }
+
+        static object Get(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        // The career screen opens on the season's first competition, 1001, unlocked, and its card
+        // leads to that competition with its stages.
+        [Fact]
+        public void TheCareerScreenOpensOnCompetition1001AndItsStages()
+        {
+            Start("career");
+
+            GameObject card = new GameObject("CompetitionStepCard");
+            card.AddComponent<RectTransform>();
+            card.AddComponent<LayoutElement>();
+            CompetitionStepCardView view = card.AddComponent<CompetitionStepCardView>();
+            view.careerLabel = Child<TextMeshProUGUI>(card, "CareerLabel");
+            view.competitionStepLabel = Child<TextMeshProUGUI>(card, "CompetitionStepLabel");
+            view.progressLabel = Child<TextMeshProUGUI>(Child(card, "Progress"), "ProgressLabel");
+            view.warningLabel = Child<TextMeshProUGUI>(card, "WarningLabel");
+            view.finishToUnlockLabel = Child<TextMeshProUGUI>(card, "FinishToUnlockLabel");
+            view.mainButton = Child<Button>(card, "MainButton");
+            view.warningContainer = Child(card, "Warning");
+            view.lockPanel = Child(card, "Lock");
+            view.commingSoonPanel = Child(card, "ComingSoon");
+            view.LetsGoParent = Child(card, "LetsGo");
+            view.Logo = Child<Image>(card, "Logo");
+            view.ImageCompetition = Child<Image>(card, "ImageCompetition");
+            view.LockImage = Child<Image>(card, "LockImage");
+            SetField(view, "performanceStars", new List<StarView>());
+            SetField(view, "rewardsAwaitingButton", Child(card, "RewardsAwaiting"));
+
+            // The menu's screen manager, the career screen with its card list and the stages screen.
+            GameObject menu = Inactive("ScreenManager");
+            ScreenManager screens = menu.AddComponent<ScreenManager>();
+            CareerScreen screen = Screen<CareerScreen>(menu, "CareerScreen");
+            GameObject scroll = Child(screen.gameObject, "Scroll");
+            DraggedPanel panel = Child(scroll, "Content").AddComponent<DraggedPanel>();
+            panel.scroll = scroll.AddComponent<ScrollRect>();
+            panel.contents = new List<RectTransform>();
+            CareersCardsList cards = panel.gameObject.AddComponent<CareersCardsList>();
+            cards.spacingPrefab = new GameObject("Spacing");
+            cards.spacingPrefab.AddComponent<RectTransform>();
+            cards.cardPrefab = card;
+            cards.contentPanel = panel.GetComponent<RectTransform>();
+            cards.parentTransform = cards.contentPanel;
+            cards.draggedPanel = panel;
+            screen.DraggedPanel = panel;
+            screen.CareerCardList = cards;
+            screen.LeftArrow = Child(screen.gameObject, "LeftArrow");
+            screen.RightArrow = Child(screen.gameObject, "RightArrow");
+            AbstractScreen stagesPage = Screen<AbstractScreen>(menu, "StagesScreen");
+            cards.targetScreen = stagesPage;
+            screens.screenList = new[] { screen, stagesPage };
+            screens.currentScreen = screen;
+            menu.SetActive(true);
+            EngineLoop.RunFrames(2);
+
+            screen.TransitionIn();
+            EngineLoop.RunFrames(2);
+
+            // The season's competition, 1001, is the open card; the next is locked.
+            Assert.Equal(1001, PlayerProfile.Instance.GetSeasonCurrentCompetitionId());
+            Assert.Equal(3, cards.CareerStepsCards.Count);
+            CompetitionStepCardView first = cards.CareerStepsCards[0];
+            Assert.False(first.lockPanel.activeSelf);
+            Assert.True(first.LetsGoParent.activeSelf);
+            Assert.True(cards.CareerStepsCards[1].lockPanel.activeSelf);
+
+            // A tap on its card selects it and opens its stages.
+            first.mainButton.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => screens.currentScreen == stagesPage, 300));
+            CompetitionStateData competition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
+            Assert.Equal(1001, competition.StaticData.CompetitionId);
+            Assert.Equal(new long[] { 100101, 100102, 100103, 100104 }, competition.EtapesDataList.Select(e => e.StaticData.EtapeId));
+
+            // The first stage recommends sprinters: the team's one sprinter scores two points.
+            List<CyclistData> riders = GameDataManager.Instance.PlayerStateData.TeamDataList[0].Cyclists;
+            Assert.Equal(1, riders.Count(c => c.StaticData.Type == CyclistType.SPRINTER));
+            Assert.Equal(2, CareerTeamController.SetupCompatibilityBar(null, riders));
+
+            // Choosing the first stage starts its race.
+            StagesScreen stages = stagesPage.gameObject.AddComponent<StagesScreen>();
+            int tickets = GameDataManager.Instance.PlayerStateData.TourTickets;
+            stages.toGame(1);
+            Assert.Equal(100101, competition.SelectedEtapeId);
+            Assert.Equal(tickets - competition.EtapesDataList[0].StaticData.StaminaCost, GameDataManager.Instance.PlayerStateData.TourTickets);
+            EngineLoop.Reset();
+        }
+
+        // The objectives of competition 1001, as its stages screen shows them: its four stages by
+        // kind, its objective; it is the season's competition, so no button leads to the next.
+        [Fact]
+        public void TheObjectivesOfCompetition1001AreShown()
+        {
+            Start("objectives");
+            Menu();
+            GameObject root = Inactive("StagesScreen");
+            ObjectivesController objectives = Filled<ObjectivesController>(root, "Objectives");
+            CompetitionThumbView listing = Filled<CompetitionThumbView>(root, "StageTypeListing");
+            listing.type = EtapeSubType.NORMAL_FLAT;
+            listing.iconList = Enumerable.Range(1, 7).Select(i => Child(listing.gameObject, "Icon" + i)).ToList();
+            SetField(objectives, "typeOfStageListingPrefab", listing.gameObject);
+            SetField(objectives, "bikePartsRewardPrefab", Filled<BikePartRewardUI>(root, "BikePartReward").gameObject);
+            root.SetActive(true);
+
+            CompetitionStateData competition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
+            Assert.Equal(1001, competition.StaticData.CompetitionId);
+            typeof(ObjectivesController).GetMethod("setStateData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(objectives, new object[] { competition });
+            Assert.Equal("4", ((TextMeshProUGUI)Get(objectives, "etapesCountLabel")).text);
+            Assert.Equal(competition.StaticData.Name, ((TextMeshProUGUI)Get(objectives, "objectiveLabel")).text);
+            Assert.False(((GameObject)Get(objectives, "continueToNextCompetitionButton")).activeSelf);
+            EngineLoop.Reset();
+        }
+
+        // The team wears the default jersey, 23, free and so owned; another is chosen in the
+        // jersey shop (its card's tap handler) and bought with hard currency. Every rival gets a
+        // jersey.
+        [Fact]
+        public void AJerseyIsChosenInTheShopAndBought()
+        {
+            Start("jersey");
+            Assert.Equal(23, GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey.JerseyDataId);
+            Assert.Contains(23, PlayerProfile.Instance.GetBoughtJerseysIds());
+            foreach (char c in "@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]")
+                Assert.NotNull(GameDataManager.Instance.JerseysStaticDataList.Find(j => j.JerseyDataId == JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName(c + "Rival")));
+            Grant("C_HARD", 1000);
+
+            BuyJerseyModal buy = Modal<BuyJerseyModal>("BuyJerseyModal");
+            buy.PrefabCard = new GameObject("JerseyCard");
+            buy.PrefabCard.AddComponent<RectTransform>();
+            Fill(buy.PrefabCard.AddComponent<JerseyCardView>(), 1);
+            Menu(buy);
+            GameObject root = Inactive("JerseyShop");
+            JerseyShop shop = root.AddComponent<JerseyShop>();
+
+            // A tap on a jersey card not owned opens the buy modal; confirming buys it.
+            JerseyStaticData chosen = GameDataManager.Instance.JerseysStaticDataList.Find(j => j.JerseyDataId == 11);
+            typeof(JerseyShop).GetMethod("CardSelected", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(shop, new object[] { chosen });
+            Assert.True(buy.gameObject.activeSelf);
+            buy.onConfirm();
+            Assert.True(EngineLoop.RunUntil(() => PlayerProfile.Instance.GetBoughtJerseysIds().Contains(11), 300));
+            Assert.Equal(1000 - chosen.Cost, PlayerInventory.Instance.HardCurrencyAmount);
+            EngineLoop.Reset();
+        }
+    
+        // The head-to-head league group lists the player, in the team's jersey, and a rival with
+        // the button to scout and challenge them.
+        [Fact]
+        public void TheLeagueGroupShowsThePlayerAndARivalToChallenge()
+        {
+            Start("rival");
+            Menu();
+            GameObject root = Inactive("LeaguesScreen");
+            LeaguesScreenGroupRanking group = Filled<LeaguesScreenGroupRanking>(root, "GroupRanking");
+            SetField(group, "rankingRowPrefab", Filled<RankingDetailContainer>(root, "RankingRow").gameObject);
+            root.SetActive(true);
+
+            string me = PlayerProfile.Instance.GetProfile().Id;
+            var rival = new Selrolor.Playlive.Entities.Profile { Id = "rival" };
+            rival.Properties["UniqueTeamName"] = "Rivals";
+            rival.Properties["Jersey"] = JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName("Rivals").ToString();
+            group.Refresh(new List<Selrolor.Playlive.Entities.Score>
+            {
+                new Selrolor.Playlive.Entities.Score { ProfileId = "rival", Profile = rival, Rank = 1, Value = 30 },
+                new Selrolor.Playlive.Entities.Score { ProfileId = me, Profile = PlayerProfile.Instance.GetProfile(), Rank = 2, Value = 20 },
+            }, null);
+
+            RankingDetailContainer[] rows = ((GameObject)Get(group, "rankingRowsParent")).GetComponentsInChildren<RankingDetailContainer>();
+            Assert.Equal(2, rows.Length);
+            Assert.Equal("Rivals", rows[0].labelRider.text);
+            Assert.True(((Button)Get(rows[0], "scoutButton")).gameObject.activeSelf);
+            Assert.False(((Button)Get(rows[1], "scoutButton")).gameObject.activeSelf);
+            Assert.Equal("2", ((TextMeshProUGUI)Get(group, "playerHighlightedRank")).text);
+            EngineLoop.Reset();
+        }
+
+        // At launch the starter promotion is offered at the new player's tier (5) and shown; bought,
+        // its contents are given without taking any cash, and the purchase stays in its history.
+        [Fact]
+        public void APromotionIsTriggeredShownBoughtAndKeptInHistory()
+        {
+            // A launch finds no store connection (IAPManager keeps it in statics across starts).
+            foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+                typeof(IAPManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Start("promotion");
+            CombinedPromotionPopup popup = Modal<CombinedPromotionPopup>("CombinedPromotionPopupModal");
+            Menu(popup);
+
+            // The player, still at the new player's tier, last saw a starter promotion four days ago.
+            GameDataManager.Instance.PromotionHistory.SetLastPromotionDate(1, ServerTime.Now.AddDays(-4));
+            GameDataManager.Instance.PlayerStateData.CheckForPromotions(null, PromotionWhenToStart.GAME_LAUNCH);
+            PromotionData offered = Assert.Single(GameDataManager.Instance.PlayerStateData.CurrentPlayerPromotions);
+            Assert.Equal(1, offered.StaticData.Id);
+            Assert.True(popup.gameObject.activeSelf);
+
+            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+            int hard = PlayerInventory.Instance.HardCurrencyAmount;
+            UnityEngine.Purchasing.StandInStore.NextPurchaseSucceeds = true;
+            popup.ConfirmTapped();
+            Assert.True(EngineLoop.RunUntil(() => GameDataManager.Instance.PromotionHistory.GetAmountOfBoughtPromotion(offered.StaticData.Type) == 1, 600));
+            Assert.True(PlayerInventory.Instance.SoftCurrencyAmount >= soft + offered.StaticData.SoftCurrencyToGive);
+            Assert.True(PlayerInventory.Instance.HardCurrencyAmount >= hard + offered.StaticData.HardCurrencyToGive);
+
+            // The history is saved in the profile: a new load finds the purchase.
+            PlayerProfile.Instance.LoadPromotionHistoryData();
+            Assert.Equal(1, PlayerProfile.Instance.PromotionHistory.GetAmountOfBoughtPromotion(offered.StaticData.Type));
+            EngineLoop.Reset();
+        }
+    
+        // On day 3 of the streak the claim gives the day's one reward, its bike parts, and the
+        // bonus slot picked the day before (slot 3) gives its reward.
+        [Fact]
+        public void ADailyRewardClaimGivesTheDaysRewardAndTheBonusPicked()
+        {
+            Start("dailyreward");
+            int today = DailyRewardsContainer.GetCurrentDay();
+            PlayerProfile.Instance.SetDaysInRow_DailyReward(3);
+            PlayerProfile.Instance.SetDayOfLastDailyReward(today - 1);
+            // The game's daily reward service (its locator is internal to the game).
+            Type locator = typeof(GameDataManager).Assembly.GetType("Selrolor.TdF.ServiceLocator");
+            object services = locator.BaseType.GetProperty("Instance").GetValue(null);
+            IDailyRewardService service = (IDailyRewardService)locator.GetProperty("DailyReward").GetValue(services);
+            service.SetExtraRewardForDay(today - 1, 3);
+
+            ClaimDailyRewardModal modal = Modal<ClaimDailyRewardModal>("ClaimDailyRewardModal");
+            GameObject[] slots = Enumerable.Range(1, 3).Select(i => Child(modal.gameObject, "Slot" + i)).ToArray();
+            SetField(modal, "extraParents", slots.Select(g => g.transform).ToList());
+            SetField(modal, "extraQuantities", slots.Select(g => Child<TextMeshProUGUI>(g, "Quantity")).ToList());
+            SetField(modal, "extraBikePartLevels", slots.Select(g => Child<TextMeshProUGUI>(Child(g, "Level"), "Label")).ToList());
+            SetField(modal, "extraIcons", slots.Select(g => Child<Image>(g, "Icon")).ToList());
+            SetField(modal, "selectedStates", slots.Select(g => Child(g, "Selected")).ToList());
+            TDFScreenManager screens = Menu(modal, Modal<BikePartsReceivedInfoPopup>("BikePartsReceivedInfoPopupModal"));
+            screens.DailyTasksScreen = Screen<DailyTasksScreen>(new GameObject("DailyTasksCanvas"), "DailyTasksScreen");
+            GameObject hub = Inactive("MainScreen");
+            DailyRewardsContainer rewards = Filled<DailyRewardsContainer>(hub, "DailyRewards");
+            List<DailyRewardEntry> days = Enumerable.Range(1, 7).Select(d => Filled<DailyRewardEntry>(rewards.gameObject, "Day" + d)).ToList();
+            SetField(rewards, "dailyRewardEntries", days);
+            hub.SetActive(true);
+            Assert.True(rewards.Setup());
+            // Day 3 shows the reward its claim gives.
+            Assert.Equal("+ 2", ((TextMeshProUGUI)typeof(DailyRewardEntry).GetField("RewardValue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(days[2])).text);
+
+            DailyRewardData day3 = GameDataManager.Instance.DailyRewardsList.Find(r => r.DayInRow == 3);
+            int bonus = service.GetExtraRewardForDay(today - 1);
+            string bonusItem = day3.GetExtraRewardItemLabel(bonus, service.GetExtraRewardDataForDay(today - 1).SelectedBikePartLevel);
+            Assert.NotNull(bonusItem);
+            int bonusAmount = day3.GetExtraRewardAmount(bonus);
+            int had = PlayerInventory.Instance.GetAmountOfItemsPlayerHas(bonusItem);
+            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+            int parts = Singleton<BikeManager>.Instance.GetTotalAmountOfBikeParts();
+
+            rewards.OnDailyRewardPressed();
+            Assert.True(modal.gameObject.activeSelf);
+            modal.onConfirm();
+            Assert.True(EngineLoop.RunUntil(() => PlayerProfile.Instance.GetDaysInRow_DailyReward() == 4, 600));
+            EngineLoop.RunFrames(10);
+            Assert.Equal(today, PlayerProfile.Instance.GetDayOfLastDailyReward());
+            Assert.True(PlayerInventory.Instance.GetAmountOfItemsPlayerHas(bonusItem) >= had + bonusAmount);
+            Assert.True(Singleton<BikeManager>.Instance.GetTotalAmountOfBikeParts() >= parts + day3.bikePartsAmount);
+            Assert.Equal(soft + (bonusItem == "C_SOFT" ? bonusAmount : 0), PlayerInventory.Instance.SoftCurrencyAmount);
+            EngineLoop.Reset();
+        }
+    }
+}
