@@ -144,7 +144,7 @@ namespace Selrolor.Playlive.Server
             foreach (var a in amounts)
             {
                 uint n = a.Value * times;
-                if ((inventory[a.Key] -= n) == 0) inventory.Remove(a.Key);
+                if ((inventory[a.Key] -= n) == 0 && !a.Key.StartsWith("C_")) inventory.Remove(a.Key); // a currency (C_...) stays, at 0
                 record[a.Key] = (record.TryGetValue(a.Key, out uint r) ? r : 0) + n;
             }
         }
@@ -424,7 +424,7 @@ namespace Selrolor.Playlive.Server
             FindProfile(profileId);
             IAPPackage package = Data.Resources<IAPPackage>().Find(p => p.Id == packageId || p.Label == packageId);
             if (package == null) throw new UndefinedObjectException("No IAP package " + packageId);
-            var transaction = new IAPTransaction { Id = NewId(), ProfileId = profileId, PackageId = package.Id, Store = store, Status = "pending", Created = Now };
+            var transaction = new IAPTransaction { Id = NewId(), ProfileId = profileId, PackageId = package.Id, Store = store, Status = "started", Created = Now };
             transaction.Properties.StoreId = package.Content.StoreId;
             state.IAPTransactions.Add(transaction);
             Changed();
