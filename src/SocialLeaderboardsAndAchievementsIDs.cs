@@ -4,9 +4,12 @@ using UnityEngine.SocialPlatforms.GameCenter;
 
 public static class SocialLeaderboardsAndAchievementsIDs
 {
+    /// <summary>
+    /// Each challenge has its own achievement; UNKNOWN has none.
+    /// </summary>
     public static string GetAchievementId(ChallengeType challengeType)
     {
-        return null;
+        return challengeType == ChallengeType.UNKNOWN ? null : "ACHIEVEMENT_ID_" + challengeType;
     }
 
     /// <summary>
