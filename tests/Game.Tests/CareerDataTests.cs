@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Selrolor.TdF;
@@ -10,6 +9,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Scene;
+using static StartScene;
 
 namespace Game.Tests
 {
@@ -20,128 +21,16 @@ namespace Game.Tests
     [Collection("Engine")]
     public class CareerDataTests
     {
-        static void Start(string name)
-        {
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
-            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
-        }
-
-        // A scene object as it is before the scene is switched on.
-        static GameObject Inactive(string name)
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            return go;
-        }
-
-        static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child.AddComponent<T>();
-        }
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            return Child<RectTransform>(parent, name).gameObject;
-        }
-
-        // A screen as the menu scene holds it: a canvas and an animator under the screen manager.
-        static T Screen<T>(GameObject menu, string name) where T : AbstractScreen
-        {
-            GameObject screen = Child(menu, name);
-            screen.AddComponent<Canvas>();
-            screen.AddComponent<Animator>();
-            return screen.AddComponent<T>();
-        }
-
-        // The objects a scene gives a behaviour's serialized fields: a child object for each object
-        // field, a child with the component for each component field (its own fields filled in
-        // turn; the screen manager is the menu's one; a screen has its canvas and animator, is
-        // built and has no transition screens), empty lists.
-        static T Filled<T>(GameObject parent, string name) where T : Component
-        {
-            GameObject go = Child(parent, name);
-            T component = (T)go.AddComponent(typeof(T));
-            Fill(component, 3);
-            return component;
-        }
-
-        static void Fill(Component component, int depth)
-        {
-            for (Type type = component.GetType(); type != null && type.Assembly != typeof(GameObject).Assembly; type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                {
-                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || field.GetValue(component) != null && !(field.GetValue(component) is UnityEngine.Object))
-                        continue;
-                    if (field.GetValue(component) as UnityEngine.Object != null)
-                        continue;
-                    Type t = field.FieldType;
-                    if (t == typeof(GameObject))
-                        field.SetValue(component, Child(component.gameObject, field.Name));
-                    else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !typeof(ScreenManager).IsAssignableFrom(t) && depth > 0
-                        && !(component is AbstractScreen && typeof(AbstractScreen).IsAssignableFrom(t)))
-                    {
-                        GameObject go = Child(component.gameObject, field.Name);
-                        Component child = go.GetComponent(t) ?? go.AddComponent(t);
-                        field.SetValue(component, child);
-                        Fill(child, depth - 1);
-                        if (child is AbstractScreen screen)
-                        {
-                            go.AddComponent<Canvas>();
-                            go.AddComponent<Animator>();
-                            screen.Build();
-                        }
-                    }
-                    else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-                        field.SetValue(component, Activator.CreateInstance(t));
-                }
-            }
-        }
-
         // The menu scene's screen manager (its own start is the menu's, not these tests') on the
-        // main screen, and the modal manager holding the given modals.
-        static TDFScreenManager Menu(params AbstractModalController[] modals)
+        // main screen, and the modal manager holding the modals made so far.
+        static TDFScreenManager Menu()
         {
-            GameObject menu = Inactive("TDFScreenManager");
-            TDFScreenManager screens = Filled<TDFScreenManager>(menu, "Screens");
+            TDFScreenManager screens = Fill(Child<TDFScreenManager>(Inactive("TDFScreenManager"), "Screens"));
             ScreenManager.Instance = screens;
             screens.currentScreen = Screen<AbstractScreen>(new GameObject("Canvas"), "MainScreen");
             screens.currentScreen.Build();
-            GameObject modalRoot = Inactive("ModalManager");
-            ModalManager modalManager = modalRoot.AddComponent<ModalManager>();
-            modalManager.modals = modals.ToList();
-            modalRoot.SetActive(true);
+            Modals();
             return screens;
-        }
-
-        static T Modal<T>(string name) where T : AbstractModalController
-        {
-            GameObject root = Inactive(name);
-            root.AddComponent<RectTransform>();
-            T modal = root.AddComponent<T>();
-            Fill(modal, 2);
-            return modal;
-        }
-
-        static void Grant(string item, uint amount)
-        {
-            bool? added = null;
-            PlayerInventory.Instance.AddItems(new Selrolor.Playlive.Entities.ItemsCollection { { item, amount } }, ok => added = ok);
-            Assert.True(EngineLoop.RunUntil(() => added != null, 300));
-            Assert.True(added);
-        }
-
-        static object Get(object target, string name)
-        {
-            return target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
-        }
-
-        static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
         }
 
         // The career screen opens on the season's first competition, 1001, unlocked, and its card
@@ -149,7 +38,7 @@ namespace Game.Tests
         [Fact]
         public void TheCareerScreenOpensOnCompetition1001AndItsStages()
         {
-            Start("career");
+            Started("career");
 
             GameObject card = new GameObject("CompetitionStepCard");
             card.AddComponent<RectTransform>();
@@ -234,15 +123,15 @@ namespace Game.Tests
         [Fact]
         public void TheObjectivesOfCompetition1001AreShown()
         {
-            Start("objectives");
+            Started("objectives");
             Menu();
             GameObject root = Inactive("StagesScreen");
-            ObjectivesController objectives = Filled<ObjectivesController>(root, "Objectives");
-            CompetitionThumbView listing = Filled<CompetitionThumbView>(root, "StageTypeListing");
+            ObjectivesController objectives = Fill(Child<ObjectivesController>(root, "Objectives"));
+            CompetitionThumbView listing = Fill(Child<CompetitionThumbView>(root, "StageTypeListing"));
             listing.type = EtapeSubType.NORMAL_FLAT;
             listing.iconList = Enumerable.Range(1, 7).Select(i => Child(listing.gameObject, "Icon" + i)).ToList();
             SetField(objectives, "typeOfStageListingPrefab", listing.gameObject);
-            SetField(objectives, "bikePartsRewardPrefab", Filled<BikePartRewardUI>(root, "BikePartReward").gameObject);
+            SetField(objectives, "bikePartsRewardPrefab", Fill(Child<BikePartRewardUI>(root, "BikePartReward")).gameObject);
             root.SetActive(true);
 
             CompetitionStateData competition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
@@ -260,18 +149,18 @@ namespace Game.Tests
         [Fact]
         public void AJerseyIsChosenInTheShopAndBought()
         {
-            Start("jersey");
+            Started("jersey");
             Assert.Equal(23, GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey.JerseyDataId);
             Assert.Contains(23, PlayerProfile.Instance.GetBoughtJerseysIds());
             foreach (char c in "@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]")
                 Assert.NotNull(GameDataManager.Instance.JerseysStaticDataList.Find(j => j.JerseyDataId == JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName(c + "Rival")));
-            Grant("C_HARD", 1000);
+            Grant(new Selrolor.Playlive.Entities.ItemsCollection { { "C_HARD", 1000 } });
 
             BuyJerseyModal buy = Modal<BuyJerseyModal>("BuyJerseyModal");
             buy.PrefabCard = new GameObject("JerseyCard");
             buy.PrefabCard.AddComponent<RectTransform>();
             Fill(buy.PrefabCard.AddComponent<JerseyCardView>(), 1);
-            Menu(buy);
+            Menu();
             GameObject root = Inactive("JerseyShop");
             JerseyShop shop = root.AddComponent<JerseyShop>();
 
@@ -290,11 +179,11 @@ namespace Game.Tests
         [Fact]
         public void TheLeagueGroupShowsThePlayerAndARivalToChallenge()
         {
-            Start("rival");
+            Started("rival");
             Menu();
             GameObject root = Inactive("LeaguesScreen");
-            LeaguesScreenGroupRanking group = Filled<LeaguesScreenGroupRanking>(root, "GroupRanking");
-            SetField(group, "rankingRowPrefab", Filled<RankingDetailContainer>(root, "RankingRow").gameObject);
+            LeaguesScreenGroupRanking group = Fill(Child<LeaguesScreenGroupRanking>(root, "GroupRanking"));
+            SetField(group, "rankingRowPrefab", Fill(Child<RankingDetailContainer>(root, "RankingRow")).gameObject);
             root.SetActive(true);
 
             string me = PlayerProfile.Instance.GetProfile().Id;
@@ -324,9 +213,9 @@ namespace Game.Tests
             // A launch finds no store connection (IAPManager keeps it in statics across starts).
             foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
                 typeof(IAPManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Start("promotion");
+            Started("promotion");
             CombinedPromotionPopup popup = Modal<CombinedPromotionPopup>("CombinedPromotionPopupModal");
-            Menu(popup);
+            Menu();
 
             // The player, still at the new player's tier, last saw a starter promotion four days ago.
             GameDataManager.Instance.PromotionHistory.SetLastPromotionDate(1, ServerTime.Now.AddDays(-4));
@@ -354,7 +243,7 @@ namespace Game.Tests
         [Fact]
         public void ADailyRewardClaimGivesTheDaysRewardAndTheBonusPicked()
         {
-            Start("dailyreward");
+            Started("dailyreward");
             int today = DailyRewardsContainer.GetCurrentDay();
             PlayerProfile.Instance.SetDaysInRow_DailyReward(3);
             PlayerProfile.Instance.SetDayOfLastDailyReward(today - 1);
@@ -371,16 +260,21 @@ namespace Game.Tests
             SetField(modal, "extraBikePartLevels", slots.Select(g => Child<TextMeshProUGUI>(Child(g, "Level"), "Label")).ToList());
             SetField(modal, "extraIcons", slots.Select(g => Child<Image>(g, "Icon")).ToList());
             SetField(modal, "selectedStates", slots.Select(g => Child(g, "Selected")).ToList());
-            TDFScreenManager screens = Menu(modal, Modal<BikePartsReceivedInfoPopup>("BikePartsReceivedInfoPopupModal"));
+            Modal<BikePartsReceivedInfoPopup>("BikePartsReceivedInfoPopupModal");
+            TDFScreenManager screens = Menu();
             screens.DailyTasksScreen = Screen<DailyTasksScreen>(new GameObject("DailyTasksCanvas"), "DailyTasksScreen");
             GameObject hub = Inactive("MainScreen");
-            DailyRewardsContainer rewards = Filled<DailyRewardsContainer>(hub, "DailyRewards");
-            List<DailyRewardEntry> days = Enumerable.Range(1, 7).Select(d => Filled<DailyRewardEntry>(rewards.gameObject, "Day" + d)).ToList();
+            DailyRewardsContainer rewards = Fill(Child<DailyRewardsContainer>(hub, "DailyRewards"));
+            // The hub's and the modal's containers each list the seven days.
+            Func<Component, List<DailyRewardEntry>> week = c => Enumerable.Range(1, 7).Select(d => Fill(Child<DailyRewardEntry>(c.gameObject, "Day" + d))).ToList();
+            List<DailyRewardEntry> days = week(rewards);
             SetField(rewards, "dailyRewardEntries", days);
+            Component modalRewards = (Component)Get(modal, "rewardsContainer");
+            SetField(modalRewards, "dailyRewardEntries", week(modalRewards));
             hub.SetActive(true);
             Assert.True(rewards.Setup());
             // Day 3 shows the reward its claim gives.
-            Assert.Equal("+ 2", ((TextMeshProUGUI)typeof(DailyRewardEntry).GetField("RewardValue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(days[2])).text);
+            Assert.Equal("+ 2", ((TextMeshProUGUI)Get(days[2], "RewardValue")).text);
 
             DailyRewardData day3 = GameDataManager.Instance.DailyRewardsList.Find(r => r.DayInRow == 3);
             int bonus = service.GetExtraRewardForDay(today - 1);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Selrolor.Playlive;
@@ -15,48 +14,28 @@ using UnityEngine.SocialPlatforms.GameCenter;
 using UnityEngine.UI;
 using Xunit;
 using Zenject;
+using static Game.Tests.Scene;
+using static StartScene;
 
 namespace Game.Tests
 {
     [Collection("Engine")]
     public class ClanAndSocialTests : IDisposable
     {
-        readonly string previousHome = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
+        readonly string previousHome = Fresh("clans");
 
         public ClanAndSocialTests()
         {
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "clans-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
             ClanSystem.Reset();
             ClanSystem.ClearCurrentView();
         }
 
         public void Dispose()
         {
-            EngineLoop.Reset();
+            End(previousHome);
             ClanSystem.Reset();
             ClanSystem.ClearCurrentView();
             GameCenterPlatform.SetStandInUser(null, null);
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", previousHome);
-        }
-
-        static T Add<T>(string name, Transform parent = null) where T : Component
-        {
-            GameObject go = new GameObject(name);
-            if (parent != null)
-                go.transform.SetParent(parent);
-            return go.AddComponent<T>();
-        }
-
-        static FieldInfo Field(object target, string name)
-        {
-            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-        }
-
-        // Sets a serialized field as the scene would have.
-        static void SetField(object target, string name, object value)
-        {
-            Field(target, name).SetValue(target, value);
         }
 
         static IRequest<T> Send<T>(IRequest<T> request)
@@ -107,29 +86,28 @@ namespace Game.Tests
 
             // The main scene's bridge, and the screens with the detail screen's kick popup. The screens
             // stay disabled: their own loading (modals, clan info, logos, members) is not this job.
-            Add<ClanDataBrigde>("ClanDataBrigde");
-            GameObject screens = new GameObject("Screens");
-            screens.SetActive(false);
-            TDFScreenManager screenManager = Add<TDFScreenManager>("ScreenManager", screens.transform);
+            new GameObject("ClanDataBrigde").AddComponent<ClanDataBrigde>();
+            GameObject screens = Inactive("Screens");
+            TDFScreenManager screenManager = Child<TDFScreenManager>(screens, "ScreenManager");
             ScreenManager.Instance = screenManager;
-            screenManager.ClanScreen = Add<ClanScreenController>("ClanScreen", screens.transform);
-            ClanDetailController detail = Add<ClanDetailController>("ClanDetail", screens.transform);
-            ClanKickOutConfirmationPopup popup = Add<ClanKickOutConfirmationPopup>("KickOutPopup", detail.transform);
-            SetField(popup, "playersName", Add<TextMeshProUGUI>("Name", popup.transform));
-            SetField(popup, "playersFans", Add<TextMeshProUGUI>("Fans", popup.transform));
-            Button confirm = Add<Button>("Confirm", popup.transform);
+            screenManager.ClanScreen = Child<ClanScreenController>(screens, "ClanScreen");
+            ClanDetailController detail = Child<ClanDetailController>(screens, "ClanDetail");
+            ClanKickOutConfirmationPopup popup = Child<ClanKickOutConfirmationPopup>(detail.gameObject, "KickOutPopup");
+            SetField(popup, "playersName", Child<TextMeshProUGUI>(popup.gameObject, "Name"));
+            SetField(popup, "playersFans", Child<TextMeshProUGUI>(popup.gameObject, "Fans"));
+            Button confirm = Child<Button>(popup.gameObject, "Confirm");
             SetField(detail, "kickOutPanel", popup);
             SetField(detail, "confirmKickoutButton", confirm);
-            SetField(detail, "cancelKickoutButton", Add<Button>("Cancel", popup.transform));
+            SetField(detail, "cancelKickoutButton", Child<Button>(popup.gameObject, "Cancel"));
 
             // The member's row, given the detail screen's popup opener as OnReceivedClanMembers gives it.
-            ClanMemberListElementView row = Add<ClanMemberListElementView>("MemberRow");
+            ClanMemberListElementView row = new GameObject("MemberRow").AddComponent<ClanMemberListElementView>();
             foreach (string text in new[] { "memberRank", "memberName", "memberTrophyCount" })
-                SetField(row, text, Add<TextMeshProUGUI>(text, row.transform));
-            SetField(row, "myImage", Add<Image>("Panel", row.transform));
-            Button kick = Add<Button>("Kick", row.transform);
+                SetField(row, text, Child<TextMeshProUGUI>(row.gameObject, text));
+            SetField(row, "myImage", Child<Image>(row.gameObject, "Panel"));
+            Button kick = Child<Button>(row.gameObject, "Kick");
             SetField(row, "kickOutButton", kick);
-            Image pending = Add<Image>("Pending", row.transform);
+            Image pending = Child<Image>(row.gameObject, "Pending");
             SetField(row, "pendingKickImage", pending);
             var openPopup = (Action<ClanMemberInfo, Action<bool>>)typeof(ClanDetailController)
                 .GetMethod("OpenKickOutConfirmationPopup", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -161,27 +139,25 @@ namespace Game.Tests
             Send(Registry.ScoreRequestFactory.PrepareSubmitScoreRequest(high, otherId, 30));
 
             // The leaderboard scene: its installer, the screen with its list and a row prefab.
-            ClansMainInstaller installer = Add<ClansMainInstaller>("Installer");
-            PopupFadingAnimation messages = Add<PopupFadingAnimation>("Popup");
+            ClansMainInstaller installer = new GameObject("Installer").AddComponent<ClansMainInstaller>();
+            PopupFadingAnimation messages = new GameObject("Popup").AddComponent<PopupFadingAnimation>();
             SetField(installer, "popup", messages);
-            GameObject screen = new GameObject("VsClanLeaderboard");
-            screen.SetActive(false);
+            GameObject screen = Inactive("VsClanLeaderboard");
             ClanVsClanLeaderboardController controller = screen.AddComponent<ClanVsClanLeaderboardController>();
             foreach (string text in new[] { "LeaderboardEndsIn", "PlayerClanNameView", "PlayerClanTrophyCountView", "PlayerClanRankView" })
-                SetField(controller, text, Add<TextMeshProUGUI>(text, screen.transform));
-            SetField(controller, "ClanInfo", Add<Button>("ClanInfo", screen.transform));
-            SetField(controller, "ClanLogoView", Add<Image>("ClanLogo", screen.transform));
-            DynamicScrollerController list = Add<DynamicScrollerController>("List", screen.transform);
+                SetField(controller, text, Child<TextMeshProUGUI>(screen, text));
+            SetField(controller, "ClanInfo", Child<Button>(screen, "ClanInfo"));
+            SetField(controller, "ClanLogoView", Child<Image>(screen, "ClanLogo"));
+            DynamicScrollerController list = Child<DynamicScrollerController>(screen, "List");
             SetField(controller, "ClanVsClanLeaderboardList", list);
-            RectTransform content = Add<RectTransform>("Content", list.transform);
+            RectTransform content = Child<RectTransform>(list.gameObject, "Content");
             SetField(list, "content", content);
-            ClanScoreListElementView rowPrefab = Add<ClanScoreListElementView>("Row", screen.transform);
+            ClanScoreListElementView rowPrefab = Child<ClanScoreListElementView>(screen, "Row");
             foreach (string text in new[] { "ClanNameView", "ClanTrophyCountView", "ClanRankView" })
-                SetField(rowPrefab, text, Add<TextMeshProUGUI>(text, rowPrefab.transform));
-            SetField(rowPrefab, "ClanInfo", Add<Button>("ClanInfo", rowPrefab.transform));
+                SetField(rowPrefab, text, Child<TextMeshProUGUI>(rowPrefab.gameObject, text));
+            SetField(rowPrefab, "ClanInfo", Child<Button>(rowPrefab.gameObject, "ClanInfo"));
             SetField(list, "elementPrefab", rowPrefab);
-            GameObject context = new GameObject("SceneContext");
-            context.SetActive(false);
+            GameObject context = Inactive("SceneContext");
             context.AddComponent<SceneContext>().Installers.Add(installer);
             context.SetActive(true);
 
@@ -191,7 +167,7 @@ namespace Game.Tests
 
             Assert.True(EngineLoop.RunUntil(() => list.ElementCount == 2, 300));
             // Each row shows its rank and the club's trophies.
-            Func<ClanScoreListElementView, string> shown = r => ((TextMeshProUGUI)Field(r, "ClanRankView").GetValue(r)).text + ":" + ((TextMeshProUGUI)Field(r, "ClanTrophyCountView").GetValue(r)).text;
+            Func<ClanScoreListElementView, string> shown = r => ((TextMeshProUGUI)Get(r, "ClanRankView")).text + ":" + ((TextMeshProUGUI)Get(r, "ClanTrophyCountView")).text;
             var rows = content.GetComponentsInChildren<ClanScoreListElementView>(true);
             Assert.True(EngineLoop.RunUntil(() => rows.All(r => shown(r) != ":"), 300));
             Assert.Equal(new[] { "1:30", "2:10" }, rows.Select(shown));

@@ -1,10 +1,11 @@
 using System;
 using System.IO;
-using System.Reflection;
 using FenvaLin.ResourcesManagement.Loading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.Scene;
+using static StartScene;
 
 namespace Game.Tests
 {
@@ -16,23 +17,14 @@ namespace Game.Tests
 
         public FrameworkTests()
         {
-            previousHome = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
-            home = Path.Combine(Path.GetTempPath(), "framework-test-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", home);
-            EngineLoop.Reset();
+            previousHome = Fresh("framework-test");
+            home = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
         }
 
         public void Dispose()
         {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", previousHome);
+            End(previousHome);
             try { Directory.Delete(home, true); } catch (IOException) { }
-        }
-
-        // Sets a serialized field as the scene would have.
-        static void SetField(object target, Type declaringType, string name, object value)
-        {
-            declaringType.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
         }
 
         [Fact]
@@ -43,8 +35,8 @@ namespace Game.Tests
             // The first-commit LoadScene reaches Singleton<AssetBundleManager>.Instance when it sets
             // the bundle source, loads the manifest and then loads the level from the bundle.
             var loader = new GameObject("MenuLoader").AddComponent<LoadScene>();
-            SetField(loader, typeof(LoadScene), "sceneAssetBundle", "menu-scene");
-            SetField(loader, typeof(LoadScene), "levelName", "MainMenu");
+            SetField(loader, "sceneAssetBundle", "menu-scene");
+            SetField(loader, "levelName", "MainMenu");
             var leftBehind = new GameObject("StartSceneObject");
 
             AssetBundleManager first = Singleton<AssetBundleManager>.Instance;

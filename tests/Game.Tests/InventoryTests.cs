@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
 using Selrolor.Playlive.Services;
 using Selrolor.TdF;
@@ -9,6 +7,7 @@ using TdF.Player;
 using TdF.ResourcesManagement;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -22,30 +21,14 @@ namespace Game.Tests
         [Fact]
         public void GrantedItemsShowUpAsRidersBikePartsAndBoosters()
         {
-            string previousHome = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "inventory-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
+            string previousHome = Fresh("inventory");
             try
             {
                 // The start logs in, loads the item database (ItemDatabaseLoading) and the player (PlayerLoading).
                 Assert.True(StartScene.Run(StartScene.Build(), () => { }));
                 Assert.DoesNotContain(7, PlayerInventory.Instance.BoughtCyclistsIds);
 
-                var grant = new ModificationOrder
-                {
-                    ProfileId = PlayerProfile.Instance.GetProfile().Id,
-                    IdempotencyId = Guid.NewGuid().ToString(),
-                    ToAdd = new ItemsCollection { { "I_Cyclist_7", 1 }, { "I_BikePart_Frame_2", 3 }, { "Booster_3", 2 } }
-                };
-                var granting = Registry.InventoryRequestFactory.PrepareModifyInventoryRequest(grant);
-                var routine = granting.Send();
-                while (routine.MoveNext()) { }
-                Assert.True(granting.IsSuccessful, granting.Error?.ToString());
-
-                string outcome = null;
-                PlayerInventory.Instance.LoadPlayerInventory(() => outcome = "loaded", ex => outcome = ex.ToString());
-                Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
-                Assert.Equal("loaded", outcome);
+                Grant(new ItemsCollection { { "I_Cyclist_7", 1 }, { "I_BikePart_Frame_2", 3 }, { "Booster_3", 2 } });
 
                 Assert.Contains(7, PlayerInventory.Instance.BoughtCyclistsIds);
                 Assert.Equal(6, PlayerInventory.Instance.BoughtCyclistsIds.Count);
@@ -58,8 +41,7 @@ namespace Game.Tests
             }
             finally
             {
-                EngineLoop.Reset();
-                Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", previousHome);
+                End(previousHome);
             }
         }
     }

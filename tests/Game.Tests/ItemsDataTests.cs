@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using Selrolor.CrossPromo;
 using Selrolor.CrossPromo.CrossPromoInternal;
 using Selrolor.Playlive;
@@ -16,6 +14,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Zenject;
+using static Game.Tests.Scene;
+using static StartScene;
 
 namespace Game.Tests
 {
@@ -26,108 +26,27 @@ namespace Game.Tests
     [Collection("Engine")]
     public class ItemsDataTests : IDisposable
     {
-        readonly string previousHome;
-
-        public ItemsDataTests()
-        {
-            previousHome = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "itemsdata-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
-            // The start logs in and loads the item database and the player.
-            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
-        }
+        // The start logs in and loads the item database and the player.
+        readonly string previousHome = Started("itemsdata");
 
         public void Dispose()
         {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", previousHome);
-        }
-
-        // Gives every unset scene reference of a component (a public or [SerializeField] field of a
-        // GameObject or component type) a new child object and every unset list an empty one, as the
-        // saved scene holds them; the children's references are filled the same way, depth levels down.
-        // A reference of the screen manager's type is the scene's one.
-        static T Fill<T>(T component, int depth = 2) where T : Component
-        {
-            for (Type type = component.GetType(); type != typeof(MonoBehaviour) && type != null; type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    Type fieldType = field.FieldType;
-                    if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>) && field.GetValue(component) == null)
-                    {
-                        field.SetValue(component, Activator.CreateInstance(fieldType));
-                        continue;
-                    }
-                    bool reference = fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract);
-                    if (!reference || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.GetValue(component) as UnityEngine.Object != null)
-                    {
-                        continue;
-                    }
-                    if (fieldType.IsInstanceOfType(ScreenManager.Instance))
-                    {
-                        field.SetValue(component, ScreenManager.Instance);
-                        continue;
-                    }
-                    var child = new GameObject(field.Name);
-                    child.transform.SetParent(component.transform, false);
-                    if (fieldType == typeof(GameObject))
-                    {
-                        field.SetValue(component, child);
-                        continue;
-                    }
-                    Component value = child.GetComponent(fieldType) ?? child.AddComponent(fieldType);
-                    field.SetValue(component, value);
-                    if (depth > 1 && value is MonoBehaviour)
-                    {
-                        Fill(value, depth - 1);
-                    }
-                }
-            }
-            return component;
-        }
-
-        // Grants items on the server, as a reward would, and reloads the player's inventory.
-        static void Grant(ItemsCollection items)
-        {
-            var grant = new ModificationOrder { ProfileId = PlayerProfile.Instance.GetProfile().Id, IdempotencyId = Guid.NewGuid().ToString(), ToAdd = items };
-            IRequest<Inventory> granting = Registry.InventoryRequestFactory.PrepareModifyInventoryRequest(grant);
-            PlayerInventory.Instance.StartCoroutine(granting.Send());
-            Assert.True(EngineLoop.RunUntil(() => granting.IsFinished, 300));
-            Assert.True(granting.IsSuccessful, granting.Error?.ToString());
-            string outcome = null;
-            PlayerInventory.Instance.LoadPlayerInventory(() => outcome = "loaded", ex => outcome = ex.ToString());
-            Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
-            Assert.Equal("loaded", outcome);
+            End(previousHome);
         }
 
         // The menu scene's screen manager with its top bar and shop screen, left inactive so that
         // only what the test calls runs, and the shop's modals.
         static TDFScreenManager MenuScene()
         {
-            var screens = new GameObject("ScreenManager");
-            screens.SetActive(false);
+            GameObject screens = Inactive("ScreenManager");
             var screenManager = screens.AddComponent<TDFScreenManager>();
             ScreenManager.Instance = screenManager;
-            var shopObject = new GameObject("ShopScreen");
-            shopObject.transform.SetParent(screens.transform);
-            screenManager.ShopScreen = Fill(shopObject.AddComponent<ShopScreen>());
-            Fill(screenManager, 3);
+            screenManager.ShopScreen = Fill(Child<ShopScreen>(screens, "ShopScreen"));
+            Fill(screenManager);
 
-            var modals = new GameObject("Modals");
-            modals.SetActive(false);
-            Fill(Child<BuyShopPackModalController>(modals, "BuyShopPackModal"));
-            Fill(Child<PackOpenModalController>(modals, "PackOpenModal"));
-            modals.AddComponent<ModalManager>();
-            modals.SetActive(true);
+            Modal<BuyShopPackModalController>("BuyShopPackModal");
+            Modal<PackOpenModalController>("PackOpenModal");
             return screenManager;
-        }
-
-        static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform);
-            return child.AddComponent<T>();
         }
 
         // The upgrade popup's part choice for the bike, its upgrade button handing the part on.
@@ -135,7 +54,7 @@ namespace Game.Tests
         {
             var controller = new GameObject("BikeManagement").AddComponent<BikeManagementController>();
             var upgradeButton = new GameObject("Upgrade").AddComponent<Button>();
-            typeof(BikeManagementController).GetField("upgradeButton", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, upgradeButton);
+            SetField(controller, "upgradeButton", upgradeButton);
             controller.Reset(partSelected, () => bike, () => 2, (type, none) => { }, () => true, () => { });
             controller.SelectPartType(BikePartType.FRAME);
             return upgradeButton;
@@ -180,10 +99,9 @@ namespace Game.Tests
         {
             Grant(new ItemsCollection { { "C_SOFT", 1000 } });
             var shop = (ShopScreen)MenuScene().ShopScreen;
-            var packsObject = new GameObject("Packs");
-            packsObject.SetActive(false);
+            GameObject packsObject = Inactive("Packs");
             var packs = packsObject.AddComponent<PacksController>();
-            packs.cardPrefab = Fill(Child<ShopPackCardView>(packsObject, "PackCard"), 3);
+            packs.cardPrefab = Fill(Child<ShopPackCardView>(packsObject, "PackCard"));
             packs.cardsContainer = Child<RectTransform>(packsObject, "Cards");
             packs.cardsList = new List<ShopPackCardView>();
             packs.shopScreen = shop;
@@ -222,13 +140,12 @@ namespace Game.Tests
         public void TheCrossPromoFetchesItsConfigAndShowsItsPopupOnLaunch()
         {
             // The menu scene's cross-promo config with its handler and popup prefabs.
-            var configObject = new GameObject("SelrolorCrossPromoConfig");
-            configObject.SetActive(false);
+            GameObject configObject = Inactive("SelrolorCrossPromoConfig");
             var config = configObject.AddComponent<SelrolorCrossPromoConfig>();
             var handler = Child<SelrolorCrossPromo>(configObject, "Handler").gameObject;
             var popupPrefab = Fill(Child<SelrolorCrossPromoPopup>(configObject, "Popup"));
-            typeof(SelrolorCrossPromoConfig).GetField("handlerPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(config, handler);
-            typeof(SelrolorCrossPromoConfig).GetField("popupPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(config, popupPrefab.gameObject);
+            SetField(config, "handlerPrefab", handler);
+            SetField(config, "popupPrefab", popupPrefab.gameObject);
             configObject.SetActive(true);
 
             // What TDFScreenManager.HandleCrossPromo does on the first entry to the menu.
@@ -245,8 +162,7 @@ namespace Game.Tests
         {
             // The clan scene: its context with the two installers, the bridge to the player's profile
             // and the creation form.
-            var scene = new GameObject("ClanScene");
-            scene.SetActive(false);
+            GameObject scene = Inactive("ClanScene");
             var context = scene.AddComponent<SceneContext>();
             context.autoRun = false;
             context.Installers.Add(Fill(Child<ClansMainInstaller>(scene, "ClansMainInstaller")));
@@ -260,21 +176,19 @@ namespace Game.Tests
 
             // A new player's form is ready once the coins and the logos are in, with the default logo.
             form.gameObject.SetActive(true);
-            FieldInfo coins = typeof(CreateClan).GetField("playerCurrencyAmount", BindingFlags.Instance | BindingFlags.NonPublic);
-            Assert.True(EngineLoop.RunUntil(() => (float)coins.GetValue(form) == 0, 300));
-            Image logo = (Image)typeof(CreateClan).GetField("clanLogoImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            Assert.True(EngineLoop.RunUntil(() => (float)Get(form, "playerCurrencyAmount") == 0, 300));
+            Image logo = (Image)Get(form, "clanLogoImage");
             Assert.True(EngineLoop.RunUntil(() => logo.sprite != null, 300));
 
             // With the clan's price in coins, the form opened again creates the clan.
             Grant(new ItemsCollection { { "C_SOFT", (uint)ClanCreationInfo.Default.ClanPrice } });
             form.gameObject.SetActive(false);
             form.gameObject.SetActive(true);
-            Assert.True(EngineLoop.RunUntil(() => (float)coins.GetValue(form) == ClanCreationInfo.Default.ClanPrice, 300));
+            Assert.True(EngineLoop.RunUntil(() => (float)Get(form, "playerCurrencyAmount") == ClanCreationInfo.Default.ClanPrice, 300));
             form.GetComponentsInChildren<InputField>()[0].text = "Riders";
             form.GetComponentsInChildren<InputField>()[1].text = "A clan";
-            ((Button)typeof(CreateClan).GetField("clanCreationButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).onClick.Invoke();
-            FieldInfo created = typeof(CreateClan).GetField("createdClanID", BindingFlags.Instance | BindingFlags.NonPublic);
-            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty((string)created.GetValue(form)), 300));
+            ((Button)Get(form, "clanCreationButton")).onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty((string)Get(form, "createdClanID")), 300));
         }
     }
 }

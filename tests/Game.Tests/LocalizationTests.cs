@@ -1,9 +1,8 @@
-using System;
-using System.IO;
 using TdF.Localization;
 using TdF.Player;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -16,9 +15,7 @@ namespace Game.Tests
         [Fact]
         public void ANewTeamIsNamedFromThePrefixTextAndALanguageChangeSwitchesTheTable()
         {
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "loc-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
-            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+            Started("loc");
 
             // PlayerProfile names a team without a name from ID_NAME_PREFIX and the digits of its id.
             string digits = PlayerProfile.Instance.GetProfile().Id.Substring(8);

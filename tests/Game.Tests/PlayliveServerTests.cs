@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
@@ -7,26 +6,24 @@ using Selrolor.Playlive.Services;
 using TdF.Account;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
     [Collection("Engine")]
     public class PlayliveServerTests : IDisposable
     {
-        readonly string previousHome = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
+        readonly string previousHome = Fresh("playlive");
 
         public PlayliveServerTests()
         {
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "playlive-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
             // The SDK is configured by the game's own PlayliveSDK, as the start scene does.
             new GameObject("PlayliveSDK").AddComponent<PlayliveSDK>();
         }
 
         public void Dispose()
         {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", previousHome);
+            End(previousHome);
         }
 
         static T Wait<T>(Func<T> result) where T : class

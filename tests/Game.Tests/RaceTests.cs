@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -22,8 +23,7 @@ namespace Game.Tests
         [Fact]
         public void TheRoadOfAStageMapClimbsAndDescendsAsItsTilesSay()
         {
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "race-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
+            Fresh("race");
 
             // The mountain stage: flat, a light then a hard climb, a descent, flat, a long climb.
             MapRoad road = new MapRoad(MapText("stage_mountain"), 10f);
@@ -153,9 +153,7 @@ namespace Game.Tests
     {
         public static void StartToMainMenu()
         {
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "race-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
-            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+            Started("race");
         }
 
         /// <summary>

@@ -11,6 +11,8 @@ using UnityEngine.Purchasing;
 using Selrolor.Social.Clans;
 using Selrolor.UI;
 using Xunit;
+using static Game.Tests.Scene;
+using static StartScene;
 
 namespace Game.Tests
 {
@@ -21,7 +23,7 @@ namespace Game.Tests
         // A fresh player started to the main menu, as the start scene does.
         static void StartFresh()
         {
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "standin-jobs-" + Guid.NewGuid().ToString("N")));
+            Fresh("standin-jobs");
             Restart();
         }
 
@@ -43,35 +45,10 @@ namespace Game.Tests
             Restart();
         }
 
-        static void SetField(object target, string name, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (field != null) { field.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
-
         static int ServerAmount(string label)
         {
-            string outcome = null;
-            PlayerInventory.Instance.LoadPlayerInventory(() => outcome = "loaded", ex => outcome = ex.ToString());
-            Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
-            Assert.Equal("loaded", outcome);
+            LoadInventory();
             return PlayerInventory.Instance.GetAmountOfItemsPlayerHas(label);
-        }
-
-        // A modal of the scene, under its ModalManager and inactive until opened.
-        static T Modal<T>(string name) where T : AbstractModalController
-        {
-            if (ModalManager.Instance == null) new GameObject("Modals").AddComponent<ModalManager>();
-            var modal = new GameObject(name);
-            modal.transform.SetParent(ModalManager.Instance.transform);
-            modal.SetActive(false);
-            T controller = modal.AddComponent<T>();
-            ModalManager.Instance.modals.Add(controller);
-            return controller;
         }
 
         static void Await(Action<Action, Action<Exception>> call)
@@ -105,54 +82,9 @@ namespace Game.Tests
         // A screen as the scene holds it, inactive until shown.
         static T Hidden<T>(string name, GameObject parent = null) where T : Component
         {
-            var holder = new GameObject(name);
+            GameObject holder = Inactive(name);
             if (parent != null) holder.transform.SetParent(parent.transform);
-            holder.SetActive(false);
-            T screen = holder.AddComponent<T>();
-            Fill(screen);
-            return screen;
-        }
-
-        // Gives each unset field of a screen that holds scene objects (lists too) fresh ones, as the
-        // scene would, and fills the components made so, a few levels down.
-        static void Fill(Component screen, int depth = 3)
-        {
-            // The fields of the screen's own classes, not those its bases hold for the screen manager.
-            var fields = new List<FieldInfo>();
-            for (Type t = screen.GetType(); t.Assembly == typeof(AbstractScreen).Assembly && t != typeof(AbstractScreen) && t != typeof(InteractiveElement); t = t.BaseType)
-                fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
-            foreach (FieldInfo field in fields)
-            {
-                object value = field.GetValue(screen);
-                bool list = field.FieldType.IsArray || field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>);
-                Type type = field.FieldType.IsArray ? field.FieldType.GetElementType() : list ? field.FieldType.GetGenericArguments()[0] : field.FieldType;
-                bool scene = typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract;
-                if (!(scene || list && value == null) || (list ? value != null && ((System.Collections.IList)value).Count > 0 : !(value == null || value is UnityEngine.Object o && o == null))) continue;
-                var made = Enumerable.Range(0, !list ? 1 : scene || type.IsValueType ? 10 : 0).Select(i => scene ? Made(screen, field.Name, type, depth) : Activator.CreateInstance(type)).ToArray();
-                if (!list) field.SetValue(screen, made[0]);
-                else
-                {
-                    var items = (System.Collections.IList)Activator.CreateInstance(field.FieldType.IsArray ? type.MakeArrayType() : field.FieldType, field.FieldType.IsArray ? new object[] { made.Length } : new object[0]);
-                    for (int i = 0; i < made.Length; i++) if (field.FieldType.IsArray) items[i] = made[i]; else items.Add(made[i]);
-                    field.SetValue(screen, items);
-                }
-            }
-        }
-
-        static object Made(Component screen, string name, Type type, int depth)
-        {
-            if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
-                return type == typeof(Material) ? new Material((Shader)null) : Activator.CreateInstance(type, true);
-            // Each in a holder of its own, as a prefab nests its parts.
-            var holder = new GameObject(name);
-            holder.transform.SetParent(screen.transform);
-            var child = new GameObject(name);
-            child.transform.SetParent(holder.transform);
-            if (type == typeof(GameObject)) return child;
-            if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(type)) child.AddComponent<UnityEngine.UI.Image>();
-            Component made = child.GetComponent(type) ?? child.AddComponent(type);
-            if (depth > 0) Fill(made, depth - 1);
-            return made;
+            return Fill(holder.AddComponent<T>());
         }
 
         // A service as the scene's clan-creation screen has it injected.
@@ -188,9 +120,7 @@ namespace Game.Tests
             player.LoadPlayerProfile(() => loaded = true);
             Assert.True(loaded);
 
-            bool? given = null;
-            PlayerInventory.Instance.AddItems(new Selrolor.Playlive.Entities.ItemsCollection { { "C_SOFT", 12000 } }, ok => given = ok);
-            Assert.True(EngineLoop.RunUntil(() => given != null, 300));
+            Grant(new Selrolor.Playlive.Entities.ItemsCollection { { "C_SOFT", 12000 } });
             int coins = -1;
             player.GetCurrentPlayerCurrency(amount => coins = amount);
             Assert.True(EngineLoop.RunUntil(() => coins >= 0, 300));
@@ -232,7 +162,7 @@ namespace Game.Tests
             NewClan(clans, "LES SPRINTEURS");
             ClanChatController chat = clans.GetComponentInChildren<ClanChatController>(true);
             chat.gameObject.SetActive(true);
-            var name = (TMPro.TextMeshProUGUI)typeof(ClanChatController).GetField("ClanName", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(chat);
+            var name = (TMPro.TextMeshProUGUI)Get(chat, "ClanName");
             Assert.True(EngineLoop.RunUntil(() => name.text == "LES SPRINTEURS", 300));
         }
 
@@ -252,15 +182,6 @@ namespace Game.Tests
             Assert.True(login.ConfirmButton.interactable);
         }
 
-        static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform);
-            // Screens and panels are drawn on their own canvas.
-            child.AddComponent<Canvas>();
-            return child.AddComponent<T>();
-        }
-
         // A rider card as its prefab holds it.
         static GameObject Card()
         {
@@ -272,7 +193,7 @@ namespace Game.Tests
 
         static TeamController TeamOf(TDFScreenManager menu)
         {
-            return (TeamController)typeof(TeamSelectionWidget).GetField("teamController", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu.TeamWidget);
+            return (TeamController)Get(menu.TeamWidget, "teamController");
         }
 
         // The main menu's screen manager with its first screen, the wheel of fortune, a transition
@@ -284,25 +205,25 @@ namespace Game.Tests
             menu.SetActive(false);
             var manager = menu.AddComponent<TDFScreenManager>();
             manager.screenList = new AbstractScreen[0];
-            manager.currentScreen = manager.MainScreen = Child<AbstractScreen>(menu, "MainScreen");
+            manager.currentScreen = manager.MainScreen = Screen<AbstractScreen>(menu, "MainScreen");
             var wheel = new GameObject("WheelOfFortuneScreen");
             wheel.transform.SetParent(menu.transform);
             wheel.AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
             Fill(manager.WheelOfFortuneScreen = wheel.AddComponent<Selrolor.TdF.WheelOfFortuneScreen>());
-            Child<TransitionScreen>(menu, "Transition");
-            Child<InteractiveElement>(menu, "Panel");
-            Fill(manager.ShopScreen = Child<ShopScreen>(menu, "ShopScreen"));
-            Fill(manager.CyclistDetailScreen = Child<CyclistDetailScreen>(menu, "CyclistDetailScreen"));
-            manager.TeamManagment = Child<AbstractScreen>(menu, "TeamManagement");
-            Fill(manager.topUI = Child<MainHUD>(menu, "TopUI"));
-            manager.TutorialController = Child<TutorialController>(menu, "Tutorial");
+            Screen<TransitionScreen>(menu, "Transition");
+            Screen<InteractiveElement>(menu, "Panel");
+            Fill(manager.ShopScreen = Screen<ShopScreen>(menu, "ShopScreen"));
+            Fill(manager.CyclistDetailScreen = Screen<CyclistDetailScreen>(menu, "CyclistDetailScreen"));
+            manager.TeamManagment = Screen<AbstractScreen>(menu, "TeamManagement");
+            Fill(manager.topUI = Screen<MainHUD>(menu, "TopUI"));
+            manager.TutorialController = Screen<TutorialController>(menu, "Tutorial");
             manager.LoadingScreen = new GameObject("Loading");
             manager.AnimatorFade = menu.AddComponent<Animator>();
-            Fill(manager.TeamWidget = Child<TeamSelectionWidget>(menu, "TeamWidget"));
+            Fill(manager.TeamWidget = Screen<TeamSelectionWidget>(menu, "TeamWidget"));
             CardsScroller riders = TeamOf(manager).replacmentController.scroller;
             Fill(riders);
             riders.cardPrefab = Card();
-            Fill(manager.BoostersWidget = Child<Selrolor.TdF.BoosterSelectionWidget>(menu, "BoostersWidget"));
+            Fill(manager.BoostersWidget = Screen<Selrolor.TdF.BoosterSelectionWidget>(menu, "BoostersWidget"));
             menu.SetActive(true);
             return manager;
         }
@@ -342,19 +263,15 @@ namespace Game.Tests
         public void SellingARiderPaysTheRewardAndTheRiderLeavesTheTeam()
         {
             StartFresh();
-            bool? given = null;
-            PlayerInventory.Instance.AddItems(new Selrolor.Playlive.Entities.ItemsCollection { { "I_Cyclist_7", 1 } }, ok => given = ok);
-            Assert.True(EngineLoop.RunUntil(() => given != null, 300));
+            Grant(new Selrolor.Playlive.Entities.ItemsCollection { { "I_Cyclist_7", 1 } });
             int coins = ServerAmount("C_SOFT");
             Assert.Contains(7, PlayerInventory.Instance.BoughtCyclistsIds);
 
             var popup = Modal<Selrolor.TdF.SellRiderConfirmationPopup>("SellRiderConfirmationPopupModal");
-            Fill(popup);
             SetField(popup, "cardPrefab", Card());
             var claim = Modal<Selrolor.TdF.BikePartsEventClaimPopup>("BikePartsEventClaimModal");
-            Fill(claim);
             // One reward view per kind of bike part.
-            var views = (System.Collections.IList)typeof(Selrolor.TdF.BikePartsEventClaimPopup).GetField("bikeRewards", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(claim);
+            var views = (System.Collections.IList)Get(claim, "bikeRewards");
             while (views.Count > Enum.GetValues(typeof(BikePartType)).Length) views.RemoveAt(views.Count - 1);
             TDFScreenManager menu = MainMenu();
             EngineLoop.RunFrames(3);

@@ -1,9 +1,8 @@
-using System;
-using System.IO;
 using TdF.Player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -13,9 +12,7 @@ namespace Game.Tests
         [Fact]
         public void StartLoadsToTheMainMenuAndASecondStartFindsTheSameProfile()
         {
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
-            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+            Started("start");
             Assert.Equal(Globals.OUTGAME_SCENE_NAME, SceneManager.GetActiveScene().name);
             string profileId = PlayerProfile.Instance.GetProfile().Id;
             Assert.False(string.IsNullOrEmpty(profileId));

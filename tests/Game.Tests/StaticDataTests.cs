@@ -5,6 +5,7 @@ using System.Linq;
 using TdF.ResourcesManagement;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 using System.Reflection;
 using FenvaLin.ResourcesManagement.Loading;
@@ -25,8 +26,7 @@ namespace Game.Tests
         [Fact]
         public void StaticDataLoadingFillsEveryTableFromData()
         {
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "staticdata-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
+            Fresh("staticdata");
 
             // The start scene's part: the SDK, and the files step with its spreadsheet downloader
             // listing every spreadsheet of data/ (served by the stand-in server).
@@ -104,7 +104,7 @@ namespace Game.Tests
         [Fact]
         public void SavedDataAndTimestampsAreKeptUnderTheirTag()
         {
-            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), "staticdata-" + Guid.NewGuid().ToString("N")));
+            Fresh("staticdata");
             string tag = "StaticDataTests-" + Guid.NewGuid().ToString("N");
             Assert.False(SaveHelper.HasSavedData(tag));
             Assert.Null(SaveHelper.LoadTimestamp(tag));

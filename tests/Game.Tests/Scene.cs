@@ -1,0 +1,166 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Selrolor.Playlive;
+using Selrolor.Playlive.Entities;
+using TdF.Player;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Builds for the tests what a scene would hold: its objects and their children, the fields it
+    /// sets, its modals; and the fresh home, start and server grants the tests begin with.
+    /// </summary>
+    static class Scene
+    {
+        const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        // A fresh home for the stand-ins' files and a fresh engine; returns the home it replaces.
+        public static string Fresh(string name)
+        {
+            string previousHome = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N")));
+            EngineLoop.Reset();
+            return previousHome;
+        }
+
+        // The engine stopped and the home Fresh replaced given back.
+        public static void End(string previousHome)
+        {
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", previousHome);
+        }
+
+        // A fresh player started to the main menu, as the start scene does; returns the home replaced.
+        public static string Started(string name)
+        {
+            string previousHome = Fresh(name);
+            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+            return previousHome;
+        }
+
+        // Grants items on the server, as a reward would, and reloads the player's inventory.
+        public static void Grant(ItemsCollection items)
+        {
+            var grant = new ModificationOrder { ProfileId = PlayerProfile.Instance.GetProfile().Id, IdempotencyId = Guid.NewGuid().ToString(), ToAdd = items };
+            IRequest<Inventory> granting = Registry.InventoryRequestFactory.PrepareModifyInventoryRequest(grant);
+            PlayerInventory.Instance.StartCoroutine(granting.Send());
+            Assert.True(EngineLoop.RunUntil(() => granting.IsFinished, 300));
+            Assert.True(granting.IsSuccessful, granting.Error?.ToString());
+            LoadInventory();
+        }
+
+        // The player's inventory loaded again from the server.
+        public static void LoadInventory()
+        {
+            string outcome = null;
+            PlayerInventory.Instance.LoadPlayerInventory(() => outcome = "loaded", ex => outcome = ex.ToString());
+            Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
+            Assert.Equal("loaded", outcome);
+        }
+
+        // A scene object as it is before the scene is switched on.
+        public static GameObject Inactive(string name)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            return go;
+        }
+
+        public static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child.AddComponent<T>();
+        }
+
+        public static GameObject Child(GameObject parent, string name)
+        {
+            return Child<RectTransform>(parent, name).gameObject;
+        }
+
+        // A screen or panel as the scene holds it: on its own canvas, with its animator.
+        public static T Screen<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject screen = Child(parent, name);
+            screen.AddComponent<Canvas>();
+            screen.AddComponent<Animator>();
+            return screen.AddComponent<T>();
+        }
+
+        // The scene's ModalManager.
+        public static ModalManager Modals()
+        {
+            if (ModalManager.Instance == null) new GameObject("Modals").AddComponent<ModalManager>();
+            return ModalManager.Instance;
+        }
+
+        // A modal of the scene, filled, under its ModalManager and inactive until opened.
+        public static T Modal<T>(string name) where T : AbstractModalController
+        {
+            GameObject modal = Inactive(name);
+            modal.transform.SetParent(Modals().transform);
+            T controller = Fill(modal.AddComponent<T>());
+            ModalManager.Instance.modals.Add(controller);
+            return controller;
+        }
+
+        // Gives each unset serialized field of a component that holds scene objects (lists and arrays
+        // too) fresh ones, as the scene would, and fills the components made so, depth levels down.
+        public static T Fill<T>(T component, int depth = 3) where T : Component
+        {
+            // The fields of the component's own classes, not those its bases hold for the screen manager.
+            for (Type t = component.GetType(); t.Assembly == typeof(AbstractScreen).Assembly && t != typeof(AbstractScreen) && t != typeof(InteractiveElement); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(Declared))
+                {
+                    object value = field.GetValue(component);
+                    bool list = field.FieldType.IsArray || field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>);
+                    Type type = field.FieldType.IsArray ? field.FieldType.GetElementType() : list ? field.FieldType.GetGenericArguments()[0] : field.FieldType;
+                    bool scene = typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract;
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || !(scene || list && value == null)
+                        || (list ? value != null && ((IList)value).Count > 0 : !(value == null || value is UnityEngine.Object o && o == null))) continue;
+                    var made = Enumerable.Range(0, !list ? 1 : scene || type.IsValueType ? 10 : 0).Select(i => scene ? Made(component, field.Name, type, depth) : Activator.CreateInstance(type)).ToArray();
+                    if (!list) field.SetValue(component, made[0]);
+                    else
+                    {
+                        var items = (IList)Activator.CreateInstance(field.FieldType.IsArray ? type.MakeArrayType() : field.FieldType, field.FieldType.IsArray ? new object[] { made.Length } : new object[0]);
+                        for (int i = 0; i < made.Length; i++) if (field.FieldType.IsArray) items[i] = made[i]; else items.Add(made[i]);
+                        field.SetValue(component, items);
+                    }
+                }
+            }
+            return component;
+        }
+
+        static object Made(Component parent, string name, Type type, int depth)
+        {
+            if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
+                return type == typeof(Material) ? new Material((Shader)null) : Activator.CreateInstance(type, true);
+            // Each in a holder of its own, as a prefab nests its parts.
+            var holder = new GameObject(name);
+            holder.transform.SetParent(parent.transform);
+            var child = new GameObject(name);
+            child.transform.SetParent(holder.transform);
+            if (type == typeof(GameObject)) return child;
+            if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(type)) child.AddComponent<UnityEngine.UI.Image>();
+            Component made = child.GetComponent(type) ?? child.AddComponent(type);
+            if (depth > 0) Fill(made, depth - 1);
+            return made;
+        }
+
+        // The value of a field the scene set, private or not.
+        public static object Get(object target, string name)
+        {
+            Type type = target.GetType();
+            while (type.GetField(name, Declared) == null)
+                type = type.BaseType;
+            return type.GetField(name, Declared).GetValue(target);
+        }
+    }
+}
