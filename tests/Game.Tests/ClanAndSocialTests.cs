@@ -174,7 +174,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SignedInGameCenterUserIsKeptAndScoresAreReported()
+        public void SignedInGameCenterUserIsKeptAndScoresAndAchievementsAreReported()
         {
             SocialManager social = Singleton<SocialManager>.Instance;
             // Its Start signs in silently, and nobody is signed in yet.
@@ -187,6 +187,8 @@ namespace Game.Tests
             Assert.True(SocialManager.IsLoggedIn());
             social.ReportLeaderboardScore(1234, JerseyType.TIME_RANKING_JERSEY);
             Assert.Equal(1234d, GameCenterPlatform.StandInReported("LEADERBOARD_ID_COMPETITION_GENERAL"));
+            social.ReportAchievement(ChallengeType.GOLD_RIDER_RECEIVED);
+            Assert.Equal(100d, GameCenterPlatform.StandInReported("ACHIEVEMENT_ID_GOLD_RIDER_RECEIVED"));
         }
     }
 }
