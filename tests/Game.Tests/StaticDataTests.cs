@@ -65,9 +65,9 @@ namespace Game.Tests
             // The career: competitions with their stages, names localized from the downloaded table.
             CompetitionStaticData tour = data.CareerStaticData.Competitions[0];
             Assert.Equal(3, data.CareerStaticData.Competitions.Count);
-            Assert.Equal("Grand Tour of France", tour.Name);
+            Assert.Equal("Tour of Italy", tour.Name);
             Assert.Equal(4, tour.NumberOfEtapes);
-            Assert.Equal("Grand Tour of France - Stage 1", tour.EtapeStaticDataList[0].Name);
+            Assert.Equal("Tour of Italy - Stage 1", tour.EtapeStaticDataList[0].Name);
             Assert.Equal(WeatherType.RAIN, tour.EtapeStaticDataList[2].WeatherConfigReference.WeatherType);
             Assert.Equal("Stage", LocalizationManager.Instance.GetLocalizedString("ID_ETAPE_DETAILS_STAGE"));
 
