@@ -21,18 +21,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class CareerDataTests
     {
-        // The menu scene's screen manager (its own start is the menu's, not these tests') on the
-        // main screen, and the modal manager holding the modals made so far.
-        static TDFScreenManager Menu()
-        {
-            TDFScreenManager screens = Fill(Child<TDFScreenManager>(Inactive("TDFScreenManager"), "Screens"));
-            ScreenManager.Instance = screens;
-            screens.currentScreen = Screen<AbstractScreen>(new GameObject("Canvas"), "MainScreen");
-            screens.currentScreen.Build();
-            Modals();
-            return screens;
-        }
-
         // The career screen opens on the season's first competition, 1001, unlocked, and its card
         // leads to that competition with its stages.
         [Fact]

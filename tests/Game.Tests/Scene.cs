@@ -93,6 +93,18 @@ namespace Game.Tests
             return screen.AddComponent<T>();
         }
 
+        // The menu scene's screen manager (its own start is the menu's, not the tests') on the
+        // main screen, and the modal manager holding the modals made so far.
+        public static TDFScreenManager Menu()
+        {
+            TDFScreenManager screens = Fill(Child<TDFScreenManager>(Inactive("TDFScreenManager"), "Screens"));
+            ScreenManager.Instance = screens;
+            screens.currentScreen = Screen<AbstractScreen>(new GameObject("Canvas"), "MainScreen");
+            screens.currentScreen.Build();
+            Modals();
+            return screens;
+        }
+
         // The scene's ModalManager.
         public static ModalManager Modals()
         {
