@@ -241,25 +241,9 @@ namespace Game.Tests
             IDailyRewardService service = (IDailyRewardService)locator.GetProperty("DailyReward").GetValue(services);
             service.SetExtraRewardForDay(today - 1, 3);
 
-            ClaimDailyRewardModal modal = Modal<ClaimDailyRewardModal>("ClaimDailyRewardModal");
-            GameObject[] slots = Enumerable.Range(1, 3).Select(i => Child(modal.gameObject, "Slot" + i)).ToArray();
-            SetField(modal, "extraParents", slots.Select(g => g.transform).ToList());
-            SetField(modal, "extraQuantities", slots.Select(g => Child<TextMeshProUGUI>(g, "Quantity")).ToList());
-            SetField(modal, "extraBikePartLevels", slots.Select(g => Child<TextMeshProUGUI>(Child(g, "Level"), "Label")).ToList());
-            SetField(modal, "extraIcons", slots.Select(g => Child<Image>(g, "Icon")).ToList());
-            SetField(modal, "selectedStates", slots.Select(g => Child(g, "Selected")).ToList());
-            Modal<BikePartsReceivedInfoPopup>("BikePartsReceivedInfoPopupModal");
-            TDFScreenManager screens = Menu();
-            screens.DailyTasksScreen = Screen<DailyTasksScreen>(new GameObject("DailyTasksCanvas"), "DailyTasksScreen");
-            GameObject hub = Inactive("MainScreen");
-            DailyRewardsContainer rewards = Fill(Child<DailyRewardsContainer>(hub, "DailyRewards"));
-            // The hub's and the modal's containers each list the seven days.
-            Func<Component, List<DailyRewardEntry>> week = c => Enumerable.Range(1, 7).Select(d => Fill(Child<DailyRewardEntry>(c.gameObject, "Day" + d))).ToList();
-            List<DailyRewardEntry> days = week(rewards);
-            SetField(rewards, "dailyRewardEntries", days);
-            Component modalRewards = (Component)Get(modal, "rewardsContainer");
-            SetField(modalRewards, "dailyRewardEntries", week(modalRewards));
-            hub.SetActive(true);
+            DailyRewardsContainer rewards = DailyRewards();
+            ClaimDailyRewardModal modal = ScreenManager.Instance.DailyRewardModal;
+            var days = (List<DailyRewardEntry>)Get(rewards, "dailyRewardEntries");
             Assert.True(rewards.Setup());
             // Day 3 shows the reward its claim gives.
             Assert.Equal("+ 2", ((TextMeshProUGUI)Get(days[2], "RewardValue")).text);

@@ -60,5 +60,25 @@ namespace Game.Tests
             Assert.Equal(0, current.CurrentScore);
             End(previousHome);
         }
+
+        // Day 7 of the streak gives its one reward, the daily pack, opened; the claim is saved.
+        [Fact]
+        public void TheSeventhDailyRewardOpensTheDailyPack()
+        {
+            string previousHome = Started("dailypack");
+            int today = DailyRewardsContainer.GetCurrentDay();
+            PlayerProfile.Instance.SetDaysInRow_DailyReward(7);
+            PlayerProfile.Instance.SetDayOfLastDailyReward(today - 1);
+            Modal<PackOpenModalController>("PackOpenModal");
+            DailyRewardsContainer rewards = DailyRewards();
+            Assert.True(rewards.Setup());
+            var before = Holdings();
+
+            rewards.OnDailyRewardPressed();
+            ScreenManager.Instance.DailyRewardModal.onConfirm();
+            Opened("I_ShopPack_Daily", before);
+            Assert.Equal(today, PlayerProfile.Instance.GetDayOfLastDailyReward());
+            End(previousHome);
+        }
     }
 }

@@ -6,9 +6,13 @@ using System.Linq;
 using System.Reflection;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
+using Selrolor.TdF;
 using TdF.Player;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using static StartScene;
 
 namespace Game.Tests
 {
@@ -103,6 +107,31 @@ namespace Game.Tests
             screens.currentScreen.Build();
             Modals();
             return screens;
+        }
+
+        // The main screen's daily rewards (not yet set up) and their claim modal, each listing the
+        // seven days, and the screens and popups a claim reaches.
+        public static DailyRewardsContainer DailyRewards()
+        {
+            ClaimDailyRewardModal modal = Modal<ClaimDailyRewardModal>("ClaimDailyRewardModal");
+            GameObject[] slots = Enumerable.Range(1, 3).Select(i => Child(modal.gameObject, "Slot" + i)).ToArray();
+            SetField(modal, "extraParents", slots.Select(g => g.transform).ToList());
+            SetField(modal, "extraQuantities", slots.Select(g => Child<TextMeshProUGUI>(g, "Quantity")).ToList());
+            SetField(modal, "extraBikePartLevels", slots.Select(g => Child<TextMeshProUGUI>(Child(g, "Level"), "Label")).ToList());
+            SetField(modal, "extraIcons", slots.Select(g => Child<Image>(g, "Icon")).ToList());
+            SetField(modal, "selectedStates", slots.Select(g => Child(g, "Selected")).ToList());
+            Modal<BikePartsReceivedInfoPopup>("BikePartsReceivedInfoPopupModal");
+            TDFScreenManager screens = Menu();
+            screens.DailyTasksScreen = Screen<DailyTasksScreen>(new GameObject("DailyTasksCanvas"), "DailyTasksScreen");
+            GameObject hub = Inactive("MainScreen");
+            DailyRewardsContainer rewards = Fill(Child<DailyRewardsContainer>(hub, "DailyRewards"));
+            // The hub's and the modal's containers each list the seven days.
+            Func<Component, List<DailyRewardEntry>> week = c => Enumerable.Range(1, 7).Select(d => Fill(Child<DailyRewardEntry>(c.gameObject, "Day" + d))).ToList();
+            SetField(rewards, "dailyRewardEntries", week(rewards));
+            Component modalRewards = (Component)Get(modal, "rewardsContainer");
+            SetField(modalRewards, "dailyRewardEntries", week(modalRewards));
+            hub.SetActive(true);
+            return rewards;
         }
 
         // The scene's ModalManager.
