@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Selrolor.TdF;
 using TdF.Player;
-using TdF.Shop;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -198,9 +197,7 @@ namespace Game.Tests
         [Fact]
         public void APromotionIsTriggeredShownBoughtAndKeptInHistory()
         {
-            // A launch finds no store connection (IAPManager keeps it in statics across starts).
-            foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
-                typeof(IAPManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            NoStore();
             Started("promotion");
             CombinedPromotionPopup popup = Modal<CombinedPromotionPopup>("CombinedPromotionPopupModal");
             Menu();

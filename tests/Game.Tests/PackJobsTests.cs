@@ -80,5 +80,26 @@ namespace Game.Tests
             Assert.Equal(today, PlayerProfile.Instance.GetDayOfLastDailyReward());
             End(previousHome);
         }
+
+        // The comeback promotion's pack: the promotion bought through the store from its popup,
+        // the pack is opened with the rest of its contents.
+        [Fact]
+        public void ABoughtPromotionOpensItsPack()
+        {
+            NoStore();
+            string previousHome = Started("promotionpack");
+            CombinedPromotionPopup popup = Modal<CombinedPromotionPopup>("CombinedPromotionPopupModal");
+            Modal<PackOpenModalController>("PackOpenModal");
+            Menu();
+            var promotion = new PromotionData();
+            Assert.True(promotion.StartPromotion(2));
+            popup.Setup(promotion, false, false);
+            var before = Holdings();
+
+            UnityEngine.Purchasing.StandInStore.NextPurchaseSucceeds = true;
+            popup.ConfirmTapped();
+            Opened("I_ShopPack_Gold", before);
+            End(previousHome);
+        }
     }
 }

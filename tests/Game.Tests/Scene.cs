@@ -48,6 +48,13 @@ namespace Game.Tests
             return previousHome;
         }
 
+        // A launch finds no store connection (IAPManager keeps it in statics across starts).
+        public static void NoStore()
+        {
+            foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+                typeof(TdF.Shop.IAPManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
         // Grants items on the server, as a reward would, and reloads the player's inventory.
         public static void Grant(ItemsCollection items)
         {
