@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Selrolor.TdF;
 using TdF.Player;
-using TdF.Shop;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,18 +20,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class CareerDataTests
     {
-        // The menu scene's screen manager (its own start is the menu's, not these tests') on the
-        // main screen, and the modal manager holding the modals made so far.
-        static TDFScreenManager Menu()
-        {
-            TDFScreenManager screens = Fill(Child<TDFScreenManager>(Inactive("TDFScreenManager"), "Screens"));
-            ScreenManager.Instance = screens;
-            screens.currentScreen = Screen<AbstractScreen>(new GameObject("Canvas"), "MainScreen");
-            screens.currentScreen.Build();
-            Modals();
-            return screens;
-        }
-
         // The career screen opens on the season's first competition, 1001, unlocked, and its card
         // leads to that competition with its stages.
         [Fact]
@@ -210,9 +197,7 @@ namespace Game.Tests
         [Fact]
         public void APromotionIsTriggeredShownBoughtAndKeptInHistory()
         {
-            // A launch finds no store connection (IAPManager keeps it in statics across starts).
-            foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
-                typeof(IAPManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            NoStore();
             Started("promotion");
             CombinedPromotionPopup popup = Modal<CombinedPromotionPopup>("CombinedPromotionPopupModal");
             Menu();
@@ -253,25 +238,9 @@ namespace Game.Tests
             IDailyRewardService service = (IDailyRewardService)locator.GetProperty("DailyReward").GetValue(services);
             service.SetExtraRewardForDay(today - 1, 3);
 
-            ClaimDailyRewardModal modal = Modal<ClaimDailyRewardModal>("ClaimDailyRewardModal");
-            GameObject[] slots = Enumerable.Range(1, 3).Select(i => Child(modal.gameObject, "Slot" + i)).ToArray();
-            SetField(modal, "extraParents", slots.Select(g => g.transform).ToList());
-            SetField(modal, "extraQuantities", slots.Select(g => Child<TextMeshProUGUI>(g, "Quantity")).ToList());
-            SetField(modal, "extraBikePartLevels", slots.Select(g => Child<TextMeshProUGUI>(Child(g, "Level"), "Label")).ToList());
-            SetField(modal, "extraIcons", slots.Select(g => Child<Image>(g, "Icon")).ToList());
-            SetField(modal, "selectedStates", slots.Select(g => Child(g, "Selected")).ToList());
-            Modal<BikePartsReceivedInfoPopup>("BikePartsReceivedInfoPopupModal");
-            TDFScreenManager screens = Menu();
-            screens.DailyTasksScreen = Screen<DailyTasksScreen>(new GameObject("DailyTasksCanvas"), "DailyTasksScreen");
-            GameObject hub = Inactive("MainScreen");
-            DailyRewardsContainer rewards = Fill(Child<DailyRewardsContainer>(hub, "DailyRewards"));
-            // The hub's and the modal's containers each list the seven days.
-            Func<Component, List<DailyRewardEntry>> week = c => Enumerable.Range(1, 7).Select(d => Fill(Child<DailyRewardEntry>(c.gameObject, "Day" + d))).ToList();
-            List<DailyRewardEntry> days = week(rewards);
-            SetField(rewards, "dailyRewardEntries", days);
-            Component modalRewards = (Component)Get(modal, "rewardsContainer");
-            SetField(modalRewards, "dailyRewardEntries", week(modalRewards));
-            hub.SetActive(true);
+            DailyRewardsContainer rewards = DailyRewards();
+            ClaimDailyRewardModal modal = ScreenManager.Instance.DailyRewardModal;
+            var days = (List<DailyRewardEntry>)Get(rewards, "dailyRewardEntries");
             Assert.True(rewards.Setup());
             // Day 3 shows the reward its claim gives.
             Assert.Equal("+ 2", ((TextMeshProUGUI)Get(days[2], "RewardValue")).text);
