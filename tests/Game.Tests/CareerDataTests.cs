@@ -21,18 +21,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class CareerDataTests
     {
-        // The menu scene's screen manager (its own start is the menu's, not these tests') on the
-        // main screen, and the modal manager holding the modals made so far.
-        static TDFScreenManager Menu()
-        {
-            TDFScreenManager screens = Fill(Child<TDFScreenManager>(Inactive("TDFScreenManager"), "Screens"));
-            ScreenManager.Instance = screens;
-            screens.currentScreen = Screen<AbstractScreen>(new GameObject("Canvas"), "MainScreen");
-            screens.currentScreen.Build();
-            Modals();
-            return screens;
-        }
-
         // The career screen opens on the season's first competition, 1001, unlocked, and its card
         // leads to that competition with its stages.
         [Fact]
@@ -210,9 +198,7 @@ namespace Game.Tests
         [Fact]
         public void APromotionIsTriggeredShownBoughtAndKeptInHistory()
         {
-            // A launch finds no store connection (IAPManager keeps it in statics across starts).
-            foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
-                typeof(IAPManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            NoStore();
             Started("promotion");
             CombinedPromotionPopup popup = Modal<CombinedPromotionPopup>("CombinedPromotionPopupModal");
             Menu();

@@ -160,19 +160,7 @@ namespace Game.Tests
         [Fact]
         public void AClanIsCreatedWithItsDefaultLogo()
         {
-            // The clan scene: its context with the two installers, the bridge to the player's profile
-            // and the creation form.
-            GameObject scene = Inactive("ClanScene");
-            var context = scene.AddComponent<SceneContext>();
-            context.autoRun = false;
-            context.Installers.Add(Fill(Child<ClansMainInstaller>(scene, "ClansMainInstaller")));
-            context.Installers.Add(Child<ClanCreateInstaller>(scene, "ClanCreateInstaller"));
-            Child<ClanDataBrigde>(scene, "ClanDataBridge");
-            var form = Fill(Child<CreateClan>(scene, "CreateClan"));
-            form.gameObject.SetActive(false);
-            scene.SetActive(true);
-            context.Run();
-            EngineLoop.RunFrames(1);
+            var form = ClanCreation();
 
             // A new player's form is ready once the coins and the logos are in, with the default logo.
             form.gameObject.SetActive(true);

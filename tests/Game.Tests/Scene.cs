@@ -44,6 +44,13 @@ namespace Game.Tests
             return previousHome;
         }
 
+        // A launch finds no store connection (IAPManager keeps it in statics across starts).
+        public static void NoStore()
+        {
+            foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+                typeof(TdF.Shop.IAPManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
         // Grants items on the server, as a reward would, and reloads the player's inventory.
         public static void Grant(ItemsCollection items)
         {
@@ -152,6 +159,38 @@ namespace Game.Tests
             Component made = child.GetComponent(type) ?? child.AddComponent(type);
             if (depth > 0) Fill(made, depth - 1);
             return made;
+        }
+
+        // The menu scene's screen manager (its own start is the menu's, not these tests') on the
+        // main screen, and the modal manager holding the modals made so far.
+        public static TDFScreenManager Menu()
+        {
+            TDFScreenManager screens = Fill(Child<TDFScreenManager>(Inactive("TDFScreenManager"), "Screens"));
+            ScreenManager.Instance = screens;
+            screens.currentScreen = Screen<AbstractScreen>(new GameObject("Canvas"), "MainScreen");
+            screens.currentScreen.Build();
+            Modals();
+            return screens;
+        }
+
+        // The clan scene: its context with the two installers, the bridge to the player's profile
+        // and the creation form (inactive until opened); the scene's other views go in with
+        // views before the context runs.
+        public static Selrolor.Social.Clans.CreateClan ClanCreation(Action<GameObject> views = null)
+        {
+            GameObject scene = Inactive("ClanScene");
+            var context = scene.AddComponent<Zenject.SceneContext>();
+            context.autoRun = false;
+            context.Installers.Add(Fill(Child<ClansMainInstaller>(scene, "ClansMainInstaller")));
+            context.Installers.Add(Child<Selrolor.Social.Clans.ClanCreateInstaller>(scene, "ClanCreateInstaller"));
+            Child<ClanDataBrigde>(scene, "ClanDataBridge");
+            var form = Fill(Child<Selrolor.Social.Clans.CreateClan>(scene, "CreateClan"));
+            form.gameObject.SetActive(false);
+            views?.Invoke(scene);
+            scene.SetActive(true);
+            context.Run();
+            EngineLoop.RunFrames(1);
+            return form;
         }
 
         // The value of a field the scene set, private or not.

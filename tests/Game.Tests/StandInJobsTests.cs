@@ -31,7 +31,7 @@ namespace Game.Tests
         static void Restart()
         {
             EngineLoop.Reset();
-            typeof(IAPManager).GetField("m_StoreController", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            NoStore();
             typeof(Selrolor.Playlive.Services.SessionProvider).GetProperty("Session").SetValue(Selrolor.Playlive.Registry.SessionProvider, null);
             Assert.True(StartScene.Run(StartScene.Build(), () => { }));
         }
