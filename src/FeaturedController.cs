@@ -38,7 +38,7 @@ public class FeaturedController : MonoBehaviour {
 		List<Selrolor.Playlive.Entities.IAPPackage> lstFeaturesPack = ItemDatabase.Instance.GetIAPShopList(IAPShopViewEnum.Packs);
 		//USING THEIR FIRST, BECAUSE ITS MORE LENIENT
 
-		featuresList = ItemDatabase.Instance.GetIAPShopList(IAPShopViewEnum.Feature);
+		featuresList = new List<Selrolor.Playlive.Entities.IAPPackage>(ItemDatabase.Instance.GetIAPShopList(IAPShopViewEnum.Feature));
 		if(lstFeaturesSC.Count >= 2) {
 			featuresList.Add(lstFeaturesSC[lstFeaturesSC.Count - 2]);
 		}
