@@ -31,6 +31,7 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            ClanSystem.myClansID = null;
             End(previousHome);
         }
 
@@ -105,7 +106,10 @@ namespace Game.Tests
         public void AClubMemberBuysTheClubPromotionAndGetsItsContents()
         {
             Menu();
-            ClanSystem.myClansID = "club";
+            string clanId = null;
+            PlayliveCoroutineHandler.Instance.StartCoroutine(PlayliveCoroutineHandler.Instance.CreateClan(PlayerProfile.Instance.GetProfile().Id, new ClanBasicInfo("LES GRIMPEURS", 0, "Riders", 0, "FR"), (id, ok, error) => clanId = id));
+            Assert.True(EngineLoop.RunUntil(() => clanId != null, 300));
+            ClanSystem.myClansID = clanId;
             var promotion = new ClanIAPPromotionData();
             Assert.True(promotion.StartPromotion(101, save: false));
             var offer = Fill(Child<ClanIAPPromotionViewChat>(Inactive("ClanChat"), "ClanIAPPromotion"));
@@ -169,9 +173,11 @@ namespace Game.Tests
             PlayliveManager.Instance.SelectNewRival(r => rival = r, null, true);
             Assert.True(EngineLoop.RunUntil(() => rival != null, 300));
             int score = PlayerProfile.Instance.GetLeagueScore();
-            // The team the match was raced with.
-            GameDataManager.Instance.MultiplayerStateData.SetSelectedTeam(0);
+            // The leagues screen, where the result shows, selects the team when it opens.
+            MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
+            multiplayer.SetSelectedTeam(multiplayer.SelectedTeamNumber);
 
+            // The race's end, then the leagues screen polling for results each frame.
             PlayliveManager.Instance.PlayRivalFinished(rival, true);
             Assert.True(EngineLoop.RunUntil(() => { PlayliveManager.Instance.SetupHeadToHeadResultPopupIfNeeded(); return popup.gameObject.activeSelf; }, 600));
             popup.CustomClose();
