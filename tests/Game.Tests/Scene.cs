@@ -202,6 +202,38 @@ namespace Game.Tests
             return made;
         }
 
+        // The menu scene's screen manager (its own start is the menu's, not these tests') on the
+        // main screen, and the modal manager holding the modals made so far.
+        public static TDFScreenManager Menu()
+        {
+            TDFScreenManager screens = Fill(Child<TDFScreenManager>(Inactive("TDFScreenManager"), "Screens"));
+            ScreenManager.Instance = screens;
+            screens.currentScreen = Screen<AbstractScreen>(new GameObject("Canvas"), "MainScreen");
+            screens.currentScreen.Build();
+            Modals();
+            return screens;
+        }
+
+        // The clan scene: its context with the two installers, the bridge to the player's profile
+        // and the creation form (inactive until opened); the scene's other views go in with
+        // views before the context runs.
+        public static Selrolor.Social.Clans.CreateClan ClanCreation(Action<GameObject> views = null)
+        {
+            GameObject scene = Inactive("ClanScene");
+            var context = scene.AddComponent<Zenject.SceneContext>();
+            context.autoRun = false;
+            context.Installers.Add(Fill(Child<ClansMainInstaller>(scene, "ClansMainInstaller")));
+            context.Installers.Add(Child<Selrolor.Social.Clans.ClanCreateInstaller>(scene, "ClanCreateInstaller"));
+            Child<ClanDataBrigde>(scene, "ClanDataBridge");
+            var form = Fill(Child<Selrolor.Social.Clans.CreateClan>(scene, "CreateClan"));
+            form.gameObject.SetActive(false);
+            views?.Invoke(scene);
+            scene.SetActive(true);
+            context.Run();
+            EngineLoop.RunFrames(1);
+            return form;
+        }
+
         // The value of a field the scene set, private or not.
         public static object Get(object target, string name)
         {
