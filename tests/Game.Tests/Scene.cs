@@ -202,18 +202,6 @@ namespace Game.Tests
             return made;
         }
 
-        // The menu scene's screen manager (its own start is the menu's, not these tests') on the
-        // main screen, and the modal manager holding the modals made so far.
-        public static TDFScreenManager Menu()
-        {
-            TDFScreenManager screens = Fill(Child<TDFScreenManager>(Inactive("TDFScreenManager"), "Screens"));
-            ScreenManager.Instance = screens;
-            screens.currentScreen = Screen<AbstractScreen>(new GameObject("Canvas"), "MainScreen");
-            screens.currentScreen.Build();
-            Modals();
-            return screens;
-        }
-
         // The clan scene: its context with the two installers, the bridge to the player's profile
         // and the creation form (inactive until opened); the scene's other views go in with
         // views before the context runs.
