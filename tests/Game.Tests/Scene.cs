@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using Selrolor.Playlive;
 using Selrolor.Playlive.Entities;
+using Selrolor.Social.Clans;
 using Selrolor.TdF;
 using TdF.Player;
 using TMPro;
@@ -46,6 +47,40 @@ namespace Game.Tests
             string previousHome = Fresh(name);
             Assert.True(StartScene.Run(StartScene.Build(), () => { }));
             return previousHome;
+        }
+
+        // The program started again: no session, no store yet.
+        public static void Restart()
+        {
+            EngineLoop.Reset();
+            NoStore();
+            typeof(Selrolor.Playlive.Services.SessionProvider).GetProperty("Session").SetValue(Selrolor.Playlive.Registry.SessionProvider, null);
+            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
+        }
+
+        // Another device: its own device id and preferences, the same server.
+        public static void NewDevice()
+        {
+            File.Delete(Path.Combine(Application.HomeFolder, "device-id"));
+            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Save();
+            Restart();
+        }
+
+        // A service as the scene's clan-creation screen has it injected.
+        public static T Service<T>(GameObject clans)
+        {
+            CreateClan screen = clans.GetComponentInChildren<CreateClan>(true);
+            return (T)typeof(CreateClan).GetProperties(BindingFlags.Instance | BindingFlags.NonPublic).First(p => p.PropertyType == typeof(T)).GetValue(screen);
+        }
+
+        // A clan the player creates through the scene's creation service; returns its id.
+        public static string NewClan(GameObject clans, string name)
+        {
+            string clanId = null;
+            Service<IClanCreateService>(clans).TryToCreateAClan(new ClanBasicInfo(name, 1, "Riders", 0, "FR"), id => clanId = id);
+            Assert.True(EngineLoop.RunUntil(() => clanId != null, 300));
+            return clanId;
         }
 
         // A launch finds no store connection (IAPManager keeps it in statics across starts).

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using TdF.Player;
 using TdF.ResourcesManagement;
 using TdF.Shop;
@@ -24,24 +22,6 @@ namespace Game.Tests
         static void StartFresh()
         {
             Fresh("standin-jobs");
-            Restart();
-        }
-
-        // The program started again: no session, no store yet.
-        static void Restart()
-        {
-            EngineLoop.Reset();
-            NoStore();
-            typeof(Selrolor.Playlive.Services.SessionProvider).GetProperty("Session").SetValue(Selrolor.Playlive.Registry.SessionProvider, null);
-            Assert.True(StartScene.Run(StartScene.Build(), () => { }));
-        }
-
-        // Another device: its own device id and preferences, the same server.
-        static void NewDevice()
-        {
-            File.Delete(Path.Combine(Application.HomeFolder, "device-id"));
-            PlayerPrefs.DeleteAll();
-            PlayerPrefs.Save();
             Restart();
         }
 
@@ -85,21 +65,6 @@ namespace Game.Tests
             GameObject holder = Inactive(name);
             if (parent != null) holder.transform.SetParent(parent.transform);
             return Fill(holder.AddComponent<T>());
-        }
-
-        // A service as the scene's clan-creation screen has it injected.
-        static T Service<T>(GameObject clans)
-        {
-            CreateClan screen = clans.GetComponentInChildren<CreateClan>(true);
-            return (T)typeof(CreateClan).GetProperties(BindingFlags.Instance | BindingFlags.NonPublic).First(p => p.PropertyType == typeof(T)).GetValue(screen);
-        }
-
-        static string NewClan(GameObject clans, string name)
-        {
-            string clanId = null;
-            Service<IClanCreateService>(clans).TryToCreateAClan(new ClanBasicInfo(name, 1, "Riders", 0, "FR"), id => clanId = id);
-            Assert.True(EngineLoop.RunUntil(() => clanId != null, 300));
-            return clanId;
         }
 
         static List<ClanMemberInfo> Members(GameObject clans, string clanId)
