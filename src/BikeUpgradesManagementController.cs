@@ -16,22 +16,4 @@ public class BikeUpgradesManagementController : RiderSelectionFilters
         cardList[cardID].IsForBikeUpgrade = true;
         return base.buildCard(cardID, dataID);
     }
-
-    /// <summary>
-    /// Where the card of the rider stands, with its width as a fraction of the screen; zero when
-    /// the rider is not on the page shown.
-    /// </summary>
-    public Vector3 GetPositionOfCyclist(CyclistStaticData csd, out float widthOfRectangle)
-    {
-        widthOfRectangle = 0f;
-        if (cardList != null && csd != null)
-        {
-            CyclistCardView card = cardList.Find(c => c.Shown && c.cyclistModel != null && c.cyclistModel.StaticData.CyclistId == csd.CyclistId);
-            if (card != null)
-            {
-                return card.GetCardPosition(out widthOfRectangle);
-            }
-        }
-        return Vector3.zero;
-    }
 }
