@@ -4,6 +4,7 @@ using Selrolor.FenvaLin;
 using Selrolor.TdF;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -28,7 +29,7 @@ namespace Game.Tests
         [Fact]
         public void AWeeklyEventRaceAddsItsVictoryAndPointsToTheEventsJerseyLeaderboards()
         {
-            Race.StartToMainMenu();
+            Started("race");
             // The weekly event's screen joins the event and puts the player on its boards.
             Multiplayer.StartEvent(TournamentType.STANDARD);
             MultiEventData weekly = Multiplayer.MultiEventsData[TournamentType.STANDARD];
@@ -49,7 +50,7 @@ namespace Game.Tests
         [Fact]
         public void ACompetitionEventRaceSubmitsItsScoresAndCountsAWin()
         {
-            Race.StartToMainMenu();
+            Started("race");
             Multiplayer.StartCompetitionEvent();
             CompetitionEventData competition = Multiplayer.CurrentCompetitionEventData;
             competition.FetchCurrentLeaderboardsAndRanks(competition.SubmitZeroScores);
@@ -69,7 +70,7 @@ namespace Game.Tests
         [Fact]
         public void ABikePartsEventRaceScoresItsPoints()
         {
-            Race.StartToMainMenu();
+            Started("race");
             Multiplayer.StartBikePartsEvent();
             BikePartsEventData bikeParts = Multiplayer.CurrentBikePartsEventData;
 
@@ -86,7 +87,7 @@ namespace Game.Tests
         [Fact]
         public void APackEventRaceLaunchedFromItsWindowScoresItsPlaceAndPoints()
         {
-            Race.StartToMainMenu();
+            Started("race");
             PackEventController window = Race.Screen<PackEventController>(("packsView", Race.Screen<PackEventPacksView>()));
             window.Setup();
             PackEventData pack = Multiplayer.CurrentPackEventData;
@@ -108,7 +109,7 @@ namespace Game.Tests
         [Fact]
         public void ADailyChallengeRaceCountsItsVictoryOnTheBoardTheClaimScreenReads()
         {
-            Race.StartToMainMenu();
+            Started("race");
             // The events screen's daily challenge joins it and puts the player on its board.
             Multiplayer.StartDailyChallenge();
             DailyChallengeData challenge = Multiplayer.CurrentDailyChallengeData;
@@ -130,7 +131,7 @@ namespace Game.Tests
         [Fact]
         public void AHeadToHeadRaceFinishesTheMatchAgainstTheRival()
         {
-            Race.StartToMainMenu();
+            Started("race");
             // The main screen sets the leagues up; the leagues screen finds a rival.
             PlayliveManager.Instance.SetupLeagues();
             Assert.True(EngineLoop.RunUntil(PlayliveManager.Instance.AllLeaguesDataInitialized, 300));
@@ -155,7 +156,7 @@ namespace Game.Tests
         [Fact]
         public void AClanEventRaceCountsItsWinOrEndsTheStreak()
         {
-            Race.StartToMainMenu();
+            Started("race");
             // A clan member (joining a clan sets the date); the clan screen's event, the player's
             // riders picked for the race.
             TdF.Player.PlayerProfile.Instance.SetClanJoinDate(ServerTime.Now);
@@ -178,7 +179,7 @@ namespace Game.Tests
         [Fact]
         public void ARidersStatisticsCountHisStageWinsAndHisCompetitionsFinalPlaces()
         {
-            Race.StartToMainMenu();
+            Started("race");
             CompetitionStateData competition = Race.StartCompetition(GameDataManager.Instance.PlayerStateData.TeamDataList[0]);
             StagesScreen stages = Race.Screen<StagesScreen>();
             stages.toGame(1);

@@ -112,7 +112,7 @@ namespace Game.Tests
         [Fact]
         public void ACareerStageRunsThroughTheFrameLoopFromStartToFinish()
         {
-            Race.StartToMainMenu();
+            Started("race");
             GameDataManager data = GameDataManager.Instance;
 
             // The career: the selected competition started with a team, its first stage launched.
@@ -146,16 +146,11 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// The set-up the race tests share: the program's start up to the main menu; after a launch,
-    /// the gameplay scene's controller as the scene holds it, its race run from start to end.
+    /// The set-up the race tests share once the start reached the main menu: after a launch, the
+    /// gameplay scene's controller as the scene holds it, its race run from start to end.
     /// </summary>
     static class Race
     {
-        public static void StartToMainMenu()
-        {
-            Started("race");
-        }
-
         /// <summary>
         /// The career's selected competition, its stages built as the careers list builds them,
         /// started with the team.
