@@ -76,7 +76,7 @@ public class CyclistPhysicsHandler
             CyclistPhysicsHandler.speedMultiplierWhenUsingPoliceman = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_8_POLICEMAN);
             CyclistPhysicsHandler.speedMultiplierWhenUsingAllies = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_9_ALLIES);
             WeatherLevelingData data_AllowNull = Singleton<ServiceLocator>.Instance.Weather.GetData_AllowNull(GameplayController.Instance.SelectedWeather.WeatherType);
-            CyclistPhysicsHandler.weatherUpgradeImpactOnVelocity = ((data_AllowNull != null) ? Mathf.Min(0.2f, Mathf.Max(-0.2f, data_AllowNull.GetCurrentEffect(false) / data_AllowNull.GetTotalEffectValue(false) * 0.2f)) : 0f);
+            CyclistPhysicsHandler.weatherUpgradeImpactOnVelocity = ((data_AllowNull != null) ? Mathf.Min(0.2f, Mathf.Max(-0.2f, (float)data_AllowNull.GetCurrentEffect(false) / (float)data_AllowNull.GetTotalEffectValue(false) * 0.2f)) : 0f);
         }
         ActionLevelingData actionData_AllowNull2 = Singleton<ActionsLevelingManager>.Instance.GetActionData_AllowNull(CyclistActionType.OFFENSIVE_ESCAPE_FROM_PELOTON);
         ActionLevelingData actionData_AllowNull3 = Singleton<ActionsLevelingManager>.Instance.GetActionData_AllowNull(CyclistActionType.OFFENSIVE_SLOW_DOWN_GROUP_AHEAD);

@@ -101,6 +101,8 @@ public class CyclistRankingDataHandler
             cyclist.Finished = true;
             if (GameplayController.Instance.TimeOfFirstRiderFinished <= 0f)
                 GameplayController.Instance.TimeOfFirstRiderFinished = raceTime;
+            if (rank == 0 && GameplayUI.Instance != null)
+                GameplayController.Instance.PlayWinAnimation(cyclist);
         }
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Selrolor.TdF;
+using TdF.Player;
 using UnityEngine;
 
 /// <summary>
@@ -54,6 +55,10 @@ public abstract class GameplayControllerHandlerGeneric
     {
         raceTime = 0f;
         paused = false;
+        selectedBooster1 = Singleton<PlayerProfile>.Instance.GetSelectedBooster(1);
+        selectedBooster2 = Singleton<PlayerProfile>.Instance.GetSelectedBooster(2);
+        if (GameplayUI.Instance != null)
+            GameplayUI.Instance.OverlayUI.GameStarted();
     }
 
     public virtual void Update()
@@ -199,10 +204,11 @@ public abstract class GameplayControllerHandlerGeneric
     }
 
     /// <summary>
-    /// Starts the booster on the followed rider and returns how long it lasts.
+    /// Spends the booster, starts it on the followed rider and returns how long it lasts.
     /// </summary>
     public float StartBooster(BoosterType type)
     {
+        Singleton<BoostersManager>.Instance.RemoveBoosterItem(type);
         float duration = BoosterStaticData.GetBoosterTime(type);
         boosterEndTimes[type] = raceTime + duration;
         boosterTargets[type] = adapter.GameCamera != null && adapter.GameCamera.CameraFollowedCyclist != null ? adapter.GameCamera.CameraFollowedCyclist : adapter.PlayerLeader;

@@ -180,6 +180,8 @@ public class GameplayControllerHandlerNormal : GameplayControllerHandlerGeneric
             adapter.Teams[i].Update();
 
         GroupManager.UpdateGroups(adapter);
+        if (adapter.PlayerLeader != null && adapter.PlayerLeader.IsApproachingAGate() && GameplayUI.Instance != null)
+            GameplayUI.Instance.ActionSelection.GateApproachingNotification.ShowNotification(adapter.PlayerLeader.GetApproachingGate());
         GroupManager.UpdateIntermediateTimes(cyclists.FindAll(c => !c.Finished), raceTime);
 
         rankingUpdateTimer -= Time.deltaTime * fastForwardingSpeed;

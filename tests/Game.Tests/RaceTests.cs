@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Selrolor.TdF;
+using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.Scene;
 
@@ -178,9 +180,10 @@ namespace Game.Tests
 
         /// <summary>
         /// The launched race: the gameplay scene loads, its controller prepares the stage, and the
-        /// race runs fast-forwarded until every rider has finished.
+        /// race runs fast-forwarded until every rider has finished. With the interface, the scene's
+        /// prefab is built; started runs once the race has started.
         /// </summary>
-        public static GameplayController Run()
+        public static GameplayController Run(bool withInterface = false, Action<GameplayController> started = null)
         {
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == Globals.GAMEPLAY_SCENE_NAME, 300));
             GameObject root = new GameObject("GameplayController");
@@ -192,13 +195,49 @@ namespace Game.Tests
             StartScene.SetField(race, "weatherFogEffectParent", new GameObject("Fog"));
             StartScene.SetField(race, "weatherParticleRainEffect", new GameObject("Rain").AddComponent<ParticleSystem>());
             StartScene.SetField(race, "weatherParticleSnowEffect", new GameObject("Snow").AddComponent<ParticleSystem>());
+            race.GameplayUIPrefab = withInterface ? Interface() : null;
             root.SetActive(true);
             Assert.True(EngineLoop.RunUntil(() => race.ScenePreparationStarted, 300));
             EngineLoop.RunFrames(2);
             race.StartGame();
+            started?.Invoke(race);
             race.SetFastForwardingSpeed(4f);
             Assert.True(EngineLoop.RunUntil(() => race.Finished, 20000));
             return race;
+        }
+
+        /// <summary>
+        /// The gameplay scene's interface prefab: the action selection with its notifications and
+        /// booster buttons, the overlay with its minimap, group markers and objectives.
+        /// </summary>
+        public static GameObject Interface()
+        {
+            GameObject prefabs = Inactive("Prefabs");
+            GameplayUI ui = Part<GameplayUI>(prefabs, "GameplayUI");
+            ui.ActionSelection = Part<InGameActionSelectionController>(ui.gameObject, "ActionSelection");
+            ui.ActionSelection.PrefabBoosterButton = Fill(Part<InGameBoosterButton>(prefabs, "BoosterButton")).gameObject;
+            ui.ActionSelection.CyclistNameBubblePrefab = Fill(Part<InGameCyclistNameBubble>(prefabs, "NameBubble")).gameObject;
+            ui.ActionSelection.PrefabActionButton = Fill(Part<InGameActionButton>(prefabs, "ActionButton")).gameObject;
+            Fill(ui.ActionSelection);
+            ui.OverlayUI = Part<InGameOverlayUIController>(ui.gameObject, "Overlay");
+            ui.OverlayUI.PrefabPeloton = Fill(Part<InGameGroupUIController>(prefabs, "Group")).gameObject;
+            ui.OverlayUI.PrefabPin = Fill(Part<TopologyPinController>(prefabs, "Pin")).gameObject;
+            ui.OverlayUI.InGameObjectivePrefab = Fill(Part<InGameObjectives>(prefabs, "Objective")).gameObject;
+            ui.OverlayUI.MiniMap = Part<MiniMap>(ui.OverlayUI.gameObject, "MiniMap");
+            foreach (string sliderButton in new[] { "ButtonSFX", "ButtonMusic" })
+            {
+                SliderButton button = Fill(Part<SliderButton>(ui.OverlayUI.gameObject, sliderButton));
+                button.gameObject.AddComponent<Button>();
+                StartScene.SetField(ui.OverlayUI, sliderButton, button);
+            }
+            Fill(ui.OverlayUI);
+            return ui.gameObject;
+        }
+
+        // A UI object of the prefab with its component.
+        static T Part<T>(GameObject parent, string name) where T : Component
+        {
+            return Child(parent, name).AddComponent<T>();
         }
 
         /// <summary>

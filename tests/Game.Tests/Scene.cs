@@ -225,10 +225,11 @@ namespace Game.Tests
         {
             if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
                 return type == typeof(Material) ? new Material((Shader)null) : Activator.CreateInstance(type, true);
-            // Each in a holder of its own, as a prefab nests its parts.
-            var holder = new GameObject(name);
+            // Each in a holder of its own, as a prefab nests its parts; under a UI object, UI objects.
+            Type[] ui = parent.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0];
+            var holder = new GameObject(name, ui);
             holder.transform.SetParent(parent.transform);
-            var child = new GameObject(name);
+            var child = new GameObject(name, ui);
             child.transform.SetParent(holder.transform);
             if (type == typeof(GameObject)) return child;
             if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(type)) child.AddComponent<UnityEngine.UI.Image>();
