@@ -232,10 +232,7 @@ namespace Game.Tests
             int today = DailyRewardsContainer.GetCurrentDay();
             PlayerProfile.Instance.SetDaysInRow_DailyReward(3);
             PlayerProfile.Instance.SetDayOfLastDailyReward(today - 1);
-            // The game's daily reward service (its locator is internal to the game).
-            Type locator = typeof(GameDataManager).Assembly.GetType("Selrolor.TdF.ServiceLocator");
-            object services = locator.BaseType.GetProperty("Instance").GetValue(null);
-            IDailyRewardService service = (IDailyRewardService)locator.GetProperty("DailyReward").GetValue(services);
+            IDailyRewardService service = Locator<IDailyRewardService>("DailyReward");
             service.SetExtraRewardForDay(today - 1, 3);
 
             DailyRewardsContainer rewards = DailyRewards();

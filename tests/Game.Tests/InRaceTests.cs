@@ -99,10 +99,8 @@ namespace Game.Tests
         public void APartlyUpgradedWeatherGivesASpeedBonusBelowTheTopLevels()
         {
             Started("inrace");
-            // The game's weather upgrades (its service locator is internal to the game), each at level 3 of 5.
-            Type locator = typeof(GameDataManager).Assembly.GetType("Selrolor.TdF.ServiceLocator");
-            var weathers = (IWeatherUpgradeService)locator.GetProperty("Weather").GetValue(locator.BaseType.GetProperty("Instance").GetValue(null));
-            foreach (WeatherLevelingData weather in weathers.GetLevelingDataList())
+            // Every weather upgraded to level 3 of 5.
+            foreach (WeatherLevelingData weather in Locator<IWeatherUpgradeService>("Weather").GetLevelingDataList())
                 weather.Level = 3;
             CareerStage();
             float bonus = (float)typeof(CyclistPhysicsHandler).GetField("weatherUpgradeImpactOnVelocity", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);

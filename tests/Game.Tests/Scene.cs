@@ -258,6 +258,13 @@ namespace Game.Tests
             return form;
         }
 
+        // One of the game's services (its service locator is internal to the game).
+        public static T Locator<T>(string service)
+        {
+            Type locator = typeof(GameDataManager).Assembly.GetType("Selrolor.TdF.ServiceLocator");
+            return (T)locator.GetProperty(service).GetValue(locator.BaseType.GetProperty("Instance").GetValue(null));
+        }
+
         // The value of a field the scene set, private or not.
         public static object Get(object target, string name)
         {
