@@ -111,7 +111,7 @@ namespace Game.Tests
 
             // The four packs shown in the shop, each with its coin reward.
             Assert.Equal(4, packs.cardsList.Count);
-            ShopPackCardView bronze = packs.cardsList.Find(c => c.ShopPackItem.NameLocId == "I_ShopPack_Bronze");
+            ShopPackCardView bronze = packs.cardsList.Find(c => c.ShopPackItem.NameLocId == "ID_SMALL_SHOP_PACK");
             Assert.Equal("200", bronze.CoinsReward.text);
 
             bronze.onConfirm();
@@ -126,7 +126,7 @@ namespace Game.Tests
             MenuScene();
             WoFConfiguration wheel = GameDataManager.Instance.WheelOfFortuneConfigs[0];
             WoFRewardTdF packSlice = wheel.RewardsList.OfType<WoFRewardTdF>().First(r => r.IsPack);
-            Assert.Equal("I_ShopPack_Bronze", packSlice.Name);
+            Assert.Equal("ID_SMALL_SHOP_PACK", packSlice.Name);
 
             string outcome = null;
             new WoFRewardSolver().GiveRewardToPlayer(packSlice, wheel, () => outcome = "given", () => outcome = "failed");
