@@ -210,21 +210,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ChoosingTheTeamListsThePlayersRidersAndHidesTheSpareCards()
-        {
-            StartFresh();
-            TDFScreenManager menu = MainMenu();
-            EngineLoop.RunFrames(3);
-
-            TeamController team = TeamOf(menu);
-            team.ToReplaceCards();
-            var cards = team.replacmentController.scroller.cardPrefabList.Select(c => c.GetComponent<CyclistCardView>()).ToList();
-            var shown = cards.Where(c => c.gameObject.activeSelf).Select(c => c.cyclistModel.StaticData.CyclistId);
-            Assert.Equal(PlayerInventory.Instance.BoughtCyclistsIds.OrderBy(id => id), shown.OrderBy(id => id));
-            Assert.Equal(cards.Count - 5, cards.Count(c => !c.gameObject.activeSelf));
-        }
-
-        [Fact]
         public void SellingARiderPaysTheRewardAndTheRiderLeavesTheTeam()
         {
             StartFresh();
@@ -238,16 +223,30 @@ namespace Game.Tests
             // One reward view per kind of bike part.
             var views = (System.Collections.IList)Get(claim, "bikeRewards");
             while (views.Count > Enum.GetValues(typeof(BikePartType)).Length) views.RemoveAt(views.Count - 1);
+            var refusal = Modal<GenericInformationPopup>("GenericInformationPopupModal");
             TDFScreenManager menu = MainMenu();
             EngineLoop.RunFrames(3);
 
             var detail = (CyclistDetailScreen)menu.CyclistDetailScreen;
-            SetField(detail, "cyclistData", new CyclistData(GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == 7), null));
+            Func<int, CyclistData> rider = id => new CyclistData(GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == id), null);
+            // A rider of the team can't be sold: the refusal says why, and he stays.
+            int inTeam = GameDataManager.Instance.PlayerStateData.TeamDataList[0].Cyclists[0].StaticData.CyclistId;
+            SetField(detail, "cyclistData", rider(inTeam));
+            detail.SellCyclistTapped();
+            popup.ConfirmTapped();
+            Assert.True(refusal.IsStillOpen());
+            Assert.Equal("This rider is in one of your team line-ups.", refusal.Description.text);
+            Assert.Contains(inTeam, PlayerInventory.Instance.BoughtCyclistsIds);
+
+            SetField(detail, "cyclistData", rider(7));
             int reward = PlayliveManager.Instance.GetSellingCyclistReward(7).SoftReward;
             detail.SellCyclistTapped();
             popup.ConfirmTapped();
             Assert.True(EngineLoop.RunUntil(() => !PlayerInventory.Instance.BoughtCyclistsIds.Contains(7), 600));
             Assert.Equal(coins + reward, ServerAmount("C_SOFT"));
+            // The rewards popup shows the coins paid.
+            Assert.True(EngineLoop.RunUntil(claim.IsStillOpen, 600));
+            Assert.Equal(reward.ToString(), ((TMPro.TextMeshProUGUI)Get(claim, "softRewardLabel")).text);
         }
 
         [Fact]

@@ -71,6 +71,8 @@ namespace Game.Tests
             SetField(screen.ActionsLevelingController, "actionCardPrefab", Prefab<Selrolor.FenvaLin.ActionCardView>("ActionCard"));
             Riders(screen.trainingController);
             Riders(screen.BikeScreen.bikeUpgradesManagementController);
+            // The bike tab's list of the riders' bikes, whose cards open the rider's details.
+            Riders(Child<BikeSelectionController>(screen.TeamPageView.contentList[2].container.gameObject, "BikeSelection"));
             return screen;
         }
 
@@ -86,12 +88,12 @@ namespace Game.Tests
                 Fill(Child<TeamsetButton>(Child(Child(team.buttonListPanel, "Row"), "Cell" + i), "TeamSet" + i));
             team.replacmentController = Riders(Child<ReplacementController>(team.gameObject, "Replacement"));
             team.replacmentController.teamController = team;
-            var flags = Child<FlagSelectionScreen>(team.gameObject, "Flags");
+            var flags = Child(team.gameObject, "Flags").AddComponent<FlagSelectionScreen>();
             SetField(flags, "teamController", team);
             SetField(flags, "cardPrefab", Prefab<FlagCardView>("FlagCard").GetComponent<FlagCardView>());
             SetField(team, "flagSelectionScreen", flags);
             SetField(team, "flagSelectionScreenRectTransform", flags.GetComponent<RectTransform>());
-            var jerseys = Child<JerseyShop>(team.gameObject, "Jerseys");
+            var jerseys = Child(team.gameObject, "Jerseys").AddComponent<JerseyShop>();
             jerseys.teamController = team;
             Fill(jerseys.scroller = Child<CardsScroller>(jerseys.gameObject, "Scroller"));
             jerseys.scroller.cardPrefab = Prefab<JerseyCardView>("JerseyCard");
@@ -123,6 +125,7 @@ namespace Game.Tests
             Fill(manager.ShopScreen = Child<ShopScreen>(Inactive("ShopScreen"), "Shop"));
             Fill(manager.CyclistDetailScreen = Screen<CyclistDetailScreen>(menu, "CyclistDetailScreen"));
             SetField(manager.CyclistDetailScreen, "cyclistCardPrefab", Card());
+            SetField(manager.CyclistDetailScreen, "competitionsStatsPrefab", Prefab<CyclistDetailsStatistisTableCell>("StatisticsRow"));
             manager.TeamManagment = TeamScreen(menu);
             Fill(manager.topUI = Screen<MainHUD>(menu, "TopUI"));
             manager.TutorialController = Fill(Screen<TutorialController>(menu, "Tutorial"));
@@ -200,8 +203,9 @@ namespace Game.Tests
             menu.TeamWidget.OpenClicked();
             team.cardList[2].actionButton.onClick.Invoke();
             Assert.True(team.replacePanel.gameObject.activeSelf);
-            // The list holds the player's riders, the bench rider's card among them.
+            // The list shows the player's riders, the bench rider among them, and hides its spare cards.
             List<CyclistCardView> riders = Shown(team.replacmentController);
+            Assert.Equal(PlayerInventory.Instance.BoughtCyclistsIds.OrderBy(id => id), riders.Select(c => c.cyclistModel.StaticData.CyclistId).OrderBy(id => id));
             Replacement(team, 7).actionButton.onClick.Invoke();
             ChangeCardsModalController change = menu.ChangeCardsModal;
             Assert.True(change.IsStillOpen());
@@ -275,6 +279,71 @@ namespace Game.Tests
             GameDataManager.Instance.MultiplayerStateData.StartEvent(TournamentType.STANDARD);
             Race.Screen<WeeklyEventLaunchStage>(("TournamentType", TournamentType.STANDARD), ("weeklyScreen", Race.Screen<WeeklyScreen>()), ("multiplayerData", GameDataManager.Instance.MultiplayerStateData)).OnLaunchStage();
             Assert.Same(GameDataManager.Instance.PlayerStateData.TeamDataList[1], GameDataManager.Instance.MultiplayerStateData.SelectedTeam);
+            EngineLoop.Reset();
+        }
+    
+        static string Text(object view, string label)
+        {
+            return ((TextMeshProUGUI)Get(view, label)).text;
+        }
+
+        // A rider's card in the bike tab's list opens his details: his name, training and bike
+        // levels, skill, and no statistics yet; back returns to the team screen.
+        [Fact]
+        public void ARidersCardOpensHisDetailsAndBackReturnsToTheTeamScreen()
+        {
+            Started("team");
+            TDFScreenManager menu = TeamMenu();
+            EngineLoop.RunFrames(3);
+            menu.ToTeam(2);
+            EngineLoop.RunFrames(3);
+            var screen = (TeamManagmentScreen)menu.TeamManagment;
+            CyclistCardView card = Shown(screen.GetComponentInChildren<BikeSelectionController>()).First();
+            CyclistData rider = card.cyclistModel;
+
+            card.CardTapped();
+            var details = (CyclistDetailScreen)menu.CyclistDetailScreen;
+            Assert.Same(details, menu.currentScreen);
+            Assert.Equal(rider.StaticData.Name, Text(details, "cyclistNameTitleLabel"));
+            Assert.Equal("1/" + TrainingManager.Instance.MaxLevelOfTrainingForLeague(rider.StaticData.LeagueLevel), Text(details, "levelLabel"));
+            Assert.Equal(rider.BikeData.GetOverallUpgradesLevel() + "/" + BikeManager.Instance.BikeMaxLevel(), Text(details, "bikeMainLabel"));
+            Assert.Equal(rider.GetOverallValueAsInt().ToString(), Text(details, "riderSkillValue"));
+            Assert.Equal("Victories: 0", Text(details, "victoriesLabel"));
+            Assert.True(((TextMeshProUGUI)Get(details, "statisticsNoDataLabel")).gameObject.activeSelf);
+
+            menu.CustomPrevScreen();
+            Assert.Same(screen, menu.currentScreen);
+            EngineLoop.Reset();
+        }
+    
+        // The jersey shop of the team panel: a jersey the player owns, tapped, becomes the team's
+        // at once (no purchase) and is found again on the next start.
+        [Fact]
+        public void AnOwnedJerseyTappedInTheShopBecomesTheTeamsAndIsKept()
+        {
+            Started("team");
+            Modal<BuyJerseyModal>("BuyJerseyModal");
+            TDFScreenManager menu = TeamMenu();
+            EngineLoop.RunFrames(3);
+            TeamController team = TeamOf(menu);
+            menu.TeamWidget.OpenClicked();
+            team.ToJerseyShop();
+            EngineLoop.RunFrames(2);
+            JerseyShop shop = team.GetComponentInChildren<JerseyShop>();
+            JerseyCardView card = shop.scroller.cardPrefabList.Select(c => c.GetComponent<JerseyCardView>()).First(c => c.Shown && c.JerseyData.JerseyDataId != 23);
+            int chosen = card.JerseyData.JerseyDataId;
+            // The player bought it before.
+            PlayerProfile.Instance.SetBoughtJerseysIds(new List<int> { 23, chosen });
+
+            card.ActionButton.onClick.Invoke();
+            Assert.Equal(chosen, GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey.JerseyDataId);
+            Assert.False(menu.BuyJerseyModal.IsStillOpen());
+            Assert.False(shop.gameObject.activeSelf);
+            Assert.True(((GameObject)Get(card, "alreadySelectedParent")).activeSelf);
+
+            EngineLoop.RunFrames(400);
+            Restart();
+            Assert.Equal(chosen, GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey.JerseyDataId);
             EngineLoop.Reset();
         }
     }
