@@ -175,7 +175,8 @@ namespace Game.Tests
         }
 
         // A stage counts each of the player's riders' wins; the competition's last stage (its
-        // time trial, simulated from the stages screen) keeps each one's final places.
+        // time trial, simulated from the stages screen) keeps each one's final places; his details
+        // show them on the next start.
         [Fact]
         public void ARidersStatisticsCountHisStageWinsAndHisCompetitionsFinalPlaces()
         {
@@ -200,6 +201,19 @@ namespace Game.Tests
                 Assert.Equal(1, statistics.CompetitionsParticipationCounts[competition.StaticData.CompetitionId]);
                 Assert.Equal(competition.TourCyclists.Count(c => c.TotalTime < rider.TotalTime) + 1, statistics.BestCompetitionsRanks[competition.StaticData.CompetitionId]);
             }
+
+            // They are kept: on the next start, a rider's details show his wins and the
+            // competition's row with his final place.
+            int id = competition.PlayerTeam.Cyclists[0].StaticData.CyclistId;
+            CyclistStatisticData kept = PlayliveManager.Instance.GetCyclistStatisticsData(id);
+            int wins = kept.VictoriesCount, rank = kept.BestCompetitionsRanks[competition.StaticData.CompetitionId];
+            Restart();
+            CyclistDetailScreen details = TeamJobsTests.OpenDetails(id);
+            Assert.Equal("Victories: " + wins, TeamJobsTests.Text(details, "victoriesLabel"));
+            var row = ((System.Collections.Generic.List<CyclistDetailsStatistisTableCell>)Get(details, "cells"))[0];
+            Assert.Equal(competition.StaticData.Name, TeamJobsTests.Text(row, "competitionNameLabel"));
+            Assert.Equal("Races\n1", TeamJobsTests.Text(row, "participationCountLabel"));
+            Assert.EndsWith(Helpers.GetRankText(rank) + (rank == 1 ? "</color>" : ""), TeamJobsTests.Text(row, "bestRankLabel"));
             EngineLoop.Reset();
         }
     }

@@ -13,7 +13,7 @@ using static StartScene;
 namespace Game.Tests
 {
     // Team management as the menu scene holds it: the team screen with its tabs and upgrade
-    // slots, the team panel's riders, the rider details, jerseys, selling and the career team.
+    // slots, the team panel's riders and team sets, the rider details, jerseys and the career team.
     [Collection("Engine")]
     public class TeamJobsTests
     {
@@ -50,7 +50,8 @@ namespace Game.Tests
             return (TeamController)Get(menu.TeamWidget, "teamController");
         }
 
-        // The team screen's tabs (weather, training, bike, actions, staff) and its upgrade slot.
+        // The team screen: its tabs (weather, training, bike, actions, staff), their cards' prefabs
+        // and its upgrade slot's prefab.
         static TeamManagmentScreen TeamScreen(GameObject menu)
         {
             var screen = Screen<TeamManagmentScreen>(menu, "TeamManagement");
@@ -100,15 +101,17 @@ namespace Game.Tests
             SetField(team, "jerseyShop", jerseys);
             SetField(team, "jerseyShopRectTransform", jerseys.GetComponent<RectTransform>());
             Fill(team);
+            // Its cards are made by its build.
             team.cardList = new CyclistCardView[0];
             return team;
         }
 
         // The main menu on its main screen, with the team screen, the rider details, the shop, the
-        // team panel (its controller with five rider cards, two team-set buttons and the list of
-        // replacements) and the modals the team's jobs open.
-        static TDFScreenManager TeamMenu()
+        // team panel and the stages screen's own, and the modals the team's jobs open.
+        internal static TDFScreenManager TeamMenu()
         {
+            // As on a launch, no race sends the menu to another screen.
+            TDFScreenManager.SCREEN_TO_REDIRECT = TDFScreenManager.ScreenToRedirectType.NONE;
             Modal<AbstractModalController>("NoInternetModal");
             Modal<ChangeCardsModalController>("ChangeCardsModal").PrefabCard = Card();
             SetField(Modal<SellRiderConfirmationPopup>("SellRiderConfirmationPopupModal"), "cardPrefab", Card());
@@ -142,6 +145,38 @@ namespace Game.Tests
             return manager;
         }
 
+        static List<int> Team(int set)
+        {
+            return GameDataManager.Instance.PlayerStateData.TeamDataList[set].Cyclists.Select(c => c.StaticData.CyclistId).ToList();
+        }
+
+        // The replacement card of a rider, in the panel's list of the player's riders.
+        static CyclistCardView Replacement(TeamController team, int cyclistId)
+        {
+            return Shown(team.replacmentController).Single(c => c.cyclistModel.StaticData.CyclistId == cyclistId);
+        }
+
+        internal static string Text(object view, string label)
+        {
+            return ((TextMeshProUGUI)Get(view, label)).text;
+        }
+
+        // The team menu built, its team screen opened on the bike tab, where the card of the rider
+        // in the list of the riders' bikes is tapped: his details open.
+        internal static CyclistDetailScreen OpenDetails(int cyclistId)
+        {
+            TDFScreenManager menu = TeamMenu();
+            EngineLoop.RunFrames(3);
+            menu.ToTeam(2);
+            EngineLoop.RunFrames(3);
+            var list = menu.TeamManagment.GetComponentInChildren<BikeSelectionController>();
+            Shown(list).Single(c => c.cyclistModel.StaticData.CyclistId == cyclistId).CardTapped();
+            Assert.Same(menu.CyclistDetailScreen, menu.currentScreen);
+            return (CyclistDetailScreen)menu.CyclistDetailScreen;
+        }
+
+        // The hub's team button opens the team screen on the tab asked for, with its upgrade slots,
+        // its tabs' cards; the team panel shows the team.
         [Fact]
         public void TheTeamScreenOpensOnItsTabWithItsUpgradeSlotsAndThePanelShowsTheTeam()
         {
@@ -173,18 +208,6 @@ namespace Game.Tests
             TeamController team = TeamOf(menu);
             Assert.Equal(GameDataManager.Instance.PlayerStateData.TeamDataList[0].Cyclists.Select(c => c.Name), team.cardList.Select(c => c.labelName.text));
             EngineLoop.Reset();
-        }
-    
-        static List<int> Team(int set)
-        {
-            return GameDataManager.Instance.PlayerStateData.TeamDataList[set].Cyclists.Select(c => c.StaticData.CyclistId).ToList();
-        }
-
-        // The replacement card of a rider, in the panel's list of the player's riders.
-        static CyclistCardView Replacement(TeamController team, int cyclistId)
-        {
-            EngineLoop.RunFrames(2);
-            return Shown(team.replacmentController).Single(c => c.cyclistModel.StaticData.CyclistId == cyclistId);
         }
 
         // A rider on the bench (bought, not in the team) takes the third place of the team: his
@@ -281,11 +304,6 @@ namespace Game.Tests
             Assert.Same(GameDataManager.Instance.PlayerStateData.TeamDataList[1], GameDataManager.Instance.MultiplayerStateData.SelectedTeam);
             EngineLoop.Reset();
         }
-    
-        static string Text(object view, string label)
-        {
-            return ((TextMeshProUGUI)Get(view, label)).text;
-        }
 
         // A rider's card in the bike tab's list opens his details: his name, training and bike
         // levels, skill, and no statistics yet; back returns to the team screen.
@@ -293,17 +311,8 @@ namespace Game.Tests
         public void ARidersCardOpensHisDetailsAndBackReturnsToTheTeamScreen()
         {
             Started("team");
-            TDFScreenManager menu = TeamMenu();
-            EngineLoop.RunFrames(3);
-            menu.ToTeam(2);
-            EngineLoop.RunFrames(3);
-            var screen = (TeamManagmentScreen)menu.TeamManagment;
-            CyclistCardView card = Shown(screen.GetComponentInChildren<BikeSelectionController>()).First();
-            CyclistData rider = card.cyclistModel;
-
-            card.CardTapped();
-            var details = (CyclistDetailScreen)menu.CyclistDetailScreen;
-            Assert.Same(details, menu.currentScreen);
+            CyclistData rider = GameDataManager.Instance.PlayerStateData.TeamDataList[0].Cyclists[1];
+            CyclistDetailScreen details = OpenDetails(rider.StaticData.CyclistId);
             Assert.Equal(rider.StaticData.Name, Text(details, "cyclistNameTitleLabel"));
             Assert.Equal("1/" + TrainingManager.Instance.MaxLevelOfTrainingForLeague(rider.StaticData.LeagueLevel), Text(details, "levelLabel"));
             Assert.Equal(rider.BikeData.GetOverallUpgradesLevel() + "/" + BikeManager.Instance.BikeMaxLevel(), Text(details, "bikeMainLabel"));
@@ -311,11 +320,11 @@ namespace Game.Tests
             Assert.Equal("Victories: 0", Text(details, "victoriesLabel"));
             Assert.True(((TextMeshProUGUI)Get(details, "statisticsNoDataLabel")).gameObject.activeSelf);
 
-            menu.CustomPrevScreen();
-            Assert.Same(screen, menu.currentScreen);
+            ScreenManager.Instance.CustomPrevScreen();
+            Assert.Same(((TDFScreenManager)ScreenManager.Instance).TeamManagment, ScreenManager.Instance.currentScreen);
             EngineLoop.Reset();
         }
-    
+
         // The jersey shop of the team panel: a jersey the player owns, tapped, becomes the team's
         // at once (no purchase) and is found again on the next start.
         [Fact]
@@ -344,6 +353,39 @@ namespace Game.Tests
             EngineLoop.RunFrames(400);
             Restart();
             Assert.Equal(chosen, GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey.JerseyDataId);
+            EngineLoop.Reset();
+        }
+
+        // The career's team creation on the stages screen: five of the player's riders picked in
+        // turn make the competition's team (a sixth pick is ignored), the start button comes on
+        // with the fifth.
+        [Fact]
+        public void FiveRidersPickedMakeTheCareerTeam()
+        {
+            Started("team");
+            Grant(new Selrolor.Playlive.Entities.ItemsCollection { { "I_Cyclist_7", 1 } });
+            TDFScreenManager menu = TeamMenu();
+            EngineLoop.RunFrames(3);
+            CompetitionStateData competition = Race.StartCompetition(GameDataManager.Instance.PlayerStateData.TeamDataList[0]);
+            GameObject panel = Inactive("CareerTeamCreation");
+            var creation = Riders(Child(panel, "Creation").AddComponent<CareerTeamCreationController>());
+            SetField(creation, "stageScreenReference", menu.StageScreen);
+            SetField(creation, "selectedRiderPrefab", Prefab<ClanEventSelectedCyclistView>("SelectedRider"));
+            Fill(creation);
+            panel.SetActive(true);
+            EngineLoop.RunFrames(2);
+
+            var start = (Button)Get(creation, "startButton");
+            List<CyclistCardView> riders = Shown(creation);
+            Assert.Equal(6, riders.Count);
+            foreach (CyclistCardView card in riders.Take(4)) card.actionButton.onClick.Invoke();
+            Assert.False(start.interactable);
+            riders[4].actionButton.onClick.Invoke();
+            riders[5].actionButton.onClick.Invoke();
+            Assert.True(start.interactable);
+            Assert.Equal(new[] { true, false }, new[] { riders[4].IsClanEventSelected, riders[5].IsClanEventSelected });
+            List<int> picked = riders.Take(5).Select(c => c.cyclistModel.StaticData.CyclistId).ToList();
+            Assert.Equal(picked, competition.PlayerTeam.Cyclists.Select(c => c.StaticData.CyclistId));
             EngineLoop.Reset();
         }
     }
