@@ -73,6 +73,33 @@ namespace Game.Tests
             Assert.Equal(bolts + 700, PlayerInventory.Instance.HardCurrencyAmount);
         }
 
+        // The starter pack bought from its featured card gives its coins once: Restore, tapped after,
+        // gives nothing more, and the card shows it bought on the next opening.
+        [Fact]
+        public void RestoreAfterTheStarterPackGivesNothingMoreAndItsCardShowsItBought()
+        {
+            TDFScreenManager screens = Menu();
+            ShopScreen shop = Fill(Child<ShopScreen>(Inactive("Shop"), "ShopScreen"));
+            shop.screenManager = screens;
+            shop.packsController.shopScreen = shop;
+            shop.packsController.cardsList.Clear();
+            FeaturedContentView card = FeaturedPage(shop).featuredScroller.lanes[0][9].GetComponent<FeaturedContentView>();
+            Assert.Equal("starter_pack", card.purchaseModel.storeId);
+            int coins = PlayerInventory.Instance.SoftCurrencyAmount;
+            StandInStore.NextPurchaseSucceeds = true;
+            card.confirmButton.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => !screens.LoadingScreen.activeSelf, 600));
+            LoadInventory();
+            Assert.Equal(coins + 5000, PlayerInventory.Instance.SoftCurrencyAmount);
+
+            shop.Restore();
+            Assert.True(EngineLoop.RunUntil(() => !screens.LoadingScreen.activeSelf, 600));
+            LoadInventory();
+            Assert.Equal(coins + 5000, PlayerInventory.Instance.SoftCurrencyAmount);
+            card = FeaturedPage(shop).featuredScroller.lanes[0][9].GetComponent<FeaturedContentView>();
+            Assert.True(card.AquiredButton.activeSelf);
+        }
+
         // The starter promotion, priced as a store purchase: refused by the store it gives nothing;
         // paid, it gives its contents once (its package adds nothing of its own).
         [Fact]
