@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Selrolor.FenvaLin;
+using Selrolor.Playlive.Entities;
+using Selrolor.TdF;
+using TdF.Player;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.Scene;
+using static StartScene;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Stamina bought in the shop (for cash or a watched ad) and a bought pack opened card by card.
+    /// </summary>
+    [Collection("Engine")]
+    public class ShopJobsTests : IDisposable
+    {
+        readonly string previousHome = Started("shop-jobs");
+
+        public void Dispose()
+        {
+            End(previousHome);
+        }
+
+        static int Stamina => GameDataManager.Instance.PlayerStateData.TourTickets;
+
+        // The shop's stamina page builds its three offers from its item prefab; refill A, tapped
+        // without the cash, opens the not-enough-cash popup; with it, adds its stamina for its price.
+        // The free offer gives stamina only for an ad watched.
+        [Fact]
+        public void TheStaminaShopRefillsForCashAndForAWatchedAd()
+        {
+            Menu();
+            NotEnoughCashModalController notEnough = Modal<NotEnoughCashModalController>("NotEnoughCashModal");
+            GameObject page = Inactive("StaminaShop");
+            StaminaShop shop = page.AddComponent<StaminaShop>();
+            GameObject prefab = new GameObject("StaminaShopItem");
+            Fill(prefab.AddComponent<StaminaShopItem>());
+            SetField(shop, "itemPrefab", prefab);
+            Fill(shop);
+            page.SetActive(true);
+            EngineLoop.RunFrames(2);
+            StaminaShopItem[] offers = ((Transform)Get(shop, "contentParent")).GetComponentsInChildren<StaminaShopItem>();
+            Assert.Equal(3, offers.Length);
+            Assert.Equal(new[] { "2x", "5x", "10x" }, offers.Select(o => ((TextMeshProUGUI)Get(o, "titleLabel")).text));
+            Assert.Equal("10", ((TextMeshProUGUI)Get(offers[1], "costLabel")).text);
+
+            int stamina = Stamina;
+            offers[1].Tapped();
+            Assert.True(notEnough.gameObject.activeSelf);
+            Assert.Equal(stamina, Stamina);
+
+            Grant(new ItemsCollection { { "C_HARD", 12 } });
+            offers[1].Tapped();
+            Assert.Equal(stamina + 5, Stamina);
+            EngineLoop.RunFrames(30);
+            LoadInventory();
+            Assert.Equal(2, PlayerInventory.Instance.HardCurrencyAmount);
+
+            offers[0].Tapped();
+            Assert.Equal(stamina + 5, Stamina);
+            AdinCube.Rewarded.MakeReady();
+            offers[0].Tapped();
+            Assert.Equal(stamina + 7, Stamina);
+        }
+
+        // The stamina offer popup: its watch button without an ad ready closes it with nothing;
+        // with an ad watched, gives the offer's stamina.
+        [Fact]
+        public void TheStaminaOfferGivesItsStaminaForAWatchedAd()
+        {
+            Menu();
+            StaminaOfferModalController offer = Modal<StaminaOfferModalController>("StaminaOfferModal");
+            int stamina = Stamina;
+            ScreenManager.Instance.StaminaOfferModal.Setup();
+            Assert.True(offer.gameObject.activeSelf);
+            Assert.Contains("4", offer.descriptionLabel.text);
+            offer.OnWatchRewardedVideoClicked();
+            EngineLoop.RunFrames(30);
+            Assert.False(offer.gameObject.activeSelf);
+            Assert.Equal(stamina, Stamina);
+
+            AdinCube.Rewarded.MakeReady();
+            ScreenManager.Instance.StaminaOfferModal.Setup();
+            offer.OnWatchRewardedVideoClicked();
+            Assert.Equal(stamina + 4, Stamina);
+        }
+
+        // A pack for cash: tapped without the cash it opens the not-enough-cash popup; bought, the
+        // pack-open modal shows its cards face down, and its confirm comes only once each card is
+        // revealed; the rider drawn is the player's.
+        [Fact]
+        public void ABoughtPackIsRevealedCardByCardThenConfirmed()
+        {
+            GameObject menu = Inactive("ScreenManager");
+            var screens = menu.AddComponent<TDFScreenManager>();
+            ScreenManager.Instance = screens;
+            var shop = (ShopScreen)(screens.ShopScreen = Fill(Child<ShopScreen>(menu, "ShopScreen")));
+            Fill(screens);
+            NotEnoughCashModalController notEnough = Modal<NotEnoughCashModalController>("NotEnoughCashModal");
+            // The bike-parts packs' level rows (three levels above their labels) are left out.
+            Modal<BuyShopPackModalController>("BuyShopPackModal").SpecificLevelOfBikePartsAmountLabels.Clear();
+            PackOpenModalController opening = Modal<PackOpenModalController>("PackOpenModal");
+            opening.RewardCards.RemoveRange(3, opening.RewardCards.Count - 3);
+            GameObject page = Inactive("Packs");
+            var packs = page.AddComponent<PacksController>();
+            packs.cardPrefab = Fill(Child<ShopPackCardView>(page, "PackCard"));
+            packs.cardsContainer = Child<RectTransform>(page, "Cards");
+            packs.cardsList = new List<ShopPackCardView>();
+            packs.shopScreen = shop;
+            shop.packsController = packs;
+            page.SetActive(true);
+            EngineLoop.RunFrames(2);
+            ShopPackCardView silver = packs.cardsList.Find(c => c.ShopPackItem.NameLocId == "I_ShopPack_Silver");
+
+            silver.onConfirm();
+            Assert.True(notEnough.gameObject.activeSelf);
+            Assert.False(ScreenManager.Instance.BuyShopPackModal.gameObject.activeSelf);
+
+            Grant(new ItemsCollection { { "C_HARD", 30 } });
+            int riders = PlayerInventory.Instance.BoughtCyclistsIds.Count;
+            silver.onConfirm();
+            ScreenManager.Instance.BuyShopPackModal.onConfirm();
+            Assert.True(EngineLoop.RunUntil(() => opening.gameObject.activeSelf, 300));
+            Assert.Equal("Silver pack", opening.Title.text);
+            var shown = opening.RewardCards.Where(c => c.GameObject.activeSelf).ToList();
+            foreach (ShopPackRewardCardView card in shown)
+            {
+                Assert.False(opening.confirmButton.gameObject.activeSelf);
+                card.OnCardClick();
+            }
+            Assert.True(opening.confirmButton.gameObject.activeSelf);
+            ShopPackRewardCardView rider = opening.RewardCards[(int)ShopPackRewardCardView.RewardCardViewType.Cyclist];
+            Assert.True(EngineLoop.RunUntil(() => rider.CyclistCardParent.activeSelf, 120));
+            Assert.Equal(riders + 1, PlayerInventory.Instance.BoughtCyclistsIds.Count);
+            Assert.Contains(rider.cardView.cyclistModel.StaticData.CyclistId, PlayerInventory.Instance.BoughtCyclistsIds);
+            LoadInventory();
+            Assert.Equal(0, PlayerInventory.Instance.HardCurrencyAmount);
+            opening.onConfirm();
+            Assert.True(EngineLoop.RunUntil(() => !opening.gameObject.activeSelf, 120));
+        }
+    }
+}
