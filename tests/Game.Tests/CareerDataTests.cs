@@ -223,40 +223,52 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
     
-        // On day 3 of the streak the claim gives the day's one reward, its bike parts, and the
-        // bonus slot picked the day before (slot 3) gives its reward.
+        // Day 2's reward taken today: a second claim the same day gives nothing, and the bonus
+        // slot tapped (slot 3) is kept. The next day the claim gives day 3's one reward, its bike
+        // parts, and the bonus picked.
         [Fact]
         public void ADailyRewardClaimGivesTheDaysRewardAndTheBonusPicked()
         {
             Started("dailyreward");
             int today = DailyRewardsContainer.GetCurrentDay();
             PlayerProfile.Instance.SetDaysInRow_DailyReward(3);
-            PlayerProfile.Instance.SetDayOfLastDailyReward(today - 1);
+            PlayerProfile.Instance.SetDayOfLastDailyReward(today);
             IDailyRewardService service = Locator<IDailyRewardService>("DailyReward");
-            service.SetExtraRewardForDay(today - 1, 3);
 
             DailyRewardsContainer rewards = DailyRewards();
             ClaimDailyRewardModal modal = ScreenManager.Instance.DailyRewardModal;
             var days = (List<DailyRewardEntry>)Get(rewards, "dailyRewardEntries");
+            Assert.False(rewards.Setup());
+            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+            int parts = Singleton<BikeManager>.Instance.GetTotalAmountOfBikeParts();
+            rewards.OnDailyRewardPressed();
+            modal.Slot3Clicked();
+            Assert.True(((List<GameObject>)Get(modal, "selectedStates"))[2].activeSelf);
+            modal.onConfirm();
+            EngineLoop.RunFrames(30);
+            Assert.Equal(3, PlayerProfile.Instance.GetDaysInRow_DailyReward());
+            Assert.Equal(soft, PlayerInventory.Instance.SoftCurrencyAmount);
+            Assert.Equal(parts, Singleton<BikeManager>.Instance.GetTotalAmountOfBikeParts());
+
+            // The next day: the rewards' day is counted in the time zone kept in the profile.
+            PlayerProfile.Instance.SetTimeZoneModifier(PlayerProfile.Instance.GetTimeZoneModifier() + 24);
             Assert.True(rewards.Setup());
             // Day 3 shows the reward its claim gives.
             Assert.Equal("+ 2", ((TextMeshProUGUI)Get(days[2], "RewardValue")).text);
 
             DailyRewardData day3 = GameDataManager.Instance.DailyRewardsList.Find(r => r.DayInRow == 3);
-            int bonus = service.GetExtraRewardForDay(today - 1);
-            string bonusItem = day3.GetExtraRewardItemLabel(bonus, service.GetExtraRewardDataForDay(today - 1).SelectedBikePartLevel);
+            int bonus = service.GetExtraRewardForDay(today);
+            string bonusItem = day3.GetExtraRewardItemLabel(bonus, service.GetExtraRewardDataForDay(today).SelectedBikePartLevel);
             Assert.NotNull(bonusItem);
             int bonusAmount = day3.GetExtraRewardAmount(bonus);
             int had = PlayerInventory.Instance.GetAmountOfItemsPlayerHas(bonusItem);
-            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
-            int parts = Singleton<BikeManager>.Instance.GetTotalAmountOfBikeParts();
 
             rewards.OnDailyRewardPressed();
             Assert.True(modal.gameObject.activeSelf);
             modal.onConfirm();
             Assert.True(EngineLoop.RunUntil(() => PlayerProfile.Instance.GetDaysInRow_DailyReward() == 4, 600));
             EngineLoop.RunFrames(10);
-            Assert.Equal(today, PlayerProfile.Instance.GetDayOfLastDailyReward());
+            Assert.Equal(today + 1, PlayerProfile.Instance.GetDayOfLastDailyReward());
             Assert.True(PlayerInventory.Instance.GetAmountOfItemsPlayerHas(bonusItem) >= had + bonusAmount);
             Assert.True(Singleton<BikeManager>.Instance.GetTotalAmountOfBikeParts() >= parts + day3.bikePartsAmount);
             Assert.Equal(soft + (bonusItem == "C_SOFT" ? bonusAmount : 0), PlayerInventory.Instance.SoftCurrencyAmount);

@@ -24,6 +24,7 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            ServerTime.InvalidateServerTime();
             End(previousHome);
         }
 
@@ -60,6 +61,138 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => row() == null, 300));
             RewardsConfigStaticData reward = GameDataManager.Instance.RewardConfigStaticDataList.Find(r => r.Id == coins.RewardId);
             Assert.Equal(hard + reward.HardAmount, PlayerInventory.Instance.HardCurrencyAmount);
+        }
+
+        // A stage launched counts a participation: the first tier's reward shows on the
+        // challenge's screen and its claim gives its coins.
+        [Fact]
+        public void TheDailyChallengesParticipationRewardIsClaimed()
+        {
+            TDFScreenManager screens = Menu();
+            Multiplayer.StartDailyChallenge();
+            DailyChallengeData challenge = Multiplayer.CurrentDailyChallengeData;
+            DailyChallengeScreen screen = EventScreens.DailyChallenge(screens);
+            var launch = (DailyChallengeTeamSelectionScreen)Get(screen, "teamSelectionWithParticipationRewards");
+            var claims = (GameObject[])Get(launch, "claimButtons");
+            EngineLoop.RunFrames(2);
+            Assert.False(claims[0].activeSelf);
+
+            // What the launch button does before the race (the race is RaceResultTests').
+            Multiplayer.LaunchDailyChallenge();
+            screen.Setup();
+            EngineLoop.RunFrames(2);
+            Assert.True(claims[0].activeSelf);
+            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+            launch.OnRewardClaim();
+            Assert.True(EngineLoop.RunUntil(() => challenge.ParticipationRewardsClaimed == 1, 300));
+            Assert.Equal(soft + challenge.StaticData.ParticipationRewards[0].SoftCurrencyReward, PlayerInventory.Instance.SoftCurrencyAmount);
+            Assert.False(claims[0].activeSelf);
+        }
+
+        // A stage won, then the challenge over (its rewards open 15 minutes after its end): the
+        // events screen's window shows the rank and its reward, and the claim gives them and
+        // ends the challenge.
+        [Fact]
+        public void TheDailyChallengesRankRewardIsClaimedAfterItEnds()
+        {
+            Menu();
+            Multiplayer.StartDailyChallenge();
+            DailyChallengeData challenge = Multiplayer.CurrentDailyChallengeData;
+            challenge.FetchCurrentLeaderboardsAndRanks(challenge.SubmitZeroScores);
+            Assert.True(EngineLoop.RunUntil(() => challenge.Score == 0, 300));
+            challenge.SubmitScores(1);
+            Assert.True(EngineLoop.RunUntil(() => challenge.Score == 1, 300));
+            Clock.Pass(challenge.StaticData.EndTime.AddMinutes(16) - ServerTime.Now);
+
+            GameObject canvas = Inactive("EventsCanvas");
+            var controller = (DailyChallengeController)Get(Fill(Child<EventsScreen>(canvas, "EventsScreen")), "dailyChallengeController");
+            var claim = (DailyChallengeClaimRewardScreen)Get(controller, "ClaimRewards_LVL1");
+            GameObject prefabs = Inactive("Prefabs");
+            SetField(claim, "bikePartsRewardPrefab", Fill(Child<BikePartRewardViewWithLevel>(prefabs, "BikePartReward")).gameObject);
+            SetField(Get(controller, "StartScreen_LVL1"), "bikePartsRewardPrefab", Fill(Child<BikePartRewardUI>(prefabs, "BikePartRewardIcon")).gameObject);
+            Button claimButton = claim.ClaimButtonText.transform.parent.gameObject.AddComponent<Button>();
+            canvas.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => claimButton.interactable, 300));
+            Assert.True(claim.gameObject.activeSelf);
+            Assert.StartsWith("1<", claim.Rank.text);
+            int hard = PlayerInventory.Instance.HardCurrencyAmount;
+            int parts = BikeManager.Instance.GetTotalAmountOfBikeParts();
+            int won = int.Parse(claim.Reward.text);
+            Assert.True(won > 0);
+
+            controller.ClaimEventReward();
+            Assert.True(EngineLoop.RunUntil(() => Multiplayer.CurrentDailyChallengeData == null, 300));
+            Assert.Equal(hard + won, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.Equal(parts + challenge.SelectedBikeRewards.Sum(p => p.Quantity), BikeManager.Instance.GetTotalAmountOfBikeParts());
+            // No challenge runs any more: the menus start again on the main screen.
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Globals.OUTGAME_SCENE_NAME, 300));
+        }
+    }
+
+    /// <summary>
+    /// The player's stamina as a launch checks it: spent down below a cost, given back as a
+    /// reward gives it.
+    /// </summary>
+    static class Stamina
+    {
+        static PlayerStateData Player { get { return GameDataManager.Instance.PlayerStateData; } }
+
+        public static void LeaveBelow(int cost)
+        {
+            Player.ConsumeTourTicket(Player.TourTickets - cost + 1);
+            Assert.Equal(cost - 1, Player.TourTickets);
+        }
+
+        // Returns the stamina the player then has.
+        public static int Give(int amount)
+        {
+            Player.RefillTourTickets(amount);
+            return Player.TourTickets;
+        }
+    }
+
+    /// <summary>
+    /// The events' screens as the menu scene holds them, switched on, with the modals they open.
+    /// </summary>
+    static class EventScreens
+    {
+        // A screen's participation bar draws on its own image.
+        static void Bar(Component screen, string field)
+        {
+            ((Component)Get(screen, field)).gameObject.AddComponent<Image>();
+        }
+
+        // The daily challenge's screen (its tutorial not running), the screen manager's.
+        public static DailyChallengeScreen DailyChallenge(TDFScreenManager screens)
+        {
+            Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
+            GameObject canvas = Inactive("DailyChallengeCanvas");
+            var screen = Fill(Screen<DailyChallengeScreen>(canvas, "DailyChallengeScreen"));
+            ((Component)Get(screen, "dailyChallengeTutorialScenario")).gameObject.SetActive(false);
+            var ranks = (DailyChallengeMyRankScreen)Get(screen, "myRanksAndLeaderboards");
+            SetField(ranks, "bikePartsRewardPrefab", Fill(Child<BikePartRewardUI>(canvas, "BikePartReward")).gameObject);
+            SetField(ranks, "rankingRowPrefab", Fill(Child<RankingDetailContainer>(canvas, "RankingRow")).gameObject);
+            var launch = (DailyChallengeTeamSelectionScreen)Get(screen, "teamSelectionWithParticipationRewards");
+            // Its reference to the screen is the screen (Fill made one of its own).
+            UnityEngine.Object.DestroyImmediate(((Component)Get(launch, "dailyChallengeScreenReference")).transform.parent.gameObject);
+            SetField(launch, "dailyChallengeScreenReference", screen);
+            Bar(launch, "participationBar");
+            screens.DailyChallengeScreen = screen;
+            canvas.SetActive(true);
+            return screen;
+        }
+    }
+
+    /// <summary>
+    /// The game's clock (ServerTime, synced with the server's) moved on, as time passing would.
+    /// </summary>
+    static class Clock
+    {
+        public static void Pass(TimeSpan span)
+        {
+            var synced = typeof(ServerTime).GetField("syncedUtc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.True(ServerTime.IsUpdated);
+            synced.SetValue(null, (DateTime)synced.GetValue(null) + span);
         }
     }
 }

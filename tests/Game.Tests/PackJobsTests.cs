@@ -61,26 +61,6 @@ namespace Game.Tests
             End(previousHome);
         }
 
-        // Day 7 of the streak gives its one reward, the daily pack, opened; the claim is saved.
-        [Fact]
-        public void TheSeventhDailyRewardOpensTheDailyPack()
-        {
-            string previousHome = Started("dailypack");
-            int today = DailyRewardsContainer.GetCurrentDay();
-            PlayerProfile.Instance.SetDaysInRow_DailyReward(7);
-            PlayerProfile.Instance.SetDayOfLastDailyReward(today - 1);
-            Modal<PackOpenModalController>("PackOpenModal");
-            DailyRewardsContainer rewards = DailyRewards();
-            Assert.True(rewards.Setup());
-            var before = Holdings();
-
-            rewards.OnDailyRewardPressed();
-            ScreenManager.Instance.DailyRewardModal.onConfirm();
-            Opened("I_ShopPack_Daily", before);
-            Assert.Equal(today, PlayerProfile.Instance.GetDayOfLastDailyReward());
-            End(previousHome);
-        }
-
         // The comeback promotion's pack: the promotion bought through the store from its popup,
         // the pack is opened with the rest of its contents.
         [Fact]

@@ -110,13 +110,29 @@ namespace Game.Tests
         public void ADailyChallengeRaceCountsItsVictoryOnTheBoardTheClaimScreenReads()
         {
             Started("race");
-            // The events screen's daily challenge joins it and puts the player on its board.
-            Multiplayer.StartDailyChallenge();
+            // The events screen's daily challenge window opens the challenge's screen: the
+            // challenge started, the player on its board.
+            TDFScreenManager screens = Menu();
+            DailyChallengeScreen screen = EventScreens.DailyChallenge(screens);
+            var launch = (DailyChallengeTeamSelectionScreen)Get(screen, "teamSelectionWithParticipationRewards");
+            Assert.True(Fill(Child<EventsScreen>(Inactive("EventsCanvas"), "EventsScreen")).GoToDailyChallengeLVL2());
+            Assert.True(EngineLoop.RunUntil(() => screens.currentScreen == screen, 300));
             DailyChallengeData challenge = Multiplayer.CurrentDailyChallengeData;
-            challenge.FetchCurrentLeaderboardsAndRanks(challenge.SubmitZeroScores);
-            Assert.True(EngineLoop.RunUntil(() => challenge.Score == 0, 300));
+            Assert.True(challenge.IsStarted);
+            var myRank = (RankingDetailContainer)Get(Get(screen, "myRanksAndLeaderboards"), "playerRank");
+            Assert.True(EngineLoop.RunUntil(() => myRank.labelRanking.text == "1" && myRank.labelTime.text == "0", 300));
 
-            Race.Screen<DailyChallengeTeamSelectionScreen>(("dailyChallengeScreenReference", Race.Screen<DailyChallengeScreen>()), ("multiplayerData", Multiplayer)).OnLaunchStage();
+            // Launched with too little stamina it is refused; then the stamina is paid and the
+            // participation counted.
+            int cost = challenge.StaticData.StaminaCost;
+            Stamina.LeaveBelow(cost);
+            launch.OnLaunchStage();
+            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            Assert.Equal(0, challenge.Participations);
+            int stamina = Stamina.Give(cost);
+            launch.OnLaunchStage();
+            Assert.Equal(stamina - cost, GameDataManager.Instance.PlayerStateData.TourTickets);
+            Assert.Equal(1, challenge.Participations);
             GameplayController race = Race.Run();
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.DAILY_CHALLENGE);
 
