@@ -3,6 +3,7 @@ using System.Linq;
 using Selrolor.FenvaLin;
 using Selrolor.Playlive.Entities;
 using Selrolor.TdF;
+using Selrolor.WheelOfFortune;
 using TdF.Player;
 using TMPro;
 using UnityEngine;
@@ -127,6 +128,32 @@ namespace Game.Tests
             // No challenge runs any more: the menus start again on the main screen.
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Globals.OUTGAME_SCENE_NAME, 300));
         }
+
+        // After the day's free spin the wheel costs a spin token: without one the spin is
+        // refused (the store does not sell one unpaid); with one, the spin takes it.
+        [Fact]
+        public void APaidSpinTakesASpinToken()
+        {
+            WheelOfFortuneScreen screen = EventScreens.Wheel(Menu());
+            var wheel = screen.GetComponent<WheelOfFortune>();
+            // The day's free spin taken, as a spin records it.
+            new WoFDateProvider().SetDateOfLastSpinUTC(ServerTime.Now, () => { });
+            new WoFSpinTokenHandler().SetNumberOfSpinsPerformedToday(1, () => { });
+            screen.TransitionIn();
+            Assert.Equal(1, wheel.GetCurrentConfiguration().PriceInTokens);
+
+            screen.OnSpinButtonPressed();
+            EngineLoop.RunFrames(60);
+            Assert.False(wheel.IsRotationStarted());
+
+            Grant(new ItemsCollection { { "SPIN_TOKEN", 1 } });
+            screen.OnSpinButtonPressed();
+            Assert.True(EngineLoop.RunUntil(wheel.IsRotationStarted, 300));
+            Assert.Equal(0, WoFSpinTokenHandler.GetAmountOfSpinTokens());
+            Assert.Equal(2, new WoFSpinTokenHandler().GetNumberOfSpinsPerformedToday());
+            Assert.True(EngineLoop.RunUntil(wheel.IsRotationFinished, 2000));
+            Assert.NotNull(wheel.GetWonReward());
+        }
     }
 
     /// <summary>
@@ -180,6 +207,36 @@ namespace Game.Tests
             screens.DailyChallengeScreen = screen;
             canvas.SetActive(true);
             return screen;
+        }
+
+        // The wheel of fortune's screen, set up as the screen manager's start does, then shown.
+        public static WheelOfFortuneScreen Wheel(TDFScreenManager screens)
+        {
+            var screen = Fill(Screen<WheelOfFortuneScreen>(Inactive("WheelCanvas"), "WheelOfFortuneScreen"), 5);
+            // The wheel holds a slice for each reward, made from its prefab; the screen's curves.
+            var ui = (WoFScreenUIHandler)Get(screen, "UIHandler");
+            SetField(Get(ui, "WheelView"), "RewardsEntries", new System.Collections.Generic.List<WoFRewardEntry>());
+            foreach (string curve in new[] { "BgGlowAnimation", "TitleColorAnimation", "ClaimButtonSizeAnimation" })
+                SetField(ui, curve, AnimationCurve.Linear(0f, 1f, 1f, 1f));
+            screens.WheelOfFortuneScreen = screen;
+            screen.Init();
+            screen.transform.parent.gameObject.SetActive(true);
+            screen.TransitionIn();
+            return screen;
+        }
+
+        // The random draw of the next spin set to land on the slice (draws run from 0 to 100
+        // over the slices' probabilities in order).
+        public static void NextDrawOn(WoFConfiguration wheel, WoFReward slice)
+        {
+            float from = wheel.RewardsList.TakeWhile(r => r != slice).Sum(r => r.Probability);
+            int seed = Enumerable.Range(0, 10000).First(s =>
+            {
+                UnityEngine.Random.InitState(s);
+                float draw = UnityEngine.Random.Range(0f, 100f);
+                return draw > from && draw <= from + slice.Probability;
+            });
+            UnityEngine.Random.InitState(seed);
         }
     }
 

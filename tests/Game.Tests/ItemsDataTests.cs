@@ -120,20 +120,26 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount >= 100 && PlayerInventory.Instance.SoftCurrencyAmount <= 400, 300));
         }
 
+        // The day's free spin lands on the pack's slice (its draw set so); the claim gives the pack.
         [Fact]
         public void TheWheelsPackSliceGivesThePack()
         {
-            MenuScene();
-            WoFConfiguration wheel = GameDataManager.Instance.WheelOfFortuneConfigs[0];
-            WoFRewardTdF packSlice = wheel.RewardsList.OfType<WoFRewardTdF>().First(r => r.IsPack);
+            WheelOfFortuneScreen screen = EventScreens.Wheel(MenuScene());
+            var wheel = screen.GetComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
+            WoFConfiguration free = wheel.GetCurrentConfiguration();
+            Assert.Equal(0, free.PriceInTokens);
+            WoFRewardTdF packSlice = free.RewardsList.OfType<WoFRewardTdF>().First(r => r.IsPack);
             Assert.Equal("ID_SMALL_SHOP_PACK", packSlice.Name);
 
-            string outcome = null;
-            new WoFRewardSolver().GiveRewardToPlayer(packSlice, wheel, () => outcome = "given", () => outcome = "failed");
-            Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
-            Assert.Equal("given", outcome);
-            // The pack's rider is the player's.
-            Assert.Equal(6, PlayerInventory.Instance.BoughtCyclistsIds.Count);
+            EventScreens.NextDrawOn(free, packSlice);
+            screen.OnSpinButtonPressed();
+            Assert.True(EngineLoop.RunUntil(wheel.IsRotationFinished, 2000));
+            Assert.Equal(packSlice.Order, wheel.GetWonReward().Order);
+            screen.OnClaimRewardPressed();
+            // The pack's rider is the player's; the next spin is a paid one.
+            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.BoughtCyclistsIds.Count == 6, 300));
+            Assert.True(EngineLoop.RunUntil(() => wheel.GetWonReward() == null, 300));
+            Assert.Equal(1, wheel.GetCurrentConfiguration().PriceInTokens);
         }
 
         [Fact]
