@@ -154,6 +154,68 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(wheel.IsRotationFinished, 2000));
             Assert.NotNull(wheel.GetWonReward());
         }
+
+        // The player on the weekly event's boards with a stage won and its points; the event
+        // over (its rewards open 15 minutes after its end): its window shows the three ranks and
+        // their rewards, and the claim gives them and ends the event.
+        [Fact]
+        public void TheWeeklyEventsRankingRewardsAreClaimedAfterItEnds()
+        {
+            TDFScreenManager screens = Menu();
+            Multiplayer.StartEvent(TournamentType.STANDARD);
+            MultiEventData weekly = Multiplayer.MultiEventsData[TournamentType.STANDARD];
+            weekly.FetchCurrentLeaderboardsAndRanks(weekly.SubmitZeroScores);
+            Assert.True(EngineLoop.RunUntil(() => weekly.YellowScore == 0 && weekly.GreenScore == 0 && weekly.PolkaScore == 0, 300));
+            weekly.SubmitScores(1, 20, 5);
+            Assert.True(EngineLoop.RunUntil(() => weekly.YellowScore == 1 && weekly.GreenScore == 20 && weekly.PolkaScore == 5, 300));
+            Clock.Pass(weekly.StaticData.EndTime.AddMinutes(16) - ServerTime.Now);
+
+            WeeklyEventController window = EventScreens.WeeklyWindow(TournamentType.STANDARD, screens, EventScreens.Weekly(screens));
+            WeeklyEventClaimRewardScreen claim = window.ClaimRewards_LVL1;
+            Assert.True(EngineLoop.RunUntil(() => claim.ClaimButtonText.transform.parent.GetComponent<Button>().interactable, 300));
+            Assert.True(claim.gameObject.activeSelf);
+            Assert.All(new[] { claim.YellowJerseyRank, claim.GreenJerseyRank, claim.PolkaJerseyRank }, rank => Assert.StartsWith("1<", rank.text));
+            int won = new[] { claim.YellowJerseyReward, claim.GreenJerseyReward, claim.PolkaJerseyReward }.Sum(reward => int.Parse(reward.text));
+            int hard = PlayerInventory.Instance.HardCurrencyAmount;
+
+            window.ClaimEventReward();
+            Assert.True(EngineLoop.RunUntil(() => Multiplayer.MultiEventsData[TournamentType.STANDARD] == null, 300));
+            Assert.True(won > 0);
+            Assert.Equal(hard + won, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Globals.OUTGAME_SCENE_NAME, 300));
+        }
+
+        // The one-day event (raced under its own rules): its window joins it, a stage is raced
+        // from its screen, and back from the race the participation earns the first tier's
+        // reward, claimed on the event's screen.
+        [Fact]
+        public void AOneDayEventIsJoinedRacedAndItsParticipationRewardClaimed()
+        {
+            TDFScreenManager screens = Menu();
+            WeeklyScreen screen = EventScreens.Weekly(screens);
+            EventScreens.WeeklyWindow(TournamentType.ONE_DAY_EVENT, screens, screen).GoToLVL2();
+            Assert.True(EngineLoop.RunUntil(() => screens.currentScreen == screen, 300));
+            MultiEventData oneDay = Multiplayer.MultiEventsData[TournamentType.ONE_DAY_EVENT];
+            Assert.Contains(oneDay.StaticData, GameDataManager.Instance.OneDayEventsStaticDataList);
+            Assert.True(EngineLoop.RunUntil(() => oneDay.YellowScore == 0, 300));
+            int stamina = GameDataManager.Instance.PlayerStateData.TourTickets;
+            screen.WeeklyEventLaunchStage.OnLaunchStage();
+            Assert.Equal(stamina - oneDay.StaticData.StaminaCost, GameDataManager.Instance.PlayerStateData.TourTickets);
+            GameplayController race = Race.Run();
+            Assert.Equal(oneDay.StaticData.StageEtapeId, race.Map.EtapeData.StaticData.EtapeId);
+            Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.WEEKLY_EVENT);
+
+            // The menus open on the event's screen, set up for the event raced.
+            screens = Menu();
+            screen = EventScreens.Weekly(screens);
+            screen.Setup(Multiplayer.SelectedMultiEventData.TournamentType);
+            EngineLoop.RunFrames(2);
+            Assert.True(screen.WeeklyEventLaunchStage.ClaimButtons[0].activeSelf);
+            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+            screen.WeeklyEventLaunchStage.OnRewardClaim();
+            Assert.True(EngineLoop.RunUntil(() => oneDay.ParticipationRewardsClaimed == 1, 300));
+            Assert.Equal(soft + oneDay.StaticData.ParticipationRewards[0].SoftCurrencyReward, PlayerInventory.Instance.SoftCurrencyAmount);
+        }
     }
 
     /// <summary>
@@ -207,6 +269,45 @@ namespace Game.Tests
             screens.DailyChallengeScreen = screen;
             canvas.SetActive(true);
             return screen;
+        }
+
+        // The weekly and one-day events' screen: its pages' and ranking's tabs, each a button, its rows made
+        // from the row prefab; its ranks' labels; its launch panel's screen the screen itself.
+        public static WeeklyScreen Weekly(TDFScreenManager screens)
+        {
+            Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
+            GameObject canvas = Inactive("WeeklyCanvas");
+            var screen = Fill(Screen<WeeklyScreen>(canvas, "WeeklyScreen"));
+            screen.setScreenManager(screens);
+            screens.WeeklyEventScreen = screen;
+            WeeklyEventMultiplayerRanking ranking = screen.WeeklyEventMultiplayerRanking;
+            foreach (SliderButton tab in ranking.teamButtonList.Concat(screen.draggedPanel.sliderButtons)) tab.button = tab.gameObject.AddComponent<Button>();
+            ranking.rankingObjects.Clear();
+            SetField(ranking, "rankingRowPrefab", Fill(Child<RankingDetailContainer>(canvas, "RankingRow")).gameObject);
+            WeeklyEventMyRanksScreen ranks = screen.WeeklyEventMyRanksScreen;
+            ranks.JerseyRankLabelsList = Enumerable.Range(0, 3).Select(i => new WeeklyEventMyRanksScreen.JerseyRankLabels()).ToList();
+            foreach (var labels in ranks.JerseyRankLabelsList)
+                foreach (var field in typeof(WeeklyEventMyRanksScreen.JerseyRankLabels).GetFields())
+                    field.SetValue(labels, field.FieldType == typeof(Image) ? Child<Image>(ranks.gameObject, field.Name) : Child<TextMeshProUGUI>(ranks.gameObject, field.Name));
+            WeeklyEventLaunchStage launch = screen.WeeklyEventLaunchStage;
+            UnityEngine.Object.DestroyImmediate(launch.weeklyScreen.transform.parent.gameObject);
+            launch.weeklyScreen = screen;
+            Bar(launch, "participationBar");
+            canvas.SetActive(true);
+            return screen;
+        }
+
+        // The main screen's window of a weekly or one-day event, set up for its type (nothing in
+        // the code sets it up): its second level is the events' screen, set up for the type as
+        // the redirect after a race sets it up.
+        public static WeeklyEventController WeeklyWindow(TournamentType type, TDFScreenManager screens, WeeklyScreen screen)
+        {
+            GameObject canvas = Inactive("MainCanvas");
+            var window = Fill(Child<WeeklyEventController>(canvas, "WeeklyEventWindow"));
+            window.ClaimRewards_LVL1.ClaimButtonText.transform.parent.gameObject.AddComponent<Button>();
+            window.Setup(type, t => { screen.Setup(t); screens.Change(screen); }, () => { });
+            canvas.SetActive(true);
+            return window;
         }
 
         // The wheel of fortune's screen, set up as the screen manager's start does, then shown.

@@ -30,13 +30,28 @@ namespace Game.Tests
         public void AWeeklyEventRaceAddsItsVictoryAndPointsToTheEventsJerseyLeaderboards()
         {
             Started("race");
-            // The weekly event's screen joins the event and puts the player on its boards.
-            Multiplayer.StartEvent(TournamentType.STANDARD);
+            // The weekly event's window joins the event and opens its screen: the player is on
+            // its boards, listed in its ranking.
+            TDFScreenManager screens = Menu();
+            WeeklyScreen screen = EventScreens.Weekly(screens);
+            EventScreens.WeeklyWindow(TournamentType.STANDARD, screens, screen).GoToLVL2();
+            Assert.True(EngineLoop.RunUntil(() => screens.currentScreen == screen, 300));
             MultiEventData weekly = Multiplayer.MultiEventsData[TournamentType.STANDARD];
-            weekly.FetchCurrentLeaderboardsAndRanks(weekly.SubmitZeroScores);
+            Assert.True(weekly.IsStarted);
             Assert.True(EngineLoop.RunUntil(() => weekly.YellowScore == 0 && weekly.GreenScore == 0 && weekly.PolkaScore == 0, 300));
+            Assert.True(EngineLoop.RunUntil(() => screen.WeeklyEventMultiplayerRanking.PlayerRank.labelRanking.text == "1", 300));
 
-            Race.Screen<WeeklyEventLaunchStage>(("TournamentType", TournamentType.STANDARD), ("weeklyScreen", Race.Screen<WeeklyScreen>()), ("multiplayerData", Multiplayer)).OnLaunchStage();
+            // Launched with too little stamina it is refused; then the stamina is paid and the
+            // participation counted.
+            int cost = weekly.StaticData.StaminaCost;
+            Stamina.LeaveBelow(cost);
+            screen.WeeklyEventLaunchStage.OnLaunchStage();
+            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            Assert.Equal(0, weekly.ParticipationsInTotal);
+            int stamina = Stamina.Give(cost);
+            screen.WeeklyEventLaunchStage.OnLaunchStage();
+            Assert.Equal(stamina - cost, GameDataManager.Instance.PlayerStateData.TourTickets);
+            Assert.Equal(1, weekly.ParticipationsInTotal);
             GameplayController race = Race.Run();
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.WEEKLY_EVENT);
 
