@@ -216,6 +216,30 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => oneDay.ParticipationRewardsClaimed == 1, 300));
             Assert.Equal(soft + oneDay.StaticData.ParticipationRewards[0].SoftCurrencyReward, PlayerInventory.Instance.SoftCurrencyAmount);
         }
+
+        // A stage won counts toward the competition event's daily goal: back on the event's
+        // screen the win shows with the claim button, and the claim gives the first goal's reward.
+        [Fact]
+        public void ACompetitionEventsDailyGoalRewardIsClaimed()
+        {
+            SpecialEventsScreen screen = EventScreens.Competition(Menu());
+            screen.TransitionIn();
+            CompetitionEventData competition = Multiplayer.CurrentCompetitionEventData;
+            Assert.True(EngineLoop.RunUntil(() => competition.YellowScore == 0, 300));
+            var claim = (GameObject)Get(screen, "claimButton");
+            Assert.False(claim.activeSelf);
+
+            // What the race's end does with a stage won (the race is RaceResultTests').
+            competition.StageVictoriesForDailyGoal++;
+            screen.TransitionIn();
+            Assert.True(EngineLoop.RunUntil(() => claim.activeSelf, 300));
+            Assert.EndsWith(": 1", ((TextMeshProUGUI)Get(screen, "winsLabel")).text);
+            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+            screen.ClaimEventReward();
+            Assert.True(EngineLoop.RunUntil(() => competition.StageVictoriesRewardsClaimed == 1, 300));
+            Assert.Equal(soft + competition.StaticData.DailyGoalRewards[0].SoftCurrencyReward, PlayerInventory.Instance.SoftCurrencyAmount);
+            Assert.False(claim.activeSelf);
+        }
     }
 
     /// <summary>
@@ -308,6 +332,31 @@ namespace Game.Tests
             window.Setup(type, t => { screen.Setup(t); screens.Change(screen); }, () => { });
             canvas.SetActive(true);
             return window;
+        }
+
+        // The competition event's screen: its six ranking rows and their spacer made from the
+        // prefabs; its ranking tabs, each a button.
+        public static SpecialEventsScreen Competition(TDFScreenManager screens)
+        {
+            Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
+            GameObject canvas = Inactive("SpecialEventsCanvas");
+            GameObject prefabs = Inactive("Prefabs");
+            var screen = Screen<SpecialEventsScreen>(canvas, "SpecialEventsScreen");
+            SetField(screen, "rankingRowPrefab", Fill(Child<SpecialEventRankingRow>(prefabs, "RankingRow")).gameObject);
+            SetField(screen, "spacingRowPrefab", Child(Child(prefabs, "SpacingRow"), "Spacer").transform.parent.gameObject);
+            Fill(screen);
+            foreach (TeamButtonsTabs tab in (System.Collections.Generic.List<TeamButtonsTabs>)Get(screen, "rankingButtons")) tab.button = tab.gameObject.AddComponent<Button>();
+            Bar(screen, "dailyGoalBar");
+            screen.setScreenManager(screens);
+            screens.SpecialEventsScreen = screen;
+            canvas.SetActive(true);
+            return screen;
+        }
+
+        // The competition event's ranking rows shown.
+        public static SpecialEventRankingRow[] Rows(SpecialEventsScreen screen)
+        {
+            return ((Transform)Get(screen, "rankingRowsParent")).GetComponentsInChildren<SpecialEventRankingRow>().Where(r => ((GameObject)Get(r, "container")).activeSelf).ToArray();
         }
 
         // The wheel of fortune's screen, set up as the screen manager's start does, then shown.

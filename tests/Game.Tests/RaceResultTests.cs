@@ -3,6 +3,7 @@ using System.Linq;
 using Selrolor.FenvaLin;
 using Selrolor.TdF;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.Scene;
 
@@ -66,12 +67,28 @@ namespace Game.Tests
         public void ACompetitionEventRaceSubmitsItsScoresAndCountsAWin()
         {
             Started("race");
-            Multiplayer.StartCompetitionEvent();
+            // The event's screen, opened, starts the event and ranks the player on its boards:
+            // the time ranking shows his row.
+            SpecialEventsScreen screen = EventScreens.Competition(Menu());
+            screen.TransitionIn();
             CompetitionEventData competition = Multiplayer.CurrentCompetitionEventData;
-            competition.FetchCurrentLeaderboardsAndRanks(competition.SubmitZeroScores);
+            Assert.True(competition.IsStarted);
             Assert.True(EngineLoop.RunUntil(() => competition.YellowScore == 0 && competition.GreenScore == 0 && competition.PolkaScore == 0, 300));
+            screen.TappedTimeRankingButton();
+            Assert.True(EngineLoop.RunUntil(() => EventScreens.Rows(screen).Length == 1, 300));
+            SpecialEventRankingRow mine = EventScreens.Rows(screen)[0];
+            Assert.True(((Image)Get(mine, "bgForPlayer")).gameObject.activeSelf);
+            Assert.Equal(new[] { "1", "0" }, new[] { ((TMPro.TextMeshProUGUI)Get(mine, "rank")).text, ((TMPro.TextMeshProUGUI)Get(mine, "points")).text });
 
-            Race.Screen<SpecialEventsScreen>().OnLaunchStage();
+            // Launched with too little stamina it is refused; then the stamina is paid.
+            int cost = competition.StaticData.StaminaCost;
+            Stamina.LeaveBelow(cost);
+            screen.OnLaunchStage();
+            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            Assert.Equal(cost - 1, GameDataManager.Instance.PlayerStateData.TourTickets);
+            int stamina = Stamina.Give(cost);
+            screen.OnLaunchStage();
+            Assert.Equal(stamina - cost, GameDataManager.Instance.PlayerStateData.TourTickets);
             GameplayController race = Race.Run();
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.COMPETITION_EVENT);
 
