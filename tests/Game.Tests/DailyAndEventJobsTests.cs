@@ -240,6 +240,40 @@ namespace Game.Tests
             Assert.Equal(soft + competition.StaticData.DailyGoalRewards[0].SoftCurrencyReward, PlayerInventory.Instance.SoftCurrencyAmount);
             Assert.False(claim.activeSelf);
         }
+
+        // Races' points (a win's each) reach the bike-parts event's first pack; the event over
+        // (its rewards open 15 minutes after its end), its window shows the pack won, and the
+        // claim gives the pack's coins and bike parts, listed in the claim popup.
+        [Fact]
+        public void TheBikePartsEventsPackWonIsClaimedAfterItEnds()
+        {
+            Menu();
+            BikePartsEventClaimPopup popup = Modal<BikePartsEventClaimPopup>("BikePartsEventClaimModal");
+            // The popup lists a row for each of the five kinds of bike part.
+            var kinds = (System.Collections.Generic.List<BikePartRewardViewWithAllLevels>)Get(popup, "bikeRewards");
+            kinds.RemoveRange(Enum.GetValues(typeof(BikePartType)).Length, kinds.Count - Enum.GetValues(typeof(BikePartType)).Length);
+            BikePartsEventController window = EventScreens.BikeParts();
+            window.Setup();
+            BikePartsEventData bikeParts = Multiplayer.CurrentBikePartsEventData;
+            BikePartsRewardStaticData first = bikeParts.StaticData.RewardLevel1;
+            while (bikeParts.CurrentScore < first.PointsNeededToGetReward)
+                bikeParts.AchievedScore(1, 0, 0);
+            Clock.Pass(bikeParts.StaticData.EndTime.AddMinutes(16) - ServerTime.Now);
+
+            window.Setup();
+            var rewards = (BikePartsEventRewardsScreen)Get(window, "rewardsScreen");
+            Assert.True(rewards.gameObject.activeSelf);
+            Assert.False(((BikePartsEventStartScreen)Get(window, "startScreen")).gameObject.activeSelf);
+            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+            int parts = BikeManager.Instance.GetTotalAmountOfBikeParts();
+            rewards.ClaimRewards();
+            Assert.True(EngineLoop.RunUntil(() => popup.gameObject.activeSelf, 300));
+            Assert.Null(Multiplayer.CurrentBikePartsEventData);
+            Assert.Equal(soft + first.SoftReward, PlayerInventory.Instance.SoftCurrencyAmount);
+            BikePartsEventPackStaticData pack = first.RewardPack;
+            Assert.Equal(parts + pack.BikePartsLvl2 + pack.BikePartsLvl3 + pack.BikePartsLvl4, BikeManager.Instance.GetTotalAmountOfBikeParts());
+            Assert.Equal(first.SoftReward.ToString(), ((TextMeshProUGUI)Get(popup, "softRewardLabel")).text);
+        }
     }
 
     /// <summary>
@@ -357,6 +391,16 @@ namespace Game.Tests
         public static SpecialEventRankingRow[] Rows(SpecialEventsScreen screen)
         {
             return ((Transform)Get(screen, "rankingRowsParent")).GetComponentsInChildren<SpecialEventRankingRow>().Where(r => ((GameObject)Get(r, "container")).activeSelf).ToArray();
+        }
+
+        // The events screen's bike-parts event window, with its start and rewards screens.
+        public static BikePartsEventController BikeParts()
+        {
+            Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
+            GameObject canvas = Inactive("EventsCanvas");
+            var window = Fill(Child<BikePartsEventController>(canvas, "BikePartsEventWindow"));
+            canvas.SetActive(true);
+            return window;
         }
 
         // The wheel of fortune's screen, set up as the screen manager's start does, then shown.

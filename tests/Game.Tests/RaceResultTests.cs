@@ -103,10 +103,27 @@ namespace Game.Tests
         public void ABikePartsEventRaceScoresItsPoints()
         {
             Started("race");
-            Multiplayer.StartBikePartsEvent();
+            // The events screen's window sets the event up: its start screen shows the stamina a
+            // race costs.
+            Menu();
+            BikePartsEventController window = EventScreens.BikeParts();
+            window.Setup();
             BikePartsEventData bikeParts = Multiplayer.CurrentBikePartsEventData;
+            var start = (BikePartsEventStartScreen)Get(window, "startScreen");
+            Assert.True(start.gameObject.activeSelf);
+            int cost = bikeParts.StaticData.StaminaCost;
+            Assert.Equal(cost.ToString(), ((TMPro.TextMeshProUGUI)Get(start, "staminaCostLabel")).text);
 
-            Race.Screen<BikePartsEventStartScreen>().LetsButtonTapped();
+            // Launched with too little stamina it is refused; then the stamina is paid and the
+            // try counted.
+            Stamina.LeaveBelow(cost);
+            start.LetsButtonTapped();
+            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            Assert.Equal(0, bikeParts.NumberOfTries);
+            int stamina = Stamina.Give(cost);
+            start.LetsButtonTapped();
+            Assert.Equal(stamina - cost, GameDataManager.Instance.PlayerStateData.TourTickets);
+            Assert.Equal(1, bikeParts.NumberOfTries);
             GameplayController race = Race.Run();
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.BIKE_PARTS_EVENT);
 
