@@ -161,37 +161,6 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
     
-        // The head-to-head league group lists the player, in the team's jersey, and a rival with
-        // the button to scout and challenge them.
-        [Fact]
-        public void TheLeagueGroupShowsThePlayerAndARivalToChallenge()
-        {
-            Started("rival");
-            Menu();
-            GameObject root = Inactive("LeaguesScreen");
-            LeaguesScreenGroupRanking group = Fill(Child<LeaguesScreenGroupRanking>(root, "GroupRanking"));
-            SetField(group, "rankingRowPrefab", Fill(Child<RankingDetailContainer>(root, "RankingRow")).gameObject);
-            root.SetActive(true);
-
-            string me = PlayerProfile.Instance.GetProfile().Id;
-            var rival = new Selrolor.Playlive.Entities.Profile { Id = "rival" };
-            rival.Properties["UniqueTeamName"] = "Rivals";
-            rival.Properties["Jersey"] = JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName("Rivals").ToString();
-            group.Refresh(new List<Selrolor.Playlive.Entities.Score>
-            {
-                new Selrolor.Playlive.Entities.Score { ProfileId = "rival", Profile = rival, Rank = 1, Value = 30 },
-                new Selrolor.Playlive.Entities.Score { ProfileId = me, Profile = PlayerProfile.Instance.GetProfile(), Rank = 2, Value = 20 },
-            }, null);
-
-            RankingDetailContainer[] rows = ((GameObject)Get(group, "rankingRowsParent")).GetComponentsInChildren<RankingDetailContainer>();
-            Assert.Equal(2, rows.Length);
-            Assert.Equal("Rivals", rows[0].labelRider.text);
-            Assert.True(((Button)Get(rows[0], "scoutButton")).gameObject.activeSelf);
-            Assert.False(((Button)Get(rows[1], "scoutButton")).gameObject.activeSelf);
-            Assert.Equal("2", ((TextMeshProUGUI)Get(group, "playerHighlightedRank")).text);
-            EngineLoop.Reset();
-        }
-
         // At launch the starter promotion is offered at the new player's tier (5) and shown; bought,
         // its contents are given without taking any cash, and the purchase stays in its history.
         [Fact]

@@ -274,6 +274,57 @@ namespace Game.Tests
             Assert.Equal(parts + pack.BikePartsLvl2 + pack.BikePartsLvl3 + pack.BikePartsLvl4, BikeManager.Instance.GetTotalAmountOfBikeParts());
             Assert.Equal(first.SoftReward.ToString(), ((TextMeshProUGUI)Get(popup, "softRewardLabel")).text);
         }
+
+        // A player at the level that opens head-to-head, the leagues set up as the main screen
+        // does and a match's fans in: the leagues screen, opened from the main screen, lists him
+        // among the best players and gives his fans in the leagues info, and its Play tab finds a
+        // rival. At the season's end his fans place him in the league they reach, whose group
+        // lists him.
+        [Fact]
+        public void TheLeaguesScreenShowsThePlayerAndFindsARival()
+        {
+            TDFScreenManager screens = Menu();
+            bool levelled = false;
+            GameDataManager.Instance.PlayerStateData.GrantXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[PlayerInventory.RequiredXPLevelForOneOnOne() - 2], () => levelled = true);
+            Assert.True(EngineLoop.RunUntil(() => levelled, 300));
+            Assert.True(PlayerInventory.IsOneOneOneAvailable());
+            PlayliveManager.Instance.SetupLeagues();
+            PlayliveManager.Instance.SetupHeadToHead();
+            Assert.True(EngineLoop.RunUntil(() => PlayliveManager.Instance.AllLeaguesDataInitialized() && PlayliveManager.Instance.AllHeadToHeadDataInitialized(), 300));
+            int fans = HeadToHeadLeaguesScreen.GetPlayerLeagueStaticData().HeadToHeadMatchFansReward;
+            Score submitted = null;
+            PlayliveManager.Instance.SubmitLeagueScore(fans, score => submitted = score);
+            Assert.True(EngineLoop.RunUntil(() => submitted != null, 300));
+            PlayliveManager.Instance.ResetLeagues();
+            PlayliveManager.Instance.SetupLeagues();
+            Assert.True(EngineLoop.RunUntil(PlayliveManager.Instance.AllLeaguesDataInitialized, 300));
+
+            HeadToHeadLeaguesScreen screen = EventScreens.Leagues(screens);
+            screens.GoToLeagues();
+            Assert.True(EngineLoop.RunUntil(() => screens.currentScreen == screen && screen.gameObject.activeInHierarchy, 300));
+            string me = PlayerProfile.Instance.UniqueTeamName;
+            Component best = (Component)Get(screen, "leaguesScreenGlobalsRanking");
+            screen.BestButtonTapped();
+            Assert.True(EngineLoop.RunUntil(() => EventScreens.Rows(best).Contains(me + ": " + fans), 300));
+            screen.LeaguesButtonTapped();
+            Assert.Contains(fans.ToString(), ((TextMeshProUGUI)Get(Get(screen, "leaguesScreenLeaguesInfo"), "titleLabel")).text);
+            screen.PlayButtonTapped();
+            var play = (HeadToHeadLeaguesScreenPlay)Get(screen, "headToHeadLeaguesScreenPlay");
+            Assert.True(EngineLoop.RunUntil(play.IsRivalSelected, 600));
+            var rival = (HeadToHeadRivalData)Get(play, "selectedRival");
+            Assert.True(EngineLoop.RunUntil(() => ((TextMeshProUGUI)Get(play, "nameLabel")).text == rival.Name, 600));
+
+            // The season's end: the player is placed in the league his fans reach.
+            Component group = (Component)Get(screen, "leaguesScreenGroupRanking");
+            screen.GroupButtonTapped();
+            Assert.True(group.gameObject.activeSelf);
+            Assert.Empty(EventScreens.Rows(group));
+            Clock.Pass(PlayliveManager.Instance.GetLeagueSeasonEndTime() + TimeSpan.FromMinutes(1));
+            League league = PlayliveLeaguesManager.GetPlayerLeagueNextSeason(GameDataManager.Instance.LeagueInfoList, fans);
+            Assert.True(EngineLoop.RunUntil(() => EventScreens.Rows(group).Contains(me + ": " + fans), 600));
+            Assert.Equal(league.Name, PlayerProfile.Instance.GetLeagueInternalName());
+            Assert.Equal("1", ((TextMeshProUGUI)Get(group, "playerHighlightedRank")).text);
+        }
     }
 
     /// <summary>
@@ -401,6 +452,33 @@ namespace Game.Tests
             var window = Fill(Child<BikePartsEventController>(canvas, "BikePartsEventWindow"));
             canvas.SetActive(true);
             return window;
+        }
+
+        // The head-to-head leagues screen, with the match results' popup: its rankings' and
+        // leagues' rows made from their prefabs.
+        public static HeadToHeadLeaguesScreen Leagues(TDFScreenManager screens)
+        {
+            Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
+            Modal<ResultPopup>("ResultPopupModal");
+            GameObject canvas = Inactive("LeaguesCanvas");
+            GameObject prefabs = Inactive("Prefabs");
+            var screen = Fill(Screen<HeadToHeadLeaguesScreen>(canvas, "LeaguesScreen"));
+            GameObject row = Fill(Child<RankingDetailContainer>(prefabs, "RankingRow")).gameObject;
+            SetField(Get(screen, "leaguesScreenGroupRanking"), "rankingRowPrefab", row);
+            SetField(Get(screen, "leaguesScreenGlobalsRanking"), "rankingRowPrefab", row);
+            SetField(Get(screen, "leaguesScreenLeaguesInfo"), "leagueInfoPrefab", Fill(Child<LeagueInfoUI>(prefabs, "LeagueInfo")).gameObject);
+            screen.setScreenManager(screens);
+            screens.LeaguesScreen = screen;
+            // Closed until the screen manager opens it.
+            screen.gameObject.SetActive(false);
+            canvas.SetActive(true);
+            return screen;
+        }
+
+        // The rows a ranking panel of the leagues screen shows: team name and points.
+        public static string[] Rows(Component panel)
+        {
+            return ((GameObject)Get(panel, "rankingRowsParent")).GetComponentsInChildren<RankingDetailContainer>().Select(r => r.labelRider.text + ": " + r.labelTime.text).ToArray();
         }
 
         // The wheel of fortune's screen, set up as the screen manager's start does, then shown.

@@ -204,7 +204,18 @@ namespace Game.Tests
             PlayliveManager.Instance.SelectNewRival(r => rival = r, null, true);
             Assert.True(EngineLoop.RunUntil(() => rival != null, 300));
 
-            Race.Screen<HeadToHeadLeaguesScreen>().StartGame(rival);
+            // Launched with too little stamina it is refused; then the stamina is paid.
+            Menu();
+            Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
+            HeadToHeadLeaguesScreen leagues = Race.Screen<HeadToHeadLeaguesScreen>();
+            int cost = GameDataManager.Instance.HeadToHeadStaticData.GameplayPlaypassCost;
+            Stamina.LeaveBelow(cost);
+            leagues.StartGame(rival);
+            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            Assert.False(Multiplayer.IsPlayingHeadToHeadMode);
+            int stamina = Stamina.Give(cost);
+            leagues.StartGame(rival);
+            Assert.Equal(stamina - cost, GameDataManager.Instance.PlayerStateData.TourTickets);
             GameplayController race = Race.Run();
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.HEAD_TO_HEAD);
 
