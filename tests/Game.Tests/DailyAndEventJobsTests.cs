@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Selrolor.FenvaLin;
 using Selrolor.Playlive.Entities;
@@ -15,8 +16,8 @@ using static StartScene;
 namespace Game.Tests
 {
     /// <summary>
-    /// The daily tasks, the daily challenge, the wheel of fortune and the events' screens as the
-    /// menu scene holds them: their taps, their claims, and what a mistake is refused.
+    /// The daily tasks, the daily challenge, the wheel of fortune, the events' and the leagues'
+    /// screens as the menu scene holds them: their taps, their claims, the mistakes they refuse.
     /// </summary>
     [Collection("Engine")]
     public class DailyAndEventJobsTests : IDisposable
@@ -176,11 +177,11 @@ namespace Game.Tests
             Assert.True(claim.gameObject.activeSelf);
             Assert.All(new[] { claim.YellowJerseyRank, claim.GreenJerseyRank, claim.PolkaJerseyRank }, rank => Assert.StartsWith("1<", rank.text));
             int won = new[] { claim.YellowJerseyReward, claim.GreenJerseyReward, claim.PolkaJerseyReward }.Sum(reward => int.Parse(reward.text));
+            Assert.True(won > 0);
             int hard = PlayerInventory.Instance.HardCurrencyAmount;
 
             window.ClaimEventReward();
             Assert.True(EngineLoop.RunUntil(() => Multiplayer.MultiEventsData[TournamentType.STANDARD] == null, 300));
-            Assert.True(won > 0);
             Assert.Equal(hard + won, PlayerInventory.Instance.HardCurrencyAmount);
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Globals.OUTGAME_SCENE_NAME, 300));
         }
@@ -250,7 +251,7 @@ namespace Game.Tests
             Menu();
             BikePartsEventClaimPopup popup = Modal<BikePartsEventClaimPopup>("BikePartsEventClaimModal");
             // The popup lists a row for each of the five kinds of bike part.
-            var kinds = (System.Collections.Generic.List<BikePartRewardViewWithAllLevels>)Get(popup, "bikeRewards");
+            var kinds = (List<BikePartRewardViewWithAllLevels>)Get(popup, "bikeRewards");
             kinds.RemoveRange(Enum.GetValues(typeof(BikePartType)).Length, kinds.Count - Enum.GetValues(typeof(BikePartType)).Length);
             BikePartsEventController window = EventScreens.BikeParts();
             window.Setup();
@@ -380,8 +381,9 @@ namespace Game.Tests
             return screen;
         }
 
-        // The weekly and one-day events' screen: its pages' and ranking's tabs, each a button, its rows made
-        // from the row prefab; its ranks' labels; its launch panel's screen the screen itself.
+        // The weekly and one-day events' screen: its pages' and ranking's tabs, each a button,
+        // its rows made from the row prefab; its ranks' labels; its launch panel's screen the
+        // screen itself.
         public static WeeklyScreen Weekly(TDFScreenManager screens)
         {
             Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
@@ -430,7 +432,7 @@ namespace Game.Tests
             SetField(screen, "rankingRowPrefab", Fill(Child<SpecialEventRankingRow>(prefabs, "RankingRow")).gameObject);
             SetField(screen, "spacingRowPrefab", Child(Child(prefabs, "SpacingRow"), "Spacer").transform.parent.gameObject);
             Fill(screen);
-            foreach (TeamButtonsTabs tab in (System.Collections.Generic.List<TeamButtonsTabs>)Get(screen, "rankingButtons")) tab.button = tab.gameObject.AddComponent<Button>();
+            foreach (TeamButtonsTabs tab in (List<TeamButtonsTabs>)Get(screen, "rankingButtons")) tab.button = tab.gameObject.AddComponent<Button>();
             Bar(screen, "dailyGoalBar");
             screen.setScreenManager(screens);
             screens.SpecialEventsScreen = screen;
@@ -487,7 +489,7 @@ namespace Game.Tests
             var screen = Fill(Screen<WheelOfFortuneScreen>(Inactive("WheelCanvas"), "WheelOfFortuneScreen"), 5);
             // The wheel holds a slice for each reward, made from its prefab; the screen's curves.
             var ui = (WoFScreenUIHandler)Get(screen, "UIHandler");
-            SetField(Get(ui, "WheelView"), "RewardsEntries", new System.Collections.Generic.List<WoFRewardEntry>());
+            SetField(Get(ui, "WheelView"), "RewardsEntries", new List<WoFRewardEntry>());
             foreach (string curve in new[] { "BgGlowAnimation", "TitleColorAnimation", "ClaimButtonSizeAnimation" })
                 SetField(ui, curve, AnimationCurve.Linear(0f, 1f, 1f, 1f));
             screens.WheelOfFortuneScreen = screen;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Selrolor.FenvaLin;
 using Selrolor.TdF;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -78,7 +79,7 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => EventScreens.Rows(screen).Length == 1, 300));
             SpecialEventRankingRow mine = EventScreens.Rows(screen)[0];
             Assert.True(((Image)Get(mine, "bgForPlayer")).gameObject.activeSelf);
-            Assert.Equal(new[] { "1", "0" }, new[] { ((TMPro.TextMeshProUGUI)Get(mine, "rank")).text, ((TMPro.TextMeshProUGUI)Get(mine, "points")).text });
+            Assert.Equal(new[] { "1", "0" }, new[] { ((TextMeshProUGUI)Get(mine, "rank")).text, ((TextMeshProUGUI)Get(mine, "points")).text });
 
             // Launched with too little stamina it is refused; then the stamina is paid.
             int cost = competition.StaticData.StaminaCost;
@@ -112,7 +113,7 @@ namespace Game.Tests
             var start = (BikePartsEventStartScreen)Get(window, "startScreen");
             Assert.True(start.gameObject.activeSelf);
             int cost = bikeParts.StaticData.StaminaCost;
-            Assert.Equal(cost.ToString(), ((TMPro.TextMeshProUGUI)Get(start, "staminaCostLabel")).text);
+            Assert.Equal(cost.ToString(), ((TextMeshProUGUI)Get(start, "staminaCostLabel")).text);
 
             // Launched with too little stamina it is refused; then the stamina is paid and the
             // try counted.
@@ -212,7 +213,7 @@ namespace Game.Tests
             Stamina.LeaveBelow(cost);
             leagues.StartGame(rival);
             Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
-            Assert.False(Multiplayer.IsPlayingHeadToHeadMode);
+            Assert.Equal(cost - 1, GameDataManager.Instance.PlayerStateData.TourTickets);
             int stamina = Stamina.Give(cost);
             leagues.StartGame(rival);
             Assert.Equal(stamina - cost, GameDataManager.Instance.PlayerStateData.TourTickets);
