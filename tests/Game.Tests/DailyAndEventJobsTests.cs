@@ -285,9 +285,7 @@ namespace Game.Tests
         public void TheLeaguesScreenShowsThePlayerAndFindsARival()
         {
             TDFScreenManager screens = Menu();
-            bool levelled = false;
-            GameDataManager.Instance.PlayerStateData.GrantXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[PlayerInventory.RequiredXPLevelForOneOnOne() - 2], () => levelled = true);
-            Assert.True(EngineLoop.RunUntil(() => levelled, 300));
+            PlayerProfile.Instance.SetXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[PlayerInventory.RequiredXPLevelForOneOnOne() - 2], true);
             Assert.True(PlayerInventory.IsOneOneOneAvailable());
             PlayliveManager.Instance.SetupLeagues();
             PlayliveManager.Instance.SetupHeadToHead();
