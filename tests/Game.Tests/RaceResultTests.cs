@@ -2,7 +2,9 @@ using System;
 using System.Linq;
 using Selrolor.FenvaLin;
 using Selrolor.TdF;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.Scene;
 
@@ -30,13 +32,28 @@ namespace Game.Tests
         public void AWeeklyEventRaceAddsItsVictoryAndPointsToTheEventsJerseyLeaderboards()
         {
             Started("race");
-            // The weekly event's screen joins the event and puts the player on its boards.
-            Multiplayer.StartEvent(TournamentType.STANDARD);
+            // The weekly event's window joins the event and opens its screen: the player is on
+            // its boards, listed in its ranking.
+            TDFScreenManager screens = Menu();
+            WeeklyScreen screen = EventScreens.Weekly(screens);
+            EventScreens.WeeklyWindow(TournamentType.STANDARD, screens, screen).GoToLVL2();
+            Assert.True(EngineLoop.RunUntil(() => screens.currentScreen == screen, 300));
             MultiEventData weekly = Multiplayer.MultiEventsData[TournamentType.STANDARD];
-            weekly.FetchCurrentLeaderboardsAndRanks(weekly.SubmitZeroScores);
+            Assert.True(weekly.IsStarted);
             Assert.True(EngineLoop.RunUntil(() => weekly.YellowScore == 0 && weekly.GreenScore == 0 && weekly.PolkaScore == 0, 300));
+            Assert.True(EngineLoop.RunUntil(() => screen.WeeklyEventMultiplayerRanking.PlayerRank.labelRanking.text == "1", 300));
 
-            Race.Screen<WeeklyEventLaunchStage>(("TournamentType", TournamentType.STANDARD), ("weeklyScreen", Race.Screen<WeeklyScreen>()), ("multiplayerData", Multiplayer)).OnLaunchStage();
+            // Launched with too little stamina it is refused; then the stamina is paid and the
+            // participation counted.
+            int cost = weekly.StaticData.StaminaCost;
+            Stamina.LeaveBelow(cost);
+            screen.WeeklyEventLaunchStage.OnLaunchStage();
+            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            Assert.Equal(0, weekly.ParticipationsInTotal);
+            int stamina = Stamina.Give(cost);
+            screen.WeeklyEventLaunchStage.OnLaunchStage();
+            Assert.Equal(stamina - cost, GameDataManager.Instance.PlayerStateData.TourTickets);
+            Assert.Equal(1, weekly.ParticipationsInTotal);
             GameplayController race = Race.Run();
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.WEEKLY_EVENT);
 
@@ -51,12 +68,28 @@ namespace Game.Tests
         public void ACompetitionEventRaceSubmitsItsScoresAndCountsAWin()
         {
             Started("race");
-            Multiplayer.StartCompetitionEvent();
+            // The event's screen, opened, starts the event and ranks the player on its boards:
+            // the time ranking shows his row.
+            SpecialEventsScreen screen = EventScreens.Competition(Menu());
+            screen.TransitionIn();
             CompetitionEventData competition = Multiplayer.CurrentCompetitionEventData;
-            competition.FetchCurrentLeaderboardsAndRanks(competition.SubmitZeroScores);
+            Assert.True(competition.IsStarted);
             Assert.True(EngineLoop.RunUntil(() => competition.YellowScore == 0 && competition.GreenScore == 0 && competition.PolkaScore == 0, 300));
+            screen.TappedTimeRankingButton();
+            Assert.True(EngineLoop.RunUntil(() => EventScreens.Rows(screen).Length == 1, 300));
+            SpecialEventRankingRow mine = EventScreens.Rows(screen)[0];
+            Assert.True(((Image)Get(mine, "bgForPlayer")).gameObject.activeSelf);
+            Assert.Equal(new[] { "1", "0" }, new[] { ((TextMeshProUGUI)Get(mine, "rank")).text, ((TextMeshProUGUI)Get(mine, "points")).text });
 
-            Race.Screen<SpecialEventsScreen>().OnLaunchStage();
+            // Launched with too little stamina it is refused; then the stamina is paid.
+            int cost = competition.StaticData.StaminaCost;
+            Stamina.LeaveBelow(cost);
+            screen.OnLaunchStage();
+            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            Assert.Equal(cost - 1, GameDataManager.Instance.PlayerStateData.TourTickets);
+            int stamina = Stamina.Give(cost);
+            screen.OnLaunchStage();
+            Assert.Equal(stamina - cost, GameDataManager.Instance.PlayerStateData.TourTickets);
             GameplayController race = Race.Run();
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.COMPETITION_EVENT);
 
@@ -71,10 +104,27 @@ namespace Game.Tests
         public void ABikePartsEventRaceScoresItsPoints()
         {
             Started("race");
-            Multiplayer.StartBikePartsEvent();
+            // The events screen's window sets the event up: its start screen shows the stamina a
+            // race costs.
+            Menu();
+            BikePartsEventController window = EventScreens.BikeParts();
+            window.Setup();
             BikePartsEventData bikeParts = Multiplayer.CurrentBikePartsEventData;
+            var start = (BikePartsEventStartScreen)Get(window, "startScreen");
+            Assert.True(start.gameObject.activeSelf);
+            int cost = bikeParts.StaticData.StaminaCost;
+            Assert.Equal(cost.ToString(), ((TextMeshProUGUI)Get(start, "staminaCostLabel")).text);
 
-            Race.Screen<BikePartsEventStartScreen>().LetsButtonTapped();
+            // Launched with too little stamina it is refused; then the stamina is paid and the
+            // try counted.
+            Stamina.LeaveBelow(cost);
+            start.LetsButtonTapped();
+            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            Assert.Equal(0, bikeParts.NumberOfTries);
+            int stamina = Stamina.Give(cost);
+            start.LetsButtonTapped();
+            Assert.Equal(stamina - cost, GameDataManager.Instance.PlayerStateData.TourTickets);
+            Assert.Equal(1, bikeParts.NumberOfTries);
             GameplayController race = Race.Run();
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.BIKE_PARTS_EVENT);
 
@@ -110,13 +160,29 @@ namespace Game.Tests
         public void ADailyChallengeRaceCountsItsVictoryOnTheBoardTheClaimScreenReads()
         {
             Started("race");
-            // The events screen's daily challenge joins it and puts the player on its board.
-            Multiplayer.StartDailyChallenge();
+            // The events screen's daily challenge window opens the challenge's screen: the
+            // challenge started, the player on its board.
+            TDFScreenManager screens = Menu();
+            DailyChallengeScreen screen = EventScreens.DailyChallenge(screens);
+            var launch = (DailyChallengeTeamSelectionScreen)Get(screen, "teamSelectionWithParticipationRewards");
+            Assert.True(Fill(Child<EventsScreen>(Inactive("EventsCanvas"), "EventsScreen")).GoToDailyChallengeLVL2());
+            Assert.True(EngineLoop.RunUntil(() => screens.currentScreen == screen, 300));
             DailyChallengeData challenge = Multiplayer.CurrentDailyChallengeData;
-            challenge.FetchCurrentLeaderboardsAndRanks(challenge.SubmitZeroScores);
-            Assert.True(EngineLoop.RunUntil(() => challenge.Score == 0, 300));
+            Assert.True(challenge.IsStarted);
+            var myRank = (RankingDetailContainer)Get(Get(screen, "myRanksAndLeaderboards"), "playerRank");
+            Assert.True(EngineLoop.RunUntil(() => myRank.labelRanking.text == "1" && myRank.labelTime.text == "0", 300));
 
-            Race.Screen<DailyChallengeTeamSelectionScreen>(("dailyChallengeScreenReference", Race.Screen<DailyChallengeScreen>()), ("multiplayerData", Multiplayer)).OnLaunchStage();
+            // Launched with too little stamina it is refused; then the stamina is paid and the
+            // participation counted.
+            int cost = challenge.StaticData.StaminaCost;
+            Stamina.LeaveBelow(cost);
+            launch.OnLaunchStage();
+            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            Assert.Equal(0, challenge.Participations);
+            int stamina = Stamina.Give(cost);
+            launch.OnLaunchStage();
+            Assert.Equal(stamina - cost, GameDataManager.Instance.PlayerStateData.TourTickets);
+            Assert.Equal(1, challenge.Participations);
             GameplayController race = Race.Run();
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.DAILY_CHALLENGE);
 
@@ -139,7 +205,18 @@ namespace Game.Tests
             PlayliveManager.Instance.SelectNewRival(r => rival = r, null, true);
             Assert.True(EngineLoop.RunUntil(() => rival != null, 300));
 
-            Race.Screen<HeadToHeadLeaguesScreen>().StartGame(rival);
+            // Launched with too little stamina it is refused; then the stamina is paid.
+            Menu();
+            Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
+            HeadToHeadLeaguesScreen leagues = Race.Screen<HeadToHeadLeaguesScreen>();
+            int cost = GameDataManager.Instance.HeadToHeadStaticData.GameplayPlaypassCost;
+            Stamina.LeaveBelow(cost);
+            leagues.StartGame(rival);
+            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            Assert.Equal(cost - 1, GameDataManager.Instance.PlayerStateData.TourTickets);
+            int stamina = Stamina.Give(cost);
+            leagues.StartGame(rival);
+            Assert.Equal(stamina - cost, GameDataManager.Instance.PlayerStateData.TourTickets);
             GameplayController race = Race.Run();
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.HEAD_TO_HEAD);
 
