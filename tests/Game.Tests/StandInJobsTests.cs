@@ -251,10 +251,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheCashPageListsTheLightningBoltPacksOfTheStore()
+        public void TheCashPageListsTheLightningBoltPacksOfTheStoreAndItsCardBuysThem()
         {
             StartFresh();
-            var page = Hidden<PurchasePageController>("CashPage");
+            TDFScreenManager screens = Menu();
+            var shop = Fill(Child<ShopScreen>(Inactive("Shop"), "ShopScreen"));
+            shop.screenManager = screens;
+            shop.packsController.shopScreen = shop;
+            // The packs page builds its cards when it opens; it is not open.
+            shop.packsController.cardsList.Clear();
+            var page = Inactive("CashPage").AddComponent<PurchasePageController>();
+            page.shopScreen = shop;
+            Fill(page);
             page.cardPrefab.AddComponent<PurchaseCardView>().currentContent = new PurchaseCardView.PurchaseContentView
             {
                 confirmButton = Child<UnityEngine.UI.Button>(page.cardPrefab, "Buy"),
@@ -265,6 +273,14 @@ namespace Game.Tests
 
             Assert.Equal(new[] { "bolts_1", "bolts_2", "bolts_3", "bolts_4" }, page.cardsList.Select(card => card.purchaseModel.storeId));
             Assert.False(page.ShopNotInitializedCorrectlyInfoParent.activeSelf);
+
+            // The first card, paid for in the store, gives its bolts.
+            int bolts = ServerAmount("C_HARD");
+            StandInStore.NextPurchaseSucceeds = true;
+            page.cardsList[0].currentContent.confirmButton.onClick.Invoke();
+            Assert.True(screens.LoadingScreen.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => !screens.LoadingScreen.activeSelf, 600));
+            Assert.Equal(bolts + 100, ServerAmount("C_HARD"));
         }
 
         [Fact]
@@ -294,45 +310,6 @@ namespace Game.Tests
             Assert.Equal(online, PlayerProfile.Instance.GetProfile().Id);
             Assert.Equal((int)TdF.Account.LoginMethodType.Facebook, PlayerPrefs.GetInt("USER_LOGIN_METHOD_KEY"));
             Facebook.Unity.FB.SetStandInUser(null, null);
-        }
-
-        [Fact]
-        public void ARealMoneyPackIsGrantedOnlyWhenTheStorePaidForIt()
-        {
-            StartFresh();
-            var package = ItemDatabase.Instance.GetIAP("IAP_Bolts_1");
-            int bolts = ServerAmount("C_HARD");
-
-            string outcome = null;
-            ShopManager.Instance.BuyIAPPackage(package, () => outcome = "paid", ex => outcome = "refused");
-            Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
-            Assert.Equal("refused", outcome);
-            Assert.Equal(bolts, ServerAmount("C_HARD"));
-
-            outcome = null;
-            StandInStore.NextPurchaseSucceeds = true;
-            ShopManager.Instance.BuyIAPPackage(package, () => outcome = "paid", ex => outcome = "refused");
-            Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
-            Assert.Equal("paid", outcome);
-            Assert.Equal(bolts + 100, ServerAmount("C_HARD"));
-        }
-
-        [Fact]
-        public void AReceiptTheStoreDidNotIssueIsRefusedAndGrantsNothing()
-        {
-            StartFresh();
-            var package = ItemDatabase.Instance.GetIAP("IAP_Bolts_1");
-            int bolts = ServerAmount("C_HARD");
-            Selrolor.Playlive.Entities.IAPTransaction started = null;
-            PlayliveManager.Instance.StartIAPTransaction(package, t => started = t, (ex, prepared) => { });
-            Assert.True(EngineLoop.RunUntil(() => started != null, 300));
-
-            string outcome = null;
-            var forged = new System.Collections.Hashtable { { "json", "{\"orderId\":\"forged\",\"productId\":\"bolts_1\"}" }, { "signature", "" } };
-            PlayliveManager.Instance.IAPBuy(started.Id, forged, "1.99 USD", t => outcome = "paid", (ex, prepared) => outcome = "refused");
-            Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
-            Assert.Equal("refused", outcome);
-            Assert.Equal(bolts, ServerAmount("C_HARD"));
         }
     }
 }

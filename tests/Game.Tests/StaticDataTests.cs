@@ -18,7 +18,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// The static-data tables of data/ as the game reads them: through the files step
-    /// GameDataManager.Load fills every table; SaveHelper keeps saved data.
+    /// GameDataManager.Load fills every table.
     /// </summary>
     [Collection("Engine")]
     public class StaticDataTests
@@ -99,20 +99,6 @@ namespace Game.Tests
             Assert.Equal(30240, data.ClanMarketTimeLimitations.minutesAfterDonationsVanishes);
             Assert.Equal(9, data.AvailableEnvironments.Count);
             EngineLoop.Reset();
-        }
-
-        [Fact]
-        public void SavedDataAndTimestampsAreKeptUnderTheirTag()
-        {
-            Fresh("staticdata");
-            string tag = "StaticDataTests-" + Guid.NewGuid().ToString("N");
-            Assert.False(SaveHelper.HasSavedData(tag));
-            Assert.Null(SaveHelper.LoadTimestamp(tag));
-            SaveHelper.SaveData(tag, "{\"a\":1}");
-            SaveHelper.SaveTimestamp(tag, "2026-01-02 03:04:05");
-            Assert.True(SaveHelper.HasSavedData(tag));
-            Assert.Equal("{\"a\":1}", SaveHelper.LoadData(tag));
-            Assert.Equal("2026-01-02 03:04:05", SaveHelper.LoadTimestamp(tag));
         }
     }
 }

@@ -1,0 +1,153 @@
+using System;
+using System.Linq;
+using Selrolor.Playlive.Entities;
+using Selrolor.TdF;
+using TdF.Player;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.Scene;
+using static StartScene;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The player's account and the menu's frame: the top bar and its currencies, the options
+    /// (sounds, notifications, Facebook), consent, the team name and flag, the server's messages,
+    /// the rate-app question and the cross promo; the shop pages the currencies lead to.
+    /// </summary>
+    [Collection("Engine")]
+    public class AccountJobsTests : IDisposable
+    {
+        readonly string previousHome = Started("account");
+
+        public void Dispose()
+        {
+            Facebook.Unity.FB.SetStandInUser(null, null);
+            End(previousHome);
+        }
+
+        // The menu scene's screen manager on its main screen, with its top bar running and its
+        // options screen, closed until the burger opens it, back to the main screen.
+        static TDFScreenManager MenuWithTopBar()
+        {
+            TDFScreenManager screens = Menu();
+            screens.MainScreen = screens.currentScreen;
+            screens.MainScreen.setScreenManager(screens);
+            screens.topUI = Fill(Child<OutgameTopUIController>(new GameObject("TopCanvas"), "TopUI"));
+            GameObject canvas = Inactive("OptionsCanvas");
+            OptionsScreen options = Screen<OptionsScreen>(canvas, "SettingsScreen");
+            // Each switch is a slider button on its own button.
+            foreach (string name in new[] { "ButtonMusic", "ButtonNotifications", "ButtonSFX" })
+            {
+                Button button = Child<Button>(options.gameObject, name);
+                button.gameObject.AddComponent<Image>();
+                SliderButton slider = Fill(button.gameObject.AddComponent<SliderButton>());
+                slider.button = button;
+                SetField(options, name, slider);
+            }
+            Fill(options);
+            options.gameObject.SetActive(false);
+            options.screenManager = screens;
+            options.customPrevScreen = screens.MainScreen;
+            screens.SettingsScreen = options;
+            canvas.SetActive(true);
+            EngineLoop.RunFrames(2);
+            return screens;
+        }
+
+        static TextMeshProUGUI Label(Component owner, string field)
+        {
+            return (TextMeshProUGUI)Get(owner, field);
+        }
+
+        // The top bar shows both currencies, shortened past 10000; its burger opens the options
+        // and, as a back button there, returns to the main screen.
+        [Fact]
+        public void TheTopBarShowsBothCurrenciesAndItsBurgerOpensTheOptionsAndReturns()
+        {
+            Grant(new ItemsCollection { { "C_SOFT", 12345 }, { "C_HARD", 42 } });
+            TDFScreenManager screens = MenuWithTopBar();
+            var currencies = (CurrencyController)Get(screens.topUI, "currencyController");
+            screens.updateUI();
+            Assert.Equal("12.3 K", Label(currencies, "softCurrencyLabel").text);
+            Assert.Equal("42", Label(currencies, "hardCurrencyLabel").text);
+            Assert.True(((GameObject)Get(screens.topUI, "defaultBurgerIcon")).activeSelf);
+
+            screens.topUI.BurgerTapped();
+            EngineLoop.RunFrames(2);
+            Assert.Same(screens.SettingsScreen, screens.currentScreen);
+            Assert.True(screens.SettingsScreen.gameObject.activeSelf);
+            Assert.True(((GameObject)Get(screens.topUI, "backButtonBurgerIcon")).activeSelf);
+
+            // Coins spent meanwhile show on the next screen.
+            Grant(new ItemsCollection { { "C_HARD", 8 } });
+            screens.topUI.BurgerTapped();
+            Assert.True(EngineLoop.RunUntil(() => screens.MainScreen.gameObject.activeSelf && !screens.SettingsScreen.gameObject.activeSelf, 100));
+            Assert.Same(screens.MainScreen, screens.currentScreen);
+            Assert.Equal("50", Label(currencies, "hardCurrencyLabel").text);
+            Assert.True(((GameObject)Get(screens.topUI, "defaultBurgerIcon")).activeSelf);
+        }
+
+        static OptionsScreen OpenOptions(TDFScreenManager screens)
+        {
+            screens.topUI.BurgerTapped();
+            EngineLoop.RunFrames(2);
+            return (OptionsScreen)screens.SettingsScreen;
+        }
+
+        // The three switches of the options show on, and each tap turns its setting off: no sound
+        // plays; the next launch keeps them off.
+        [Fact]
+        public void TheOptionsSwitchesTurnSoundMusicAndNotificationsOffUntilTheNextLaunch()
+        {
+            OptionsScreen options = OpenOptions(MenuWithTopBar());
+            SliderButton[] switches = { options.ButtonSFX, options.ButtonMusic, options.ButtonNotifications };
+            Assert.All(switches, s => Assert.True(s.imgActive.gameObject.activeSelf));
+            Assert.NotNull(SoundManager.Instance.PlaySound("MENU_SELECT"));
+
+            foreach (SliderButton s in switches)
+                s.button.onClick.Invoke();
+            Assert.All(switches, s => Assert.False(s.imgActive.gameObject.activeSelf));
+            Assert.Null(SoundManager.Instance.PlaySound("MENU_SELECT"));
+            Assert.False(SoundManager.Instance.MusicOn);
+            Assert.True(EngineLoop.RunUntil(() => !GameDataManager.Instance.PlayerStateData.ShouldBeSaved, 600));
+
+            Restart();
+            options = OpenOptions(MenuWithTopBar());
+            switches = new[] { options.ButtonSFX, options.ButtonMusic, options.ButtonNotifications };
+            Assert.All(switches, s => Assert.False(s.imgActive.gameObject.activeSelf));
+            Assert.False(GameDataManager.Instance.PlayerStateData.PushNotificationsOn);
+        }
+
+        // A bike upgrade started schedules the notice of its end, naming the rider; once it is
+        // sped up nothing is left to tell and the notices are cancelled.
+        [Fact]
+        public void ABikeUpgradeSchedulesTheNoticeOfItsEndAndItsSpeedUpCancelsIt()
+        {
+            // The start found nothing under way, so nothing is scheduled.
+            Assert.Empty(LocalNotification.Pending);
+            Grant(new ItemsCollection { { "C_SOFT", 300 }, { "I_BikePart_Frame_2", 4 }, { "C_HARD", 1000 } });
+            // The team screen, where the upgrades are made, and its waiting sign.
+            TDFScreenManager screens = MenuWithTopBar();
+            screens.TeamManagment = Inactive("TeamManagement").AddComponent<TeamManagmentScreen>();
+            SetField(screens.TeamManagment, "waitingForServer", new GameObject("WaitingForServer"));
+            bool started = false;
+            BikeManager.Instance.UpgradeBikeForCyclist("I_Cyclist_2", BikeManager.FindBikePartItemFromLabel("I_BikePart_Frame_1"), () => started = true);
+            Assert.True(EngineLoop.RunUntil(() => started, 300));
+
+            BikeUpgradeData upgrade = BikeManager.Instance.GetCyclistBikeUpgradeData("I_Cyclist_2");
+            LocalNotification.Scheduled notice = Assert.Single(LocalNotification.Pending);
+            string rider = GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == 2).Name;
+            Assert.Equal("The upgrade of " + rider + "'s bike is finished!", notice.Message);
+            Assert.InRange((notice.FireTime - DateTime.Now).TotalSeconds, upgrade.RemainingTimeInSeconds - 5, upgrade.RemainingTimeInSeconds + 5);
+
+            bool spedUp = false;
+            BikeManager.Instance.SpeedUpBikeUpgrade(upgrade, () => spedUp = true);
+            Assert.True(EngineLoop.RunUntil(() => spedUp, 300));
+            Assert.Empty(LocalNotification.Pending);
+        }
+    }
+}
