@@ -149,5 +149,125 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => spedUp, 300));
             Assert.Empty(LocalNotification.Pending);
         }
+
+        // The start scene's gate with its consent popup: consent, then the server's maintenance
+        // check, then the game, held until then; returns the game.
+        static GameObject ConsentGate()
+        {
+            GameObject gate = Inactive("PlayliveControllerAttacher");
+            var attacher = gate.AddComponent<Playlive.PlayliveControllerAttacher>();
+            // The SDK's prefab (the start has configured the SDK already).
+            attacher.NewPlayliveSDKPrefab = Inactive("NewPlayliveSDK");
+            attacher.NewPlayliveSDKPrefab.AddComponent<PlayliveSDK>();
+            attacher.GameObjectToEnable = Inactive("Game");
+            GameObject modal = Inactive("GDPRPopupModal");
+            modal.transform.SetParent(Modals().transform);
+            var consent = modal.AddComponent<GDPRPopup>();
+            SetField(consent, "playliveControllerAttacherReference", attacher);
+            ModalManager.Instance.modals.Add(Fill(consent));
+            gate.SetActive(true);
+            EngineLoop.RunFrames(2);
+            return attacher.GameObjectToEnable;
+        }
+
+        // The options' list of consents, a row for each provider, opened from the options.
+        static GDPRProvidersPopup ConsentList(TDFScreenManager screens)
+        {
+            var providers = Modal<GDPRProvidersPopup>("GDPRProvidersPopupModal");
+            foreach (string rows in new[] { "checkboxesButtons", "checkboxesAccepted", "checkboxesDeclined", "checkboxesLabels" })
+                while (((System.Collections.IList)Get(providers, rows)).Count > 5)
+                    ((System.Collections.IList)Get(providers, rows)).RemoveAt(5);
+            OpenOptions(screens).OpenInfoModal(providers);
+            return providers;
+        }
+
+        // True for each provider the list shows accepted.
+        static bool[] Consents(GDPRProvidersPopup providers)
+        {
+            return Enumerable.Range(0, 5).Select(i => ((System.Collections.Generic.List<Image>)Get(providers, "checkboxesAccepted"))[i].gameObject.activeSelf).ToArray();
+        }
+
+        // Consent is asked at the first launch before the game goes on and not again; the options'
+        // list shows each provider's consent and switches it; on another device it is declined.
+        [Fact]
+        public void ConsentIsAskedOnceBeforeTheGameGoesOnAndEachProviderIsSwitchedInTheOptions()
+        {
+            GameObject game = ConsentGate();
+            GDPRPopup consent = ModalManager.Instance.GetModal<GDPRPopup>("GDPRPopupModal");
+            Assert.True(consent.gameObject.activeSelf);
+            EngineLoop.RunFrames(30);
+            Assert.False(game.activeSelf);
+            consent.AcceptTapped();
+            Assert.False(consent.gameObject.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => game.activeSelf, 300));
+
+            GDPRProvidersPopup providers = ConsentList(MenuWithTopBar());
+            Assert.Equal(new[] { true, true, true, true, true }, Consents(providers));
+            Assert.Equal("Facebook (sign-in and friends)", ((System.Collections.Generic.List<TextMeshProUGUI>)Get(providers, "checkboxesLabels"))[1].text);
+            providers.CheckboxTapped((int)GDPRDependantServices.OGURY);
+            Assert.Equal(new[] { false, true, true, true, true }, Consents(providers));
+
+            // The next launch asks nothing and keeps the choices.
+            Restart();
+            game = ConsentGate();
+            Assert.True(EngineLoop.RunUntil(() => game.activeSelf, 300));
+            Assert.False(ModalManager.Instance.GetModal<GDPRPopup>("GDPRPopupModal").gameObject.activeSelf);
+            providers = ConsentList(MenuWithTopBar());
+            Assert.Equal(new[] { false, true, true, true, true }, Consents(providers));
+
+            NewDevice();
+            game = ConsentGate();
+            ModalManager.Instance.GetModal<GDPRPopup>("GDPRPopupModal").DeclineTapped();
+            Assert.True(EngineLoop.RunUntil(() => game.activeSelf, 300));
+            Assert.All(Consents(ConsentList(MenuWithTopBar())), Assert.False);
+        }
+
+        // The options with the modals their Facebook buttons open: the consent asked first, the
+        // server-error popup.
+        static OptionsScreen FacebookOptions()
+        {
+            Modal<ConsentPopup>("FacebookConsentPopupModal");
+            Modal<GenericInformationPopup>("ServerError");
+            return OpenOptions(MenuWithTopBar());
+        }
+
+        // Linking Facebook from the options asks consent first; with nobody signed in it fails
+        // with the error popup; signed in, the game reloads on the linked account, which the
+        // options show. Logging out reloads the game signed out.
+        [Fact]
+        public void FacebookIsLinkedFromTheOptionsAfterConsentAndLoggedOutThere()
+        {
+            string profile = PlayerProfile.Instance.GetProfile().Id;
+            OptionsScreen options = FacebookOptions();
+            Assert.True(options.FBLogInContainer.activeSelf);
+            Assert.False(options.FBLoggedContainer.activeSelf);
+            ConsentPopup consent = ModalManager.Instance.GetModal<ConsentPopup>("FacebookConsentPopupModal");
+            var error = ModalManager.Instance.GetModal<GenericInformationPopup>("ServerError");
+
+            options.ButtonLogin.onClick.Invoke();
+            Assert.True(consent.gameObject.activeSelf);
+            consent.AgreeTapped();
+            Assert.True(EngineLoop.RunUntil(() => error.gameObject.activeSelf, 300));
+            Assert.False(options.screenManager.LoadingScreen.activeSelf);
+            Assert.True(options.FBLogInContainer.activeSelf);
+            Assert.Equal(Globals.OUTGAME_SCENE_NAME, SceneManager.GetActiveScene().name);
+
+            Facebook.Unity.FB.SetStandInUser("fb-ann", "Ann");
+            options.ButtonLogin.onClick.Invoke();
+            consent.AgreeTapped();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "StartScene", 300));
+            Restart();
+            options = FacebookOptions();
+            Assert.True(options.FBLoggedContainer.activeSelf);
+            Assert.Equal("Ann", options.LabelName.text);
+            Assert.Equal("ID: " + profile, options.LabelProfileId.text);
+
+            options.ButtonLogOut.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "StartScene", 300));
+            Restart();
+            options = FacebookOptions();
+            Assert.True(options.FBLogInContainer.activeSelf);
+            Assert.Equal("ID: " + profile, options.LabelProfileId.text);
+        }
     }
 }
