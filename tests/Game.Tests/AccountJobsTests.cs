@@ -91,6 +91,12 @@ namespace Game.Tests
             Assert.True(((GameObject)Get(screens.topUI, "defaultBurgerIcon")).activeSelf);
         }
 
+        // The profile's changes, sent to the server within ten seconds, saved there.
+        static void ProfileSaved()
+        {
+            Assert.True(EngineLoop.RunUntil(() => !(bool)Get(PlayerProfile.Instance, "playerProfileUpdateNeeded") && (float)Get(PlayerProfile.Instance, "profileUpdateTimer") > 0, 1000));
+        }
+
         static OptionsScreen OpenOptions(TDFScreenManager screens)
         {
             screens.topUI.BurgerTapped();
@@ -268,6 +274,48 @@ namespace Game.Tests
             options = FacebookOptions();
             Assert.True(options.FBLogInContainer.activeSelf);
             Assert.Equal("ID: " + profile, options.LabelProfileId.text);
+        }
+
+        // The team screen's flag button opens the flags with the team's own marked; a tap on
+        // another makes it the team's, kept on the server, and returns to the team.
+        [Fact]
+        public void AFlagTappedInTheFlagsBecomesTheTeamsAndIsKept()
+        {
+            Menu();
+            // The team screen's team panel (built by the team screen, not here), its flag button's
+            // image and its flags, a card each.
+            GameObject screen = Inactive("TeamManagement");
+            TeamController team = Child<TeamController>(screen, "TeamController");
+            team.AutoBuild = false;
+            team.parentCanvasGroup = Child<CanvasGroup>(screen, "Team");
+            team.replacmentController = Child<ReplacementController>(screen, "Replacement");
+            team.averageFill = Child<RectTransform>(screen, "RatingFill");
+            SetField(team, "currentNationalityFlag", Child<Image>(screen, "FlagButton"));
+            FlagSelectionScreen flags = Child(screen, "FlagSelection").AddComponent<FlagSelectionScreen>();
+            SetField(flags, "teamController", team);
+            SetField(flags, "nationalities", new System.Collections.Generic.List<string> { "FRANCE", "SPAIN", "ITALY" });
+            GameObject prefab = new GameObject("FlagCardPrefab", typeof(RectTransform));
+            prefab.SetActive(false);
+            SetField(flags, "cardPrefab", Fill(Child<FlagCardView>(prefab, "FlagCard")));
+            SetField(flags, "cardsParent", Child<RectTransform>(flags.gameObject, "Cards"));
+            SetField(team, "flagSelectionScreenRectTransform", flags.GetComponent<RectTransform>());
+            flags.gameObject.SetActive(false);
+            screen.SetActive(true);
+            // The team screen set the team's default flag when it was built.
+            GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamNationality = "FRANCE";
+            team.ToFlagSelection();
+            Assert.True(flags.gameObject.activeSelf);
+            var cards = (System.Collections.Generic.List<FlagCardView>)Get(flags, "cards");
+            Assert.Equal(new[] { true, false, false }, cards.Select(c => ((GameObject)Get(c, "alreadySelectedParent")).activeSelf));
+            Assert.False(cards[0].ActionButton.enabled);
+
+            cards[1].ActionButton.onClick.Invoke();
+            Assert.Equal("SPAIN", GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamNationality);
+            Assert.False(flags.gameObject.activeSelf);
+            Assert.False(team.FlagSelectionOpened);
+            ProfileSaved();
+            Restart();
+            Assert.Equal("SPAIN", GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamNationality);
         }
     }
 }

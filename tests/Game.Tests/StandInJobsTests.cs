@@ -132,12 +132,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheLoginScreenChecksATypedTeamNameAndHidesItsLoadingOverlay()
+        public void TheLoginScreenRefusesAnEmptyOrTakenTeamNameAndKeepsAFreeOne()
         {
             StartFresh();
             var login = Hidden<LoginScreen>("LoginScreen");
             login.gameObject.SetActive(true);
             EngineLoop.RunFrames(2);
+
+            // An empty name is not sent: nothing to confirm.
+            login.InputField.text = "";
+            login.ValidateTeamName();
+            Assert.False(login.Loading.activeSelf);
+            Assert.False(login.ConfirmButton.interactable);
+            Assert.False(login.GreenTick.activeSelf || login.RedTick.activeSelf);
 
             login.InputField.text = "Les Echappes";
             login.ValidateTeamName();
@@ -145,6 +152,23 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => !login.Loading.activeSelf, 300));
             Assert.True(login.GreenTick.activeSelf);
             Assert.True(login.ConfirmButton.interactable);
+
+            // Going on without Facebook keeps the name and reloads the game.
+            login.ContinueWithoutFacebookScreen();
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "StartScene", 300));
+            Restart();
+            Assert.Equal("LES ECHAPPES", PlayerProfile.Instance.UniqueTeamName);
+
+            // Another player's name is taken.
+            NewDevice();
+            login = Hidden<LoginScreen>("LoginScreen");
+            login.gameObject.SetActive(true);
+            EngineLoop.RunFrames(2);
+            login.InputField.text = "les echappes";
+            login.ValidateTeamName();
+            Assert.True(EngineLoop.RunUntil(() => !login.Loading.activeSelf, 300));
+            Assert.True(login.RedTick.activeSelf);
+            Assert.False(login.ConfirmButton.interactable);
         }
 
         // A rider card as its prefab holds it.
