@@ -21,7 +21,26 @@ namespace Game.Tests
     [Collection("Engine")]
     public class AccountJobsTests : IDisposable
     {
-        readonly string previousHome = Started("account");
+        readonly string previousHome = FirstLaunch();
+
+        // What lasts one launch of the program (its statics) starts afresh with each launch.
+        static void LaunchStatics()
+        {
+            typeof(CustomMessageController).GetField("doneThisGameLaunch", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            typeof(PlayerStateData).GetField("sessionNumberIncreased", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        }
+
+        static string FirstLaunch()
+        {
+            LaunchStatics();
+            return Started("account");
+        }
+
+        static void NextLaunch()
+        {
+            LaunchStatics();
+            Restart();
+        }
 
         public void Dispose()
         {
@@ -316,6 +335,47 @@ namespace Game.Tests
             ProfileSaved();
             Restart();
             Assert.Equal("SPAIN", GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamNationality);
+        }
+
+        // The main menu's check of the server's messages, with its message popup.
+        static CustomMessageModal ServerMessages()
+        {
+            var modal = Modal<CustomMessageModal>("CustomMessageModal");
+            GameObject messages = Inactive("CustomMessages");
+            SetField(messages.AddComponent<CustomMessageController>(), "customMessageModal", modal);
+            messages.SetActive(true);
+            EngineLoop.RunFrames(2);
+            return modal;
+        }
+
+        // The server's message shows at launch with its rewards; claimed, they are the player's,
+        // once however often tapped; the next launch doesn't show it again.
+        [Fact]
+        public void TheServersMessageShowsOnceAndItsClaimGivesItsRewards()
+        {
+            GameDataManager.Instance.PlayerStateData.ConsumeTourTicket(5);
+            int coins = PlayerInventory.Instance.SoftCurrencyAmount, bolts = PlayerInventory.Instance.HardCurrencyAmount;
+            MenuWithTopBar();
+            CustomMessageModal message = ServerMessages();
+            Assert.True(message.gameObject.activeSelf);
+            Assert.Equal("Welcome to the team!", Label(message, "titleText").text);
+            Assert.Equal("500", Label(message, "softCurrencyReward").text);
+            Assert.Equal("10", Label(message, "hardCurrencyReward").text);
+            Assert.True(((GameObject)Get(message, "staminaRefillContainer")).activeSelf);
+
+            var claim = (Button)Get(message, "bottomButton");
+            claim.onClick.Invoke();
+            claim.onClick.Invoke();
+            Assert.False(message.gameObject.activeSelf);
+            ProfileSaved();
+            LoadInventory();
+            Assert.Equal(coins + 500, PlayerInventory.Instance.SoftCurrencyAmount);
+            Assert.Equal(bolts + 10, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.Equal(GameDataManager.Instance.TourTicketStaticData.MaxTickets, GameDataManager.Instance.PlayerStateData.TourTickets);
+
+            NextLaunch();
+            MenuWithTopBar();
+            Assert.False(ServerMessages().gameObject.activeSelf);
         }
     }
 }
