@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Selrolor.Playlive.Entities;
 using Selrolor.TdF;
+using Selrolor.WheelOfFortune;
 using TdF.Player;
 using TMPro;
 using UnityEngine;
@@ -110,10 +111,11 @@ namespace Game.Tests
             Assert.True(((GameObject)Get(screens.topUI, "defaultBurgerIcon")).activeSelf);
         }
 
-        // The profile's changes, sent to the server within ten seconds, saved there.
+        // The profile's changes, sent to the server within ten seconds, and its answer in.
         static void ProfileSaved()
         {
             Assert.True(EngineLoop.RunUntil(() => !(bool)Get(PlayerProfile.Instance, "playerProfileUpdateNeeded") && (float)Get(PlayerProfile.Instance, "profileUpdateTimer") > 0, 1000));
+            EngineLoop.RunFrames(10);
         }
 
         static OptionsScreen OpenOptions(TDFScreenManager screens)
@@ -376,6 +378,66 @@ namespace Game.Tests
             NextLaunch();
             MenuWithTopBar();
             Assert.False(ServerMessages().gameObject.activeSelf);
+        }
+
+        // The menu with its rate-app question, closed.
+        static RateAppModalController RateQuestion()
+        {
+            var question = Modal<RateAppModalController>("RateAppModal");
+            Menu();
+            return question;
+        }
+
+        // Bolts won on the wheel of fortune, given as its claim gives them.
+        static void BoltsWon()
+        {
+            WoFConfiguration wheel = GameDataManager.Instance.WheelOfFortuneConfigs[0];
+            WoFRewardTdF bolts = wheel.RewardsList.OfType<WoFRewardTdF>().First(r => r.IsHardCurrency);
+            string outcome = null;
+            new WoFRewardSolver().GiveRewardToPlayer(bolts, wheel, () => outcome = "given", () => outcome = "failed");
+            Assert.True(EngineLoop.RunUntil(() => outcome != null, 300));
+            Assert.Equal("given", outcome);
+        }
+
+        // Bolts won twice ask the player to rate the game, not before his third session; "not
+        // now" holds the question back for sessions to come, and a player who rates the game is
+        // never asked again (both kept in his profile).
+        [Fact]
+        public void TheRateQuestionComesFromTheThirdSessionAndEachAnswerIsKept()
+        {
+            RateAppModalController question = RateQuestion();
+            BoltsWon();
+            BoltsWon();
+            Assert.False(question.gameObject.activeSelf);
+            ProfileSaved();
+            NextLaunch();
+            NextLaunch();
+            NextLaunch();
+            Assert.Equal(3, GameDataManager.Instance.PlayerStateData.SessionNumber);
+            question = RateQuestion();
+            BoltsWon();
+            Assert.True(question.gameObject.activeSelf);
+            question.onCancel();
+            Assert.False(question.gameObject.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => !GameDataManager.Instance.PlayerStateData.ShouldBeSaved, 600));
+            ProfileSaved();
+            NextLaunch();
+            Assert.Equal(1, GameDataManager.Instance.PlayerStateData.SessionNumberFromNotLiked);
+            Assert.False(RateAppHelper.Instance.AppRatedDontShowAnymore);
+
+            LaunchStatics();
+            NewDevice();
+            NextLaunch();
+            NextLaunch();
+            NextLaunch();
+            question = RateQuestion();
+            BoltsWon();
+            BoltsWon();
+            question.onConfirm();
+            Assert.False(question.gameObject.activeSelf);
+            ProfileSaved();
+            NextLaunch();
+            Assert.True(RateAppHelper.Instance.AppRatedDontShowAnymore);
         }
     }
 }
