@@ -137,24 +137,37 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheCrossPromoFetchesItsConfigAndShowsItsPopupOnLaunch()
+        public void TheCrossPromoFetchesItsConfigAndShowsItsPopupOnLaunchOnce()
         {
-            // The menu scene's cross-promo config with its handler and popup prefabs.
-            GameObject configObject = Inactive("SelrolorCrossPromoConfig");
-            var config = configObject.AddComponent<SelrolorCrossPromoConfig>();
-            var handler = Child<SelrolorCrossPromo>(configObject, "Handler").gameObject;
-            var popupPrefab = Fill(Child<SelrolorCrossPromoPopup>(configObject, "Popup"));
-            SetField(config, "handlerPrefab", handler);
-            SetField(config, "popupPrefab", popupPrefab.gameObject);
-            configObject.SetActive(true);
-
-            // What TDFScreenManager.HandleCrossPromo does on the first entry to the menu.
-            SelrolorCrossPromo.Instance.SetSafetyBlockageEnd();
-            SelrolorCrossPromo.Instance.GameLaunched();
+            // The menu scene's cross-promo config with its handler and popup prefabs, and what
+            // TDFScreenManager.HandleCrossPromo does on the first entry to the menu.
+            SelrolorCrossPromoPopup popupPrefab = null;
             Func<SelrolorCrossPromoPopup> shown = () => UnityEngine.Object.FindObjectsOfType<SelrolorCrossPromoPopup>().FirstOrDefault(p => p != popupPrefab);
+            Action launch = () =>
+            {
+                GameObject configObject = Inactive("SelrolorCrossPromoConfig");
+                var config = configObject.AddComponent<SelrolorCrossPromoConfig>();
+                var handler = Child<SelrolorCrossPromo>(configObject, "Handler").gameObject;
+                popupPrefab = Fill(Child<SelrolorCrossPromoPopup>(configObject, "Popup"));
+                SetField(config, "handlerPrefab", handler);
+                SetField(config, "popupPrefab", popupPrefab.gameObject);
+                configObject.SetActive(true);
+                SelrolorCrossPromo.Instance.SetSafetyBlockageEnd();
+                SelrolorCrossPromo.Instance.GameLaunched();
+                // Once the config is in, the launch is counted.
+                Assert.True(EngineLoop.RunUntil(() => (bool)Get(Get(SelrolorCrossPromo.Instance, "logicHandler"), "initialized"), 300));
+            };
+            launch();
             Assert.True(EngineLoop.RunUntil(() => shown() != null, 300));
             // The promo's image, downloaded from the config's link.
             Assert.Equal(256, shown().GetComponentInChildren<Image>().sprite.rect.width);
+
+            // Closed, it shows no more: once on launch is all the config allows.
+            shown().ClosePopup();
+            Restart();
+            launch();
+            EngineLoop.RunFrames(30);
+            Assert.Null(shown());
         }
 
         [Fact]
