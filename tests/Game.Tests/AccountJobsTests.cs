@@ -177,6 +177,18 @@ namespace Game.Tests
             Assert.Empty(LocalNotification.Pending);
         }
 
+        // A modal of the scene whose links to other objects of the scene are set before the rest
+        // is filled.
+        static T LinkedModal<T>(string name, Action<T> links) where T : AbstractModalController
+        {
+            GameObject modal = Inactive(name);
+            modal.transform.SetParent(Modals().transform);
+            T controller = modal.AddComponent<T>();
+            links(controller);
+            ModalManager.Instance.modals.Add(Fill(controller));
+            return controller;
+        }
+
         // The start scene's gate with its consent popup: consent, then the server's maintenance
         // check, then the game, held until then; returns the game.
         static GameObject ConsentGate()
@@ -187,11 +199,7 @@ namespace Game.Tests
             attacher.NewPlayliveSDKPrefab = Inactive("NewPlayliveSDK");
             attacher.NewPlayliveSDKPrefab.AddComponent<PlayliveSDK>();
             attacher.GameObjectToEnable = Inactive("Game");
-            GameObject modal = Inactive("GDPRPopupModal");
-            modal.transform.SetParent(Modals().transform);
-            var consent = modal.AddComponent<GDPRPopup>();
-            SetField(consent, "playliveControllerAttacherReference", attacher);
-            ModalManager.Instance.modals.Add(Fill(consent));
+            LinkedModal<GDPRPopup>("GDPRPopupModal", consent => SetField(consent, "playliveControllerAttacherReference", attacher));
             gate.SetActive(true);
             EngineLoop.RunFrames(2);
             return attacher.GameObjectToEnable;
@@ -438,6 +446,54 @@ namespace Game.Tests
             ProfileSaved();
             NextLaunch();
             Assert.True(RateAppHelper.Instance.AppRatedDontShowAnymore);
+        }
+
+        // The menu scene's shop screen (its own start is the shop's, not the tests'): its pages,
+        // the cash page first; its packs page builds its cards when it opens.
+        internal static ShopScreen Shop(TDFScreenManager screens)
+        {
+            ShopScreen shop = Fill(Screen<ShopScreen>(Inactive("ShopCanvas"), "ShopScreen"));
+            shop.screenManager = screens;
+            shop.packsController.shopScreen = shop;
+            shop.packsController.cardsList.Clear();
+            shop.pageView.contentList = new[] { "Cash", "Packs", "Coins", "Featured", "Stamina" }.Select(name => new PageView.Content
+            {
+                label = name,
+                container = Child<RectTransform>(shop.pageView.gameObject, name + "Page"),
+            }).ToList();
+            shop.pageView.currentContent = shop.pageView.contentList[0];
+            shop.gameObject.SetActive(false);
+            screens.ShopScreen = shop;
+            return shop;
+        }
+
+        // A jersey bought without enough cash: the popup saying so leads to the shop's cash page.
+        [Fact]
+        public void AJerseyWithoutTheCashForItLeadsToTheShopsCashPage()
+        {
+            BuyJerseyModal buy = Modal<BuyJerseyModal>("BuyJerseyModal");
+            buy.PrefabCard = new GameObject("JerseyCard", typeof(RectTransform));
+            Fill(buy.PrefabCard.AddComponent<JerseyCardView>(), 1);
+            TDFScreenManager screens = MenuWithTopBar();
+            ShopScreen shop = Shop(screens);
+            var notEnough = LinkedModal<NotEnoughCashModalController>("NotEnoughCashModal", m => m.shopScreen = shop);
+            JerseyShop jerseys = Inactive("JerseyShop").AddComponent<JerseyShop>();
+
+            // A tap on a jersey card not owned, confirmed in the buy modal.
+            JerseyStaticData jersey = GameDataManager.Instance.JerseysStaticDataList.Find(j => j.JerseyDataId == 11);
+            typeof(JerseyShop).GetMethod("CardSelected", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(jerseys, new object[] { jersey });
+            buy.onConfirm();
+            Assert.False(buy.gameObject.activeSelf);
+            Assert.True(notEnough.gameObject.activeSelf);
+            Assert.Equal("Not enough lightning bolts", notEnough.titleLabel.text);
+            Assert.DoesNotContain(11, PlayerProfile.Instance.GetBoughtJerseysIds());
+
+            notEnough.onConfirm();
+            Assert.False(notEnough.gameObject.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => shop.gameObject.activeSelf, 100));
+            Assert.Same(shop, screens.currentScreen);
+            Assert.Same(shop.pageView.contentList[0], shop.pageView.currentContent);
+            Assert.True(shop.pageView.contentList[0].container.gameObject.activeSelf);
         }
     }
 }

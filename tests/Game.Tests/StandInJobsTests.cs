@@ -279,11 +279,7 @@ namespace Game.Tests
         {
             StartFresh();
             TDFScreenManager screens = Menu();
-            var shop = Fill(Child<ShopScreen>(Inactive("Shop"), "ShopScreen"));
-            shop.screenManager = screens;
-            shop.packsController.shopScreen = shop;
-            // The packs page builds its cards when it opens; it is not open.
-            shop.packsController.cardsList.Clear();
+            ShopScreen shop = AccountJobsTests.Shop(screens);
             var page = Inactive("CashPage").AddComponent<PurchasePageController>();
             page.shopScreen = shop;
             Fill(page);
