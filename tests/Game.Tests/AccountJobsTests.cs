@@ -16,8 +16,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The player's account and the menu's frame: the top bar and its currencies, the options
-    /// (sounds, notifications, Facebook), consent, the team name and flag, the server's messages,
-    /// the rate-app question and the cross promo; the shop pages the currencies lead to.
+    /// (sounds, notifications, Facebook), consent, local notifications, the team's flag, the
+    /// server's messages, the rate-app question; the shop's cash page a lack of cash leads to.
     /// </summary>
     [Collection("Engine")]
     public class AccountJobsTests : IDisposable
@@ -102,7 +102,7 @@ namespace Game.Tests
             Assert.True(screens.SettingsScreen.gameObject.activeSelf);
             Assert.True(((GameObject)Get(screens.topUI, "backButtonBurgerIcon")).activeSelf);
 
-            // Coins spent meanwhile show on the next screen.
+            // Bolts gained meanwhile show on the next screen.
             Grant(new ItemsCollection { { "C_HARD", 8 } });
             screens.topUI.BurgerTapped();
             Assert.True(EngineLoop.RunUntil(() => screens.MainScreen.gameObject.activeSelf && !screens.SettingsScreen.gameObject.activeSelf, 100));
