@@ -16,8 +16,9 @@ namespace Selrolor.Playlive
     }
 
     /// <summary>
-    /// A prepared call. Send() runs it when stepped the second time, so that yielded in a coroutine it
-    /// answers on the next frame, as a network call does; it can also be stepped by hand.
+    /// A prepared call. Send() hands it to the server when first stepped, so the request carries
+    /// its body as it was at sending (as a network call serializes it), and answers when stepped
+    /// the second time: yielded in a coroutine, on the next frame. It can also be stepped by hand.
     /// </summary>
     public class PlayliveRequest<T> : IRequest<T>
     {
@@ -37,28 +38,23 @@ namespace Selrolor.Playlive
 
         public IEnumerator Send()
         {
-            yield return null;
-            Execute();
-            yield break;
-        }
-
-        void Execute()
-        {
-            Result = default(T);
-            Error = null;
-            IsSuccessful = false;
+            T result = default(T);
+            Exception error = null;
             try
             {
                 IRequestHandlerFactory factory = external ? Registry.ExternalRequestHandlerFactory : Registry.PlayliveRequestHandlerFactory;
                 if (factory == null)
                     throw new ServerUnreachableException("No request handler factory is configured");
-                Result = factory.CreateHandler().Handle(call);
-                IsSuccessful = true;
+                result = factory.CreateHandler().Handle(call);
             }
             catch (Exception ex)
             {
-                Error = ex;
+                error = ex;
             }
+            yield return null;
+            Result = result;
+            Error = error;
+            IsSuccessful = error == null;
             IsFinished = true;
         }
     }

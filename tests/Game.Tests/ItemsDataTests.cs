@@ -21,7 +21,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// Jobs that rest on the server's catalogue and the files it serves (data/Playlive, data/Resources,
-    /// data/CrossPromo): bike part upgrades, shop packs, clan creation and its logo, the cross promo.
+    /// data/CrossPromo): shop packs, clan creation and its logo, the cross promo.
     /// </summary>
     [Collection("Engine")]
     public class ItemsDataTests : IDisposable
@@ -47,51 +47,6 @@ namespace Game.Tests
             Modal<BuyShopPackModalController>("BuyShopPackModal");
             Modal<PackOpenModalController>("PackOpenModal");
             return screenManager;
-        }
-
-        // The upgrade popup's part choice for the bike, its upgrade button handing the part on.
-        static Button BikeManagement(BikeData bike, Action<BikePartItem> partSelected)
-        {
-            var controller = new GameObject("BikeManagement").AddComponent<BikeManagementController>();
-            var upgradeButton = new GameObject("Upgrade").AddComponent<Button>();
-            SetField(controller, "upgradeButton", upgradeButton);
-            controller.Reset(partSelected, () => bike, () => 2, (type, none) => { }, () => true, () => { });
-            controller.SelectPartType(BikePartType.FRAME);
-            return upgradeButton;
-        }
-
-        [Fact]
-        public void BikePartUpgradeFromLevelOneStartsForTheNextLevelsPriceAndParts()
-        {
-            Grant(new ItemsCollection { { "C_SOFT", 300 }, { "I_BikePart_Frame_2", 4 } });
-            MenuScene();
-            BikeData bike = BikeManager.Instance.GetCurrentBikeForCyclist(2);
-            Assert.Equal(1, bike.GetCurrentLevel(BikePartType.FRAME));
-
-            // The frame tab, then the upgrade button.
-            BikePartItem chosen = null;
-            Button upgradeButton = BikeManagement(bike, part => chosen = part);
-            Assert.True(upgradeButton.interactable);
-            upgradeButton.onClick.Invoke();
-            Assert.Equal("I_BikePart_Frame_1", chosen.label);
-
-            // What TeamManagmentScreen.BikeUpgradeSelectedCallback does with the chosen part.
-            Assert.True(BikeManager.Instance.IsUpgradePurchasable(bike, chosen));
-            bool started = false;
-            BikeManager.Instance.UpgradeBikeForCyclist("I_Cyclist_2", chosen, () => started = true);
-            Assert.True(EngineLoop.RunUntil(() => started, 300));
-
-            Assert.Equal("I_BikePart_Frame_2", BikeManager.Instance.GetCyclistBikeUpgradeData("I_Cyclist_2").PartToBeGranted);
-            Assert.Equal(0, PlayerInventory.Instance.SoftCurrencyAmount);
-            Assert.Equal(0, PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.FRAME, 2));
-        }
-
-        [Fact]
-        public void TheBikeUpgradeButtonStaysOffAtTheMaximumLevel()
-        {
-            var bike = new BikeData(null, true);
-            bike.AssignDifferentLevels(GameDataManager.Instance.BikeStaticData.GetMaximumLevel(BikePartType.FRAME));
-            Assert.False(BikeManagement(bike, part => { }).interactable);
         }
 
         [Fact]

@@ -230,11 +230,12 @@ namespace Selrolor.TdF
         }
 
         /// <summary>
-        /// Draws the slot again with the upgrade it holds.
+        /// Draws the slot again with the upgrade it holds; a bike upgrade already granted (its part
+        /// cleared by the claim) no longer holds the slot.
         /// </summary>
         public void Refresh()
         {
-            Refresh(currentBikeUpgradeData, currentTrainingData, currentActionUpgradeData, currentStaffUpgradeData, currentWeatherUpgradeData);
+            Refresh(currentBikeUpgradeData != null && currentBikeUpgradeData.PartToBeGranted != null ? currentBikeUpgradeData : null, currentTrainingData, currentActionUpgradeData, currentStaffUpgradeData, currentWeatherUpgradeData);
         }
 
         public void Refresh(BikeUpgradeData _currentBikeUpgradeData, TrainingState _currentTrainingData, ActionLevelingData _currentActionUpgradeData, StaffLevelingData _currentStaffUpgradeData, WeatherLevelingData _currentWeatherUpgradeData)

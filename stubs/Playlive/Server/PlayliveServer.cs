@@ -82,7 +82,15 @@ namespace Selrolor.Playlive.Server
             }
         }
 
-        static DateTime Now { get { return DateTime.UtcNow; } }
+        TimeSpan passed;
+
+        DateTime Now { get { return DateTime.UtcNow + passed; } }
+
+        /// <summary>Time passes on the server's clock: a test's own call (the machine's clock can't be moved).</summary>
+        public void PassTime(TimeSpan time)
+        {
+            passed += time;
+        }
 
         string NewId()
         {
@@ -374,7 +382,8 @@ namespace Selrolor.Playlive.Server
                 {
                     Id = NewId(), ProfileId = order.ProfileId, ItemLabel = item.Label,
                     TargetItemLabel = string.IsNullOrEmpty(item.Content.UpgradeTarget) ? item.Label : item.Content.UpgradeTarget,
-                    UpgradePrice = offer, StartDate = Now, EndDate = Now.AddSeconds(offer.DurationSeconds)
+                    // In local time, the basis of the game's clock (ServerTime.Now) that it compares them with.
+                    UpgradePrice = offer, StartDate = Now.ToLocalTime(), EndDate = Now.AddSeconds(offer.DurationSeconds).ToLocalTime()
                 };
                 state.Upgrades.Add(upgrade);
                 Changed();
@@ -392,7 +401,8 @@ namespace Selrolor.Playlive.Server
             var transaction = new ItemUpgradeTransaction { Id = NewId(), ItemUpgradeId = upgrade.Id, ProfileId = upgrade.ProfileId, Created = Now };
             if (speedupFee == null)
             {
-                if (Now < upgrade.EndDate) throw new InvalidOperationException("The upgrade is not finished yet");
+                // The game's countdown shows whole seconds and offers the claim at 0: the last second is let through.
+                if (Now.AddSeconds(1) <= upgrade.EndDate.ToUniversalTime()) throw new InvalidOperationException("The upgrade is not finished yet");
             }
             else
             {
