@@ -15,8 +15,8 @@ using static StartScene;
 namespace Game.Tests
 {
     /// <summary>
-    /// The team-management screen's jobs: training riders, upgrading their bikes, staff, weather
-    /// and actions in the shared upgrade slots, buying a slot and boosters.
+    /// The player's level and the team-management screen's jobs: training riders, upgrading their
+    /// bikes, staff, weather and actions in the shared upgrade slots, buying a slot and boosters.
     /// </summary>
     [Collection("Engine")]
     public class TrainingAndUpgradeTests : IDisposable
@@ -39,16 +39,14 @@ namespace Game.Tests
             return Fill(Child<T>(holder, name)).gameObject;
         }
 
-        // The team screen as the menu scene holds it: its five upgrade slots, its tabs (weather,
-        // training, bike, actions, staff) with their card prefabs.
+        // The team screen as the (inactive) menu scene holds it: its five upgrade slots, its tabs
+        // (weather, training, bike, actions, staff) with their card prefabs.
         static TeamManagmentScreen TeamManagement(GameObject menu)
         {
             var team = Screen<TeamManagmentScreen>(menu, "TeamManagement");
             SetField(team, "upgradeSlotPrefab", Prefab<UpgradeSlot>("UpgradeSlot"));
-            team.TeamPageView = Child<PageView>(Inactive("Tabs"), "TeamPageView");
+            team.TeamPageView = Child<PageView>(team.gameObject, "TeamPageView");
             team.TeamPageView.contentList = Enumerable.Range(0, 5).Select(i => new PageView.Content { container = Child<RectTransform>(team.gameObject, "Page" + i) }).ToList();
-            team.TeamPageView.transform.parent.SetParent(team.transform);
-            team.TeamPageView.transform.parent.gameObject.SetActive(true);
             Fill(team);
             SetField(team.WeatherController, "weatherCardPrefab", Prefab<WeatherCardView>("WeatherCard"));
             SetField(team.StaffLevelingController, "staffCardPrefab", Prefab<StaffCardView>("StaffCard"));
@@ -60,7 +58,7 @@ namespace Game.Tests
 
         // The menu scene's screen manager, its top bar and team widget, the team screen, and the
         // modals its jobs open; the menu started on its main screen.
-        static TDFScreenManager Menu()
+        static TDFScreenManager MenuScene()
         {
             var popup = Modal<UpgradePopup>("UpgradePopupModal");
             SetField(popup, "cyclistCardPrefab", Prefab<CyclistCardView>("CyclistCard"));
@@ -161,7 +159,7 @@ namespace Game.Tests
         [Fact]
         public void GainingXPOpensTheLevelUpPopupWhoseClaimGivesItsRewards()
         {
-            Menu();
+            MenuScene();
             var levelUp = ModalManager.Instance.GetModal<FenvaLin.UI.LevelUpModalController>("LevelUpModal");
             GameDataManager.Instance.PlayerStateData.GrantXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[0], null);
             Assert.True(Shown(levelUp));
@@ -185,7 +183,7 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
             TimeZoneInfo.ClearCachedData();
             ReachLevel(2);
-            TDFScreenManager menu = Menu();
+            TDFScreenManager menu = MenuScene();
             TeamManagmentScreen team = ToTeam(menu, 1);
             CyclistCardView card = Rider(team.trainingController, 4);
 
@@ -217,7 +215,7 @@ namespace Game.Tests
         {
             ReachLevel(2);
             Grant(new ItemsCollection { { "C_SOFT", 200 } });
-            TDFScreenManager menu = Menu();
+            TDFScreenManager menu = MenuScene();
             TeamManagmentScreen team = ToTeam(menu, 1);
             Rider(team.trainingController, 4).CardTapped();
             menu.UpgradePopup.onConfirm();
@@ -243,7 +241,7 @@ namespace Game.Tests
         public void ABikeFrameUpgradedAndSpedUpKeepsItsLevelOnASecondStart()
         {
             ReachLevel(2);
-            TDFScreenManager menu = Menu();
+            TDFScreenManager menu = MenuScene();
             TeamManagmentScreen team = ToTeam(menu, 2);
             var parts = (BikeManagementController)Get(menu.UpgradePopup, "bikeManagement");
             var upgrade = (Button)Get(parts, "upgradeButton");
@@ -273,7 +271,7 @@ namespace Game.Tests
             Assert.Equal(2, BikeManager.Instance.GetCurrentBikeForCyclist(2).GetCurrentLevel(BikePartType.FRAME));
             Assert.True(((GameObject)Get(slot, "freeInfoParent")).activeSelf);
 
-            // Back on the team screen the team widget opens on the team.
+            // Back on the team screen, its team widget opens.
             menu.UpgradePopup.Close();
             menu.ToMainHub();
             ToTeam(menu, 2);
@@ -289,7 +287,7 @@ namespace Game.Tests
         public void TheManagerIsLevelledUpInTheStaffTutorialAndKeepsHisLevelOnASecondStart()
         {
             ReachLevel(5);
-            TDFScreenManager menu = Menu();
+            TDFScreenManager menu = MenuScene();
             // The staff tab opens on its tutorial.
             TeamManagmentScreen team = ToTeam(menu, 1);
             Assert.True(team.IsOnStaffTab());
@@ -310,7 +308,7 @@ namespace Game.Tests
         public void TheSunIsLevelledUpOnceItsCoinsArePaid()
         {
             ReachLevel(6);
-            TDFScreenManager menu = Menu();
+            TDFScreenManager menu = MenuScene();
             TeamManagmentScreen team = ToTeam(menu, 0);
             team.TeamPageView.GoTo(0);
             WeatherCardView sun = Card<WeatherCardView>(team.WeatherController, c => c.Data.StaticData.WeatherType == WeatherType.SUN);
@@ -336,7 +334,7 @@ namespace Game.Tests
         {
             ReachLevel(2);
             Grant(new ItemsCollection { { "C_SOFT", 800 } });
-            TDFScreenManager menu = Menu();
+            TDFScreenManager menu = MenuScene();
             TeamManagmentScreen team = ToTeam(menu, 3);
             ActionCardView slipstream = Card<ActionCardView>(team.ActionsLevelingController, c => c.Data.StaticData.ActionType == CyclistActionType.GROUP_SLIPSTREAM);
 
@@ -361,7 +359,7 @@ namespace Game.Tests
         {
             ReachLevel(2);
             Grant(new ItemsCollection { { "C_SOFT", 5000 } });
-            TDFScreenManager menu = Menu();
+            TDFScreenManager menu = MenuScene();
             TeamManagmentScreen team = ToTeam(menu, 1);
             UpgradeSlot second = Slots(team)[1];
             Assert.True(((GameObject)Get(second, "toUnlockInfoParent")).activeSelf);
@@ -384,7 +382,7 @@ namespace Game.Tests
         [Fact]
         public void BoostersAreBoughtWithBoltsInTheBoosterPopup()
         {
-            TDFScreenManager menu = Menu();
+            TDFScreenManager menu = MenuScene();
             var boosters = (BoostersController)Get(menu.BoostersWidget, "boostersController");
             menu.BoostersWidget.OpenClicked();
             EngineLoop.RunFrames(3);
