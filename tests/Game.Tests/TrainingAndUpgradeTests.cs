@@ -108,9 +108,6 @@ namespace Game.Tests
         // The player brought to the level with the XP a race would give.
         static void ReachLevel(int level)
         {
-            // A menu of an earlier test leaves its level-up popup on the profile, which outlives the engine's reset.
-            if (PlayerProfile.Instance.LevelUpCallback?.Target is UnityEngine.Object menu && menu == null)
-                PlayerProfile.Instance.LevelUpCallback = null;
             GameDataManager.Instance.PlayerStateData.GrantXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[level - 2], null);
             Assert.Equal(level, GameDataManager.Instance.PlayerStateData.Level);
         }
