@@ -25,6 +25,7 @@ public class ClansMainInstaller : MonoInstaller<ClansMainInstaller>
 		Container.Bind<Selrolor.Social.Clans.IClanFilter>().To<Selrolor.Social.Clans.ClanFilterHandler>().FromInstance(Selrolor.Social.Clans.ClanFilterManager.Filter);
 		Container.Bind<Selrolor.Social.Clans.ICurrentPlayerInfoGetterAndSetter>().To<Selrolor.Social.Clans.ClanPlayerInfoPlaylive>().AsSingle();
 		Container.Bind<Selrolor.Social.Clans.IClanInfoGetter>().To<Selrolor.Social.Clans.ClanInfoGetterPlaylive>().AsSingle();
+		Container.Bind<Selrolor.Social.Clans.IClanMemberInfoGetter>().To<Selrolor.Social.Clans.ClanMemberInfoFromPlaylive>().AsSingle();
 		Container.Bind<Selrolor.Social.ILocalizationService>().To<ClansLocalizer>().AsSingle();
 		Container.BindInstance<Selrolor.Social.Clans.IClanChatService>(clanChatServiceProvider);
 	}

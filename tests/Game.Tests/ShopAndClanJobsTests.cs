@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Selrolor.Playlive.Entities;
+using Selrolor.Social;
 using Selrolor.Social.Clans;
 using Selrolor.TdF;
 using TdF.Player;
@@ -124,20 +125,26 @@ namespace Game.Tests
         }
 
         // The logo selection, opened from the clan form, shows a button per logo of the atlas; the
-        // one tapped is the form's logo, which the clan is created with.
+        // one tapped is the form's logo, which the clan is created with. The location selection
+        // likewise sets the form's location.
         [Fact]
         public void ALogoChosenInTheSelectionIsTheClanFormsLogo()
         {
             ClanLogoSelection selection = null;
+            ClanLocationSelection locations = null;
             CreateClan form = ClanCreation(scene =>
             {
-                // The clan screen holds the logo selection as a tab, closed until its view opens.
+                // The clan screen holds the logo and location selections as tabs, closed until
+                // their views open.
                 selection = Fill(Child<ClanLogoSelection>(scene, "ClanLogoSelection"));
                 selection.gameObject.SetActive(false);
+                locations = Fill(Child<ClanLocationSelection>(scene, "ClanLocationSelection"));
+                locations.gameObject.SetActive(false);
                 ClanScreenController screen = Child<ClanScreenController>(scene, "ClanScreen");
                 SetField(screen, "ClanLogoSelectionTab", selection.gameObject);
                 SetField(screen, "ClanDetailTab", Child(scene, "ClanDetail"));
-                SetField(screen, "ClanLocationSelectionTab", Child(scene, "ClanLocationSelection"));
+                SetField(screen, "ClanLocationSelectionTab", locations.gameObject);
+                SetField(screen, "ClanMemberProfileTab", Child(scene, "ClanMemberProfile"));
             });
             form.gameObject.SetActive(true);
             Image logo = (Image)Get(form, "clanLogoImage");
@@ -158,6 +165,13 @@ namespace Game.Tests
             Assert.Same(((Image)Get(chosen, "image")).sprite, logo.sprite);
             Assert.False(selection.gameObject.activeSelf);
             Assert.Same(Get(chosen, "logoInfo"), Get(form, "clanLogoInfo"));
+
+            // A button for each location; Germany tapped is the form's location.
+            ClanSystem.LoadView(ClanView.LocationSelection, true);
+            ClanLocationButton germany = locations.GetComponentsInChildren<ClanLocationButton>().Single(b => (string)Get(b, "locationID") == "de");
+            ((Button)Get(germany, "button")).onClick.Invoke();
+            Assert.False(locations.gameObject.activeSelf);
+            Assert.Equal("de", ((LocationCarousel)Get(form, "clanLocationCarousel")).CurrentElement.id);
         }
 
         // A head-to-head match won: its result popup, continued, adds the match's fans to the

@@ -32,6 +32,7 @@ namespace Selrolor.TdF
 		[SerializeField] private GameObject ClanProgressTab				= null;
 		[SerializeField] private GameObject ClanLogoSelectionTab		= null;
 		[SerializeField] private GameObject ClanLocationSelectionTab	= null;
+		[SerializeField] private GameObject ClanMemberProfileTab		= null;
 		[SerializeField] private GameObject ClanEventTab				= null;
 		[SerializeField] private GameObject ClanMarketTab				= null;
 		[SerializeField] private GameObject OverlayLockedBecauseXPLevel = null;
@@ -234,7 +235,7 @@ namespace Selrolor.TdF
 		}
 
 		/// <summary>
-		/// Only second-level views (detail, logo selection, location selection) are closed here;
+		/// Only second-level views (detail, logo selection, location selection, member profile) are closed here;
 		/// first-level views are left as they are.
 		/// </summary>
 		public void CloseClanScreen(ClanView view)
@@ -253,6 +254,10 @@ namespace Selrolor.TdF
 				if (view == ClanView.LocationSelection)
 				{
 					ClanLocationSelectionTab.gameObject.SetActive(false);
+				}
+				if (view == ClanView.MemberProfile)
+				{
+					ClanMemberProfileTab.gameObject.SetActive(false);
 				}
 			}
 		}
@@ -327,6 +332,7 @@ namespace Selrolor.TdF
 				ClanDetailTab.gameObject.SetActive(view == ClanView.Detail);
 				ClanLogoSelectionTab.gameObject.SetActive(view == ClanView.LogoSelection);
 				ClanLocationSelectionTab.gameObject.SetActive(view == ClanView.LocationSelection);
+				ClanMemberProfileTab.gameObject.SetActive(view == ClanView.MemberProfile);
 			}
 		}
 

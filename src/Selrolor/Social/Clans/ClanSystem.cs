@@ -270,6 +270,13 @@ namespace Selrolor.Social.Clans
                 // before it opened.
                 CurrentView = previousView;
                 loadedSecondLevelScene = ClanView.None;
+                // A member's profile opened from a clan's details gives the details back, over the
+                // first level view.
+                if (_view == ClanView.MemberProfile && CurrentView == ClanView.Detail && !loadingInProgress)
+                {
+                    CurrentView = loadedFirstLevelScene;
+                    LoadView(ClanView.Detail, true);
+                }
             }
             unloadingInProgress = false;
         }
