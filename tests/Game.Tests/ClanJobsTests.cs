@@ -143,7 +143,32 @@ namespace Game.Tests
         // The clans the list shows, by name.
         static string[] Listed(ClanListController list)
         {
-            return ((Transform)Get(list, "clansListParent")).GetComponentsInChildren<ClanBriefView>().Select(row => Text(row, "ClanNameView")).ToArray();
+            return Rows(list).Select(row => Text(row, "ClanNameView")).ToArray();
+        }
+
+        static ClanBriefView[] Rows(ClanListController list)
+        {
+            return ((Transform)Get(list, "clansListParent")).GetComponentsInChildren<ClanBriefView>();
+        }
+
+        // The message the clan scene's popup shows last.
+        static string Shown(ClanScreenController screen)
+        {
+            return ((PopupFadingAnimation)Get(screen.transform.parent.GetComponentInChildren<ClansMainInstaller>(true), "popup")).LastMessage;
+        }
+
+        // The player joins the clan, as its join button does.
+        static void Join(string clanId)
+        {
+            bool? joined = null;
+            PlayliveCoroutineHandler.Instance.StartCoroutine(PlayliveCoroutineHandler.Instance.SetPlayerClanID(PlayerProfile.Instance.GetProfile().Id, clanId, ok => joined = ok));
+            Assert.True(EngineLoop.RunUntil(() => joined != null, 300));
+            Assert.True(joined);
+        }
+
+        static int MembersOnServer(string clanId)
+        {
+            return Send(Registry.ClanRequestFactory.PrepareGetClanMembersRequest(clanId)).Result.Count;
         }
 
         // The player opens the clan screen below the clubs' level: only the level lock shows. At the
@@ -171,6 +196,106 @@ namespace Game.Tests
             ((Button)Get(list, "Search")).onClick.Invoke();
             Assert.True(EngineLoop.RunUntil(() => Listed(list).Length == 1, 300));
             Assert.Equal("LES ROULEURS", Listed(list)[0]);
+        }
+        // The advanced search, its location set to Germany, opens the clan list on the clans there.
+        [Fact]
+        public void TheAdvancedSearchByLocationListsTheClansThere()
+        {
+            OthersClan("Ann", "LES GRIMPEURS", location: "fr");
+            OthersClan("Bob", "DIE KLETTERER", location: "de");
+            ClubLevel();
+            ClanScreenController screen = ClanScreen();
+            ClanSystem.LoadView(ClanView.List);
+            ClanSystem.LoadView(ClanView.AdvancedSearch);
+            var search = View<ClanAdvancedSearchController>(screen, "ClanAdvancedSearchTab");
+            Assert.True(search.gameObject.activeSelf);
+
+            var location = (LocationCarousel)Get(search, "locationCarousel");
+            for (int i = 0; location.CurrentElement.id != "de" && i < 100; i++)
+                ((Button)Get(location, "nextElement")).onClick.Invoke();
+            ((Button)Get(search, "searchButton")).onClick.Invoke();
+            var list = View<ClanListController>(screen, "ClanListTab");
+            Assert.True(list.gameObject.activeSelf);
+            Assert.False(search.gameObject.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => Listed(list).Length > 0, 300));
+            Assert.Equal(new[] { "DIE KLETTERER" }, Listed(list));
+        }
+
+        // A member opens his clan's details from the chat: the clan and its members. Tapping a
+        // clubmate's row shows his profile, and back gives the details again.
+        [Fact]
+        public void AClansDetailsListItsMembersAndAMembersRowShowsHisProfile()
+        {
+            string clanId = OthersClan("Ann", "LES GRIMPEURS");
+            Join(clanId);
+            ClubLevel();
+            ClanScreenController screen = ClanScreen();
+            ClanSystem.LoadView(ClanView.Chat);
+            var chat = View<ClanChatController>(screen, "ClanChatTab");
+            Assert.True(EngineLoop.RunUntil(() => Text(chat, "ClanName") == "LES GRIMPEURS", 300));
+
+            ((Button)Get(chat, "ClanEfficiencyButton")).onClick.Invoke();
+            var detail = View<ClanDetailController>(screen, "ClanDetailTab");
+            Assert.True(detail.gameObject.activeSelf);
+            Func<ClanMemberListElementView[]> rows = () => ((ClanMemberListController)Get(detail, "memberList")).GetComponent<ScrollRect>().content.GetComponentsInChildren<ClanMemberListElementView>();
+            Assert.True(EngineLoop.RunUntil(() => rows().Length == 2, 300));
+            Assert.Equal("LES GRIMPEURS", Text(detail, "ClanName"));
+            Assert.Equal("2", Text(detail, "ClanMembersCount"));
+            Assert.Equal(new[] { "Ann", PlayerProfile.Instance.GetProfile().Name }.OrderBy(n => n), rows().Select(r => Text(r, "memberName")).OrderBy(n => n));
+
+            rows().Single(r => Text(r, "memberName") == "Ann").GetComponent<Button>().onClick.Invoke();
+            var profile = View<ClanMemberProfileController>(screen, "ClanMemberProfileTab");
+            Assert.True(profile.gameObject.activeSelf);
+            Assert.False(detail.gameObject.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => Text(profile, "memberName") == "Ann", 300));
+            Assert.Equal("LES GRIMPEURS", Text(profile, "clanName"));
+
+            // The device's back, on the clan screen.
+            Assert.True(screen.HandleBackButton());
+            Assert.False(profile.gameObject.activeSelf);
+            Assert.True(detail.gameObject.activeSelf);
+            Assert.Equal(ClanView.Detail, ClanSystem.CurrentView);
+        }
+
+        // A clan's details, opened from the list, refuse a player with fewer trophies than the clan
+        // asks; with them he joins, and the screen opens on the clan's chat. Leaving there takes
+        // him out of the clan and back to the list.
+        [Fact]
+        public void APlayerJoinsAClanOnceHeHasItsTrophiesAndLeavesItFromTheChat()
+        {
+            string clanId = OthersClan("Ann", "LES GRIMPEURS", requiredTrophies: 100);
+            ClubLevel();
+            ClanScreenController screen = ClanScreen();
+            ClanSystem.LoadView(ClanView.List);
+            var list = View<ClanListController>(screen, "ClanListTab");
+            Assert.True(EngineLoop.RunUntil(() => Listed(list).Length == 1, 300));
+            ((Button)Get(Rows(list)[0], "ClanInfo")).onClick.Invoke();
+            var detail = View<ClanDetailController>(screen, "ClanDetailTab");
+            Assert.True(EngineLoop.RunUntil(() => detail.gameObject.activeSelf && Text(detail, "ClanMembersCount") == "1", 300));
+
+            Button join = (Button)Get(detail, "JoinButton");
+            join.onClick.Invoke();
+            string refusal = TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_" + (LocKey)41);
+            Assert.True(EngineLoop.RunUntil(() => Shown(screen) == refusal, 300));
+            Assert.Equal(1, MembersOnServer(clanId));
+
+            // The player wins the trophies (league points) the clan asks; the profile's timed save
+            // sends them.
+            PlayerProfile.Instance.AddLeagueScore(100);
+            bool saved = false;
+            PlayerProfile.Instance.UpdateProfile(() => saved = true);
+            Assert.True(EngineLoop.RunUntil(() => saved, 300));
+            join.onClick.Invoke();
+            var chat = View<ClanChatController>(screen, "ClanChatTab");
+            Assert.True(EngineLoop.RunUntil(() => chat.gameObject.activeSelf && Text(chat, "ClanName") == "LES GRIMPEURS", 300));
+            Assert.Equal(2, MembersOnServer(clanId));
+            Assert.True(ClanSystem.IsInClan);
+
+            ((Button)Get(chat, "LeaveButton")).onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => list.gameObject.activeSelf, 300));
+            Assert.False(chat.gameObject.activeSelf);
+            Assert.False(ClanSystem.IsInClan);
+            Assert.Equal(1, MembersOnServer(clanId));
         }
     }
 }
