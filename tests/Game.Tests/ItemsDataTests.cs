@@ -157,26 +157,48 @@ namespace Game.Tests
             Assert.Equal(256, shown().GetComponentInChildren<Image>().sprite.rect.width);
         }
 
+        // A new player's clan form refuses without the price in coins, and without a name; with
+        // both it creates the clan, owned by the player, and takes the price.
         [Fact]
         public void AClanIsCreatedWithItsDefaultLogo()
         {
             var form = ClanCreation();
+            var popup = Service<Selrolor.UI.IPopup>(form.transform.parent.gameObject) as Selrolor.UI.PopupFadingAnimation;
+            Func<int, string> message = key => TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_" + (LocKey)key);
+            Button create = (Button)Get(form, "clanCreationButton");
 
             // A new player's form is ready once the coins and the logos are in, with the default logo.
             form.gameObject.SetActive(true);
             Assert.True(EngineLoop.RunUntil(() => (float)Get(form, "playerCurrencyAmount") == 0, 300));
             Image logo = (Image)Get(form, "clanLogoImage");
             Assert.True(EngineLoop.RunUntil(() => logo.sprite != null, 300));
+            form.GetComponentsInChildren<InputField>()[0].text = "Riders";
+            form.GetComponentsInChildren<InputField>()[1].text = "A clan";
+            create.onClick.Invoke();
+            Assert.Equal(message(3), popup.LastMessage);
 
-            // With the clan's price in coins, the form opened again creates the clan.
+            // With the clan's price in coins, the form opened again refuses an empty name, then
+            // creates the clan.
             Grant(new ItemsCollection { { "C_SOFT", (uint)ClanCreationInfo.Default.ClanPrice } });
             form.gameObject.SetActive(false);
             form.gameObject.SetActive(true);
             Assert.True(EngineLoop.RunUntil(() => (float)Get(form, "playerCurrencyAmount") == ClanCreationInfo.Default.ClanPrice, 300));
+            form.GetComponentsInChildren<InputField>()[0].text = " ";
+            create.onClick.Invoke();
+            Assert.Equal(message(0), popup.LastMessage);
+            Assert.True(string.IsNullOrEmpty((string)Get(form, "createdClanID")));
             form.GetComponentsInChildren<InputField>()[0].text = "Riders";
-            form.GetComponentsInChildren<InputField>()[1].text = "A clan";
-            ((Button)Get(form, "clanCreationButton")).onClick.Invoke();
+            create.onClick.Invoke();
             Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty((string)Get(form, "createdClanID")), 300));
+            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == 0, 300));
+            LoadInventory();
+            Assert.Equal(0, PlayerInventory.Instance.SoftCurrencyAmount);
+            var members = Service<IClanInfoGetter>(form.transform.parent.gameObject);
+            List<ClanMemberInfo> listed = null;
+            members.GetClanMembers((string)Get(form, "createdClanID"), (list, ok) => listed = list);
+            Assert.True(EngineLoop.RunUntil(() => listed != null, 300));
+            Assert.True(Assert.Single(listed).IsOwner);
+            Assert.Equal(PlayerProfile.Instance.GetProfile().Id, listed[0].MemberID);
         }
     }
 }

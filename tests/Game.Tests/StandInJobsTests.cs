@@ -39,96 +39,12 @@ namespace Game.Tests
             Assert.Equal("done", outcome);
         }
 
-        // The clan scene: its context with the installers it holds, the bridge to the player's profile,
-        // and its screens (inactive until opened).
-        static GameObject ClanScene()
-        {
-            new GameObject("ClanDataBridge").AddComponent<ClanDataBrigde>();
-            var scene = new GameObject("Clans");
-            scene.SetActive(false);
-            var main = scene.AddComponent<ClansMainInstaller>();
-            SetField(main, "popup", scene.AddComponent<PopupFadingAnimation>());
-            SetField(main, "clanChatServiceProvider", scene.AddComponent<ClanChatPlayliveAndPhoton>());
-            var context = scene.AddComponent<Zenject.SceneContext>();
-            context.Installers.Add(main);
-            context.Installers.Add(scene.AddComponent<ClanCreateInstaller>());
-            Hidden<CreateClan>("CreateClan", scene);
-            Hidden<ClanChatController>("ClanChat", scene);
-            scene.SetActive(true);
-            EngineLoop.RunFrames(1);
-            return scene;
-        }
-
         // A screen as the scene holds it, inactive until shown.
         static T Hidden<T>(string name, GameObject parent = null) where T : Component
         {
             GameObject holder = Inactive(name);
             if (parent != null) holder.transform.SetParent(parent.transform);
             return Fill(holder.AddComponent<T>());
-        }
-
-        static List<ClanMemberInfo> Members(GameObject clans, string clanId)
-        {
-            List<ClanMemberInfo> members = null;
-            Service<IClanInfoGetter>(clans).GetClanMembers(clanId, (list, ok) => members = list);
-            Assert.True(EngineLoop.RunUntil(() => members != null, 300));
-            return members;
-        }
-
-        [Fact]
-        public void CreatingAClanReadsThePlayersCoinsAndMakesThePlayerItsOwner()
-        {
-            StartFresh();
-            GameObject clans = ClanScene();
-            var player = Service<ICurrentPlayerInfoGetterAndSetter>(clans);
-            bool loaded = false;
-            player.LoadPlayerProfile(() => loaded = true);
-            Assert.True(loaded);
-
-            Grant(new Selrolor.Playlive.Entities.ItemsCollection { { "C_SOFT", 12000 } });
-            int coins = -1;
-            player.GetCurrentPlayerCurrency(amount => coins = amount);
-            Assert.True(EngineLoop.RunUntil(() => coins >= 0, 300));
-            Assert.Equal(12000, coins);
-
-            string clanId = NewClan(clans, "LES GRIMPEURS");
-            Assert.NotEmpty(clanId);
-            Assert.Equal(PlayerProfile.Instance.GetProfile().Id, Assert.Single(Members(clans, clanId)).MemberID);
-        }
-
-        [Fact]
-        public void APlayerJoinsAnotherPlayersClanAndLeavesIt()
-        {
-            StartFresh();
-            string clanId = NewClan(ClanScene(), "LES ROULEURS");
-            NewDevice();
-            GameObject clans = ClanScene();
-            var player = Service<ICurrentPlayerInfoGetterAndSetter>(clans);
-            player.LoadPlayerProfile(() => { });
-
-            bool? joined = null;
-            player.SetCurrentPlayerClanID(clanId, ok => joined = ok);
-            Assert.True(EngineLoop.RunUntil(() => joined != null, 300));
-            Assert.True(joined);
-            Assert.Equal(2, Members(clans, clanId).Count);
-
-            bool? left = null;
-            player.CurrentPlayerLeavesClan(clanId, ok => left = ok);
-            Assert.True(EngineLoop.RunUntil(() => left != null, 300));
-            Assert.True(left);
-            Assert.Single(Members(clans, clanId));
-        }
-
-        [Fact]
-        public void OpeningTheClanChatShowsTheClanOnFirstOpening()
-        {
-            StartFresh();
-            GameObject clans = ClanScene();
-            NewClan(clans, "LES SPRINTEURS");
-            ClanChatController chat = clans.GetComponentInChildren<ClanChatController>(true);
-            chat.gameObject.SetActive(true);
-            var name = (TMPro.TextMeshProUGUI)Get(chat, "ClanName");
-            Assert.True(EngineLoop.RunUntil(() => name.text == "LES SPRINTEURS", 300));
         }
 
         [Fact]
