@@ -93,7 +93,7 @@ namespace Game.Tests
                 Tab<ClanProgress>(screen, "ClanProgressTab", progress => SetField(progress, "memberList", MemberList(progress)));
                 Tab<ClanLogoSelection>(screen, "ClanLogoSelectionTab");
                 Tab<ClanLocationSelection>(screen, "ClanLocationSelectionTab");
-                SetField(screen, "ClanEventTabController", Tab<ClanEventController>(screen, "ClanEventTab", clanEvent => SetField(clanEvent, "clanScreenReference", screen)));
+                SetField(screen, "ClanEventTabController", Tab<ClanEventController>(screen, "ClanEventTab", clanEvent => EventParts(clanEvent, screen)));
                 Tab<ClanMarketController>(screen, "ClanMarketTab");
                 Fill(screen);
             });
@@ -111,6 +111,35 @@ namespace Game.Tests
             Fill(view);
             SetField(screen, field, tab);
             return view;
+        }
+
+        // The club event tab's views, each knowing the tab; the rider lists with their card
+        // scrollers; the no-event timer in a block of its own, which the tab hides.
+        static void EventParts(ClanEventController clanEvent, ClanScreenController screen)
+        {
+            SetField(clanEvent, "clanScreenReference", screen);
+            SetField(clanEvent, "clanEventPackPrefab", Part<ClanEventPackView>(clanEvent, "Pack").gameObject);
+            SetField(clanEvent, "assignRidersTab", Riders<ClanEventRidersList>(clanEvent, "AssignRiders"));
+            SetField(clanEvent, "selectRidersForGameplayTab", Riders<ClanEventSelectRidersForGameplay>(clanEvent, "SelectRiders"));
+            var before = Child<ClanEventBeforeGameplay>(clanEvent.gameObject, "BeforeGameplay");
+            SetField(before, "clanEventController", clanEvent);
+            SetField(before, "selectedRiderPrefab", Part<ClanEventSelectedCyclistView>(before, "SelectedRider").gameObject);
+            SetField(clanEvent, "beforeGameplayView", Fill(before));
+            var contributors = Child<ClanEventContributorsView>(clanEvent.gameObject, "Contributors");
+            SetField(contributors, "controller", clanEvent);
+            SetField(clanEvent, "contributorsView", Fill(contributors));
+            SetField(clanEvent, "noEventTimerLabel", Child<TextMeshProUGUI>(Child(Child(clanEvent.gameObject, "NoEventTimer"), "Panel"), "Timer"));
+        }
+
+        static T Riders<T>(ClanEventController clanEvent, string name) where T : RiderSelectionFilters
+        {
+            T riders = Child<T>(clanEvent.gameObject, name);
+            SetField(riders, "clanEventController", clanEvent);
+            riders.scroller = Fill(Child<CardsScroller>(riders.gameObject, "Scroller"));
+            riders.scroller.cardPrefab = new GameObject("CyclistCard", typeof(RectTransform));
+            riders.scroller.cardPrefab.SetActive(false);
+            Fill(riders.scroller.cardPrefab.AddComponent<CyclistCardView>());
+            return Fill(riders);
         }
 
         // A prefab a view copies its rows from, kept closed.
@@ -296,6 +325,72 @@ namespace Game.Tests
             Assert.False(chat.gameObject.activeSelf);
             Assert.False(ClanSystem.IsInClan);
             Assert.Equal(1, MembersOnServer(clanId));
+        }
+        // A club member for eight days opens the event tab on this week's event, which started
+        // since: he assigns his riders (their power is the event's points), picks five for the
+        // race, is refused without the stamina it costs and with it rides; the race counts for
+        // the event.
+        [Fact]
+        public void AMemberWhoJoinedBeforeTheEventsStartAssignsRidersAndRidesTheClubEventsRace()
+        {
+            string clanId = OthersClan("Ann", "LES GRIMPEURS");
+            Join(clanId);
+            PlayerProfile.Instance.SetClanJoinDate(ServerTime.Now.AddDays(-8));
+            ClanEventStaticData week = GameDataManager.Instance.ClanEventsStaticDataList.Single(e => e.StartTime < ServerTime.Now && e.EndTime >= ServerTime.Now);
+            ClubLevel();
+            Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
+            ClanScreenController screen = ClanScreen();
+            // The menu scene's updater finds the player's clan.
+            new GameObject("ClanLeaderboardUpdater").AddComponent<ClanLeaderboardUpdater>();
+            Assert.True(EngineLoop.RunUntil(() => ClanSystem.myClansID == clanId, 300));
+
+            ClanSystem.LoadView(ClanView.Event);
+            var clanEvent = View<ClanEventController>(screen, "ClanEventTab");
+            Button assign = (Button)Get(clanEvent, "assignButton");
+            Assert.True(EngineLoop.RunUntil(() => Get(clanEvent, "currentEventData") != null, 300));
+            Assert.False(((GameObject)Get(clanEvent, "lockedContainer")).activeSelf);
+            Assert.True(assign.gameObject.activeSelf);
+
+            clanEvent.AssignCyclistsButtonTapped();
+            var assigning = (ClanEventRidersList)Get(clanEvent, "assignRidersTab");
+            Assert.True(assigning.gameObject.activeSelf);
+            EngineLoop.RunFrames(2);
+            assigning.AssignAllButtonTapped();
+            Button play = (Button)Get(clanEvent, "playButton");
+            Assert.True(EngineLoop.RunUntil(() => play.gameObject.activeSelf && play.interactable, 300));
+            ClanEventData current = GameDataManager.Instance.MultiplayerStateData.GetCurrentClanEvent(false);
+            Assert.Same(week, current.StaticDataReference);
+            Assert.Equal(PlayerInventory.Instance.BoughtCyclistsIds.OrderBy(id => id), current.PlayerDataReference.AssignedCyclistsIds.OrderBy(id => id));
+            Assert.Equal(current.PlayerDataReference.AssignedCyclistsIds.Sum(id => new CyclistData(GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == id), null).GetOverallValueAsInt()), current.PointsAcquiredThisEvent);
+
+            clanEvent.PlayButtonTapped();
+            var selecting = (ClanEventSelectRidersForGameplay)Get(clanEvent, "selectRidersForGameplayTab");
+            Assert.True(selecting.gameObject.activeSelf);
+            EngineLoop.RunFrames(2);
+            foreach (CyclistCardView card in selecting.scroller.cardPrefabList.Select(c => c.GetComponent<CyclistCardView>()).Where(c => c.gameObject.activeSelf))
+                card.actionButton.onClick.Invoke();
+            ((Button)Get(selecting, "confirmButton")).onClick.Invoke();
+            var before = (ClanEventBeforeGameplay)Get(clanEvent, "beforeGameplayView");
+            Assert.True(before.gameObject.activeSelf);
+
+            PlayerStateData player = GameDataManager.Instance.PlayerStateData;
+            int stamina = player.TourTickets;
+            int spent = stamina - week.StaminaCost + 1;
+            player.ConsumeTourTicket(spent, false);
+            before.PlayTapped();
+            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            player.RefillTourTickets(spent, true, null);
+            before.PlayTapped();
+            GameplayController race = Race.Run();
+            Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.CLAN_EVENT);
+
+            ClanEventDataPlayer result = PlayerProfile.Instance.CurrentClanEventPlayerData;
+            bool won = Race.BestPlace(race) == 1;
+            Assert.Equal(won, result.LastRaceWon);
+            Assert.Equal(won ? 1 : 0, result.Wins);
+            Assert.Equal(1, result.Attempts);
+            Assert.Equal(stamina - week.StaminaCost, player.TourTickets);
+            EngineLoop.Reset();
         }
     }
 }

@@ -153,27 +153,6 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
 
-        [Fact]
-        public void AClanEventRaceCountsItsWinOrEndsTheStreak()
-        {
-            Started("race");
-            // A clan member (joining a clan sets the date); the clan screen's event, the player's
-            // riders picked for the race.
-            TdF.Player.PlayerProfile.Instance.SetClanJoinDate(ServerTime.Now);
-            ClanEventData clanEvent = Multiplayer.GetCurrentClanEvent(true);
-            clanEvent.PlayerDataReference.CurrentlySelectedTeamCyclistsIds = GameDataManager.Instance.PlayerStateData.TeamDataList[0].Cyclists.Select(c => c.StaticData.CyclistId).ToList();
-            clanEvent.PlayerDataReference.Wins = 2;
-
-            Race.Screen<ClanEventController>(("currentEventData", clanEvent)).StartGameplay();
-            GameplayController race = Race.Run();
-            Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.CLAN_EVENT);
-
-            bool won = Race.BestPlace(race) == 1;
-            Assert.Equal(won, clanEvent.PlayerDataReference.LastRaceWon);
-            Assert.Equal(won ? 3 : 0, clanEvent.PlayerDataReference.Wins);
-            EngineLoop.Reset();
-        }
-
         // A stage counts each of the player's riders' wins; the competition's last stage (its
         // time trial, simulated from the stages screen) keeps each one's final places.
         [Fact]
