@@ -7,6 +7,7 @@ using Selrolor.Social.Clans;
 using Selrolor.TdF;
 using Selrolor.UI;
 using TdF.Player;
+using TdF.ResourcesManagement;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -94,7 +95,7 @@ namespace Game.Tests
                 Tab<ClanLogoSelection>(screen, "ClanLogoSelectionTab");
                 Tab<ClanLocationSelection>(screen, "ClanLocationSelectionTab");
                 SetField(screen, "ClanEventTabController", Tab<ClanEventController>(screen, "ClanEventTab", clanEvent => EventParts(clanEvent, screen)));
-                Tab<ClanMarketController>(screen, "ClanMarketTab");
+                Tab<ClanMarketController>(screen, "ClanMarketTab", market => MarketParts(market));
                 Fill(screen);
             });
             menu.ClanScreen = screen;
@@ -129,6 +130,22 @@ namespace Game.Tests
             SetField(contributors, "controller", clanEvent);
             SetField(clanEvent, "contributorsView", Fill(contributors));
             SetField(clanEvent, "noEventTimerLabel", Child<TextMeshProUGUI>(Child(Child(clanEvent.gameObject, "NoEventTimer"), "Panel"), "Timer"));
+        }
+
+        // The market tab's request list (its rows made from a prefab the scene shows) and the
+        // request maker with its confirmation popup and row prefabs.
+        static void MarketParts(ClanMarketController market)
+        {
+            var list = Child<ClanMarketListController>(market.gameObject, "Requests");
+            list.GetComponent<ScrollRect>().content = Child<RectTransform>(list.gameObject, "Content");
+            SetField(list, "marketController", market);
+            SetField(list, "elementListPrefab", Fill(Child<ClanMarketElementView>(list.gameObject, "RequestRow")));
+            SetField(market, "listController", list);
+            var maker = Child<ClanMarketMakingRequestsController>(market.gameObject, "MakeRequest");
+            SetField(maker, "marketController", market);
+            SetField(maker, "makeRequestViewPrefab", Part<MarketRequestElementView>(maker, "PartRow"));
+            SetField(maker, "lockedRequestVievPrefab", Part<LockedMarketRequestPanelView>(maker, "LockedRow"));
+            SetField(market, "requestController", Fill(maker));
         }
 
         static T Riders<T>(ClanEventController clanEvent, string name) where T : RiderSelectionFilters
@@ -193,6 +210,21 @@ namespace Game.Tests
             PlayliveCoroutineHandler.Instance.StartCoroutine(PlayliveCoroutineHandler.Instance.SetPlayerClanID(PlayerProfile.Instance.GetProfile().Id, clanId, ok => joined = ok));
             Assert.True(EngineLoop.RunUntil(() => joined != null, 300));
             Assert.True(joined);
+        }
+
+        // The player's team named, as when he created it (his name in the clan).
+        static void NameTeam(string team)
+        {
+            bool named = false;
+            PlayerProfile.Instance.SetUniqueTeamName(false, team, ok => named = true);
+            Assert.True(EngineLoop.RunUntil(() => named, 300));
+        }
+
+        // A member's clan screen opens on his clan's chat, which knows his clan once loaded.
+        static void ClanFound(string clanId)
+        {
+            ClanSystem.LoadView(ClanView.Chat);
+            Assert.True(EngineLoop.RunUntil(() => ClanSystem.myClansID == clanId, 300));
         }
 
         static int MembersOnServer(string clanId)
@@ -340,9 +372,7 @@ namespace Game.Tests
             ClubLevel();
             Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
             ClanScreenController screen = ClanScreen();
-            // The menu scene's updater finds the player's clan.
-            new GameObject("ClanLeaderboardUpdater").AddComponent<ClanLeaderboardUpdater>();
-            Assert.True(EngineLoop.RunUntil(() => ClanSystem.myClansID == clanId, 300));
+            ClanFound(clanId);
 
             ClanSystem.LoadView(ClanView.Event);
             var clanEvent = View<ClanEventController>(screen, "ClanEventTab");
@@ -391,6 +421,100 @@ namespace Game.Tests
             Assert.Equal(1, result.Attempts);
             Assert.Equal(stamina - week.StaminaCost, player.TourTickets);
             EngineLoop.Reset();
+        }
+        // A club member's progress tab shows the club's and his own fans goal of the week and the
+        // club's members; fans he wins count for both goals.
+        [Fact]
+        public void TheClubProgressShowsTheClubsAndThePlayersFansGoalsAndTheMembers()
+        {
+            string clanId = OthersClan("Ann", "LES GRIMPEURS");
+            Join(clanId);
+            PlayerProfile.Instance.SetClanJoinDate(ServerTime.Now.AddDays(-8));
+            ClubLevel();
+            ClanScreenController screen = ClanScreen();
+            ClanFound(clanId);
+            ClanSystem.LoadView(ClanView.Progress);
+            var progress = View<ClanProgress>(screen, "ClanProgressTab");
+            Func<ClanMemberListElementView[]> rows = () => ((ClanMemberListController)Get(progress, "memberList")).GetComponent<ScrollRect>().content.GetComponentsInChildren<ClanMemberListElementView>();
+            Assert.True(EngineLoop.RunUntil(() => rows().Length == 2, 300));
+            ClanGoalData goal = Assert.Single(PlayerProfile.Instance.ClanGoalHistory.History);
+            Assert.True(goal.GoalFansToReachWholeClan > 0 && goal.GoalFansToReachPersonal > 0);
+            Assert.EndsWith(" 0 / " + goal.GoalFansToReachWholeClan, Text(progress, "clanGoalBarText"));
+            Assert.EndsWith(" 0 / " + goal.GoalFansToReachPersonal, Text(progress, "PersonalGoalBarText"));
+            Assert.True(((GameObject)Get(progress, "contributionContainer")).activeSelf);
+
+            // Fans won in head-to-head matches (league points); the tab opened again.
+            int fans = goal.GoalFansToReachPersonal;
+            PlayerProfile.Instance.AddLeagueScore(fans);
+            ClanSystem.LoadView(ClanView.Chat);
+            ClanSystem.LoadView(ClanView.Progress);
+            Assert.True(EngineLoop.RunUntil(() => Text(progress, "PersonalGoalBarText").EndsWith(" " + fans + " / " + fans), 300));
+            Assert.EndsWith(" " + fans + " / " + goal.GoalFansToReachWholeClan, Text(progress, "clanGoalBarText"));
+        }
+
+        // In the club market a player asks for ten level-2 frames: without the coins it costs he
+        // is sent to get coins; with them the request costs them and lists as his. A clubmate who
+        // owns such a frame donates one: he gets its share of the price, and the request counts it.
+        [Fact]
+        public void AMarketRequestForBikePartsCostsItsCoinsAndAClubmatesDonationCountsForIt()
+        {
+            string clanId = OthersClan("Ann", "LES GRIMPEURS");
+            NameTeam("LES ROUES");
+            Join(clanId);
+            ClubLevel();
+            Modal<NotEnoughCashModalController>("NotEnoughCashModal");
+            ClanScreenController screen = ClanScreen();
+            ClanFound(clanId);
+            ClanSystem.LoadView(ClanView.Market);
+            var market = View<ClanMarketController>(screen, "ClanMarketTab");
+            var maker = (ClanMarketMakingRequestsController)Get(market, "requestController");
+            Func<MarketRequestElementView> frames = () => ((Transform)Get(maker, "container")).GetComponentsInChildren<MarketRequestElementView>()
+                .Single(r => ((BikePartItem)Get(r, "providedItem")).ItemName == "I_BikePart_Frame_2");
+            Assert.True(EngineLoop.RunUntil(() => ((Transform)Get(maker, "container")).GetComponentsInChildren<MarketRequestElementView>().Length > 0, 300));
+            ((Button)Get(frames(), "requestButton")).onClick.Invoke();
+            Assert.True(ScreenManager.Instance.NotEnoughCashModal.gameObject.activeSelf);
+
+            // With the coins, the tab opened again loads its clan's data anew.
+            Grant(new ItemsCollection { { "C_SOFT", 100 } });
+            ClanSystem.LoadView(ClanView.Chat);
+            ClanSystem.LoadView(ClanView.Market);
+            var confirmation = (MarketRequestConfirmationPopup)Get(maker, "requestConfirmationPopup");
+            EngineLoop.RunFrames(30);
+            Assert.False(confirmation.gameObject.activeSelf);
+            ((Button)Get(frames(), "requestButton")).onClick.Invoke();
+            Assert.True(confirmation.gameObject.activeSelf);
+            ((Button)Get(confirmation, "confirmationButton")).onClick.Invoke();
+            var list = (ClanMarketListController)Get(market, "listController");
+            Func<ClanMarketElementView[]> requests = () => list.GetComponent<ScrollRect>().content.GetComponentsInChildren<ClanMarketElementView>();
+            Assert.True(EngineLoop.RunUntil(() => requests().Length == 1, 300));
+            Assert.Equal("0/10", Text(requests()[0], "donatedAndRequestedPartsCount"));
+            Assert.Equal(0, PlayerInventory.Instance.SoftCurrencyAmount);
+
+            // The request reaches the server with the profile's save; a clubmate on his own
+            // device, with a level-2 frame, opens the market.
+            EngineLoop.RunFrames(5);
+            Assert.True(Send(Registry.ProfileRequestFactory.PrepareGetProfileRequest(PlayerProfile.Instance.GetProfile().Id)).Result.Properties.ContainsKey("BikePartRequest"));
+            NewDevice();
+            NameTeam("LES PEDALES");
+            Join(clanId);
+            ClubLevel();
+            Grant(new ItemsCollection { { "I_BikePart_Frame_2", 1 } });
+            screen = ClanScreen();
+            ClanFound(clanId);
+            ClanSystem.LoadView(ClanView.Market);
+            market = View<ClanMarketController>(screen, "ClanMarketTab");
+            list = (ClanMarketListController)Get(market, "listController");
+            Assert.True(EngineLoop.RunUntil(() => requests().Length == 1, 300));
+            ClanMarketElementView request = requests()[0];
+            Assert.Equal("LES ROUES", Text(request, "membersName"));
+            Button donate = (Button)Get(request, "donateButton");
+            Assert.True(donate.interactable);
+            donate.onClick.Invoke();
+            Assert.Equal("1/10", Text(request, "donatedAndRequestedPartsCount"));
+            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.FRAME, 2) == 0, 300));
+            LoadInventory();
+            Assert.Equal(10, PlayerInventory.Instance.SoftCurrencyAmount);
+            Assert.Equal(0, PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.FRAME, 2));
         }
     }
 }
