@@ -221,7 +221,7 @@ namespace Game.Tests
         }
 
         // A member's clan screen opens on his clan's chat, which knows his clan once loaded.
-        static void ClanFound(string clanId)
+        static void OpenedOnTheChat(string clanId)
         {
             ClanSystem.LoadView(ClanView.Chat);
             Assert.True(EngineLoop.RunUntil(() => ClanSystem.myClansID == clanId, 300));
@@ -372,7 +372,7 @@ namespace Game.Tests
             ClubLevel();
             Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
             ClanScreenController screen = ClanScreen();
-            ClanFound(clanId);
+            OpenedOnTheChat(clanId);
 
             ClanSystem.LoadView(ClanView.Event);
             var clanEvent = View<ClanEventController>(screen, "ClanEventTab");
@@ -432,7 +432,7 @@ namespace Game.Tests
             PlayerProfile.Instance.SetClanJoinDate(ServerTime.Now.AddDays(-8));
             ClubLevel();
             ClanScreenController screen = ClanScreen();
-            ClanFound(clanId);
+            OpenedOnTheChat(clanId);
             ClanSystem.LoadView(ClanView.Progress);
             var progress = View<ClanProgress>(screen, "ClanProgressTab");
             Func<ClanMemberListElementView[]> rows = () => ((ClanMemberListController)Get(progress, "memberList")).GetComponent<ScrollRect>().content.GetComponentsInChildren<ClanMemberListElementView>();
@@ -464,7 +464,7 @@ namespace Game.Tests
             ClubLevel();
             Modal<NotEnoughCashModalController>("NotEnoughCashModal");
             ClanScreenController screen = ClanScreen();
-            ClanFound(clanId);
+            OpenedOnTheChat(clanId);
             ClanSystem.LoadView(ClanView.Market);
             var market = View<ClanMarketController>(screen, "ClanMarketTab");
             var maker = (ClanMarketMakingRequestsController)Get(market, "requestController");
@@ -500,7 +500,7 @@ namespace Game.Tests
             ClubLevel();
             Grant(new ItemsCollection { { "I_BikePart_Frame_2", 1 } });
             screen = ClanScreen();
-            ClanFound(clanId);
+            OpenedOnTheChat(clanId);
             ClanSystem.LoadView(ClanView.Market);
             market = View<ClanMarketController>(screen, "ClanMarketTab");
             list = (ClanMarketListController)Get(market, "listController");

@@ -235,8 +235,8 @@ namespace Selrolor.TdF
 		}
 
 		/// <summary>
-		/// Only second-level views (detail, logo selection, location selection, member profile) are closed here;
-		/// first-level views are left as they are.
+		/// Only second-level views (detail, logo selection, location selection, member profile) are
+		/// closed here; first-level views are left as they are.
 		/// </summary>
 		public void CloseClanScreen(ClanView view)
 		{
