@@ -71,8 +71,10 @@ namespace UnityEngine
         // Destroys every object, clears coroutines and invokes, resets Time and the scene (for tests).
         public static void Reset()
         {
-            foreach (GameObject g in gameObjects.ToArray())
-                if (!g.destroyed && g.transform.parentValue == null) DestroyNow(g);
+            // A few passes: an OnDestroy may make an object anew (a manager it asks for), which goes too.
+            for (int pass = 0; pass < 5; pass++)
+                foreach (GameObject g in gameObjects.ToArray())
+                    if (!g.destroyed && g.transform.parentValue == null) DestroyNow(g);
             foreach (Object o in otherObjects.ToArray()) o.destroyed = true;
             gameObjects.Clear();
             behaviours.Clear();
