@@ -72,7 +72,7 @@ namespace UnityEngine
         public static void Reset()
         {
             // What the teardown's OnDisable/OnDestroy create (a manager reached there) goes too.
-            for (int pass = 0; pass < 3 && gameObjects.Count > 0; pass++)
+            for (int pass = 0; pass < 5 && gameObjects.Count > 0; pass++)
                 foreach (GameObject g in gameObjects.ToArray())
                     if (!g.destroyed && g.transform.parentValue == null) DestroyNow(g);
             foreach (Object o in otherObjects.ToArray()) o.destroyed = true;
