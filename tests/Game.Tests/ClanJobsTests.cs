@@ -452,9 +452,10 @@ namespace Game.Tests
             Assert.EndsWith(" " + fans + " / " + goal.GoalFansToReachWholeClan, Text(progress, "clanGoalBarText"));
         }
 
-        // In the club market a player asks for ten level-2 frames: without the coins it costs he
-        // is sent to get coins; with them the request costs them and lists as his. A clubmate who
-        // owns such a frame donates one: he gets its share of the price, and the request counts it.
+        // In the club market a player asks, on its handlebar tab, for ten level-2 handlebars: without
+        // the coins it costs he is sent to get coins; with them the request costs them and lists as
+        // his. A clubmate who owns such a handlebar donates one: he gets its share of the price, and
+        // the request counts it.
         [Fact]
         public void AMarketRequestForBikePartsCostsItsCoinsAndAClubmatesDonationCountsForIt()
         {
@@ -468,10 +469,11 @@ namespace Game.Tests
             ClanSystem.LoadView(ClanView.Market);
             var market = View<ClanMarketController>(screen, "ClanMarketTab");
             var maker = (ClanMarketMakingRequestsController)Get(market, "requestController");
-            Func<MarketRequestElementView> frames = () => ((Transform)Get(maker, "container")).GetComponentsInChildren<MarketRequestElementView>()
-                .Single(r => ((BikePartItem)Get(r, "providedItem")).ItemName == "I_BikePart_Frame_2");
+            Func<MarketRequestElementView> handlebars = () => ((Transform)Get(maker, "container")).GetComponentsInChildren<MarketRequestElementView>()
+                .Single(r => ((BikePartItem)Get(r, "providedItem")).ItemName == "I_BikePart_Handlebar_2");
             Assert.True(EngineLoop.RunUntil(() => ((Transform)Get(maker, "container")).GetComponentsInChildren<MarketRequestElementView>().Length > 0, 300));
-            ((Button)Get(frames(), "requestButton")).onClick.Invoke();
+            maker.SelectTab(1);
+            ((Button)Get(handlebars(), "requestButton")).onClick.Invoke();
             Assert.True(ScreenManager.Instance.NotEnoughCashModal.gameObject.activeSelf);
 
             // With the coins, the tab opened again loads its clan's data anew.
@@ -481,7 +483,8 @@ namespace Game.Tests
             var confirmation = (MarketRequestConfirmationPopup)Get(maker, "requestConfirmationPopup");
             EngineLoop.RunFrames(30);
             Assert.False(confirmation.gameObject.activeSelf);
-            ((Button)Get(frames(), "requestButton")).onClick.Invoke();
+            maker.SelectTab(1);
+            ((Button)Get(handlebars(), "requestButton")).onClick.Invoke();
             Assert.True(confirmation.gameObject.activeSelf);
             ((Button)Get(confirmation, "confirmationButton")).onClick.Invoke();
             var list = (ClanMarketListController)Get(market, "listController");
@@ -498,7 +501,7 @@ namespace Game.Tests
             NameTeam("LES PEDALES");
             Join(clanId);
             ClubLevel();
-            Grant(new ItemsCollection { { "I_BikePart_Frame_2", 1 } });
+            Grant(new ItemsCollection { { "I_BikePart_Handlebar_2", 1 } });
             screen = ClanScreen();
             OpenedOnTheChat(clanId);
             ClanSystem.LoadView(ClanView.Market);
@@ -511,10 +514,10 @@ namespace Game.Tests
             Assert.True(donate.interactable);
             donate.onClick.Invoke();
             Assert.Equal("1/10", Text(request, "donatedAndRequestedPartsCount"));
-            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.FRAME, 2) == 0, 300));
+            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.HANDLEBAR, 2) == 0, 300));
             LoadInventory();
             Assert.Equal(10, PlayerInventory.Instance.SoftCurrencyAmount);
-            Assert.Equal(0, PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.FRAME, 2));
+            Assert.Equal(0, PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.HANDLEBAR, 2));
         }
     }
 }
