@@ -1,15 +1,28 @@
+using System.Collections.Generic;
 using Selrolor.TdF;
 
 /// <summary>
 /// The race of every mode played against other players (GameplayController runs each of them as
-/// the weekly event's): a normal race whose stage and teams come from the mode's data (see
-/// GameplayController.GetCorrectEtapeData and the non-career teams of the normal race), whose
-/// result goes to the mode that launched it and which leads back to that mode's screen.
+/// the weekly event's): a normal race whose stage comes from the mode's data (see
+/// GameplayController.GetCorrectEtapeData), ridden by the selected team against the mode's
+/// opponents, whose result goes to the mode that launched it and which leads back to that mode's
+/// screen.
 /// </summary>
 public class GameplayControllerHandlerMultiplayerWeekly : GameplayControllerHandlerNormal
 {
     public GameplayControllerHandlerMultiplayerWeekly(GameplayController _adapter) : base(_adapter)
     {
+    }
+
+    /// <summary>
+    /// The opponents the mode chose (the head-to-head rival first) and the player's selected team.
+    /// </summary>
+    protected override List<TeamData> GetTeamsForRace()
+    {
+        MultiplayerStateData multiplayer = Singleton<GameDataManager>.Instance.MultiplayerStateData;
+        List<TeamData> teams = new List<TeamData>(multiplayer.CurrentMultiplayerOpponents);
+        teams.Add(multiplayer.SelectedTeam);
+        return teams;
     }
 
     /// <summary>
