@@ -74,6 +74,9 @@ namespace UnityEngine
             down.Add(key);
         }
 
+        // A reset engine starts its frames again: a key pressed before is not pressed again.
+        internal static void Reset() { down.Clear(); downFrame = -1; }
+
         public static bool GetKeyDown(KeyCode key) { return downFrame == Time.frameCount && down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return false; }
         public static bool GetKey(KeyCode key) { return GetKeyDown(key); }

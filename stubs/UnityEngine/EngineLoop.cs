@@ -84,6 +84,7 @@ namespace UnityEngine
             Coroutines.Clear();
             Invokes.Clear();
             Time.Reset();
+            Input.Reset();
             SceneManagement.SceneManager.ResetScenes();
             PlayerPrefs.Unload();
             Resources.ClearCache();
