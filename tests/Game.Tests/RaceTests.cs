@@ -185,6 +185,20 @@ namespace Game.Tests
         /// </summary>
         public static GameplayController Run(bool withInterface = false, Action<GameplayController> started = null)
         {
+            GameplayController race = Prepare(withInterface);
+            race.StartGame();
+            started?.Invoke(race);
+            race.SetFastForwardingSpeed(4f);
+            Assert.True(EngineLoop.RunUntil(() => race.Finished, 20000));
+            return race;
+        }
+
+        /// <summary>
+        /// The gameplay scene loaded after a launch, its controller (and the interface) built as
+        /// the scene holds them, the stage prepared and not yet started.
+        /// </summary>
+        public static GameplayController Prepare(bool withInterface = false)
+        {
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == Globals.GAMEPLAY_SCENE_NAME, 300));
             GameObject root = new GameObject("GameplayController");
             root.SetActive(false);
@@ -199,16 +213,14 @@ namespace Game.Tests
             root.SetActive(true);
             Assert.True(EngineLoop.RunUntil(() => race.ScenePreparationStarted, 300));
             EngineLoop.RunFrames(2);
-            race.StartGame();
-            started?.Invoke(race);
-            race.SetFastForwardingSpeed(4f);
-            Assert.True(EngineLoop.RunUntil(() => race.Finished, 20000));
             return race;
         }
 
         /// <summary>
         /// The gameplay scene's interface prefab: the action selection with its notifications and
-        /// booster buttons, the overlay with its minimap, group markers and objectives.
+        /// booster buttons, the overlay with its minimap, group markers and objectives, each panel
+        /// the code shows and hides holding its part (the gap labels, the autoplay button, the
+        /// action container, the minimap), and the results screen of the multiplayer modes.
         /// </summary>
         public static GameObject Interface()
         {
@@ -216,14 +228,25 @@ namespace Game.Tests
             GameplayUI ui = Part<GameplayUI>(prefabs, "GameplayUI");
             ui.ActionSelection = Part<InGameActionSelectionController>(ui.gameObject, "ActionSelection");
             ui.ActionSelection.PrefabBoosterButton = Fill(Part<InGameBoosterButton>(prefabs, "BoosterButton")).gameObject;
-            ui.ActionSelection.CyclistNameBubblePrefab = Fill(Part<InGameCyclistNameBubble>(prefabs, "NameBubble")).gameObject;
-            ui.ActionSelection.PrefabActionButton = Fill(Part<InGameActionButton>(prefabs, "ActionButton")).gameObject;
+            InGameCyclistNameBubble bubble = Part<InGameCyclistNameBubble>(prefabs, "NameBubble");
+            bubble.RectTransform = (RectTransform)bubble.transform;
+            ui.ActionSelection.CyclistNameBubblePrefab = Fill(bubble).gameObject;
+            InGameActionButton action = Part<InGameActionButton>(prefabs, "ActionButton");
+            action.RectTransform = (RectTransform)action.transform;
+            ui.ActionSelection.PrefabActionButton = Fill(action).gameObject;
+            ui.ActionSelection.RectTransformActionContainer = Child<RectTransform>(Child(Child(ui.ActionSelection.gameObject, "ActionsPanel"), "Actions"), "ActionContainer");
+            StartScene.SetField(ui.ActionSelection, "autoplayButtonBackground", Child<Image>(Child(ui.ActionSelection.gameObject, "AutoplayButton"), "Background"));
             Fill(ui.ActionSelection);
+            // The action buttons and their outlines are made by the selection at the start.
+            ui.ActionSelection.ListActionButtons = new System.Collections.Generic.List<InGameActionButton>();
+            ui.ActionSelection.ListActionButtonsOutlines = new System.Collections.Generic.List<GameObject>();
             ui.OverlayUI = Part<InGameOverlayUIController>(ui.gameObject, "Overlay");
             ui.OverlayUI.PrefabPeloton = Fill(Part<InGameGroupUIController>(prefabs, "Group")).gameObject;
             ui.OverlayUI.PrefabPin = Fill(Part<TopologyPinController>(prefabs, "Pin")).gameObject;
             ui.OverlayUI.InGameObjectivePrefab = Fill(Part<InGameObjectives>(prefabs, "Objective")).gameObject;
-            ui.OverlayUI.MiniMap = Part<MiniMap>(ui.OverlayUI.gameObject, "MiniMap");
+            ui.OverlayUI.MiniMap = Part<MiniMap>(Child(ui.OverlayUI.gameObject, "MiniMapPanel"), "MiniMap");
+            foreach (string gap in new[] { "LabelDistanceGroupAhead", "LabelDistanceGroupBehind" })
+                StartScene.SetField(ui.OverlayUI, gap, Child<TMPro.TextMeshProUGUI>(Child(Child(ui.OverlayUI.gameObject, gap + "Panel"), "Gap"), gap));
             foreach (string sliderButton in new[] { "ButtonSFX", "ButtonMusic" })
             {
                 SliderButton button = Fill(Part<SliderButton>(ui.OverlayUI.gameObject, sliderButton));
@@ -231,6 +254,16 @@ namespace Game.Tests
                 StartScene.SetField(ui.OverlayUI, sliderButton, button);
             }
             Fill(ui.OverlayUI);
+            ResultScreen results = Scene.Screen<ResultScreen>(prefabs, "Results");
+            results.ResultPrefab = Fill(Part<ResultController>(prefabs, "Result")).gameObject;
+            RankingController ranking = Part<RankingController>(prefabs, "Ranking");
+            ranking.DetailPrefab = Fill(Part<RankingDetailContainer>(prefabs, "RankingRow")).gameObject;
+            results.RankingPrefab = Fill(ranking).gameObject;
+            ui.ResultsPrefab = Fill(results).gameObject;
+            // The results' tabs are buttons.
+            foreach (SliderButton tab in prefabs.GetComponentsInChildren<SliderButton>(true))
+                if (tab.GetComponent<Button>() == null)
+                    tab.gameObject.AddComponent<Button>();
             return ui.gameObject;
         }
 
