@@ -86,6 +86,7 @@ namespace UnityEngine
             Coroutines.Clear();
             Invokes.Clear();
             Time.Reset();
+            Input.Reset();
             SceneManagement.SceneManager.ResetScenes();
             PlayerPrefs.Unload();
             Resources.ClearCache();
