@@ -245,6 +245,9 @@ public class CompetitionStateData
             int index = EtapesDataList.IndexOf(etape);
             CurrentEtapeId = index >= 0 && index + 1 < EtapesDataList.Count ? EtapesDataList[index + 1].StaticData.EtapeId : -1L;
             EnergyPointsAvailable += Globals.OVERNIGHT_RECOVERY_ENERGY_POINTS_FOR_WHOLE_TEAM;
+            EtapeData next = EtapesDataList.Find(e => e.StaticData.EtapeId == CurrentEtapeId);
+            if (next != null)
+                SpendOvernightRecovery(next);
             if (CurrentEtapeId == -1L && PlayerTeam != null)
                 CompetitionFinished();
         }
@@ -254,16 +257,41 @@ public class CompetitionStateData
     }
 
     /// <summary>
+    /// The night before the next stage: the player's riders get the available energy points by
+    /// their per-rider split, each rival team the same nightly points to its most needing riders.
+    /// </summary>
+    void SpendOvernightRecovery(EtapeData nextEtape)
+    {
+        if (PlayerTeam != null)
+        {
+            List<int> points = CyclistConditionHandler.GetListOfEnergyPointsForEachCyclist(PlayerTeam, this);
+            for (int i = 0; i < points.Count; i++)
+            {
+                for (int p = 0; p < points[i]; p++)
+                    CyclistConditionHandler.AddEnergyForCyclist(PlayerTeam.Cyclists[i], this);
+            }
+        }
+        foreach (TeamData team in TourTeams)
+        {
+            if (team != PlayerTeam)
+                CyclistConditionHandler.AutoAssignCyclistEnergy(team, nextEtape, Globals.OVERNIGHT_RECOVERY_ENERGY_POINTS_FOR_WHOLE_TEAM);
+        }
+    }
+
+    /// <summary>
     /// The last stage is ridden: each of the player's riders keeps his final places (time, sprint,
-    /// mountain) among all the competition's riders in his statistics.
+    /// mountain) among all the competition's riders in his statistics; a rider who scored no
+    /// sprint or mountain points is last there.
     /// </summary>
     void CompetitionFinished()
     {
         List<CyclistData> riders = TourCyclists;
         foreach (CyclistData rider in PlayerTeam.Cyclists)
         {
+            int sprintRank = rider.SprintPoints > 0 ? riders.Count(c => c.SprintPoints > rider.SprintPoints) + 1 : riders.Count;
+            int mountainRank = rider.MountainPoints > 0 ? riders.Count(c => c.MountainPoints > rider.MountainPoints) + 1 : riders.Count;
             Singleton<PlayliveManager>.Instance.GetCyclistStatisticsData(rider.StaticData.CyclistId).CompetitionFinishedUpdate(StaticData.CompetitionId,
-                riders.Count(c => c.TotalTime < rider.TotalTime) + 1, riders.Count(c => c.SprintPoints > rider.SprintPoints) + 1, riders.Count(c => c.MountainPoints > rider.MountainPoints) + 1);
+                riders.Count(c => c.TotalTime < rider.TotalTime) + 1, sprintRank, mountainRank);
         }
     }
 

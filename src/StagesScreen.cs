@@ -489,6 +489,7 @@ public class StagesScreen : AbstractScreen
 					currentTeamController.cardList[i].removeNotAllowedState();
 					currentTeamController.cardList[i].HideAllStates();
 					currentTeamController.cardList[i].ShowEnergy();
+					currentTeamController.cardList[i].UpdateEnergy(currentCyclists[i].Energy / Globals.CYCLIST_MAX_ENERGY);
 				}
 			}
 		}

@@ -839,6 +839,7 @@
                         {
                             cardList[a].HideAllStates();
                             cardList[a].ShowEnergy();
+                            cardList[a].UpdateEnergy(team[a].Energy / Globals.CYCLIST_MAX_ENERGY);
                         }
                         if (isBusyMode)
                         {
@@ -860,6 +861,7 @@
                 {
                     cardList[a].HideAllStates();
                     cardList[a].ShowEnergy();
+                    cardList[a].UpdateEnergy(GetCurrentCyclists()[a].Energy / Globals.CYCLIST_MAX_ENERGY);
                 }
                 if (isBusyMode)
                 {
