@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using FenvaLin.UI;
 using Selrolor.TdF;
 using TdF.Player;
 using TMPro;
@@ -98,6 +99,7 @@ namespace Game.Tests
             Modal<AbstractModalController>("NoInternetModal");
             Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
             Modal<CareerStageRecommendationsPopup>("CareerStageRecommendationsPopupModal");
+            Modal<LevelUpModalController>("LevelUpModal");
             CareerResultsPopup results = Modal<CareerResultsPopup>("CareerResultsPopupModal");
             SetField(results, "rewardObjectPrefab", Fill(Child<ResultScreenRewardObject>(Inactive("Prefabs"), "Reward")).gameObject);
             CareerTweetModal tweets = Modal<CareerTweetModal>("CareerTweetModal");
@@ -127,6 +129,12 @@ namespace Game.Tests
             return manager;
         }
 
+        // A new launch of the program: no screen to redirect to (a static the races set).
+        static void NoRedirect()
+        {
+            TDFScreenManager.SCREEN_TO_REDIRECT = TDFScreenManager.ScreenToRedirectType.NONE;
+        }
+
         // The stages screen of the season's competition, 1001, opened from its career card.
         static StagesScreen OpenStages(TDFScreenManager menu)
         {
@@ -153,6 +161,7 @@ namespace Game.Tests
         public void TheStagesScreenShowsAStagesDetailsAndRecommendationsAndRefillsStaminaForBolts()
         {
             Started("career");
+            NoRedirect();
             TDFScreenManager menu = MenuScene();
             StagesScreen stages = OpenStages(menu);
             Assert.Equal(new[] { 1, 3, 3, 3 }, stages.bottomButtonsList.Select(b => b.statesList.FindIndex(state => state.activeSelf)));
@@ -165,7 +174,7 @@ namespace Game.Tests
 
             stages.StageRecommendationButtonTapped();
             CareerStageRecommendationsPopup recommendations = ScreenManager.Instance.CareerStageRecommendationsPopup;
-            Assert.True(recommendations.gameObject.activeSelf);
+            Assert.True(recommendations.IsStillOpen());
             var specialities = (List<TextMeshProUGUI>)Get(recommendations, "specialityLabels");
             Assert.Equal(new[] { "Climber", "Puncher" }, specialities.Where(l => l.gameObject.activeSelf).Select(l => l.text));
             // The team's one sprinter suits the first stage, the one to ride: 2 of 10.
@@ -178,7 +187,7 @@ namespace Game.Tests
             Assert.Equal("1/10", counter.text);
             ((Button)Get(stages.CareerTeamCreationController, "startButton")).onClick.Invoke();
             NotEnoughStaminaModalController refill = ScreenManager.Instance.NotEnoughStaminaModal;
-            Assert.True(refill.gameObject.activeSelf);
+            Assert.True(refill.IsStillOpen());
             Assert.Equal("18", refill.refilValue.text);
             EngineLoop.RunFrames(70);
             Assert.Equal(1, player.TourTickets);
@@ -189,6 +198,179 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.HardCurrencyAmount == 0, 300));
             EngineLoop.RunFrames(70);
             Assert.Equal("10/10", counter.text);
+            EngineLoop.Reset();
+        }
+
+        // The career's start button: the stage to ride.
+        static void Start(StagesScreen stages)
+        {
+            ((Button)Get(stages.CareerTeamCreationController, "startButton")).onClick.Invoke();
+        }
+
+        // The menu scene loaded again after a stage: its results open on the stages screen, and
+        // their continue button claims the rewards. Returns whether the objective was met.
+        static bool ClaimResults(EtapeData stage, out StagesScreen stages)
+        {
+            TDFScreenManager menu = MenuScene();
+            stages = (StagesScreen)menu.StageScreen;
+            Assert.Same(stages, menu.currentScreen);
+            CareerResultsPopup results = ScreenManager.Instance.CareerResultsPopup;
+            Assert.True(EngineLoop.RunUntil(results.IsStillOpen, 300));
+            Assert.Equal(stage.StaticData.Name, Text(results, "titleLabel"));
+            bool met = ((GameObject)Get(results, "titleAchieved")).activeSelf;
+            EtapeObjectivesStaticData objective = stage.StaticData.ObjectivesStaticData;
+            int soft = met ? objective.RewardSoftCurrency : objective.FailedRewardSoftCurrency;
+            int coins = PlayerInventory.Instance.SoftCurrencyAmount + soft + Mathf.CeilToInt(soft * Locator<IStaffUpgradeService>("Staff").GetCurrentStaffEffect(StaffType.MANAGER));
+            int xp = PlayerProfile.Instance.GetXP() + (met ? objective.RewardPlayerExperience : objective.FailedRewardPlayerExperience);
+            results.CustomClose();
+            // A level reached with the stage's experience opens its reward, claimed too.
+            var levelUp = ModalManager.Instance.GetModal<LevelUpModalController>("LevelUpModal");
+            Assert.True(EngineLoop.RunUntil(() => !results.IsStillOpen() || levelUp.IsStillOpen(), 600));
+            if (levelUp.IsStillOpen())
+            {
+                coins += int.Parse(Text(levelUp, "softRewardLabel"));
+                levelUp.ClaimedClicked();
+            }
+            Assert.True(EngineLoop.RunUntil(() => !results.IsStillOpen(), 600));
+            Assert.Equal(coins, PlayerInventory.Instance.SoftCurrencyAmount);
+            Assert.Equal(xp, PlayerProfile.Instance.GetXP());
+            return met;
+        }
+
+        // Competition 1001 ridden with the starting team, each stage started from the stages
+        // screen, the first race with no taps, the others on autoplay: a raced stage costs its
+        // stamina and ends on the stages screen with its results, their rewards claimed; a met
+        // objective opens the next stage, which a second start finds again. The last stage, the
+        // time trial, is simulated for no stamina and ends the competition on its results.
+        [Fact]
+        public void Competition1001IsRiddenThroughFromItsStagesScreen()
+        {
+            Started("career");
+            NoRedirect();
+            StagesScreen stages = OpenStages(MenuScene());
+            PlayerStateData player = GameDataManager.Instance.PlayerStateData;
+            CompetitionStateData competition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
+            for (int races = 0; competition.CurrentEtapeNumber < 4; races++)
+            {
+                Assert.True(races < 5, "stuck at stage " + competition.CurrentEtapeNumber);
+                EtapeData stage = competition.EtapesDataList[competition.CurrentEtapeNumber - 1];
+                int tickets = player.TourTickets;
+                Start(stages);
+                Assert.Equal(tickets - stage.StaticData.StaminaCost, player.TourTickets);
+                GameplayController race = Race.Run(false, r => { if (races > 0) r.ToggleAutoplay(); });
+                Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.STAGE);
+                bool met = ClaimResults(stage, out stages);
+                Assert.Equal(met, Race.BestPlace(race) <= stage.StaticData.ObjectivesStaticData.BeTopX);
+                int next = stage.StaticData.EtapeNumber + (met ? 1 : 0);
+                Assert.Equal(next, competition.CurrentEtapeNumber);
+                Assert.True(stages.bottomButtonsList[next - 1].statesList[1].activeSelf);
+                if (met && next == 2)
+                {
+                    EngineLoop.RunFrames(120);
+                    Restart();
+                    NoRedirect();
+                    stages = OpenStages(MenuScene());
+                    competition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
+                    player = GameDataManager.Instance.PlayerStateData;
+                    Assert.Equal(new[] { 0, 1, 3, 3 }, stages.bottomButtonsList.Select(b => b.statesList.FindIndex(state => state.activeSelf)));
+                }
+            }
+
+            int staminaLeft = player.TourTickets;
+            Start(stages);
+            Assert.Equal(-1L, competition.CurrentEtapeId);
+            Assert.Equal(TDFScreenManager.ScreenToRedirectType.STAGE, TDFScreenManager.SCREEN_TO_REDIRECT);
+            Assert.True(EngineLoop.RunUntil(() => ScreenManager.Instance == null, 300));
+            Assert.Equal(staminaLeft, player.TourTickets);
+            ClaimResults(competition.EtapesDataList[3], out stages);
+            EngineLoop.Reset();
+        }
+
+        // The menu scene loaded again on the stages screen, as a stage's end (raced or simulated)
+        // loads it.
+        static void BackToTheStagesScreen()
+        {
+            TDFScreenManager.SCREEN_TO_REDIRECT = TDFScreenManager.ScreenToRedirectType.STAGE;
+            SceneRedirector.LoadScene("MainMenu", "menu-scene");
+            Assert.True(EngineLoop.RunUntil(() => ScreenManager.Instance == null, 300));
+        }
+
+        // The competition's last stage won, then (the competition started again) lost with its
+        // objective missed, as the time trial's simulation reports it: each time its results lead
+        // to a tweet with its text.
+        [Fact]
+        public void AfterTheLastStageWonOrLostATweetShowsItsText()
+        {
+            Started("career");
+            NoRedirect();
+            OpenStages(MenuScene());
+            CompetitionStateData competition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
+            EtapeData last = competition.EtapesDataList.Last();
+            string rival = competition.TourTeams[0].Name;
+            string team = "<color=#58C1FF>@" + PlayerProfile.Instance.UniqueTeamName + "</color>";
+            foreach ((int place, string text) in new[] { (1, team + " wins the stage and meets its goal!"), (20, "A hard day for " + team + ": <color=#58C1FF>@" + rival + "</color> had the better legs.") })
+            {
+                competition.InitializeWithTeam(GameDataManager.Instance.PlayerStateData.TeamDataList[0]);
+                competition.CurrentEtapeId = last.StaticData.EtapeId;
+                competition.StageFinished(last, place, 30, 0, 0, place, place, place, rival);
+                BackToTheStagesScreen();
+                ClaimResults(last, out _);
+                CareerTweetModal tweets = ((TDFScreenManager)ScreenManager.Instance).CareerTweetModal;
+                Assert.True(EngineLoop.RunUntil(tweets.IsStillOpen, 300));
+                Assert.StartsWith(text + "\n", Text(Get(tweets, "firstTweetPanel"), "tweetMessage"));
+            }
+            EngineLoop.Reset();
+        }
+
+        // A stage ended, as the race's end reports it: overnight the player's riders share the
+        // nightly energy points, the most drained first, and a drained rival team recovers as
+        // much; back on the stages screen, the rider cards' bars show each one's energy.
+        [Fact]
+        public void AfterAStageTheRidersRecoverOvernightAndTheirCardsShowIt()
+        {
+            Started("career");
+            NoRedirect();
+            OpenStages(MenuScene());
+            CompetitionStateData competition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
+            List<CyclistData> riders = competition.PlayerTeam.Cyclists;
+            float[] drained = { 2000f, 5000f, 9500f, 10000f, 10000f };
+            for (int i = 0; i < riders.Count; i++)
+                riders[i].Energy = drained[i];
+            TeamData rivals = competition.TourTeams[0];
+            rivals.Cyclists.ForEach(c => c.Energy = 0f);
+
+            competition.StageFinished(competition.EtapesDataList[0], 5, 30, 0, 0, 5, 5, 5, rivals.Name);
+            // 12 points for 8 + 5 + 1 needed: the first two give one back each.
+            Assert.Equal(new[] { 9000f, 9000f, 10000f, 10000f, 10000f }, riders.Select(c => c.Energy));
+            Assert.Equal(12000f, rivals.Cyclists.Sum(c => c.Energy));
+
+            BackToTheStagesScreen();
+            StagesScreen stages = (StagesScreen)MenuScene().StageScreen;
+            EngineLoop.RunFrames(60);
+            Assert.Equal(new[] { 0.9f, 0.9f, 1f, 1f, 1f }, stages.CareerTeamController.cardList.Select(card => card.energyBar.fillAmount));
+            EngineLoop.Reset();
+        }
+
+        // The competition's last stage ridden: each of the player's riders counts a podium for a
+        // place in the top three of the general, sprint or mountain classification, but none in a
+        // classification where he scored nothing.
+        [Fact]
+        public void APodiumInTheSprintOrMountainClassificationNeedsPoints()
+        {
+            Started("career");
+            CompetitionStateData competition = Race.StartCompetition(GameDataManager.Instance.PlayerStateData.TeamDataList[0]);
+            // The player's riders behind on time; one rival climbed for points; the player's first
+            // rider sprinted for the most, his teammates for none.
+            competition.TourCyclists.ForEach(c => c.TotalTime = competition.PlayerTeam.Cyclists.Contains(c) ? 100f : 0f);
+            competition.TourTeams[0].Cyclists[0].MountainPoints = 10;
+            CyclistData sprinter = competition.PlayerTeam.Cyclists[0];
+            sprinter.SprintPoints = 30;
+            EtapeData last = competition.EtapesDataList.Last();
+            competition.CurrentEtapeId = last.StaticData.EtapeId;
+
+            competition.StageFinished(last, 12, 30, 0, 0, 31, 1, 2, competition.TourTeams[0].Name);
+            foreach (CyclistData rider in competition.PlayerTeam.Cyclists)
+                Assert.Equal(rider == sprinter ? 1 : 0, PlayliveManager.Instance.GetCyclistStatisticsData(rider.StaticData.CyclistId).PodiumsCount);
             EngineLoop.Reset();
         }
     }
