@@ -15,8 +15,9 @@ namespace Game.Tests
 {
     /// <summary>
     /// The career's stages screen as the menu scene holds it: a competition's stages, their
-    /// details and recommendations, stamina, a stage ridden to its results and rewards, the
-    /// competition ridden through to its tweets, and the riders' nights between stages.
+    /// details and recommendations, stamina, the competition ridden through to each stage's
+    /// results and rewards, the last stage's tweets, the riders' nights between stages and their
+    /// podiums.
     /// </summary>
     [Collection("Engine")]
     public class CareerJobsTests
@@ -59,7 +60,7 @@ namespace Game.Tests
         /// The stages screen as its prefab holds it: the panel's four fixed pages (objectives, team,
         /// rankings, team creation) and its stage page, the stage buttons, the career team.
         /// </summary>
-        public static StagesScreen Stages(GameObject menu)
+        static StagesScreen Stages(GameObject menu)
         {
             StagesScreen stages = Screen<StagesScreen>(menu, "StagesScreen");
             GameObject panel = Child(stages.gameObject, "Panel");
@@ -94,7 +95,7 @@ namespace Game.Tests
         /// race's end redirects to), the top bar, the team and booster widgets, the stages screen
         /// and the career's modals.
         /// </summary>
-        public static TDFScreenManager MenuScene()
+        static TDFScreenManager MenuScene()
         {
             Modal<AbstractModalController>("NoInternetModal");
             Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
