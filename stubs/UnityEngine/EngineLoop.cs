@@ -71,8 +71,10 @@ namespace UnityEngine
         // Destroys every object, clears coroutines and invokes, resets Time and the scene (for tests).
         public static void Reset()
         {
-            foreach (GameObject g in gameObjects.ToArray())
-                if (!g.destroyed && g.transform.parentValue == null) DestroyNow(g);
+            // Objects made while others are destroyed (a singleton an OnDestroy reaches) go too.
+            for (int pass = 0; pass < 10 && gameObjects.Exists(g => !g.destroyed && g.transform.parentValue == null); pass++)
+                foreach (GameObject g in gameObjects.ToArray())
+                    if (!g.destroyed && g.transform.parentValue == null) DestroyNow(g);
             foreach (Object o in otherObjects.ToArray()) o.destroyed = true;
             gameObjects.Clear();
             behaviours.Clear();
