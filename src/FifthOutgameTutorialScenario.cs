@@ -211,9 +211,9 @@ public class FifthOutgameTutorialScenario : AbstractOutgameTutorialScenario
 
                     if (!competitionStateData.IsInProgress)
                     {
-                        // A competition not yet started gets an empty TeamData before its stage is
+                        // A competition not yet started gets the player's team before its stage is
                         // set.
-                        competitionStateData.InitializeWithTeam(new TeamData());
+                        competitionStateData.InitializeWithTeam(new TeamData(null, true));
                     }
 
                     // Forces the first stage, 100101, so the tutorial always begins the same race.

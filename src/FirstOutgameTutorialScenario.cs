@@ -90,7 +90,7 @@ public class FirstOutgameTutorialScenario : AbstractOutgameTutorialScenario
 
                     if (!competitionStateData.IsInProgress)
                     {
-                        competitionStateData.InitializeWithTeam(new TeamData());
+                        competitionStateData.InitializeWithTeam(new TeamData(null, true));
                     }
 
                     // Forces the first stage so the tutorial always leads to the same race.

@@ -9,7 +9,7 @@ using UnityEngine;
 public class InteractiveElement : MonoBehaviour, UIManager.IInteractiveElement
 {
 	/// <summary>
-	/// Set by ScreenManager.OpenInteractiveElement; null when the element was opened directly.
+	/// Set by ScreenManager.OpenInteractiveElement; an element opened directly takes the scene's.
 	/// </summary>
 	public ScreenManager ScreenManager;
 	public Canvas container;
@@ -60,6 +60,7 @@ public class InteractiveElement : MonoBehaviour, UIManager.IInteractiveElement
 
 	public virtual void Open(UnityEngine.Object param = null)
 	{
+		if (ScreenManager == null) ScreenManager = ScreenManager.Instance;
 		TransitionIn();
 	}
 
