@@ -21,6 +21,18 @@ public class ModalManager : MonoBehaviour
 		}
 	}
 
+	// The screen manager wakes every modal as the scene starts; those not opened since are hidden.
+	void Start()
+	{
+		foreach (AbstractModalController modal in modals)
+		{
+			if (modal != null && !modal.IsStillOpen())
+			{
+				modal.gameObject.SetActive(false);
+			}
+		}
+	}
+
 	void OnDestroy()
 	{
 		if (Instance == this)

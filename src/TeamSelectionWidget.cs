@@ -151,10 +151,6 @@ public class TeamSelectionWidget : MonoBehaviour
 
     private void Show(bool show)
     {
-        if (show && !isVisible)
-        {
-            return;
-        }
         isOpened = show;
         // Kept active during the slide-out so Update can finish it.
         gameObject.SetActive(true);

@@ -257,7 +257,10 @@ namespace UnityEngine
                             foreach (Component c in g.components.ToArray()) Deactivate(c);
                 foreach (GameObject g in tree)
                     foreach (Component c in g.components.ToArray()) DestroyComponent(c);
-                foreach (GameObject g in tree) { g.destroyed = true; gameObjects.Remove(g); }
+                // Removed in one pass each: Object's Equals makes List.Remove quadratic on a large scene.
+                foreach (GameObject g in tree) g.destroyed = true;
+                gameObjects.RemoveAll(g => g.destroyed);
+                behaviours.RemoveAll(b => b.destroyed);
                 go.transform.DetachFromParent();
             }
             else if (obj is Component c)
@@ -265,6 +268,7 @@ namespace UnityEngine
                 if (c is Transform) { Debug.LogError("Can't destroy Transform component of '" + c.name + "'."); return; }
                 if (c.gameObject != null && c.gameObject.activeInHierarchy) Deactivate(c);
                 DestroyComponent(c);
+                behaviours.RemoveAll(b => b.destroyed);
                 c.gameObject?.components.Remove(c);
             }
             else
@@ -283,7 +287,6 @@ namespace UnityEngine
                 Coroutines.StopAll(mb);
                 Invokes.Cancel(mb, null);
                 if (mb.awakened) CallMessage(mb, "OnDestroy");
-                behaviours.Remove(mb);
             }
             c.destroyed = true;
         }

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Selrolor.TdF;
 using TdF.Player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using TMPro;
 using Xunit;
 using static Game.Tests.Scene;
 using static StartScene;
@@ -33,10 +36,64 @@ namespace Game.Tests
         // A rider card as its prefab holds it.
         static GameObject Card()
         {
-            var card = new GameObject("CyclistCard", typeof(RectTransform));
-            card.SetActive(false);
-            Fill(card.AddComponent<CyclistCardView>());
+            GameObject card = Child(Inactive("Prefabs"), "CyclistCard");
+            Fill(card.AddComponent<CyclistCardView>(), 1);
             return card;
+        }
+
+        // A team panel as its prefab holds it: five rider cards made from the card prefab, and the
+        // replacement list, flag selection and jersey shop that point back at it.
+        static T TeamPanel<T>(GameObject parent, string name) where T : TeamController
+        {
+            T team = Child<T>(parent, name);
+            team.PrefabCard = Card();
+            ReplacementController riders = team.replacmentController = Child<ReplacementController>(team.gameObject, "Replacement");
+            riders.teamController = team;
+            FlagSelectionScreen flags = Child<FlagSelectionScreen>(team.gameObject, "FlagSelection");
+            JerseyShop jerseys = Child<JerseyShop>(team.gameObject, "JerseyShop");
+            jerseys.teamController = team;
+            SetField(flags, "teamController", team);
+            SetField(team, "flagSelectionScreen", flags);
+            SetField(team, "flagSelectionScreenRectTransform", flags.GetComponent<RectTransform>());
+            SetField(team, "jerseyShop", jerseys);
+            SetField(team, "jerseyShopRectTransform", jerseys.GetComponent<RectTransform>());
+            Fill(team);
+            Fill(flags);
+            Fill(jerseys);
+            Fill(riders);
+            riders.scroller.cardPrefab = Card();
+            return team;
+        }
+
+        // The stages screen: its dragged panel (objectives, team, rankings, team creation, then the
+        // stage's details), the stage content and stage button prefabs, the team panels.
+        static StagesScreen Stages(GameObject menu)
+        {
+            StagesScreen stages = Screen<StagesScreen>(menu, "StagesScreen");
+            GameObject prefabs = Inactive("Prefabs");
+            stages.stageContentPrefab = Fill(Child<StageContainerController>(prefabs, "StageContent")).gameObject;
+            stages.stageButtonsPrefab = Fill(Child<StageButtonController>(prefabs, "StageButton")).gameObject;
+            DraggedPanel panel = stages.draggedPanel = Child<DraggedPanel>(stages.gameObject, "DraggedPanel");
+            panel.scroll = panel.gameObject.AddComponent<ScrollRect>();
+            panel.RectDraggedContainer = Child<RectTransform>(panel.gameObject, "Content");
+            panel.contents = Enumerable.Range(0, 4).Select(i => Child<RectTransform>(panel.RectDraggedContainer.gameObject, "View" + i)).ToList();
+            stages.controllersContainer = Child<RectTransform>(Child(stages.gameObject, "Controllers"), "Container");
+            stages.teamController = TeamPanel<TeamController>(Child(stages.gameObject, "TeamPanel"), "Team");
+            stages.CareerTeamController = TeamPanel<CareerTeamController>(Child(stages.gameObject, "CareerTeamPanel"), "CareerTeam");
+            return Fill(stages);
+        }
+
+        // The shop: its pages, the second the packs with their cards.
+        static ShopScreen Shop(GameObject menu)
+        {
+            ShopScreen shop = Screen<ShopScreen>(menu, "ShopScreen");
+            PageView pages = shop.pageView = Child<PageView>(shop.gameObject, "Pages");
+            pages.contentList = new[] { "featured", "packs" }.Select(label => new PageView.Content { label = label, container = Child<RectTransform>(pages.gameObject, label) }).ToList();
+            PacksController packs = shop.packsController = pages.contentList[1].container.gameObject.AddComponent<PacksController>();
+            packs.shopScreen = shop;
+            packs.cardPrefab = Fill(Child<ShopPackCardView>(Inactive("Prefabs"), "PackCard"));
+            Fill(packs).cardsList = new List<ShopPackCardView>();
+            return Fill(shop);
         }
 
         // A scenario of the tutorial object with its parts, one a step.
@@ -58,6 +115,13 @@ namespace Game.Tests
             Modal<TutorialResultsPopup>("TutorialResultsPopupModal");
             Modal<AbstractModalController>("OpaqueWaitingModal");
             Modal<AbstractModalController>("NoInternetModal");
+            Modal<NotEnoughCashModalController>("NotEnoughCashModal");
+            Modal<CareerStageRecommendationsPopup>("CareerStageRecommendationsPopupModal");
+            // The buy modal's bike part rows (levels 2-10) each hold their amount three levels down.
+            var buy = Modal<BuyShopPackModalController>("BuyShopPackModal");
+            buy.SpecificLevelOfBikePartsAmountLabels = Enumerable.Range(2, 9).Select(level => Child<TextMeshProUGUI>(Child(Child(Child(buy.gameObject, "Level" + level), "Row"), "Amount"), "Label")).ToList();
+            Modal<PackOpenModalController>("PackOpenModal");
+            Modal<ChangeCardsModalController>("ChangeCardsModal").PrefabCard = Card();
             GameObject menu = Inactive("ScreenManager");
             var manager = menu.AddComponent<TDFScreenManager>();
             manager.screenList = new AbstractScreen[0];
@@ -68,10 +132,11 @@ namespace Game.Tests
             Fill(manager.topUI = Screen<MainHUD>(menu, "TopUI"));
             manager.LoadingScreen = new GameObject("Loading");
             manager.AnimatorFade = menu.AddComponent<Animator>();
-            Fill(manager.TeamWidget = Screen<TeamSelectionWidget>(menu, "TeamWidget"));
-            CardsScroller riders = ((TeamController)Get(manager.TeamWidget, "teamController")).replacmentController.scroller;
-            Fill(riders);
-            riders.cardPrefab = Card();
+            // The team panel, closed: hidden until opened.
+            manager.TeamWidget = Screen<TeamSelectionWidget>(menu, "TeamWidget");
+            manager.TeamWidget.gameObject.SetActive(false);
+            SetField(manager.TeamWidget, "teamController", TeamPanel<TeamController>(manager.TeamWidget.gameObject, "Team"));
+            Fill(manager.TeamWidget);
             Fill(manager.BoostersWidget = Screen<BoosterSelectionWidget>(menu, "BoostersWidget"));
             screens?.Invoke(manager);
 
@@ -83,7 +148,7 @@ namespace Game.Tests
             Scenario<FirstOutgameTutorialScenario>(tutorial, 3);
             Scenario<SecondOutgameTutorialScenario>(tutorial, 15);
             Scenario<ThirdOutgameTutorialScenario>(tutorial, 27);
-            foreach (var field in typeof(TDFScreenManager).GetFields().Where(f => f.FieldType == typeof(AbstractScreen) && f.GetValue(manager) == null))
+            foreach (var field in typeof(TDFScreenManager).GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(f => f.FieldType == typeof(AbstractScreen) && f.GetValue(manager) == null))
                 field.SetValue(manager, Screen<AbstractScreen>(menu, field.Name));
             menu.SetActive(true);
             return manager;
@@ -118,6 +183,70 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == Globals.GAMEPLAY_SCENE_NAME, 300));
             Assert.Equal((int)GlobalTutorialStep.INGAME_II, PlayerProfile.Instance.GetTutorialStep());
             Assert.True(TutorialController.INGAME_TUTORIAL_II);
+        }
+    
+        // After the second in-race tutorial: the career, the stages screen with its recommendations,
+        // the shop's small pack free, a rider of it swapped in from the team panel, then the first
+        // stage with that team; its end loads the third in-race tutorial.
+        [Fact]
+        public void TheSecondOutgameTutorialSwapsInTheFreePacksRiderAndLeadsToTheThirdInRaceTutorial()
+        {
+            TDFScreenManager menu = MenuScene(GlobalTutorialStep.OUTGAME_II, manager =>
+            {
+                manager.StageScreen = Stages(manager.gameObject);
+                manager.ShopScreen = Shop(manager.gameObject);
+            });
+            EngineLoop.RunFrames(3);
+            var second = (SecondOutgameTutorialScenario)menu.TutorialController.ListTutorial[1];
+            Assert.Equal(0, second.CurrentStep);
+            second.Next();
+            Assert.True(EngineLoop.RunUntil(() => menu.currentScreen == menu.CareerScreen, 300));
+            second.Next();
+            Assert.True(EngineLoop.RunUntil(() => menu.currentScreen == menu.StageScreen, 300));
+            second.Next();
+            Assert.True(EngineLoop.RunUntil(() => ScreenManager.Instance.CareerStageRecommendationsPopup.gameObject.activeSelf, 300));
+            Assert.Equal(100101, ScreenManager.Instance.CareerStageRecommendationsPopup.StaticData.EtapeId);
+            second.Next();
+            second.GoToStore();
+            Assert.True(EngineLoop.RunUntil(() => second.CurrentStep == 5, 300));
+            EngineLoop.RunFrames(3);
+
+            // The small pack's card, free, opens its modal; the tutorial's tap gives the pack.
+            PacksController packs = ((ShopScreen)menu.ShopScreen).packsController;
+            ShopPackCardView small = packs.cardsList.Single(c => c.ShopPackItem.NameLocId == "ID_SMALL_SHOP_PACK");
+            Assert.Equal(TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_FREE").ToUpper(), small.PackPrice.text);
+            small.onConfirm();
+            Assert.True(EngineLoop.RunUntil(() => second.CurrentStep == 6, 300));
+            second.GetNeededCyclist();
+            PackOpenModalController opened = ScreenManager.Instance.PackOpenModal;
+            Assert.True(EngineLoop.RunUntil(() => opened.gameObject.activeSelf, 300));
+            CyclistStaticData received = ((ShopPackReward)Get(opened, "packReward")).cyclistData;
+            Assert.Equal(LeagueCategory.SILVER, received.LeagueLevel);
+            Assert.Equal(CyclistType.SPRINTER, received.Type);
+            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.BoughtCyclistsIds.Contains(received.CyclistId), 300));
+            opened.onConfirm();
+
+            // The team panel opens over the shop; its first rider is replaced by the pack's.
+            TeamController team = (TeamController)Get(menu.TeamWidget, "teamController");
+            Assert.True(EngineLoop.RunUntil(() => second.CurrentStep == 8 && menu.TeamWidget.IsOpened && team.Built, 300));
+            team.cardList[0].actionButton.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => second.CurrentStep == 9, 300));
+            team.replacmentController.scroller.cardPrefabList.Select(c => c.GetComponent<CyclistCardView>())
+                .First(c => c.cyclistModel != null && c.cyclistModel.StaticData.CyclistId == received.CyclistId).actionButton.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => second.CurrentStep == 10, 300));
+            second.ConfirmReplacement();
+            Assert.True(EngineLoop.RunUntil(() => second.CurrentStep == 11, 300));
+            second.Next();
+            // The stage's team, before the race.
+            Assert.True(EngineLoop.RunUntil(() => menu.currentScreen == menu.StageScreen && ((StagesScreen)menu.StageScreen).draggedPanel.GetCurrentID() == 1, 600));
+            second.Next();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == Globals.GAMEPLAY_SCENE_NAME, 600));
+            Assert.Equal((int)GlobalTutorialStep.INGAME_III, PlayerProfile.Instance.GetTutorialStep());
+            Assert.True(TutorialController.INGAME_TUTORIAL_III);
+            CompetitionStateData competition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
+            Assert.Equal(100101, competition.SelectedEtapeId);
+            Assert.Contains(received.CyclistId, competition.PlayerTeam.Cyclists.Select(c => c.StaticData.CyclistId));
+            Assert.All(competition.PlayerTeam.Cyclists, c => Assert.Contains(c.StaticData.CyclistId, PlayerInventory.Instance.BoughtCyclistsIds));
         }
     }
 }
