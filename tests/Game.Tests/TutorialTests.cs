@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Selrolor.FenvaLin;
 using Selrolor.TdF;
 using TdF.Player;
 using UnityEngine;
@@ -183,6 +184,8 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == Globals.GAMEPLAY_SCENE_NAME, 300));
             Assert.Equal((int)GlobalTutorialStep.INGAME_II, PlayerProfile.Instance.GetTutorialStep());
             Assert.True(TutorialController.INGAME_TUTORIAL_II);
+            // The second tutorial race opens without the welcome intro.
+            Assert.False(TutorialCanvas().gameObject.activeSelf);
         }
     
         // After the second in-race tutorial: the career, the stages screen with its recommendations,
@@ -247,6 +250,77 @@ namespace Game.Tests
             Assert.Equal(100101, competition.SelectedEtapeId);
             Assert.Contains(received.CyclistId, competition.PlayerTeam.Cyclists.Select(c => c.StaticData.CyclistId));
             Assert.All(competition.PlayerTeam.Cyclists, c => Assert.Contains(c.StaticData.CyclistId, PlayerInventory.Instance.BoughtCyclistsIds));
+        }
+    
+        // The gameplay scene's tutorial canvas: one step panel a step of each in-race tutorial (10, 16
+        // and 26), the first of the first tutorial holding the welcome intro.
+        static WelcomeScreen TutorialCanvas()
+        {
+            GameObject canvas = Inactive("TutorialCanvas");
+            TutorialUI steps = canvas.AddComponent<TutorialUI>();
+            foreach ((string list, int count) in new[] { ("TutorialIngame1", 10), ("TutorialIngame2", 16), ("TutorialIngame3", 26) })
+                SetField(steps, list, Enumerable.Range(1, count).Select(i => Child<IngameTutorialStepUI>(canvas, list + "Step" + i)).ToList());
+            GameObject intro = ((List<IngameTutorialStepUI>)Get(steps, "TutorialIngame1"))[0].gameObject;
+            WelcomeScreen welcome = Fill(Child<WelcomeScreen>(intro, "Welcome"));
+            canvas.SetActive(true);
+            return welcome;
+        }
+
+        // The gameplay scene of an in-race tutorial: its tutorial canvas, and the race's controller
+        // and interface as Race.Run builds them; the race started.
+        static GameplayController TutorialRace(out WelcomeScreen welcome)
+        {
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == Globals.GAMEPLAY_SCENE_NAME, 300));
+            welcome = TutorialCanvas();
+            GameObject root = Inactive("GameplayController");
+            GameplayController race = root.AddComponent<GameplayController>();
+            race.MainCamera = new GameObject("MainCamera").AddComponent<Camera>();
+            race.CyclistCamera = new GameObject("CyclistCamera").AddComponent<Camera>();
+            race.ForegroundsCamera = new GameObject("ForegroundsCamera").AddComponent<Camera>();
+            SetField(race, "weatherFogEffectParent", new GameObject("Fog"));
+            SetField(race, "weatherParticleRainEffect", new GameObject("Rain").AddComponent<ParticleSystem>());
+            SetField(race, "weatherParticleSnowEffect", new GameObject("Snow").AddComponent<ParticleSystem>());
+            race.GameplayUIPrefab = Race.Interface();
+            root.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => race.ScenePreparationStarted, 300));
+            EngineLoop.RunFrames(2);
+            race.StartGame();
+            return race;
+        }
+
+        // A new player's first race is the first in-race tutorial: the welcome intro, then each
+        // step's panel until the player's tap (or the race) moves it on; its end saves the step and
+        // leads back to the menu, to the first outgame tutorial.
+        [Fact]
+        public void TheFirstInRaceTutorialWelcomesANewPlayerAndMovesOnWithHisTaps()
+        {
+            Assert.Equal((int)GlobalTutorialStep.INGAME_I, PlayerProfile.Instance.GetTutorialStep());
+            MenuScene(GlobalTutorialStep.INGAME_I);
+            GameplayController race = TutorialRace(out WelcomeScreen welcome);
+            var tutorial = (GameplayControllerHandlerTutorial)race.Adaptee;
+            Assert.Equal(1, tutorial.TutorialStep);
+            Assert.True(((GameObject)Get(welcome, "elementToEnable")).activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => tutorial.TutorialStep == 2, 600));
+            Assert.False(welcome.gameObject.activeInHierarchy);
+            List<int> seen = new List<int>();
+            int[] taps = { 2, 4, 5, 8, 10 };
+            while (SceneManager.GetActiveScene().name == Globals.GAMEPLAY_SCENE_NAME)
+            {
+                int step = tutorial.TutorialStep;
+                seen.Add(step);
+                if (taps.Contains(step))
+                {
+                    // The step's panel waits for the tap.
+                    EngineLoop.RunFrames(5);
+                    Assert.Equal(step, tutorial.TutorialStep);
+                    ((List<IngameTutorialStepUI>)Get(TutorialUI.Instance, "TutorialIngame1"))[step - 1].Tapped();
+                }
+                Assert.True(EngineLoop.RunUntil(() => tutorial.TutorialStep != step || SceneManager.GetActiveScene().name != Globals.GAMEPLAY_SCENE_NAME, 20000));
+            }
+            // After its tenth step the race leaves.
+            Assert.Equal(Enumerable.Range(2, 10), seen);
+            Assert.Equal((int)GlobalTutorialStep.OUTGAME_I_RESULT_SCREEN, PlayerProfile.Instance.GetTutorialStep());
+            Assert.Equal(Globals.OUTGAME_SCENE_NAME, SceneManager.GetActiveScene().name);
         }
     }
 }
