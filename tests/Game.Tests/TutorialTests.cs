@@ -97,6 +97,18 @@ namespace Game.Tests
             return Fill(shop);
         }
 
+        // The upgrade popup with its card prefabs: rider, action, staff and weather.
+        static UpgradePopup UpgradeModal()
+        {
+            UpgradePopup popup = Modal<UpgradePopup>("UpgradePopupModal");
+            GameObject prefabs = Inactive("Prefabs");
+            SetField(popup, "cyclistCardPrefab", Card());
+            SetField(popup, "actionCardPrefab", Fill(Child<ActionCardView>(prefabs, "ActionCard")).gameObject);
+            SetField(popup, "staffCardPrefab", Fill(Child<StaffCardView>(prefabs, "StaffCard")).gameObject);
+            SetField(popup, "weatherCardPrefab", Fill(Child<WeatherCardView>(prefabs, "WeatherCard")).gameObject);
+            return popup;
+        }
+
         // A scenario of the tutorial object with its parts, one a step.
         static T Scenario<T>(TutorialController controller, int parts) where T : AbstractOutgameTutorialScenario
         {
@@ -130,7 +142,7 @@ namespace Game.Tests
             var wheel = Child(menu, "WheelOfFortuneScreen");
             wheel.AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
             Fill(manager.WheelOfFortuneScreen = wheel.AddComponent<Selrolor.TdF.WheelOfFortuneScreen>());
-            Fill(manager.topUI = Screen<MainHUD>(menu, "TopUI"));
+            Fill(manager.topUI = Screen<OutgameTopUIController>(menu, "TopUI"));
             manager.LoadingScreen = new GameObject("Loading");
             manager.AnimatorFade = menu.AddComponent<Animator>();
             // The team panel, closed: hidden until opened.
@@ -321,6 +333,50 @@ namespace Game.Tests
             Assert.Equal(Enumerable.Range(2, 10), seen);
             Assert.Equal((int)GlobalTutorialStep.OUTGAME_I_RESULT_SCREEN, PlayerProfile.Instance.GetTutorialStep());
             Assert.Equal(Globals.OUTGAME_SCENE_NAME, SceneManager.GetActiveScene().name);
+        }
+    
+        // A player who reaches the staff's level gets the staff table tutorial on the team screen:
+        // its box moves on with taps but not on the step that needs the manager's upgrade, which
+        // the manager's free upgrade then ends; the finished tutorial is kept.
+        [Fact]
+        public void TheStaffTableTutorialMovesOnWithTapsAndTheManagersUpgradeAndIsKeptFinished()
+        {
+            PlayerStateData player = GameDataManager.Instance.PlayerStateData;
+            int[] xp = GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel;
+            player.GrantXP(xp[PlayerInventory.RequiredXPLevelForStaff() - 2] - player.XP, null);
+            Assert.True(PlayerInventory.IsStaffAvailable());
+            UpgradePopup popup = UpgradeModal();
+            TDFScreenManager menu = Menu();
+            menu.TeamManagment = Fill(Child<TeamManagmentScreen>(menu.gameObject, "TeamManagment"), 1);
+            menu.topUI = Fill(Child<OutgameTopUIController>(menu.gameObject, "TopUI"));
+            TutorialTextBox box = Fill(Child(new GameObject("TeamScreen"), "TutorialTextBox").AddComponent<TutorialTextBox>());
+
+            // The team screen takes up the tutorial and its box shows the current step.
+            Assert.True(TeamManagmentScreen.TriggerStaffTutorialIfNeeded());
+            TutorialData tutorial = Tutorial.TutorialController.Instance.CurrentTutorialData;
+            Assert.Equal(TutorialType.STAFF, tutorial.StaticData.TutorialType);
+            box.Setup(tutorial);
+            TextMeshProUGUI text = (TextMeshProUGUI)Get(box, "textLabel");
+            for (int step = 0; step < 3; step++)
+            {
+                Assert.Equal(TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_TUTORIAL_2_STEP_" + (step + 1)), text.text);
+                box.BoxTapped();
+                EngineLoop.RunFrames(1);
+            }
+            Assert.Equal(3, tutorial.CurrentStep);
+            box.BoxTapped();
+            Assert.Equal(3, tutorial.CurrentStep);
+
+            // The manager's upgrade, free, ends it.
+            TeamManagmentScreen.TryToUpgradeStaff(Locator<IStaffUpgradeService>("Staff").GetStaffData_AllowNull(StaffType.MANAGER));
+            Assert.True(popup.gameObject.activeSelf);
+            popup.onConfirm();
+            Assert.True(tutorial.IsFinished());
+            Assert.Null(Tutorial.TutorialController.Instance.CurrentTutorialData);
+            EngineLoop.RunFrames(60);
+            Restart();
+            Assert.Null(GameDataManager.Instance.TutorialState.GetTutorialOfTypeIfNotFinished(TutorialType.STAFF));
+            Assert.False(TeamManagmentScreen.TriggerStaffTutorialIfNeeded());
         }
     }
 }
