@@ -5,6 +5,7 @@ using System.Reflection;
 using Selrolor.FenvaLin;
 using Selrolor.TdF;
 using TdF.Player;
+using TdF.ResourcesManagement;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -97,6 +98,46 @@ namespace Game.Tests
             return Fill(shop);
         }
 
+        // The team screen: its tabs (weather, training, bike, actions, staff) with their cards, and
+        // its upgrade slots.
+        static TeamManagmentScreen TeamScreen(GameObject menu)
+        {
+            TeamManagmentScreen team = Screen<TeamManagmentScreen>(menu, "TeamManagment");
+            GameObject prefabs = Inactive("Prefabs");
+            SetField(team, "upgradeSlotPrefab", Fill(Child<UpgradeSlot>(prefabs, "UpgradeSlot")).gameObject);
+            PageView tabs = team.TeamPageView = Child<PageView>(team.gameObject, "Tabs");
+            tabs.contentList = new[] { "weather", "training", "bike", "actions", "staff" }.Select(label => new PageView.Content { label = label, container = Child<RectTransform>(tabs.gameObject, label) }).ToList();
+            Func<int, GameObject> tab = i => tabs.contentList[i].container.gameObject;
+            team.WeatherController = tab(0).AddComponent<WeatherTabController>();
+            SetField(team.WeatherController, "weatherCardPrefab", Fill(Child<WeatherCardView>(prefabs, "WeatherCard")).gameObject);
+            team.trainingController = Fill(Child<TrainingController>(tab(1), "Riders"));
+            team.trainingController.scroller.cardPrefab = Card();
+            team.BikeScreen = tab(2).AddComponent<BikeScreen>();
+            team.BikeScreen.bikeUpgradesManagementController = Fill(Child<BikeUpgradesManagementController>(tab(2), "Bikes"));
+            team.BikeScreen.bikeUpgradesManagementController.scroller.cardPrefab = Card();
+            team.ActionsLevelingController = tab(3).AddComponent<ActionsLevelingController>();
+            SetField(team.ActionsLevelingController, "actionCardPrefab", Fill(Child<ActionCardView>(prefabs, "ActionCard")).gameObject);
+            team.StaffLevelingController = tab(4).AddComponent<StaffLevelingController>();
+            SetField(team.StaffLevelingController, "staffCardPrefab", Fill(Child<StaffCardView>(prefabs, "StaffCard")).gameObject);
+            foreach (Component controller in new Component[] { team.WeatherController, team.ActionsLevelingController, team.StaffLevelingController })
+                Fill(controller);
+            return Fill(team);
+        }
+
+        // The boosters panel: a card a booster, made from the card prefab, and the three slots they
+        // are dragged into.
+        static BoosterSelectionWidget Boosters(GameObject menu)
+        {
+            BoosterSelectionWidget boosters = Screen<BoosterSelectionWidget>(menu, "BoostersWidget");
+            BoostersController list = Child<BoostersController>(boosters.gameObject, "Boosters");
+            SetField(list, "boosterCardPrefab", Fill(Child<BoosterCardView>(Inactive("Prefabs"), "BoosterCard")).gameObject);
+            BoosterSelectionWidgetButton slots = Child<BoosterSelectionWidgetButton>(boosters.gameObject, "Slots");
+            SetField(slots, "iconList", Enumerable.Range(1, 3).Select(i => Child<Image>(slots.gameObject, "Slot" + i)).ToList());
+            SetField(list, "selectedBoosters", slots);
+            SetField(boosters, "boostersController", Fill(list));
+            return Fill(boosters);
+        }
+
         // The upgrade popup with its card prefabs: rider, action, staff and weather.
         static UpgradePopup UpgradeModal()
         {
@@ -150,7 +191,7 @@ namespace Game.Tests
             manager.TeamWidget.gameObject.SetActive(false);
             SetField(manager.TeamWidget, "teamController", TeamPanel<TeamController>(manager.TeamWidget.gameObject, "Team"));
             Fill(manager.TeamWidget);
-            Fill(manager.BoostersWidget = Screen<BoosterSelectionWidget>(menu, "BoostersWidget"));
+            manager.BoostersWidget = Boosters(menu);
             screens?.Invoke(manager);
 
             TutorialController tutorial = manager.TutorialController = Screen<TutorialController>(menu, "Tutorial");
@@ -377,6 +418,125 @@ namespace Game.Tests
             Restart();
             Assert.Null(GameDataManager.Instance.TutorialState.GetTutorialOfTypeIfNotFinished(TutorialType.STAFF));
             Assert.False(TeamManagmentScreen.TriggerStaffTutorialIfNeeded());
+        }
+    
+        // After the third in-race tutorial: the daily task, a rider's training, a bike part and an
+        // action, each sped up, the task's reward, a free booster put in its slot; the tutorial
+        // then ends for good.
+        [Fact]
+        public void TheThirdOutgameTutorialTrainsUpgradesClaimsAndEquipsABoosterThenEnds()
+        {
+            UpgradePopup popup = UpgradeModal();
+            Modal<BuyBoosterPopup>("BuyBoosterPopupModal");
+            TDFScreenManager menu = MenuScene(GlobalTutorialStep.OUTGAME_III, manager =>
+            {
+                manager.TeamManagment = TeamScreen(manager.gameObject);
+                manager.DailyTasksScreen = Fill(Screen<DailyTasksScreen>(manager.gameObject, "DailyTasksScreen"));
+                // The hub, its daily challenge tutorial hidden until it is triggered.
+                MainScreen hub = Screen<MainScreen>(manager.gameObject, "Hub");
+                SetField(hub, "dailyChallengeTutorialScenario", Inactive("DailyChallengeTutorial").AddComponent<DailyChallengeTutorialScenario>());
+                manager.currentScreen = manager.MainScreen = Fill(hub, 1);
+            });
+            EngineLoop.RunFrames(3);
+            var third = (ThirdOutgameTutorialScenario)menu.TutorialController.ListTutorial[2];
+            var team = (TeamManagmentScreen)menu.TeamManagment;
+            // A tap on the step's panel moves it on.
+            Action tap = () => { third.Next(); EngineLoop.RunFrames(3); };
+            Func<int, bool> reaches = step => EngineLoop.RunUntil(() => third.CurrentStep == step, 300);
+            CyclistStaticData sprinter = GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.Type == CyclistType.SPRINTER && PlayerInventory.Instance.BoughtCyclistsIds.Contains(c.CyclistId));
+            Func<RiderSelectionFilters, CyclistCardView> card = list =>
+            {
+                Func<CyclistCardView> shown = () => list.scroller.cardPrefabList?.Select(c => c.GetComponent<CyclistCardView>()).FirstOrDefault(c => c != null && c.cyclistModel != null && c.cyclistModel.StaticData.CyclistId == sprinter.CyclistId);
+                Assert.True(EngineLoop.RunUntil(() => shown() != null, 300));
+                return shown();
+            };
+
+            // The daily tasks, then the team screen's training: the sprinter's card, the popup's
+            // confirm, then his card again to speed it up. That needs a lightning bolt, which the
+            // new player has not: the not-enough-cash popup, and the tutorial waits.
+            for (int i = 0; i < 4; i++)
+                tap();
+            Assert.Same(team, menu.currentScreen);
+            card(team.trainingController).CardTapped();
+            Assert.True(reaches(5));
+            popup.onConfirm();
+            Assert.True(reaches(6));
+            card(team.trainingController).CardTapped();
+            EngineLoop.RunFrames(3);
+            Assert.True(ScreenManager.Instance.NotEnoughCashModal.gameObject.activeSelf);
+            Assert.Equal(6, third.CurrentStep);
+            ScreenManager.Instance.NotEnoughCashModal.Close();
+            // Bolts got, as the first level-up gives them (five).
+            Grant(new Selrolor.Playlive.Entities.ItemsCollection { { "C_HARD", 5 } });
+            card(team.trainingController).CardTapped();
+            Assert.True(reaches(7));
+            popup.onConfirm();
+
+            // The bike: a pedal upgrade, then its speed-up.
+            Assert.True(reaches(8));
+            card(team.BikeScreen.bikeUpgradesManagementController).CardTapped();
+            Assert.True(reaches(9));
+            EngineLoop.RunFrames(3);
+            var bikes = (BikeManagementController)Get(popup, "bikeManagement");
+            bikes.SelectPartType(BikePartType.PEDAL);
+            ((Button)Get(bikes, "upgradeButton")).onClick.Invoke();
+            Assert.True(reaches(10));
+            card(team.BikeScreen.bikeUpgradesManagementController).CardTapped();
+            Assert.True(reaches(11));
+            popup.onConfirm();
+
+            // The sprint action, upgraded then sped up; back to the hub.
+            Assert.True(reaches(12));
+            tap();
+            tap();
+            Func<ActionCardView> sprint = () => team.ActionsLevelingController.GetComponentsInChildren<ActionCardView>().First(a => a.Data.StaticData.ActionType == CyclistActionType.SPRINTING_SPRINT_BEHIND_SOMEONE);
+            sprint().CardTapped();
+            Assert.True(reaches(15));
+            popup.onConfirm();
+            Assert.True(reaches(16));
+            sprint().CardTapped();
+            Assert.True(reaches(17));
+            popup.onConfirm();
+            Assert.True(reaches(18));
+            Assert.Same(menu.MainScreen, menu.currentScreen);
+
+            // The daily task done and its reward claimed; then the free boosters.
+            DailyTaskData task = GameDataManager.Instance.DailyTasksOfPlayer.CurrentDailyTasks[0];
+            int reward = GameDataManager.Instance.RewardConfigStaticDataList.Find(r => r.Id == task.RewardId).SoftAmount;
+            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+            tap();
+            tap();
+            Assert.DoesNotContain(task, GameDataManager.Instance.DailyTasksOfPlayer.CurrentDailyTasks);
+            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == soft + reward, 300));
+            for (int i = 0; i < 3; i++)
+                tap();
+            BoosterStaticData cannonball = GameDataManager.Instance.BoostersDataList.Find(b => b.BoosterType == BoosterType.BOOSTER_TYPE_1_CANNONBALL);
+            string boosterLabel = ItemDatabase.Instance.GetBoosterItemsList().Find(b => b.BoosterType == BoosterType.BOOSTER_TYPE_1_CANNONBALL).label;
+            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.GetAmountOfItemsPlayerHas(boosterLabel) == cannonball.Pack1Quantity, 300));
+
+            // The team panel's boosters button, then the booster dragged into the first slot.
+            tap();
+            Assert.True(menu.TeamWidget.IsOpened);
+            menu.BoostersWidget.OpenClicked();
+            Assert.True(reaches(25));
+            EngineLoop.RunFrames(3);
+            BoosterCardView booster = menu.BoostersWidget.GetComponentsInChildren<BoosterCardView>().First(b => b.Data.BoosterType == BoosterType.BOOSTER_TYPE_1_CANNONBALL);
+            Image slot = ((BoosterSelectionWidgetButton)Get(Get(menu.BoostersWidget, "boostersController"), "selectedBoosters")).IconList[0];
+            var drag = booster.Icon.GetComponent<ImageDrag>();
+            var drop = new UnityEngine.EventSystems.PointerEventData(null) { position = slot.transform.position };
+            drag.OnBeginDrag(drop);
+            drag.OnEndDrag(drop);
+            Assert.True(reaches(26));
+            tap();
+
+            // The tutorial is over, and stays so.
+            Assert.False(TutorialController.IsMandatoryTutorialInProgress());
+            Assert.Equal((int)GlobalTutorialStep.END, PlayerProfile.Instance.GetTutorialStep());
+            Assert.True(PlayerProfile.Instance.GetTutorialFinishTicks() > 0);
+            EngineLoop.RunFrames(60);
+            Restart();
+            Assert.Equal((int)GlobalTutorialStep.END, PlayerProfile.Instance.GetTutorialStep());
+            Assert.Equal(BoosterType.BOOSTER_TYPE_1_CANNONBALL, PlayerProfile.Instance.GetSelectedBooster(1));
         }
     }
 }
