@@ -220,12 +220,17 @@ namespace Game.Tests
             Assert.True(first.TutorialActive);
             TutorialResultsPopup results = menu.TutorialController.TutorialResultsPopup;
             Assert.True(results.gameObject.activeSelf);
+            // Its continue gives the reward (with no reward settings on the server, 500 coins and 5
+            // XP) and moves the saved step on.
             int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+            int xp = GameDataManager.Instance.PlayerStateData.XP;
             results.CustomClose();
             Assert.True(EngineLoop.RunUntil(() => !results.gameObject.activeSelf, 300));
             Assert.Equal((int)GlobalTutorialStep.OUTGAME_I, PlayerProfile.Instance.GetTutorialStep());
             Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == soft + 500, 300));
+            Assert.Equal(xp + 5, GameDataManager.Instance.PlayerStateData.XP);
 
+            // The team panel, then taps on the steps' panels to the first stage.
             Assert.True(menu.TeamWidget.IsOpened);
             first.Next();
             first.Next();
@@ -240,7 +245,7 @@ namespace Game.Tests
             // The second tutorial race opens without the welcome intro.
             Assert.False(TutorialCanvas().gameObject.activeSelf);
         }
-    
+
         // After the second in-race tutorial: the career, the stages screen with its recommendations,
         // the shop's small pack free, a rider of it swapped in from the team panel, then the first
         // stage with that team; its end loads the third in-race tutorial.
@@ -255,6 +260,8 @@ namespace Game.Tests
             EngineLoop.RunFrames(3);
             var second = (SecondOutgameTutorialScenario)menu.TutorialController.ListTutorial[1];
             Assert.Equal(0, second.CurrentStep);
+            // Taps on the steps' panels: the career, its first stage and the stage's
+            // recommendations, then the store.
             second.Next();
             Assert.True(EngineLoop.RunUntil(() => menu.currentScreen == menu.CareerScreen, 300));
             second.Next();
@@ -276,6 +283,7 @@ namespace Game.Tests
             second.GetNeededCyclist();
             PackOpenModalController opened = ScreenManager.Instance.PackOpenModal;
             Assert.True(EngineLoop.RunUntil(() => opened.gameObject.activeSelf, 300));
+            Assert.Equal(TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_SMALL_SHOP_PACK"), opened.Title.text);
             CyclistStaticData received = ((ShopPackReward)Get(opened, "packReward")).cyclistData;
             Assert.Equal(LeagueCategory.SILVER, received.LeagueLevel);
             Assert.Equal(CyclistType.SPRINTER, received.Type);
@@ -288,10 +296,11 @@ namespace Game.Tests
             team.cardList[0].actionButton.onClick.Invoke();
             Assert.True(EngineLoop.RunUntil(() => second.CurrentStep == 9, 300));
             team.replacmentController.scroller.cardPrefabList.Select(c => c.GetComponent<CyclistCardView>())
-                .First(c => c.cyclistModel != null && c.cyclistModel.StaticData.CyclistId == received.CyclistId).actionButton.onClick.Invoke();
+                .First(c => c != null && c.cyclistModel != null && c.cyclistModel.StaticData.CyclistId == received.CyclistId).actionButton.onClick.Invoke();
             Assert.True(EngineLoop.RunUntil(() => second.CurrentStep == 10, 300));
             second.ConfirmReplacement();
             Assert.True(EngineLoop.RunUntil(() => second.CurrentStep == 11, 300));
+            // The stage again, then the tap to ride.
             second.Next();
             // The stage's team, before the race.
             Assert.True(EngineLoop.RunUntil(() => menu.currentScreen == menu.StageScreen && ((StagesScreen)menu.StageScreen).draggedPanel.GetCurrentID() == 1, 600));
@@ -304,7 +313,7 @@ namespace Game.Tests
             Assert.Contains(received.CyclistId, competition.PlayerTeam.Cyclists.Select(c => c.StaticData.CyclistId));
             Assert.All(competition.PlayerTeam.Cyclists, c => Assert.Contains(c.StaticData.CyclistId, PlayerInventory.Instance.BoughtCyclistsIds));
         }
-    
+
         // The gameplay scene's tutorial canvas: one step panel a step of each in-race tutorial (10, 16
         // and 26), the first of the first tutorial holding the welcome intro.
         static WelcomeScreen TutorialCanvas()
@@ -376,7 +385,7 @@ namespace Game.Tests
             Assert.Equal((int)GlobalTutorialStep.OUTGAME_I_RESULT_SCREEN, PlayerProfile.Instance.GetTutorialStep());
             Assert.Equal(Globals.OUTGAME_SCENE_NAME, SceneManager.GetActiveScene().name);
         }
-    
+
         // A player who reaches the staff's level gets the staff table tutorial on the team screen:
         // its box moves on with taps but not on the step that needs the manager's upgrade, which
         // the manager's free upgrade then ends; the finished tutorial is kept.
@@ -420,7 +429,7 @@ namespace Game.Tests
             Assert.Null(GameDataManager.Instance.TutorialState.GetTutorialOfTypeIfNotFinished(TutorialType.STAFF));
             Assert.False(TeamManagmentScreen.TriggerStaffTutorialIfNeeded());
         }
-    
+
         // After the third in-race tutorial: the daily task, a rider's training, a bike part and an
         // action, each sped up, the task's reward, a free booster put in its slot; the tutorial
         // then ends for good.
