@@ -21,12 +21,13 @@ public class ModalManager : MonoBehaviour
 		}
 	}
 
-	// The screen manager wakes every modal as the scene starts; those not opened since are hidden.
+	// The menu's screen manager wakes every modal as the scene starts; those not opened since are
+	// hidden. A scene without it (the start's consent gate) shows what it switches on itself.
 	void Start()
 	{
 		foreach (AbstractModalController modal in modals)
 		{
-			if (modal != null && !modal.IsStillOpen())
+			if (modal != null && ScreenManager.Instance as TDFScreenManager != null && !modal.IsStillOpen())
 			{
 				modal.gameObject.SetActive(false);
 			}

@@ -233,6 +233,7 @@ namespace Game.Tests
             ChangeCardsModalController change = menu.ChangeCardsModal;
             Assert.True(change.IsStillOpen());
             Assert.Equal(7, change.toChange.cyclistModel.StaticData.CyclistId);
+            EngineLoop.RunFrames(1);
             change.confirmButton.onClick.Invoke();
 
             List<int> after = before.ToList();
