@@ -151,6 +151,21 @@ namespace Game.Tests
             return screens;
         }
 
+        // The menu scene's screen manager on its main screen (inactive until the caller has added
+        // the rest), with the wheel of fortune, the loading screen and the fade its start reads.
+        public static TDFScreenManager MenuScreens(GameObject menu)
+        {
+            var manager = menu.AddComponent<TDFScreenManager>();
+            manager.screenList = new AbstractScreen[0];
+            manager.currentScreen = manager.MainScreen = Screen<AbstractScreen>(menu, "MainScreen");
+            GameObject wheel = Child(menu, "WheelOfFortuneScreen");
+            wheel.AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
+            Fill(manager.WheelOfFortuneScreen = wheel.AddComponent<WheelOfFortuneScreen>());
+            manager.LoadingScreen = new GameObject("Loading");
+            manager.AnimatorFade = menu.AddComponent<Animator>();
+            return manager;
+        }
+
         // The main screen's daily rewards (not yet set up) and their claim modal, each listing the
         // seven days, and the screens and popups a claim reaches.
         public static DailyRewardsContainer DailyRewards()

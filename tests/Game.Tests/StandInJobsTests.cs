@@ -108,13 +108,7 @@ namespace Game.Tests
             Modal<AbstractModalController>("NoInternetModal");
             var menu = new GameObject("ScreenManager");
             menu.SetActive(false);
-            var manager = menu.AddComponent<TDFScreenManager>();
-            manager.screenList = new AbstractScreen[0];
-            manager.currentScreen = manager.MainScreen = Screen<AbstractScreen>(menu, "MainScreen");
-            var wheel = new GameObject("WheelOfFortuneScreen");
-            wheel.transform.SetParent(menu.transform);
-            wheel.AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
-            Fill(manager.WheelOfFortuneScreen = wheel.AddComponent<Selrolor.TdF.WheelOfFortuneScreen>());
+            var manager = MenuScreens(menu);
             Screen<TransitionScreen>(menu, "Transition");
             Screen<InteractiveElement>(menu, "Panel");
             Fill(manager.ShopScreen = Screen<ShopScreen>(menu, "ShopScreen"));
@@ -122,8 +116,6 @@ namespace Game.Tests
             manager.TeamManagment = Screen<AbstractScreen>(menu, "TeamManagement");
             Fill(manager.topUI = Screen<MainHUD>(menu, "TopUI"));
             manager.TutorialController = Screen<TutorialController>(menu, "Tutorial");
-            manager.LoadingScreen = new GameObject("Loading");
-            manager.AnimatorFade = menu.AddComponent<Animator>();
             Fill(manager.TeamWidget = Screen<TeamSelectionWidget>(menu, "TeamWidget"));
             CardsScroller riders = TeamOf(manager).replacmentController.scroller;
             Fill(riders);

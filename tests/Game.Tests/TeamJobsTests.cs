@@ -119,12 +119,7 @@ namespace Game.Tests
             Modal<UpgradePopup>("UpgradePopupModal");
             Modal<NotEnoughCashModalController>("NotEnoughCashModal");
             var menu = Inactive("ScreenManager");
-            var manager = menu.AddComponent<TDFScreenManager>();
-            manager.screenList = new AbstractScreen[0];
-            manager.currentScreen = manager.MainScreen = Screen<AbstractScreen>(menu, "MainScreen");
-            var wheel = Child(menu, "WheelOfFortuneScreen");
-            wheel.AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
-            Fill(manager.WheelOfFortuneScreen = wheel.AddComponent<WheelOfFortuneScreen>());
+            var manager = MenuScreens(menu);
             Fill(manager.ShopScreen = Child<ShopScreen>(Inactive("ShopScreen"), "Shop"));
             Fill(manager.CyclistDetailScreen = Screen<CyclistDetailScreen>(menu, "CyclistDetailScreen"));
             SetField(manager.CyclistDetailScreen, "cyclistCardPrefab", Card());
@@ -132,8 +127,6 @@ namespace Game.Tests
             manager.TeamManagment = TeamScreen(menu);
             Fill(manager.topUI = Screen<MainHUD>(menu, "TopUI"));
             manager.TutorialController = Fill(Screen<TutorialController>(menu, "Tutorial"));
-            manager.LoadingScreen = new GameObject("Loading");
-            manager.AnimatorFade = menu.AddComponent<Animator>();
             manager.TeamWidget = Screen<TeamSelectionWidget>(menu, "TeamWidget");
             SetField(manager.TeamWidget, "teamController", TeamPanel(manager.TeamWidget.gameObject, false));
             Fill(manager.TeamWidget);

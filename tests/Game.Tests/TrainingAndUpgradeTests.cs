@@ -75,19 +75,12 @@ namespace Game.Tests
             // The modals stand under the screen manager, which switches them on once and off again.
             var menu = Inactive("ScreenManager");
             Modals().transform.SetParent(menu.transform);
-            var manager = menu.AddComponent<TDFScreenManager>();
-            manager.screenList = new AbstractScreen[0];
-            manager.currentScreen = manager.MainScreen = Screen<AbstractScreen>(menu, "MainScreen");
-            var wheel = Child(menu, "WheelOfFortuneScreen");
-            wheel.AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
-            Fill(manager.WheelOfFortuneScreen = wheel.AddComponent<WheelOfFortuneScreen>());
+            var manager = MenuScreens(menu);
             Screen<TransitionScreen>(menu, "Transition");
             Screen<InteractiveElement>(menu, "Panel");
             manager.TeamManagment = TeamManagement(menu);
             Fill(manager.topUI = Screen<OutgameTopUIController>(menu, "TopUI"));
             manager.TutorialController = Screen<TutorialController>(menu, "Tutorial");
-            manager.LoadingScreen = new GameObject("Loading");
-            manager.AnimatorFade = menu.AddComponent<Animator>();
             Fill(manager.TeamWidget = Screen<TeamSelectionWidget>(menu, "TeamWidget"));
             ((TeamController)Get(manager.TeamWidget, "teamController")).replacmentController.scroller.cardPrefab = Prefab<CyclistCardView>("CyclistCard");
             Fill(manager.BoostersWidget = Screen<BoosterSelectionWidget>(menu, "BoostersWidget"));

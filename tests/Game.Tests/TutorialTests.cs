@@ -177,15 +177,8 @@ namespace Game.Tests
             Modal<PackOpenModalController>("PackOpenModal");
             Modal<ChangeCardsModalController>("ChangeCardsModal").PrefabCard = Card();
             GameObject menu = Inactive("ScreenManager");
-            var manager = menu.AddComponent<TDFScreenManager>();
-            manager.screenList = new AbstractScreen[0];
-            manager.currentScreen = manager.MainScreen = Screen<AbstractScreen>(menu, "MainScreen");
-            var wheel = Child(menu, "WheelOfFortuneScreen");
-            wheel.AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
-            Fill(manager.WheelOfFortuneScreen = wheel.AddComponent<Selrolor.TdF.WheelOfFortuneScreen>());
+            var manager = MenuScreens(menu);
             Fill(manager.topUI = Screen<OutgameTopUIController>(menu, "TopUI"));
-            manager.LoadingScreen = new GameObject("Loading");
-            manager.AnimatorFade = menu.AddComponent<Animator>();
             // The team panel, closed: hidden until opened.
             manager.TeamWidget = Screen<TeamSelectionWidget>(menu, "TeamWidget");
             manager.TeamWidget.gameObject.SetActive(false);
