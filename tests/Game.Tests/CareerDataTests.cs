@@ -161,8 +161,9 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
     
-        // At launch the starter promotion is offered at the new player's tier (5) and shown; bought,
-        // its contents are given without taking any cash, and the purchase stays in its history.
+        // At launch the starter promotion is offered at the new player's tier (5) and shown; the
+        // store refusing, nothing is given; bought, its contents are given without taking any cash,
+        // and the purchase stays in its history.
         [Fact]
         public void APromotionIsTriggeredShownBoughtAndKeptInHistory()
         {
@@ -178,13 +179,22 @@ namespace Game.Tests
             Assert.Equal(1, offered.StaticData.Id);
             Assert.True(popup.gameObject.activeSelf);
 
+            // Refused by the store, it gives nothing; paid, its contents once (its package adds
+            // nothing of its own).
             int soft = PlayerInventory.Instance.SoftCurrencyAmount;
             int hard = PlayerInventory.Instance.HardCurrencyAmount;
+            popup.ConfirmTapped();
+            EngineLoop.RunFrames(30);
+            LoadInventory();
+            Assert.Equal(0, GameDataManager.Instance.PromotionHistory.GetAmountOfBoughtPromotion(offered.StaticData.Type));
+            Assert.Equal(soft, PlayerInventory.Instance.SoftCurrencyAmount);
+            Assert.Equal(hard, PlayerInventory.Instance.HardCurrencyAmount);
             UnityEngine.Purchasing.StandInStore.NextPurchaseSucceeds = true;
             popup.ConfirmTapped();
             Assert.True(EngineLoop.RunUntil(() => GameDataManager.Instance.PromotionHistory.GetAmountOfBoughtPromotion(offered.StaticData.Type) == 1, 600));
-            Assert.True(PlayerInventory.Instance.SoftCurrencyAmount >= soft + offered.StaticData.SoftCurrencyToGive);
-            Assert.True(PlayerInventory.Instance.HardCurrencyAmount >= hard + offered.StaticData.HardCurrencyToGive);
+            LoadInventory();
+            Assert.Equal(soft + offered.StaticData.SoftCurrencyToGive, PlayerInventory.Instance.SoftCurrencyAmount);
+            Assert.Equal(hard + offered.StaticData.HardCurrencyToGive, PlayerInventory.Instance.HardCurrencyAmount);
 
             // The history is saved in the profile: a new load finds the purchase.
             PlayerProfile.Instance.LoadPromotionHistoryData();

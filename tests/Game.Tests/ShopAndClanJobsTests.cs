@@ -101,33 +101,6 @@ namespace Game.Tests
             Assert.True(card.AquiredButton.activeSelf);
         }
 
-        // The starter promotion, priced as a store purchase: refused by the store it gives nothing;
-        // paid, it gives its contents once (its package adds nothing of its own).
-        [Fact]
-        public void AStorePricedPromotionGivesNothingWhenRefusedAndItsContentsOnceWhenPaid()
-        {
-            Menu();
-            var promotion = new PromotionData();
-            Assert.True(promotion.StartPromotion(1, save: false));
-            int soft = PlayerInventory.Instance.SoftCurrencyAmount;
-            int hard = PlayerInventory.Instance.HardCurrencyAmount;
-
-            bool closed = false;
-            promotion.PurchaseConfirmed(() => closed = true, true);
-            EngineLoop.RunFrames(30);
-            Assert.False(closed);
-            LoadInventory();
-            Assert.Equal(soft, PlayerInventory.Instance.SoftCurrencyAmount);
-            Assert.Equal(hard, PlayerInventory.Instance.HardCurrencyAmount);
-
-            StandInStore.NextPurchaseSucceeds = true;
-            promotion.PurchaseConfirmed(() => closed = true, true);
-            Assert.True(EngineLoop.RunUntil(() => closed, 600));
-            LoadInventory();
-            Assert.Equal(soft + promotion.StaticData.SoftCurrencyToGive, PlayerInventory.Instance.SoftCurrencyAmount);
-            Assert.Equal(hard + promotion.StaticData.HardCurrencyToGive, PlayerInventory.Instance.HardCurrencyAmount);
-        }
-
         // A club member buys the club promotion from the chat's offer: paid in the store, the buyer
         // gets its contents.
         [Fact]
