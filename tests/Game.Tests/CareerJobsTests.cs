@@ -319,6 +319,7 @@ namespace Game.Tests
                 CareerTweetModal tweets = ((TDFScreenManager)ScreenManager.Instance).CareerTweetModal;
                 Assert.True(EngineLoop.RunUntil(tweets.IsStillOpen, 300));
                 Assert.StartsWith(text + "\n", Text(Get(tweets, "firstTweetPanel"), "tweetMessage"));
+                Assert.Contains(Text(Get(tweets, "firstTweetPanel"), "tweetAuthorLink"), new[] { "@CyclingFan", "@RoadNews" });
             }
             EngineLoop.Reset();
         }
