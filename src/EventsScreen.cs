@@ -2,13 +2,17 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The events hub: the daily challenge, the pack event and the bike parts event side by side in a
-/// scroll. A redirect can ask it to open scrolled to one of them.
+/// The events hub: the daily challenge, the weekly and one-day events, the pack event and the bike
+/// parts event side by side in a scroll. A redirect can ask it to open scrolled to one of them.
 /// </summary>
 public class EventsScreen : AbstractScreen
 {
 	[SerializeField]
 	private DailyChallengeController dailyChallengeController;
+	[SerializeField]
+	private WeeklyEventController weeklyEventController;
+	[SerializeField]
+	private WeeklyEventController oneDayEventController;
 	[SerializeField]
 	private ScrollRect scroll;
 	[SerializeField]
@@ -25,6 +29,7 @@ public class EventsScreen : AbstractScreen
 	public override void TransitionIn()
 	{
 		SetupDailyChallenge();
+		SetupWeeklyEvents();
 		if (ScrollToDailyChallengeWindow)
 		{
 			ScrollTo(dailyChallengeWindow);
@@ -59,6 +64,26 @@ public class EventsScreen : AbstractScreen
 		{
 			dailyChallengeController.Setup(OpenDailyChallengeScreen, RefreshTopUI);
 		}
+	}
+
+	// Each window opens the events' screen set up for its type, as the redirect after its race does.
+	private void SetupWeeklyEvents()
+	{
+		if (weeklyEventController != null)
+		{
+			weeklyEventController.Setup(TournamentType.STANDARD, OpenWeeklyEventScreen, RefreshTopUI);
+		}
+		if (oneDayEventController != null)
+		{
+			oneDayEventController.Setup(TournamentType.ONE_DAY_EVENT, OpenWeeklyEventScreen, RefreshTopUI);
+		}
+	}
+
+	private void OpenWeeklyEventScreen(TournamentType type)
+	{
+		TDFScreenManager screens = ScreenManager.Instance as TDFScreenManager;
+		(screens.WeeklyEventScreen as WeeklyScreen).Setup(type);
+		screens.Change(screens.WeeklyEventScreen);
 	}
 
 	private void OpenDailyChallengeScreen()

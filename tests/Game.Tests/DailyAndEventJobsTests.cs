@@ -171,7 +171,8 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => weekly.YellowScore == 1 && weekly.GreenScore == 20 && weekly.PolkaScore == 5, 300));
             Clock.Pass(weekly.StaticData.EndTime.AddMinutes(16) - ServerTime.Now);
 
-            WeeklyEventController window = EventScreens.WeeklyWindow(TournamentType.STANDARD, screens, EventScreens.Weekly(screens));
+            EventScreens.Weekly(screens);
+            WeeklyEventController window = EventScreens.WeeklyWindow(TournamentType.STANDARD);
             WeeklyEventClaimRewardScreen claim = window.ClaimRewards_LVL1;
             Assert.True(EngineLoop.RunUntil(() => claim.ClaimButtonText.transform.parent.GetComponent<Button>().interactable, 300));
             Assert.True(claim.gameObject.activeSelf);
@@ -194,7 +195,7 @@ namespace Game.Tests
         {
             TDFScreenManager screens = Menu();
             WeeklyScreen screen = EventScreens.Weekly(screens);
-            EventScreens.WeeklyWindow(TournamentType.ONE_DAY_EVENT, screens, screen).GoToLVL2();
+            EventScreens.WeeklyWindow(TournamentType.ONE_DAY_EVENT).GoToLVL2();
             Assert.True(EngineLoop.RunUntil(() => screens.currentScreen == screen, 300));
             MultiEventData oneDay = Multiplayer.MultiEventsData[TournamentType.ONE_DAY_EVENT];
             Assert.Contains(oneDay.StaticData, GameDataManager.Instance.OneDayEventsStaticDataList);
@@ -406,16 +407,19 @@ namespace Game.Tests
             return screen;
         }
 
-        // The main screen's window of a weekly or one-day event, set up for its type (nothing in
-        // the code sets it up): its second level is the events' screen, set up for the type as
-        // the redirect after a race sets it up.
-        public static WeeklyEventController WeeklyWindow(TournamentType type, TDFScreenManager screens, WeeklyScreen screen)
+        // The events hub's window of a weekly or one-day event, set up by the hub as it opens: its
+        // second level is the events' screen (Weekly) set up for the type.
+        public static WeeklyEventController WeeklyWindow(TournamentType type)
         {
-            GameObject canvas = Inactive("MainCanvas");
-            var window = Fill(Child<WeeklyEventController>(canvas, "WeeklyEventWindow"));
+            GameObject canvas = Inactive("EventsCanvas");
+            EventsScreen hub = Screen<EventsScreen>(canvas, "EventsScreen");
+            string field = type == TournamentType.STANDARD ? "weeklyEventController" : "oneDayEventController";
+            var window = Fill(Child<WeeklyEventController>(hub.gameObject, "WeeklyEventWindow"));
             window.ClaimRewards_LVL1.ClaimButtonText.transform.parent.gameObject.AddComponent<Button>();
-            window.Setup(type, t => { screen.Setup(t); screens.Change(screen); }, () => { });
+            SetField(hub, field, window);
+            Fill(hub);
             canvas.SetActive(true);
+            hub.TransitionIn();
             return window;
         }
 

@@ -36,7 +36,7 @@ namespace Game.Tests
             // its boards, listed in its ranking.
             TDFScreenManager screens = Menu();
             WeeklyScreen screen = EventScreens.Weekly(screens);
-            EventScreens.WeeklyWindow(TournamentType.STANDARD, screens, screen).GoToLVL2();
+            EventScreens.WeeklyWindow(TournamentType.STANDARD).GoToLVL2();
             Assert.True(EngineLoop.RunUntil(() => screens.currentScreen == screen, 300));
             MultiEventData weekly = Multiplayer.MultiEventsData[TournamentType.STANDARD];
             Assert.True(weekly.IsStarted);
