@@ -44,25 +44,34 @@ namespace Game.Tests
             screenManager.ShopScreen = Fill(Child<ShopScreen>(screens, "ShopScreen"));
             Fill(screenManager);
 
-            Modal<BuyShopPackModalController>("BuyShopPackModal");
-            Modal<PackOpenModalController>("PackOpenModal");
+            // The bike-parts packs' level rows (three levels above their labels) are left out; the
+            // pack-open modal holds a card for each kind of reward.
+            Modal<BuyShopPackModalController>("BuyShopPackModal").SpecificLevelOfBikePartsAmountLabels.Clear();
+            PackOpenModalController opening = Modal<PackOpenModalController>("PackOpenModal");
+            opening.RewardCards.RemoveRange(3, opening.RewardCards.Count - 3);
             return screenManager;
+        }
+
+        // The shop's packs page, its cards built from the shop's packs.
+        static PacksController PacksPage(ShopScreen shop)
+        {
+            GameObject page = Inactive("Packs");
+            var packs = page.AddComponent<PacksController>();
+            packs.cardPrefab = Fill(Child<ShopPackCardView>(page, "PackCard"));
+            packs.cardsContainer = Child<RectTransform>(page, "Cards");
+            packs.cardsList = new List<ShopPackCardView>();
+            packs.shopScreen = shop;
+            shop.packsController = packs;
+            page.SetActive(true);
+            EngineLoop.RunFrames(2);
+            return packs;
         }
 
         [Fact]
         public void ThePackCardsAreBuiltAndAPackBoughtWithCoinsLandsInTheInventory()
         {
             Grant(new ItemsCollection { { "C_SOFT", 1000 } });
-            var shop = (ShopScreen)MenuScene().ShopScreen;
-            GameObject packsObject = Inactive("Packs");
-            var packs = packsObject.AddComponent<PacksController>();
-            packs.cardPrefab = Fill(Child<ShopPackCardView>(packsObject, "PackCard"));
-            packs.cardsContainer = Child<RectTransform>(packsObject, "Cards");
-            packs.cardsList = new List<ShopPackCardView>();
-            packs.shopScreen = shop;
-            shop.packsController = packs;
-            packsObject.SetActive(true);
-            EngineLoop.RunFrames(2);
+            PacksController packs = PacksPage((ShopScreen)MenuScene().ShopScreen);
 
             // The four packs shown in the shop, each with its coin reward.
             Assert.Equal(4, packs.cardsList.Count);
@@ -73,6 +82,44 @@ namespace Game.Tests
             ScreenManager.Instance.BuyShopPackModal.onConfirm();
             Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.BoughtCyclistsIds.Count == 6, 300));
             Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount >= 100 && PlayerInventory.Instance.SoftCurrencyAmount <= 400, 300));
+        }
+
+        // A pack for cash: tapped without the cash it opens the not-enough-cash popup; bought, the
+        // pack-open modal shows its cards face down, and its confirm comes only once each card is
+        // revealed; the rider drawn is the player's.
+        [Fact]
+        public void ABoughtPackIsRevealedCardByCardThenConfirmed()
+        {
+            NotEnoughCashModalController notEnough = Modal<NotEnoughCashModalController>("NotEnoughCashModal");
+            PacksController packs = PacksPage((ShopScreen)MenuScene().ShopScreen);
+            PackOpenModalController opening = ScreenManager.Instance.PackOpenModal;
+            ShopPackCardView silver = packs.cardsList.Find(c => c.ShopPackItem.NameLocId == "I_ShopPack_Silver");
+
+            silver.onConfirm();
+            Assert.True(notEnough.gameObject.activeSelf);
+            Assert.False(ScreenManager.Instance.BuyShopPackModal.gameObject.activeSelf);
+
+            Grant(new ItemsCollection { { "C_HARD", 30 } });
+            int riders = PlayerInventory.Instance.BoughtCyclistsIds.Count;
+            silver.onConfirm();
+            ScreenManager.Instance.BuyShopPackModal.onConfirm();
+            Assert.True(EngineLoop.RunUntil(() => opening.gameObject.activeSelf, 300));
+            Assert.Equal("Silver pack", opening.Title.text);
+            var shown = opening.RewardCards.Where(c => c.GameObject.activeSelf).ToList();
+            foreach (ShopPackRewardCardView card in shown)
+            {
+                Assert.False(opening.confirmButton.gameObject.activeSelf);
+                card.OnCardClick();
+            }
+            Assert.True(opening.confirmButton.gameObject.activeSelf);
+            ShopPackRewardCardView rider = opening.RewardCards[(int)ShopPackRewardCardView.RewardCardViewType.Cyclist];
+            Assert.True(EngineLoop.RunUntil(() => rider.CyclistCardParent.activeSelf, 120));
+            Assert.Equal(riders + 1, PlayerInventory.Instance.BoughtCyclistsIds.Count);
+            Assert.Contains(rider.cardView.cyclistModel.StaticData.CyclistId, PlayerInventory.Instance.BoughtCyclistsIds);
+            LoadInventory();
+            Assert.Equal(0, PlayerInventory.Instance.HardCurrencyAmount);
+            opening.onConfirm();
+            Assert.True(EngineLoop.RunUntil(() => !opening.gameObject.activeSelf, 120));
         }
 
         // The day's free spin lands on the pack's slice (its draw set so); the claim gives the pack.

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Selrolor.FenvaLin;
 using Selrolor.Playlive.Entities;
@@ -14,7 +13,7 @@ using static StartScene;
 namespace Game.Tests
 {
     /// <summary>
-    /// Stamina bought in the shop (for cash or a watched ad) and a bought pack opened card by card.
+    /// Stamina bought in the shop, for cash or a watched ad.
     /// </summary>
     [Collection("Engine")]
     public class ShopJobsTests : IDisposable
@@ -88,60 +87,6 @@ namespace Game.Tests
             ScreenManager.Instance.StaminaOfferModal.Setup();
             offer.OnWatchRewardedVideoClicked();
             Assert.Equal(stamina + 4, Stamina);
-        }
-
-        // A pack for cash: tapped without the cash it opens the not-enough-cash popup; bought, the
-        // pack-open modal shows its cards face down, and its confirm comes only once each card is
-        // revealed; the rider drawn is the player's.
-        [Fact]
-        public void ABoughtPackIsRevealedCardByCardThenConfirmed()
-        {
-            GameObject menu = Inactive("ScreenManager");
-            var screens = menu.AddComponent<TDFScreenManager>();
-            ScreenManager.Instance = screens;
-            var shop = (ShopScreen)(screens.ShopScreen = Fill(Child<ShopScreen>(menu, "ShopScreen")));
-            Fill(screens);
-            NotEnoughCashModalController notEnough = Modal<NotEnoughCashModalController>("NotEnoughCashModal");
-            // The bike-parts packs' level rows (three levels above their labels) are left out.
-            Modal<BuyShopPackModalController>("BuyShopPackModal").SpecificLevelOfBikePartsAmountLabels.Clear();
-            PackOpenModalController opening = Modal<PackOpenModalController>("PackOpenModal");
-            opening.RewardCards.RemoveRange(3, opening.RewardCards.Count - 3);
-            GameObject page = Inactive("Packs");
-            var packs = page.AddComponent<PacksController>();
-            packs.cardPrefab = Fill(Child<ShopPackCardView>(page, "PackCard"));
-            packs.cardsContainer = Child<RectTransform>(page, "Cards");
-            packs.cardsList = new List<ShopPackCardView>();
-            packs.shopScreen = shop;
-            shop.packsController = packs;
-            page.SetActive(true);
-            EngineLoop.RunFrames(2);
-            ShopPackCardView silver = packs.cardsList.Find(c => c.ShopPackItem.NameLocId == "I_ShopPack_Silver");
-
-            silver.onConfirm();
-            Assert.True(notEnough.gameObject.activeSelf);
-            Assert.False(ScreenManager.Instance.BuyShopPackModal.gameObject.activeSelf);
-
-            Grant(new ItemsCollection { { "C_HARD", 30 } });
-            int riders = PlayerInventory.Instance.BoughtCyclistsIds.Count;
-            silver.onConfirm();
-            ScreenManager.Instance.BuyShopPackModal.onConfirm();
-            Assert.True(EngineLoop.RunUntil(() => opening.gameObject.activeSelf, 300));
-            Assert.Equal("Silver pack", opening.Title.text);
-            var shown = opening.RewardCards.Where(c => c.GameObject.activeSelf).ToList();
-            foreach (ShopPackRewardCardView card in shown)
-            {
-                Assert.False(opening.confirmButton.gameObject.activeSelf);
-                card.OnCardClick();
-            }
-            Assert.True(opening.confirmButton.gameObject.activeSelf);
-            ShopPackRewardCardView rider = opening.RewardCards[(int)ShopPackRewardCardView.RewardCardViewType.Cyclist];
-            Assert.True(EngineLoop.RunUntil(() => rider.CyclistCardParent.activeSelf, 120));
-            Assert.Equal(riders + 1, PlayerInventory.Instance.BoughtCyclistsIds.Count);
-            Assert.Contains(rider.cardView.cyclistModel.StaticData.CyclistId, PlayerInventory.Instance.BoughtCyclistsIds);
-            LoadInventory();
-            Assert.Equal(0, PlayerInventory.Instance.HardCurrencyAmount);
-            opening.onConfirm();
-            Assert.True(EngineLoop.RunUntil(() => !opening.gameObject.activeSelf, 120));
         }
     }
 }
