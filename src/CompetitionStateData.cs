@@ -245,9 +245,8 @@ public class CompetitionStateData
             int index = EtapesDataList.IndexOf(etape);
             CurrentEtapeId = index >= 0 && index + 1 < EtapesDataList.Count ? EtapesDataList[index + 1].StaticData.EtapeId : -1L;
             EnergyPointsAvailable += Globals.OVERNIGHT_RECOVERY_ENERGY_POINTS_FOR_WHOLE_TEAM;
-            EtapeData next = EtapesDataList.Find(e => e.StaticData.EtapeId == CurrentEtapeId);
-            if (next != null)
-                SpendOvernightRecovery(next);
+            if (CurrentEtapeId != -1L)
+                SpendOvernightRecovery(EtapesDataList[index + 1]);
             if (CurrentEtapeId == -1L && PlayerTeam != null)
                 CompetitionFinished();
         }

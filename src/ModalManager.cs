@@ -25,9 +25,13 @@ public class ModalManager : MonoBehaviour
 	// hidden. A scene without it (the start's consent gate) shows what it switches on itself.
 	void Start()
 	{
+		if (ScreenManager.Instance as TDFScreenManager == null)
+		{
+			return;
+		}
 		foreach (AbstractModalController modal in modals)
 		{
-			if (modal != null && ScreenManager.Instance as TDFScreenManager != null && !modal.IsStillOpen())
+			if (modal != null && !modal.IsStillOpen())
 			{
 				modal.gameObject.SetActive(false);
 			}
