@@ -78,11 +78,6 @@ namespace Game.Tests
             return screens;
         }
 
-        static TextMeshProUGUI Label(Component owner, string field)
-        {
-            return (TextMeshProUGUI)Get(owner, field);
-        }
-
         // The top bar shows both currencies, shortened past 10000; its burger opens the options
         // and, as a back button there, returns to the main screen.
         [Fact]

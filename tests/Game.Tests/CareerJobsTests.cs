@@ -22,12 +22,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class CareerJobsTests
     {
-        // A rider card as its prefab holds it.
-        static GameObject Card()
-        {
-            return Fill(Child<CyclistCardView>(Inactive("Prefabs"), "CyclistCard")).gameObject;
-        }
-
         // A part of the scene that stays closed (inactive) until the player opens it.
         static T Closed<T>(string name) where T : Component
         {
@@ -146,11 +140,6 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => stages.bottomButtonsList.Count == 4, 300));
             EngineLoop.RunFrames(150);
             return stages;
-        }
-
-        static string Text(object view, string label)
-        {
-            return ((TextMeshProUGUI)Get(view, label)).text;
         }
 
         // The stages screen opened on 1001: its four stages by their buttons, the first open, the

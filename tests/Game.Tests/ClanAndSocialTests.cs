@@ -38,14 +38,6 @@ namespace Game.Tests
             GameCenterPlatform.SetStandInUser(null, null);
         }
 
-        static IRequest<T> Send<T>(IRequest<T> request)
-        {
-            PlayliveCoroutineHandler.Instance.StartCoroutine(request.Send());
-            Assert.True(EngineLoop.RunUntil(() => request.IsFinished, 300));
-            Assert.True(request.IsSuccessful, request.Error?.ToString());
-            return request;
-        }
-
         // The start logs the player in and loads his profile.
         static string StartedPlayer()
         {

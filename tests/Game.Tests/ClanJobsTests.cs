@@ -40,14 +40,6 @@ namespace Game.Tests
             ClanSystem.ClearCurrentView();
         }
 
-        static IRequest<T> Send<T>(IRequest<T> request)
-        {
-            PlayliveCoroutineHandler.Instance.StartCoroutine(request.Send());
-            Assert.True(EngineLoop.RunUntil(() => request.IsFinished, 300));
-            Assert.True(request.IsSuccessful, request.Error?.ToString());
-            return request;
-        }
-
         // Another player, with a clan of his own made as the game's clan creation makes it.
         static string OthersClan(string owner, string name, int requiredTrophies = 0, string location = "fr")
         {
@@ -181,11 +173,6 @@ namespace Game.Tests
             return ((GameObject)Get(screen, field)).GetComponent<T>();
         }
 
-        static string Text(object view, string field)
-        {
-            return ((TextMeshProUGUI)Get(view, field)).text;
-        }
-
         // The clans the list shows, by name.
         static string[] Listed(ClanListController list)
         {
@@ -210,14 +197,6 @@ namespace Game.Tests
             PlayliveCoroutineHandler.Instance.StartCoroutine(PlayliveCoroutineHandler.Instance.SetPlayerClanID(PlayerProfile.Instance.GetProfile().Id, clanId, ok => joined = ok));
             Assert.True(EngineLoop.RunUntil(() => joined != null, 300));
             Assert.True(joined);
-        }
-
-        // The player's team named, as when he created it (his name in the clan).
-        static void NameTeam(string team)
-        {
-            bool named = false;
-            PlayerProfile.Instance.SetUniqueTeamName(false, team, ok => named = true);
-            Assert.True(EngineLoop.RunUntil(() => named, 300));
         }
 
         // A member's clan screen opens on his clan's chat, which knows his clan once loaded.

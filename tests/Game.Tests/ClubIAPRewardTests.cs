@@ -17,13 +17,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class ClubIAPRewardTests
     {
-        static void NameTeam(string team)
-        {
-            bool named = false;
-            PlayerProfile.Instance.SetUniqueTeamName(false, team, ok => named = true);
-            Assert.True(EngineLoop.RunUntil(() => named, 300));
-        }
-
         // The menu's leaderboard updater finds the player's clan.
         static void FindClan(string clanId)
         {

@@ -265,11 +265,11 @@ namespace Game.Tests
             int wins = kept.VictoriesCount, rank = kept.BestCompetitionsRanks[competition.StaticData.CompetitionId];
             Restart();
             CyclistDetailScreen details = TeamJobsTests.OpenDetails(id);
-            Assert.Equal("Victories: " + wins, TeamJobsTests.Text(details, "victoriesLabel"));
+            Assert.Equal("Victories: " + wins, Text(details, "victoriesLabel"));
             var row = ((System.Collections.Generic.List<CyclistDetailsStatistisTableCell>)Get(details, "cells"))[0];
-            Assert.Equal(competition.StaticData.Name, TeamJobsTests.Text(row, "competitionNameLabel"));
-            Assert.Equal("Races\n1", TeamJobsTests.Text(row, "participationCountLabel"));
-            Assert.EndsWith(Helpers.GetRankText(rank) + (rank == 1 ? "</color>" : ""), TeamJobsTests.Text(row, "bestRankLabel"));
+            Assert.Equal(competition.StaticData.Name, Text(row, "competitionNameLabel"));
+            Assert.Equal("Races\n1", Text(row, "participationCountLabel"));
+            Assert.EndsWith(Helpers.GetRankText(rank) + (rank == 1 ? "</color>" : ""), Text(row, "bestRankLabel"));
             EngineLoop.Reset();
         }
     }

@@ -16,14 +16,6 @@ namespace Game.Tests
     {
         static MultiEventData Weekly { get { return GameDataManager.Instance.MultiplayerStateData.MultiEventsData[TournamentType.STANDARD]; } }
 
-        // The player's team named, as when he created it.
-        static void NameTeam(string team)
-        {
-            bool named = false;
-            PlayerProfile.Instance.SetUniqueTeamName(false, team, ok => named = true);
-            Assert.True(EngineLoop.RunUntil(() => named, 300));
-        }
-
         // The player, his team named and in the jersey picked in the jersey shop, joins the weekly
         // event (its screen puts him on the boards) and his races add their victories and sprint points.
         static void JoinWeeklyEventWith(string team, int jersey, int victories, int sprintPoints)

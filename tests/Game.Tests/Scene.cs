@@ -280,6 +280,52 @@ namespace Game.Tests
             return (T)locator.GetProperty(service).GetValue(locator.BaseType.GetProperty("Instance").GetValue(null));
         }
 
+        // A prefab of the scene: a filled component on an object of its own, kept out of the scene.
+        public static GameObject Prefab<T>(string name) where T : Component
+        {
+            return Fill(Child<T>(Inactive(name + "Prefab"), name)).gameObject;
+        }
+
+        // A rider card as its prefab holds it.
+        public static GameObject Card()
+        {
+            return Prefab<CyclistCardView>("CyclistCard");
+        }
+
+        // The player's team named, as when he created it.
+        public static void NameTeam(string team)
+        {
+            bool named = false;
+            PlayerProfile.Instance.SetUniqueTeamName(false, team, ok => named = true);
+            Assert.True(EngineLoop.RunUntil(() => named, 300));
+        }
+
+        // A request sent and answered with success.
+        public static IRequest<T> Send<T>(IRequest<T> request)
+        {
+            PlayliveCoroutineHandler.Instance.StartCoroutine(request.Send());
+            Assert.True(EngineLoop.RunUntil(() => request.IsFinished, 300));
+            Assert.True(request.IsSuccessful, request.Error?.ToString());
+            return request;
+        }
+
+        // The team panel's team controller.
+        public static TeamController TeamOf(TDFScreenManager menu)
+        {
+            return (TeamController)Get(menu.TeamWidget, "teamController");
+        }
+
+        // A label the scene set, and its text.
+        public static TextMeshProUGUI Label(object owner, string field)
+        {
+            return (TextMeshProUGUI)Get(owner, field);
+        }
+
+        public static string Text(object view, string field)
+        {
+            return Label(view, field).text;
+        }
+
         // The value of a field the scene set, private or not.
         public static object Get(object target, string name)
         {

@@ -87,20 +87,6 @@ namespace Game.Tests
             Assert.False(login.ConfirmButton.interactable);
         }
 
-        // A rider card as its prefab holds it.
-        static GameObject Card()
-        {
-            var card = new GameObject("CyclistCard", typeof(RectTransform));
-            card.SetActive(false);
-            Fill(card.AddComponent<CyclistCardView>());
-            return card;
-        }
-
-        static TeamController TeamOf(TDFScreenManager menu)
-        {
-            return (TeamController)Get(menu.TeamWidget, "teamController");
-        }
-
         // The main menu's screen manager with its first screen, the wheel of fortune, a transition
         // screen and a panel, as the menu scene holds them.
         static TDFScreenManager MainMenu()

@@ -17,20 +17,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class TeamJobsTests
     {
-        // A card as its prefab holds it: active, as copies of it are, but kept out of the scene.
-        static GameObject Prefab<T>(string name) where T : Component
-        {
-            var card = new GameObject(name, typeof(RectTransform));
-            card.transform.SetParent(Inactive("Prefabs").transform);
-            Fill(card.AddComponent<T>());
-            return card;
-        }
-
-        static GameObject Card()
-        {
-            return Prefab<CyclistCardView>("CyclistCard");
-        }
-
         // A list of rider cards, its scroller filled with their prefab.
         static T Riders<T>(T list) where T : RiderSelectionFilters
         {
@@ -43,11 +29,6 @@ namespace Game.Tests
         static List<CyclistCardView> Shown(RiderSelectionFilters list)
         {
             return list.scroller.cardPrefabList.Select(c => c.GetComponent<CyclistCardView>()).Where(c => c.gameObject.activeSelf).ToList();
-        }
-
-        static TeamController TeamOf(TDFScreenManager menu)
-        {
-            return (TeamController)Get(menu.TeamWidget, "teamController");
         }
 
         // The team screen: its tabs (weather, training, bike, actions, staff), their cards' prefabs
@@ -147,11 +128,6 @@ namespace Game.Tests
         static CyclistCardView Replacement(TeamController team, int cyclistId)
         {
             return Shown(team.replacmentController).Single(c => c.cyclistModel.StaticData.CyclistId == cyclistId);
-        }
-
-        internal static string Text(object view, string label)
-        {
-            return ((TextMeshProUGUI)Get(view, label)).text;
         }
 
         // The team menu built, its team screen opened on the bike tab, where the card of the rider

@@ -32,13 +32,6 @@ namespace Game.Tests
             End(previousHome);
         }
 
-        // A prefab of the scene: a filled component on an object of its own, kept out of the scene.
-        static GameObject Prefab<T>(string name) where T : Component
-        {
-            var holder = Inactive(name + "Prefab");
-            return Fill(Child<T>(holder, name)).gameObject;
-        }
-
         // The team screen as the (inactive) menu scene holds it: its five upgrade slots, its tabs
         // (weather, training, bike, actions, staff) with their card prefabs.
         static TeamManagmentScreen TeamManagement(GameObject menu)
@@ -116,11 +109,6 @@ namespace Game.Tests
             Selrolor.Playlive.Server.PlayliveServer.Current.PassTime(time);
             FieldInfo synced = typeof(ServerTime).GetField("syncedUtc", BindingFlags.NonPublic | BindingFlags.Static);
             synced.SetValue(null, (DateTime)synced.GetValue(null) + time);
-        }
-
-        static TMPro.TextMeshProUGUI Label(Component owner, string name)
-        {
-            return (TMPro.TextMeshProUGUI)Get(owner, name);
         }
 
         static T Card<T>(Component tab, Func<T, bool> which) where T : Component

@@ -35,14 +35,6 @@ namespace Game.Tests
             End(previousHome);
         }
 
-        // A rider card as its prefab holds it.
-        static GameObject Card()
-        {
-            GameObject card = Child(Inactive("Prefabs"), "CyclistCard");
-            Fill(card.AddComponent<CyclistCardView>(), 1);
-            return card;
-        }
-
         // A team panel as its prefab holds it: five rider cards made from the card prefab, and the
         // replacement list, flag selection and jersey shop that point back at it.
         static T TeamPanel<T>(GameObject parent, string name) where T : TeamController
