@@ -83,12 +83,13 @@ namespace Game.Tests
         [Fact]
         public void TheTopBarShowsBothCurrenciesAndItsBurgerOpensTheOptionsAndReturns()
         {
+            int bolts = PlayerInventory.Instance.HardCurrencyAmount + 42;
             Grant(new ItemsCollection { { "C_SOFT", 12345 }, { "C_HARD", 42 } });
             TDFScreenManager screens = MenuWithTopBar();
             var currencies = (CurrencyController)Get(screens.topUI, "currencyController");
             screens.updateUI();
             Assert.Equal("12.3 K", Label(currencies, "softCurrencyLabel").text);
-            Assert.Equal("42", Label(currencies, "hardCurrencyLabel").text);
+            Assert.Equal(bolts.ToString(), Label(currencies, "hardCurrencyLabel").text);
             Assert.True(((GameObject)Get(screens.topUI, "defaultBurgerIcon")).activeSelf);
 
             screens.topUI.BurgerTapped();
@@ -102,7 +103,7 @@ namespace Game.Tests
             screens.topUI.BurgerTapped();
             Assert.True(EngineLoop.RunUntil(() => screens.MainScreen.gameObject.activeSelf && !screens.SettingsScreen.gameObject.activeSelf, 100));
             Assert.Same(screens.MainScreen, screens.currentScreen);
-            Assert.Equal("50", Label(currencies, "hardCurrencyLabel").text);
+            Assert.Equal((bolts + 8).ToString(), Label(currencies, "hardCurrencyLabel").text);
             Assert.True(((GameObject)Get(screens.topUI, "defaultBurgerIcon")).activeSelf);
         }
 

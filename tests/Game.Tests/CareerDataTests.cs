@@ -141,6 +141,7 @@ namespace Game.Tests
             Assert.Contains(23, PlayerProfile.Instance.GetBoughtJerseysIds());
             foreach (char c in "@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]")
                 Assert.NotNull(GameDataManager.Instance.JerseysStaticDataList.Find(j => j.JerseyDataId == JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName(c + "Rival")));
+            int bolts = PlayerInventory.Instance.HardCurrencyAmount + 1000;
             Grant(new Selrolor.Playlive.Entities.ItemsCollection { { "C_HARD", 1000 } });
 
             BuyJerseyModal buy = Modal<BuyJerseyModal>("BuyJerseyModal");
@@ -157,7 +158,7 @@ namespace Game.Tests
             Assert.True(buy.gameObject.activeSelf);
             buy.onConfirm();
             Assert.True(EngineLoop.RunUntil(() => PlayerProfile.Instance.GetBoughtJerseysIds().Contains(11), 300));
-            Assert.Equal(1000 - chosen.Cost, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.Equal(bolts - chosen.Cost, PlayerInventory.Instance.HardCurrencyAmount);
             EngineLoop.Reset();
         }
     

@@ -183,9 +183,10 @@ namespace Game.Tests
             Assert.Equal(1, player.TourTickets);
             Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 
+            int bolts = PlayerInventory.Instance.HardCurrencyAmount;
             Grant(new Selrolor.Playlive.Entities.ItemsCollection { { "C_HARD", 18 } });
             refill.onConfirm();
-            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.HardCurrencyAmount == 0, 300));
+            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.HardCurrencyAmount == bolts, 300));
             EngineLoop.RunFrames(70);
             Assert.Equal("10/10", counter.text);
             EngineLoop.Reset();

@@ -99,6 +99,7 @@ namespace Game.Tests
             Assert.True(notEnough.gameObject.activeSelf);
             Assert.False(ScreenManager.Instance.BuyShopPackModal.gameObject.activeSelf);
 
+            int bolts = PlayerInventory.Instance.HardCurrencyAmount;
             Grant(new ItemsCollection { { "C_HARD", 30 } });
             int riders = PlayerInventory.Instance.BoughtCyclistsIds.Count;
             silver.onConfirm();
@@ -117,7 +118,7 @@ namespace Game.Tests
             Assert.Equal(riders + 1, PlayerInventory.Instance.BoughtCyclistsIds.Count);
             Assert.Contains(rider.cardView.cyclistModel.StaticData.CyclistId, PlayerInventory.Instance.BoughtCyclistsIds);
             LoadInventory();
-            Assert.Equal(0, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.Equal(bolts, PlayerInventory.Instance.HardCurrencyAmount);
             opening.onConfirm();
             Assert.True(EngineLoop.RunUntil(() => !opening.gameObject.activeSelf, 120));
         }

@@ -53,12 +53,13 @@ namespace Game.Tests
             Assert.True(notEnough.gameObject.activeSelf);
             Assert.Equal(stamina, Stamina);
 
+            int bolts = PlayerInventory.Instance.HardCurrencyAmount;
             Grant(new ItemsCollection { { "C_HARD", 12 } });
             offers[1].Tapped();
             Assert.Equal(stamina + 5, Stamina);
             EngineLoop.RunFrames(30);
             LoadInventory();
-            Assert.Equal(2, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.Equal(bolts + 2, PlayerInventory.Instance.HardCurrencyAmount);
 
             offers[0].Tapped();
             Assert.Equal(stamina + 5, Stamina);

@@ -138,6 +138,7 @@ namespace Game.Tests
         public void GainingXPOpensTheLevelUpPopupWhoseClaimGivesItsRewards()
         {
             MenuScene();
+            int bolts = PlayerInventory.Instance.HardCurrencyAmount;
             var levelUp = ModalManager.Instance.GetModal<FenvaLin.UI.LevelUpModalController>("LevelUpModal");
             GameDataManager.Instance.PlayerStateData.GrantXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[0], null);
             Assert.True(Shown(levelUp));
@@ -150,7 +151,7 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => !Shown(levelUp), 300));
             LoadInventory();
             Assert.Equal(200, PlayerInventory.Instance.SoftCurrencyAmount);
-            Assert.Equal(5, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.Equal(bolts + 5, PlayerInventory.Instance.HardCurrencyAmount);
             Restart();
             Assert.Equal(2, GameDataManager.Instance.PlayerStateData.Level);
         }
@@ -205,11 +206,12 @@ namespace Game.Tests
             Assert.True(Shown(menu.NotEnoughCashModal));
             menu.NotEnoughCashModal.Close();
 
+            int bolts = PlayerInventory.Instance.HardCurrencyAmount + 50;
             Grant(new ItemsCollection { { "C_HARD", 50 } });
             int price = slot.GetUpgradeSpeedUpCost();
             slot.SlotTapped();
             Assert.True(EngineLoop.RunUntil(() => !slot.IsSomethingUpgrading(), 300));
-            Assert.Equal(50 - price, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.Equal(bolts - price, PlayerInventory.Instance.HardCurrencyAmount);
             Assert.Equal(2, TrainingManager.Instance.GetCurrentBenefitsForCyclist(4).CardLevel);
             Assert.True(EngineLoop.RunUntil(() => Shown(menu.UpgradePopup), 10));
             Assert.EndsWith(" reached training level 2", Label(menu.UpgradePopup, "topLabel").text);
@@ -232,6 +234,7 @@ namespace Game.Tests
             Assert.True(Shown(menu.NotEnoughCashModal));
             menu.NotEnoughCashModal.Close();
 
+            int bolts = PlayerInventory.Instance.HardCurrencyAmount + 50;
             Grant(new ItemsCollection { { "C_SOFT", 300 }, { "I_BikePart_Frame_2", 4 }, { "C_HARD", 50 } });
             card.CardTapped();
             ((List<Button>)Get(parts, "partTypeButtons"))[(int)BikePartType.FRAME].onClick.Invoke();
@@ -245,7 +248,7 @@ namespace Game.Tests
             int price = slot.GetUpgradeSpeedUpCost();
             slot.SlotTapped();
             Assert.True(EngineLoop.RunUntil(() => Shown(menu.UpgradePopup), 300));
-            Assert.Equal(50 - price, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.Equal(bolts - price, PlayerInventory.Instance.HardCurrencyAmount);
             Assert.Equal(2, BikeManager.Instance.GetCurrentBikeForCyclist(2).GetCurrentLevel(BikePartType.FRAME));
             Assert.True(((GameObject)Get(slot, "freeInfoParent")).activeSelf);
 
@@ -373,11 +376,12 @@ namespace Game.Tests
             Assert.True(Shown(menu.NotEnoughCashModal));
             menu.NotEnoughCashModal.Close();
 
+            int bolts = PlayerInventory.Instance.HardCurrencyAmount;
             Grant(new ItemsCollection { { "C_HARD", 45 } });
             cannonball.BuyTapped();
             menu.BuyBoosterPopup.BuyTapped(2);
             Assert.True(EngineLoop.RunUntil(() => !Shown(menu.BuyBoosterPopup), 300));
-            Assert.Equal(0, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.Equal(bolts, PlayerInventory.Instance.HardCurrencyAmount);
             Assert.Equal("x5", Label(cannonball, "quantityLabel").text);
         }
     }

@@ -447,8 +447,7 @@ namespace Game.Tests
             };
 
             // The daily tasks, then the team screen's training: the sprinter's card, the popup's
-            // confirm, then his card again to speed it up. That needs a lightning bolt, which the
-            // new player has not: the not-enough-cash popup, and the tutorial waits.
+            // confirm, then his card again to speed it up with the new player's own bolts.
             for (int i = 0; i < 4; i++)
                 tap();
             Assert.Same(team, menu.currentScreen);
@@ -456,13 +455,6 @@ namespace Game.Tests
             Assert.True(reaches(5));
             popup.onConfirm();
             Assert.True(reaches(6));
-            card(team.trainingController).CardTapped();
-            EngineLoop.RunFrames(3);
-            Assert.True(ScreenManager.Instance.NotEnoughCashModal.gameObject.activeSelf);
-            Assert.Equal(6, third.CurrentStep);
-            ScreenManager.Instance.NotEnoughCashModal.Close();
-            // Bolts got, as the first level-up gives them (five).
-            Grant(new Selrolor.Playlive.Entities.ItemsCollection { { "C_HARD", 5 } });
             card(team.trainingController).CardTapped();
             Assert.True(reaches(7));
             popup.onConfirm();
