@@ -126,6 +126,7 @@ namespace Game.Tests
             typeof(ObjectivesController).GetMethod("setStateData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(objectives, new object[] { competition });
             Assert.Equal("4", ((TextMeshProUGUI)Get(objectives, "etapesCountLabel")).text);
             Assert.Equal(competition.StaticData.Name, ((TextMeshProUGUI)Get(objectives, "objectiveLabel")).text);
+            Assert.Equal("Win stages", Text(Get(objectives, "objective"), "description"));
             Assert.False(((GameObject)Get(objectives, "continueToNextCompetitionButton")).activeSelf);
             EngineLoop.Reset();
         }

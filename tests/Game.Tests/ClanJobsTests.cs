@@ -317,6 +317,7 @@ namespace Game.Tests
             join.onClick.Invoke();
             string refusal = TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_" + (LocKey)41);
             Assert.True(EngineLoop.RunUntil(() => Shown(screen) == refusal, 300));
+            Assert.Equal("You don't have enough trophies to join this club.", Shown(screen));
             Assert.Equal(1, MembersOnServer(clanId));
 
             // The player wins the trophies (league points) the clan asks; the profile's timed save

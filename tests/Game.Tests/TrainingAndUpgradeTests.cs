@@ -369,6 +369,7 @@ namespace Game.Tests
             // Without the pack's 45 bolts the popup offers bolts.
             cannonball.BuyTapped();
             Assert.True(Shown(menu.BuyBoosterPopup));
+            Assert.Equal("Buy <color=#606060FF>Cannonball</color>", Text(menu.BuyBoosterPopup, "topLabel"));
             menu.BuyBoosterPopup.BuyTapped(2);
             Assert.True(Shown(menu.NotEnoughCashModal));
             menu.NotEnoughCashModal.Close();
