@@ -284,6 +284,7 @@ public class CompetitionStateData
     /// </summary>
     void CompetitionFinished()
     {
+        Selrolor.TdF.RateAppHelper.Instance.HandleCompetition();
         List<CyclistData> riders = TourCyclists;
         foreach (CyclistData rider in PlayerTeam.Cyclists)
         {

@@ -275,6 +275,7 @@ public class GameplayControllerHandlerNormal : GameplayControllerHandlerGeneric
         }
 
         adapter.SendAnalytics("Finish", true, true, true, playerWon);
+        Selrolor.TdF.RateAppHelper.Instance.HandleGameplay(playerWon);
         StageResultReached(bestStagePlace, sprintPointsGathered, mountainPointsGathered);
         adapter.StartCoroutine(StageFinished());
     }

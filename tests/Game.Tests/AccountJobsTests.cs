@@ -37,7 +37,7 @@ namespace Game.Tests
             return Started("account");
         }
 
-        static void NextLaunch()
+        internal static void NextLaunch()
         {
             LaunchStatics();
             Restart();
@@ -108,7 +108,7 @@ namespace Game.Tests
         }
 
         // The profile's changes, sent to the server within ten seconds, and its answer in.
-        static void ProfileSaved()
+        internal static void ProfileSaved()
         {
             Assert.True(EngineLoop.RunUntil(() => !(bool)Get(PlayerProfile.Instance, "playerProfileUpdateNeeded") && (float)Get(PlayerProfile.Instance, "profileUpdateTimer") > 0, 1000));
             EngineLoop.RunFrames(10);

@@ -4,6 +4,7 @@ using System.Linq;
 using FenvaLin.UI;
 using Selrolor.TdF;
 using TdF.Player;
+using TdF.ResourcesManagement;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -274,6 +275,67 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => ScreenManager.Instance == null, 300));
             Assert.Equal(staminaLeft, player.TourTickets);
             ClaimResults(competition.EtapesDataList[3], out stages);
+            EngineLoop.Reset();
+        }
+
+        // From the third session on, a stage won that brings the wins in a row to the rate-app
+        // table's count asks the rate question once the menus are back.
+        [Fact]
+        public void AStageWonThatCompletesTheWinsInARowAsksTheRateQuestionBackInTheMenus()
+        {
+            Started("career");
+            Func<RateAppConditionData> inARow = () => RateAppHelper.Instance.ConditionsData.Find(c => c.StaticData.ConditionType == RateAppConditionType.GAMEPLAY_WIN_IN_ROW);
+            // The saved profile: one win short of the count, in its third session.
+            inARow().CurrentConditionValue = inARow().StaticData.ConditionValue - 1;
+            PlayerProfile.Instance.SaveRateAppData();
+            AccountJobsTests.ProfileSaved();
+            while (GameDataManager.Instance.PlayerStateData.SessionNumber < 3)
+                AccountJobsTests.NextLaunch();
+            Assert.Equal(inARow().StaticData.ConditionValue - 1, inARow().CurrentConditionValue);
+
+            // The weathers, the escape and the sprint upgraded to the top, the two team boosters
+            // in the slots.
+            foreach (WeatherLevelingData weather in Locator<IWeatherUpgradeService>("Weather").GetLevelingDataList())
+                weather.Level = weather.StaticData.LevelsList.Count;
+            foreach (CyclistActionType action in new[] { CyclistActionType.OFFENSIVE_ESCAPE_FROM_PELOTON, CyclistActionType.SPRINTING_SPRINT_BEHIND_SOMEONE, CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE })
+            {
+                ActionLevelingData upgraded = ActionsLevelingManager.Instance.GetActionData_AllowNull(action);
+                upgraded.Level = upgraded.StaticData.LevelsList.Count;
+            }
+            BoosterType[] boosters = { BoosterType.BOOSTER_TYPE_3_TEAM_TRIAL, BoosterType.BOOSTER_TYPE_2_TEAM_MORALE };
+            for (int slot = 1; slot <= boosters.Length; slot++)
+            {
+                Grant(new Selrolor.Playlive.Entities.ItemsCollection { { ItemDatabase.Instance.GetBoosterItemsList().Find(b => b.BoosterType == boosters[slot - 1]).label, 1 } });
+                PlayerProfile.Instance.SetSelectedBooster(slot, boosters[slot - 1]);
+            }
+
+            // Won for sure: the weather makes the team's riders a fifth faster all day and the escape
+            // puts them ahead; the last 100 units they sprint, boosted 1.38 times past the rivals' cap of 180.
+            NoRedirect();
+            Start(OpenStages(MenuScene()));
+            GameplayController race = Race.Prepare(true);
+            race.StartGame();
+            race.SetFastForwardingSpeed(4f);
+            Func<CyclistActionType, InGameActionButton> offered = action => GameplayUI.Instance.ActionSelection.ListActionButtons.Find(b => b.Action == action && b.IsVisible);
+            Assert.True(EngineLoop.RunUntil(() =>
+            {
+                if (race.PlayerCyclists.Max(c => c.Position.x) < race.Map.LengthInSceneValue - 100f)
+                    offered(CyclistActionType.OFFENSIVE_ESCAPE_FROM_PELOTON)?.OnClick();
+                else
+                {
+                    foreach (InGameBoosterButton booster in UnityEngine.Object.FindObjectsOfType<InGameBoosterButton>())
+                        booster.OnClick();
+                    offered(CyclistActionType.SPRINTING_SPRINT_BEHIND_SOMEONE)?.OnClick();
+                }
+                return race.Finished;
+            }, 20000));
+            Assert.Equal(1, Race.BestPlace(race));
+
+            Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.STAGE);
+            Assert.Equal(inARow().StaticData.ConditionValue, inARow().CurrentConditionValue);
+            RateAppModalController question = Modal<RateAppModalController>("RateAppModal");
+            MenuScene();
+            Assert.True(EngineLoop.RunUntil(() => question.gameObject.activeSelf, 600));
             EngineLoop.Reset();
         }
 
