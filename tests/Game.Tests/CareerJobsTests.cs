@@ -309,8 +309,9 @@ namespace Game.Tests
                 PlayerProfile.Instance.SetSelectedBooster(slot, boosters[slot - 1]);
             }
 
-            // Won for sure: the weather makes the team's riders a fifth faster all day and the escape
-            // puts them ahead; the last 100 units they sprint, boosted 1.38 times past the rivals' cap of 180.
+            // Won for sure: the weather makes the team's riders a fifth faster all day and the
+            // escape puts them ahead; the last 100 units they sprint, boosted 1.38 times past the
+            // rivals' cap of 180.
             NoRedirect();
             Start(OpenStages(MenuScene()));
             GameplayController race = Race.Prepare(true);
