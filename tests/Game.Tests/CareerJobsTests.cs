@@ -302,12 +302,10 @@ namespace Game.Tests
                 ActionLevelingData upgraded = ActionsLevelingManager.Instance.GetActionData_AllowNull(action);
                 upgraded.Level = upgraded.StaticData.LevelsList.Count;
             }
-            BoosterType[] boosters = { BoosterType.BOOSTER_TYPE_3_TEAM_TRIAL, BoosterType.BOOSTER_TYPE_2_TEAM_MORALE };
-            for (int slot = 1; slot <= boosters.Length; slot++)
-            {
-                Grant(new Selrolor.Playlive.Entities.ItemsCollection { { ItemDatabase.Instance.GetBoosterItemsList().Find(b => b.BoosterType == boosters[slot - 1]).label, 1 } });
-                PlayerProfile.Instance.SetSelectedBooster(slot, boosters[slot - 1]);
-            }
+            Func<BoosterType, string> label = type => ItemDatabase.Instance.GetBoosterItemsList().Find(b => b.BoosterType == type).label;
+            Grant(new Selrolor.Playlive.Entities.ItemsCollection { { label(BoosterType.BOOSTER_TYPE_3_TEAM_TRIAL), 1 }, { label(BoosterType.BOOSTER_TYPE_2_TEAM_MORALE), 1 } });
+            PlayerProfile.Instance.SetSelectedBooster(1, BoosterType.BOOSTER_TYPE_3_TEAM_TRIAL);
+            PlayerProfile.Instance.SetSelectedBooster(2, BoosterType.BOOSTER_TYPE_2_TEAM_MORALE);
 
             // Won for sure: the weather makes the team's riders a fifth faster all day and the
             // escape puts them ahead; the last 100 units they sprint, boosted 1.38 times past the
