@@ -52,6 +52,15 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectsOfType<InGameBoosterButton>().First(b => b.gameObject.activeInHierarchy);
         }
 
+        // One booster of the type granted and put in the first slot before the race.
+        static BoosterItem BoosterInFirstSlot(BoosterType type)
+        {
+            BoosterItem booster = ItemDatabase.Instance.GetBoosterItemsList().Find(b => b.BoosterType == type);
+            Grant(new Selrolor.Playlive.Entities.ItemsCollection { { booster.label, 1 } });
+            PlayerProfile.Instance.SetSelectedBooster(1, booster.BoosterType);
+            return booster;
+        }
+
         // A touch on the point of the screen where a UI object stands (the interface's canvas is
         // the screen).
         static PointerEventData TouchOn(Component target)
@@ -65,10 +74,7 @@ namespace Game.Tests
         public void ABoosterPutInASlotIsUsedInTheRaceAndSpentSoASecondTapStartsNothing()
         {
             Started("inrace");
-            BoosterItem booster = ItemDatabase.Instance.GetBoosterItemsList().Find(b => b.BoosterType == BoosterType.BOOSTER_TYPE_1_CANNONBALL);
-            Grant(new Selrolor.Playlive.Entities.ItemsCollection { { booster.label, 1 } });
-            PlayerProfile.Instance.SetSelectedBooster(1, booster.BoosterType);
-
+            BoosterItem booster = BoosterInFirstSlot(BoosterType.BOOSTER_TYPE_1_CANNONBALL);
             GameplayController race = StartedStage();
             FirstBoosterButton().OnClick();
             Assert.True(race.Adaptee.IsBoosterTypeOngoing(booster.BoosterType) && race.Adaptee.GetBoosterTargetCyclist(booster.BoosterType) == race.PlayerLeader);
@@ -81,6 +87,24 @@ namespace Game.Tests
             EngineLoop.RunFrames(2);
             Assert.False(race.Adaptee.IsBoosterTypeOngoing(booster.BoosterType));
             Assert.Equal(0, PlayerInventory.Instance.GetAmountOfItemsPlayerHas(booster.label));
+            EngineLoop.Reset();
+        }
+
+        [Fact]
+        public void TheFlatTireSlowsTheRivalsWhileItRuns()
+        {
+            Started("flattire");
+            BoosterItem booster = BoosterInFirstSlot(BoosterType.BOOSTER_TYPE_7_FLAT_TIRE);
+            GameplayController race = StartedStage();
+            EngineLoop.RunFrames(60);
+            // The ground a rival covers in one frame, just before the booster starts and just after.
+            Cyclist rival = race.Cyclists.First(c => !c.IsPlayerCyclist);
+            Func<float> step = () => { float from = rival.Position.x; EngineLoop.RunFrames(1); return rival.Position.x - from; };
+            float before = step();
+            FirstBoosterButton().OnClick();
+            Assert.True(race.Adaptee.IsBoosterTypeOngoing(booster.BoosterType));
+            float during = step();
+            Assert.True(during < before, before + " then " + during);
             EngineLoop.Reset();
         }
 

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using TdF.Loaders;
 using TdF.Player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -12,7 +14,12 @@ namespace Game.Tests
         [Fact]
         public void StartLoadsToTheMainMenuAndASecondStartFindsTheSameProfile()
         {
-            Started("start");
+            Fresh("start");
+            StartSceneLoader loader = StartScene.Build();
+            var shown = new List<string>();
+            Assert.True(StartScene.Run(loader, () => shown.Add(loader.progressText.text + " " + loader.progressDescriptionText.text)));
+            // The first step's text comes from the minimal table, read before the files step.
+            Assert.Contains("[0/8] Signing in...", shown);
             Assert.Equal(Globals.OUTGAME_SCENE_NAME, SceneManager.GetActiveScene().name);
             string profileId = PlayerProfile.Instance.GetProfile().Id;
             Assert.False(string.IsNullOrEmpty(profileId));
