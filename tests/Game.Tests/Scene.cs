@@ -25,12 +25,14 @@ namespace Game.Tests
     {
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        // A fresh home for the stand-ins' files and a fresh engine; returns the home it replaces.
+        // A fresh home for the stand-ins' files and a fresh engine, nothing downloaded yet, as in
+        // a new process; returns the home it replaces.
         public static string Fresh(string name)
         {
             string previousHome = Environment.GetEnvironmentVariable("GAME_STANDIN_HOME");
             Environment.SetEnvironmentVariable("GAME_STANDIN_HOME", Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N")));
             EngineLoop.Reset();
+            TdF.ResourcesManagement.DownloadedSpreadsheetData.Clear();
             return previousHome;
         }
 
