@@ -31,7 +31,6 @@ namespace Game.Tests
             // The start scene's part: the SDK, and the files step with its spreadsheet downloader
             // listing every spreadsheet of data/ (served by the stand-in server).
             new GameObject("PlayliveSDK").AddComponent<PlayliveSDK>();
-            DownloadedSpreadsheetData.Clear();
             var files = new GameObject("FilesLoading");
             PlayliveSpreadsheetDownloader spreadsheets = files.AddComponent<PlayliveSpreadsheetDownloader>();
             spreadsheets.SetFilesToDownload(Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data", "Spreadsheets"), "*.json")
