@@ -32,6 +32,7 @@ namespace Game.Tests
                 flag.SetValue(null, false);
             ThirdOutgameTutorialScenario.BLOCK_TRAINING_UIS = ThirdOutgameTutorialScenario.BLOCK_BIKE_UPGRADE_UIS = ThirdOutgameTutorialScenario.BLOCK_ACTION_UPGRADE_UIS = false;
             TDFScreenManager.SCREEN_TO_REDIRECT = TDFScreenManager.ScreenToRedirectType.NONE;
+            DailyChallengeTutorialScenario.TutorialStarted = false;
             End(previousHome);
         }
 
@@ -369,6 +370,37 @@ namespace Game.Tests
             Assert.Equal(Enumerable.Range(2, 8), seen.Take(8));
             Assert.Equal((int)GlobalTutorialStep.OUTGAME_I_RESULT_SCREEN, PlayerProfile.Instance.GetTutorialStep());
             Assert.Equal(Globals.OUTGAME_SCENE_NAME, SceneManager.GetActiveScene().name);
+        }
+
+        // A season-1 player who has not played a daily challenge comes back to the main screen while
+        // one runs: below the level the settings name the daily challenge tutorial waits; from it,
+        // the tutorial starts on its first step.
+        [Fact]
+        public void TheMainScreenStartsTheDailyChallengeTutorialFromItsLevelWhileAChallengeRuns()
+        {
+            int[] levels = GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel;
+            GameDataManager.Instance.PlayerStateData.XP = levels[0];
+            DailyChallengeTutorialScenario scenario = Inactive("DailyChallengeTutorial").AddComponent<DailyChallengeTutorialScenario>();
+            scenario.ListTutorialSteps = Enumerable.Range(0, 9).Select(i => Fill(Child<OutgameTutorialPart>(scenario.gameObject, "Step" + i))).ToList();
+            TDFScreenManager menu = MenuScene(GlobalTutorialStep.END, manager =>
+            {
+                manager.ShopScreen = Shop(manager.gameObject);
+                MainScreen hub = Screen<MainScreen>(manager.gameObject, "Hub");
+                SetField(hub, "dailyChallengeTutorialScenario", scenario);
+                manager.currentScreen = manager.MainScreen = Fill(hub, 1);
+            });
+            Assert.True(GameDataManager.Instance.MultiplayerStateData.DailyChallengeIsOngoing());
+            Assert.Equal(2, GameDataManager.Instance.PlayerStateData.Level);
+            Assert.False(DailyChallengeTutorialScenario.TutorialStarted);
+
+            // Back on the main screen at level 3.
+            GameDataManager.Instance.PlayerStateData.XP = levels[1];
+            menu.MainScreen.gameObject.SetActive(false);
+            menu.MainScreen.gameObject.SetActive(true);
+            Assert.True(DailyChallengeTutorialScenario.TutorialStarted);
+            Assert.Equal(0, scenario.CurrentStep);
+            Assert.True(scenario.gameObject.activeSelf);
+            Assert.True(scenario.ListTutorialSteps[0].PartGameObject.activeSelf);
         }
 
         // A player who reaches the staff's level gets the staff table tutorial on the team screen:
