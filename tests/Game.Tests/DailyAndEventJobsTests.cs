@@ -458,12 +458,13 @@ namespace Game.Tests
             return window;
         }
 
-        // The head-to-head leagues screen, with the match results' popup: its rankings' and
-        // leagues' rows made from their prefabs.
+        // The head-to-head leagues screen, with the match results' popup and its tutorial box:
+        // its rankings', leagues' and rivals' rows made from their prefabs.
         public static HeadToHeadLeaguesScreen Leagues(TDFScreenManager screens)
         {
             Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
-            Modal<ResultPopup>("ResultPopupModal");
+            ResultPopup results = Modal<ResultPopup>("ResultPopupModal");
+            SetField(results, "tutorialTextBox", Fill(Child(results.gameObject, "TutorialTextBox").AddComponent<TutorialTextBox>()));
             GameObject canvas = Inactive("LeaguesCanvas");
             GameObject prefabs = Inactive("Prefabs");
             var screen = Fill(Screen<HeadToHeadLeaguesScreen>(canvas, "LeaguesScreen"));
@@ -471,6 +472,7 @@ namespace Game.Tests
             SetField(Get(screen, "leaguesScreenGroupRanking"), "rankingRowPrefab", row);
             SetField(Get(screen, "leaguesScreenGlobalsRanking"), "rankingRowPrefab", row);
             SetField(Get(screen, "leaguesScreenLeaguesInfo"), "leagueInfoPrefab", Fill(Child<LeagueInfoUI>(prefabs, "LeagueInfo")).gameObject);
+            SetField(Get(screen, "headToHeadLeaguesScreenRivals"), "rivalElementPrefab", Fill(Child<HeadToHeadLeaguesRivalRow>(prefabs, "RivalRow")).gameObject);
             screen.setScreenManager(screens);
             screens.LeaguesScreen = screen;
             // Closed until the screen manager opens it.

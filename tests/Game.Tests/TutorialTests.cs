@@ -525,5 +525,140 @@ namespace Game.Tests
             Assert.Equal((int)GlobalTutorialStep.END, PlayerProfile.Instance.GetTutorialStep());
             Assert.Equal(BoosterType.BOOSTER_TYPE_1_CANNONBALL, PlayerProfile.Instance.GetSelectedBooster(1));
         }
+
+        // The gameplay scene's pre-race loader of a head-to-head race: the teams' table, its
+        // template row the player's, and its start button.
+        static MatchmakingTableFiller HeadToHeadLoader()
+        {
+            GameObject canvas = Inactive("LoaderCanvas");
+            MatchmakingTableFiller loader = Child(canvas, "MatchmakingTable").AddComponent<MatchmakingTableFiller>();
+            MatchmakingElement row = Fill(Child<MatchmakingElement>(Child(loader.gameObject, "Rows"), "Row"));
+            row.gameObject.AddComponent<LayoutElement>();
+            loader.matchMakingElements = new List<MatchmakingElement> { row };
+            SetField(loader, "isForHeadToHead", true);
+            Fill(loader);
+            loader.StartButton.onClick.AddListener(loader.RedirectToGame);
+            canvas.SetActive(true);
+            return loader;
+        }
+
+        // A player at the level that opens head-to-head meets its tutorial on the leagues screen:
+        // its boxes move on with taps or with what they ask for, through a free race (the loader's
+        // start, the sprint, fast-forward), its results and the tabs, to its end; Play then costs
+        // stamina.
+        [Fact]
+        public void ANewPlayerWalksTheHeadToHeadTutorialThroughItsFreeRaceResultsAndTabs()
+        {
+            PlayerProfile.Instance.SetXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[PlayerInventory.RequiredXPLevelForOneOnOne() - 2], true);
+            PlayliveManager.Instance.SetupLeagues();
+            PlayliveManager.Instance.SetupHeadToHead();
+            Func<bool> ready = () => PlayliveManager.Instance.AllLeaguesDataInitialized() && PlayliveManager.Instance.AllHeadToHeadDataInitialized();
+            Assert.True(EngineLoop.RunUntil(ready, 300));
+            PlayerStateData player = GameDataManager.Instance.PlayerStateData;
+            int stamina = player.TourTickets;
+            TutorialData tutorial = GameDataManager.Instance.TutorialState.GetTutorialOfType(TutorialType.ONE_ON_ONE);
+            Func<TutorialTextBox, string> text = box => ((TextMeshProUGUI)Get(box, "textLabel")).text;
+            Func<int, string> textOf = step => TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_TUTORIAL_1_STEP_" + step);
+            Action<int, TutorialTextBox> shows = (step, box) =>
+            {
+                Assert.Equal(step, tutorial.CurrentStep);
+                Assert.True(box.gameObject.activeSelf);
+                Assert.Equal(textOf(step), text(box));
+            };
+
+            // The first box moves on with a tap, the second with Play, which starts the race for
+            // free.
+            TDFScreenManager screens = Menu();
+            HeadToHeadLeaguesScreen leagues = EventScreens.Leagues(screens);
+            screens.GoToLeagues();
+            var leaguesBox = (TutorialTextBox)Get(leagues, "tutorialTextBox");
+            Assert.True(EngineLoop.RunUntil(() => text(leaguesBox) == textOf(0), 300));
+            shows(0, leaguesBox);
+            leaguesBox.BoxTapped();
+            EngineLoop.RunFrames(1);
+            shows(1, leaguesBox);
+            var play = (HeadToHeadLeaguesScreenPlay)Get(leagues, "headToHeadLeaguesScreenPlay");
+            Assert.True(EngineLoop.RunUntil(play.IsRivalSelected, 600));
+            play.PlayTapped();
+            Assert.Equal(2, tutorial.CurrentStep);
+            Assert.Equal(stamina, player.TourTickets);
+
+            // The loader's box waits for its start; in the race, the sprint moves the step on,
+            // and fast-forward changes nothing before its own step, which it moves on.
+            GameplayController race = Race.Prepare(true);
+            MatchmakingTableFiller loader = HeadToHeadLoader();
+            EngineLoop.RunFrames(1);
+            Assert.True(EngineLoop.RunUntil(() => loader.StartButton.enabled, 600));
+            shows(2, (TutorialTextBox)Get(loader, "tutorialTextBox"));
+            loader.StartButton.onClick.Invoke();
+            EngineLoop.RunFrames(1);
+            InGameOverlayUIController overlay = GameplayUI.Instance.OverlayUI;
+            var raceBox = (TutorialTextBox)Get(overlay, "tutorialTextBox");
+            shows(3, raceBox);
+            InGameActionSelectionController selection = GameplayUI.Instance.ActionSelection;
+            Func<InGameActionButton> sprint = () => selection.ListActionButtons.Find(b => b.Action == CyclistActionType.SPRINTING_SPRINT_BEHIND_SOMEONE && b.IsVisible);
+            Assert.True(EngineLoop.RunUntil(() => sprint() != null, 600));
+            sprint().OnClick();
+            EngineLoop.RunFrames(1);
+            shows(4, raceBox);
+            overlay.FastForwardTapped();
+            Assert.Equal(1f, race.GetFastForwardingSpeed());
+            raceBox.BoxTapped();
+            EngineLoop.RunFrames(1);
+            shows(5, raceBox);
+            raceBox.BoxTapped();
+            EngineLoop.RunFrames(1);
+            shows(6, raceBox);
+            overlay.FastForwardTapped();
+            Assert.Equal(7, tutorial.CurrentStep);
+            // The box, hiding, set the speed back to 1; two taps race at 4.
+            EngineLoop.RunFrames(40);
+            Assert.False(raceBox.gameObject.activeSelf);
+            overlay.FastForwardTapped();
+            overlay.FastForwardTapped();
+            Assert.Equal(4f, race.GetFastForwardingSpeed());
+            Assert.True(EngineLoop.RunUntil(() => race.Finished, 20000));
+            Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.HEAD_TO_HEAD);
+
+            // Back on the leagues screen, the results popup's box waits for its close; then the
+            // tabs unlock and each step that asks for one moves on as it opens; taps end it.
+            screens = Menu();
+            AbstractScreen main = screens.currentScreen;
+            leagues = EventScreens.Leagues(screens);
+            screens.Change(leagues);
+            ResultPopup popup = ScreenManager.Instance.ResultPopup;
+            Assert.True(EngineLoop.RunUntil(() => popup.gameObject.activeSelf, 600));
+            shows(7, (TutorialTextBox)Get(popup, "tutorialTextBox"));
+            popup.CustomClose();
+            leaguesBox = (TutorialTextBox)Get(leagues, "tutorialTextBox");
+            Assert.True(EngineLoop.RunUntil(() => text(leaguesBox) == textOf(8), 600));
+            var taps = new (string tab, Action tap)[]
+            {
+                ("headToHeadLeaguesScreenPlayButton", leagues.PlayButtonTapped), (null, leaguesBox.BoxTapped),
+                ("leaguesScreenLeaguesInfoButton", leagues.LeaguesButtonTapped), ("headToHeadLeaguesScreenRivalsButton", leagues.RivalsButtonTapped),
+                ("leaguesScreenGlobalsRankingButton", leagues.BestButtonTapped), (null, leaguesBox.BoxTapped), (null, leaguesBox.BoxTapped), (null, leaguesBox.BoxTapped)
+            };
+            for (int step = 8; step < 16; step++)
+            {
+                shows(step, leaguesBox);
+                (string tab, Action tap) = taps[step - 8];
+                Assert.True(tab == null || ((Button)Get(leagues, tab)).gameObject.activeSelf);
+                tap();
+                EngineLoop.RunFrames(1);
+            }
+            Assert.True(tutorial.IsFinished());
+            Assert.False(leaguesBox.gameObject.activeSelf);
+
+            // The screen keeps the tutorial it opened with until it is left: opened again, its
+            // Play costs stamina.
+            screens.Change(main);
+            Assert.True(EngineLoop.RunUntil(() => main.gameObject.activeSelf && ready(), 600));
+            screens.GoToLeagues();
+            Assert.True(EngineLoop.RunUntil(() => leagues.gameObject.activeInHierarchy, 300));
+            play = (HeadToHeadLeaguesScreenPlay)Get(leagues, "headToHeadLeaguesScreenPlay");
+            Assert.True(EngineLoop.RunUntil(play.IsRivalSelected, 600));
+            play.PlayTapped();
+            Assert.Equal(stamina - GameDataManager.Instance.HeadToHeadStaticData.GameplayPlaypassCost, player.TourTickets);
+        }
     }
 }
