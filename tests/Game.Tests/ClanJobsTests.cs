@@ -338,59 +338,121 @@ namespace Game.Tests
             Assert.False(ClanSystem.IsInClan);
             Assert.Equal(1, MembersOnServer(clanId));
         }
-        // A club member for eight days opens the event tab on this week's event, which started
-        // since: he assigns his riders (their power is the event's points), picks five for the
-        // race, is refused without the stamina it costs and with it rides; the race counts for
-        // the event.
-        [Fact]
-        public void AMemberWhoJoinedBeforeTheEventsStartAssignsRidersAndRidesTheClubEventsRace()
+        // The player, at the clubs' level, a member of a club for eight days, since before this
+        // week's event started; returns the club.
+        static string EightDaysMember()
         {
             string clanId = OthersClan("Ann", "LES GRIMPEURS");
             Join(clanId);
             PlayerProfile.Instance.SetClanJoinDate(ServerTime.Now.AddDays(-8));
-            ClanEventStaticData week = GameDataManager.Instance.ClanEventsStaticDataList.Single(e => e.StartTime < ServerTime.Now && e.EndTime >= ServerTime.Now);
             ClubLevel();
+            return clanId;
+        }
+
+        // The member's club event tab, opened from his clan's chat, with the stamina refill offer.
+        static ClanEventController EventTab(string clanId)
+        {
             Modal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
             ClanScreenController screen = ClanScreen();
             OpenedOnTheChat(clanId);
-
             ClanSystem.LoadView(ClanView.Event);
-            var clanEvent = View<ClanEventController>(screen, "ClanEventTab");
+            return View<ClanEventController>(screen, "ClanEventTab");
+        }
+
+        static bool EventShown(ClanEventController clanEvent)
+        {
+            return EngineLoop.RunUntil(() => Get(clanEvent, "currentEventData") != null, 300);
+        }
+
+        // The race's end leads to the menus on the club event tab, over which the screen manager
+        // opens the race's results popup (its rider cards and rewards made from their prefabs).
+        static ClanEventResultsPopup EventResults(string clanId, out ClanEventController clanEvent)
+        {
+            ClanEventResultsPopup results = Modal<ClanEventResultsPopup>("ClanEventResultsPopupModal");
+            SetField(results, "cyclistCardPrefab", Card());
+            SetField(results, "rewardObjectPrefab", Prefab<ResultScreenRewardObject>("Reward"));
+            SetField(results, "tutorialTextBox", Fill(Child(results.gameObject, "TutorialTextBox").AddComponent<TutorialTextBox>()));
+            // Woken as the menu's start wakes every modal; the modals' manager then closes it.
+            results.gameObject.SetActive(true);
+            clanEvent = EventTab(clanId);
+            TDFScreenManager menu = (TDFScreenManager)ScreenManager.Instance;
+            menu.StageScreen = Screen<StagesScreen>(menu.gameObject, "StagesScreen");
+            ScreenManager.Instance.ClanEventResultsPopup.Setup();
+            Assert.True(EventShown(clanEvent));
+            return results;
+        }
+
+        // The tutorial's box shows the text of the step.
+        static void Shows(TutorialTextBox box, string text)
+        {
+            Assert.True(EngineLoop.RunUntil(() => box.gameObject.activeSelf && Text(box, "textLabel") == TdF.Localization.LocalizationManager.Instance.GetLocalizedString(text), 300));
+        }
+
+        // A club member for eight days opens the event tab on this week's event, which started
+        // since; new to the club events, the tutorial walks him through it: he assigns his riders
+        // (their power is the event's points) and picks five for the race, which the tutorial
+        // makes free: it starts without the stamina it costs and takes none. The race counts for
+        // the event, and its results end the tutorial.
+        [Fact]
+        public void AMemberWhoJoinedBeforeTheEventsStartAssignsRidersAndRidesTheClubEventsRace()
+        {
+            string clanId = EightDaysMember();
+            ClanEventStaticData week = GameDataManager.Instance.ClanEventsStaticDataList.Single(e => e.StartTime < ServerTime.Now && e.EndTime >= ServerTime.Now);
+            ClanEventController clanEvent = EventTab(clanId);
             Button assign = (Button)Get(clanEvent, "assignButton");
-            Assert.True(EngineLoop.RunUntil(() => Get(clanEvent, "currentEventData") != null, 300));
+            Assert.True(EventShown(clanEvent));
             Assert.False(((GameObject)Get(clanEvent, "lockedContainer")).activeSelf);
             Assert.True(assign.gameObject.activeSelf);
+            TutorialData tutorial = Tutorial.TutorialController.Instance.CurrentTutorialData;
+            Assert.Equal(TutorialType.CLAN_EVENT_WIN, tutorial.StaticData.TutorialType);
+            var box = (TutorialTextBox)Get(clanEvent, "tutorialTextBox");
+            Shows(box, "ID_TUTORIAL_3_STEP_1");
+            box.BoxTapped();
+            Shows(box, "ID_TUTORIAL_3_STEP_2");
 
             clanEvent.AssignCyclistsButtonTapped();
             var assigning = (ClanEventRidersList)Get(clanEvent, "assignRidersTab");
             Assert.True(assigning.gameObject.activeSelf);
-            EngineLoop.RunFrames(2);
+            Assert.Equal(2, tutorial.CurrentStep);
+            Shows(box, "ID_TUTORIAL_3_STEP_3");
+            box.BoxTapped();
+            Shows(box, "ID_TUTORIAL_3_STEP_4");
             assigning.AssignAllButtonTapped();
             Button play = (Button)Get(clanEvent, "playButton");
             Assert.True(EngineLoop.RunUntil(() => play.gameObject.activeSelf && play.interactable, 300));
+            Assert.Equal(4, tutorial.CurrentStep);
+            Shows(box, "ID_TUTORIAL_3_STEP_5");
             ClanEventData current = GameDataManager.Instance.MultiplayerStateData.GetCurrentClanEvent(false);
             Assert.Same(week, current.StaticDataReference);
             Assert.Equal(PlayerInventory.Instance.BoughtCyclistsIds.OrderBy(id => id), current.PlayerDataReference.AssignedCyclistsIds.OrderBy(id => id));
             Assert.Equal(current.PlayerDataReference.AssignedCyclistsIds.Sum(id => new CyclistData(GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == id), null).GetOverallValueAsInt()), current.PointsAcquiredThisEvent);
 
+            // The riders picked one by one, as a player taps them.
             clanEvent.PlayButtonTapped();
             var selecting = (ClanEventSelectRidersForGameplay)Get(clanEvent, "selectRidersForGameplayTab");
             Assert.True(selecting.gameObject.activeSelf);
-            EngineLoop.RunFrames(2);
-            foreach (CyclistCardView card in selecting.scroller.cardPrefabList.Select(c => c.GetComponent<CyclistCardView>()).Where(c => c.gameObject.activeSelf))
+            Assert.Equal(5, tutorial.CurrentStep);
+            Shows(box, "ID_TUTORIAL_3_STEP_6");
+            CyclistCardView[] cards = selecting.scroller.cardPrefabList.Select(c => c.GetComponent<CyclistCardView>()).Where(c => c.gameObject.activeSelf).ToArray();
+            cards[0].actionButton.onClick.Invoke();
+            Shows(box, "ID_TUTORIAL_3_STEP_7");
+            foreach (CyclistCardView card in cards.Skip(1))
                 card.actionButton.onClick.Invoke();
+            Shows(box, "ID_TUTORIAL_3_STEP_8");
             ((Button)Get(selecting, "confirmButton")).onClick.Invoke();
             var before = (ClanEventBeforeGameplay)Get(clanEvent, "beforeGameplayView");
             Assert.True(before.gameObject.activeSelf);
 
+            // Short of the stamina the race costs, the tutorial's race starts and takes none.
             PlayerStateData player = GameDataManager.Instance.PlayerStateData;
+            player.ConsumeTourTicket(player.TourTickets - week.StaminaCost + 1, false);
             int stamina = player.TourTickets;
-            int spent = stamina - week.StaminaCost + 1;
-            player.ConsumeTourTicket(spent, false);
             before.PlayTapped();
-            Assert.True(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
-            player.RefillTourTickets(spent, true, null);
-            before.PlayTapped();
+            Assert.False(ScreenManager.Instance.NotEnoughStaminaModal.gameObject.activeSelf);
+            Assert.Equal(8, tutorial.CurrentStep);
+            // The race loads: the box's call to resume racing at normal speed, a second after it
+            // showed the step, passes before the race is sped up.
+            EngineLoop.RunFrames(45);
             GameplayController race = Race.Run();
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.CLAN_EVENT);
 
@@ -399,7 +461,79 @@ namespace Game.Tests
             Assert.Equal(won, result.LastRaceWon);
             Assert.Equal(won ? 1 : 0, result.Wins);
             Assert.Equal(1, result.Attempts);
-            Assert.Equal(stamina - week.StaminaCost, player.TourTickets);
+            Assert.Equal(stamina, player.TourTickets);
+            EventResults(clanId, out clanEvent);
+            Assert.Equal(10, tutorial.CurrentStep);
+            Assert.True(tutorial.IsFinished());
+            Assert.Null(Tutorial.TutorialController.Instance.CurrentTutorialData);
+            EngineLoop.Reset();
+        }
+
+        // A member who has been through the club event tutorial, with ten riders, assigns them and
+        // picks five for the race: short of the stamina it costs he is offered a refill, buys it
+        // with bolts and rides, and loses. Its results start the fail tutorial, which their close moves on; on the
+        // event tab it asks for a new team, the riders' selection shows its last step, and a tap
+        // on its box ends it.
+        [Fact]
+        public void AMemberWhoLosesAClubEventsRaceIsToldToChooseANewTeam()
+        {
+            string clanId = EightDaysMember();
+            ClanEventStaticData week = GameDataManager.Instance.ClanEventsStaticDataList.Single(e => e.StartTime < ServerTime.Now && e.EndTime >= ServerTime.Now);
+            // The saved profile: the win tutorial done, five more riders, less stamina than the race
+            // costs and the bolts of a refill.
+            int price = GameDataManager.Instance.TourTicketStaticData.RefillPriceForB;
+            Grant(new ItemsCollection { { "I_Cyclist_6", 1 }, { "I_Cyclist_7", 1 }, { "I_Cyclist_8", 1 }, { "I_Cyclist_9", 1 }, { "I_Cyclist_10", 1 }, { "C_HARD", (uint)price } });
+            GameDataManager.Instance.TutorialState.GetTutorialOfType(TutorialType.CLAN_EVENT_WIN).LoadFromJSON("{\"F\":\"1\"}");
+            PlayerProfile.Instance.SaveTutorialStateData(null, true);
+            PlayerStateData player = GameDataManager.Instance.PlayerStateData;
+            player.ConsumeTourTicket(player.TourTickets - week.StaminaCost + 1, false);
+            int bolts = PlayerInventory.Instance.HardCurrencyAmount;
+            ClanEventController clanEvent = EventTab(clanId);
+            Assert.True(EventShown(clanEvent));
+            Assert.Null(Tutorial.TutorialController.Instance.CurrentTutorialData);
+            clanEvent.AssignCyclistsButtonTapped();
+            EngineLoop.RunFrames(2);
+            ((ClanEventRidersList)Get(clanEvent, "assignRidersTab")).AssignAllButtonTapped();
+            Button play = (Button)Get(clanEvent, "playButton");
+            Assert.True(EngineLoop.RunUntil(() => play.gameObject.activeSelf && play.interactable, 300));
+            clanEvent.PlayButtonTapped();
+            var selecting = (ClanEventSelectRidersForGameplay)Get(clanEvent, "selectRidersForGameplayTab");
+            EngineLoop.RunFrames(2);
+            foreach (CyclistCardView card in selecting.scroller.cardPrefabList.Select(c => c.GetComponent<CyclistCardView>()).Where(c => c.gameObject.activeSelf))
+                card.actionButton.onClick.Invoke();
+            ((Button)Get(selecting, "confirmButton")).onClick.Invoke();
+            var before = (ClanEventBeforeGameplay)Get(clanEvent, "beforeGameplayView");
+            Assert.True(before.gameObject.activeSelf);
+
+            before.PlayTapped();
+            NotEnoughStaminaModalController refill = ScreenManager.Instance.NotEnoughStaminaModal;
+            Assert.True(refill.gameObject.activeSelf);
+            refill.onConfirm();
+            Assert.True(EngineLoop.RunUntil(() => PlayerInventory.Instance.HardCurrencyAmount == bolts - price, 300));
+            before.PlayTapped();
+            // The race's random draws set as those of a race his riders lose.
+            UnityEngine.Random.InitState(1);
+            GameplayController race = Race.Run();
+            Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.CLAN_EVENT);
+            Assert.Equal(GameDataManager.Instance.TourTicketStaticData.MaxTickets - week.StaminaCost, player.TourTickets);
+            Assert.False(PlayerProfile.Instance.CurrentClanEventPlayerData.LastRaceWon);
+
+            ClanEventResultsPopup results = EventResults(clanId, out clanEvent);
+            TutorialData tutorial = Tutorial.TutorialController.Instance.CurrentTutorialData;
+            Assert.Equal(TutorialType.CLAN_EVENT_FAIL, tutorial.StaticData.TutorialType);
+            Shows((TutorialTextBox)Get(results, "tutorialTextBox"), "ID_TUTORIAL_4_STEP_1");
+            results.CustomClose();
+            Assert.True(EngineLoop.RunUntil(() => !results.gameObject.activeSelf, 600));
+            Assert.Equal(1, tutorial.CurrentStep);
+            var box = (TutorialTextBox)Get(clanEvent, "tutorialTextBox");
+            Shows(box, "ID_TUTORIAL_4_STEP_2");
+            clanEvent.PlayButtonTapped();
+            Assert.True(((ClanEventSelectRidersForGameplay)Get(clanEvent, "selectRidersForGameplayTab")).gameObject.activeSelf);
+            Assert.Equal(2, tutorial.CurrentStep);
+            Shows(box, "ID_TUTORIAL_4_STEP_3");
+            box.BoxTapped();
+            Assert.True(tutorial.IsFinished());
+            Assert.Null(Tutorial.TutorialController.Instance.CurrentTutorialData);
             EngineLoop.Reset();
         }
         // A club member's progress tab shows the club's and his own fans goal of the week and the
