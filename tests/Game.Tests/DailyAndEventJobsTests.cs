@@ -286,11 +286,8 @@ namespace Game.Tests
         public void TheLeaguesScreenShowsThePlayerAndFindsARival()
         {
             TDFScreenManager screens = Menu();
-            PlayerProfile.Instance.SetXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[PlayerInventory.RequiredXPLevelForOneOnOne() - 2], true);
+            EventScreens.AtHeadToHeadLevel();
             Assert.True(PlayerInventory.IsOneOneOneAvailable());
-            PlayliveManager.Instance.SetupLeagues();
-            PlayliveManager.Instance.SetupHeadToHead();
-            Assert.True(EngineLoop.RunUntil(() => PlayliveManager.Instance.AllLeaguesDataInitialized() && PlayliveManager.Instance.AllHeadToHeadDataInitialized(), 300));
             int fans = HeadToHeadLeaguesScreen.GetPlayerLeagueStaticData().HeadToHeadMatchFansReward;
             Score submitted = null;
             PlayliveManager.Instance.SubmitLeagueScore(fans, score => submitted = score);
@@ -358,6 +355,21 @@ namespace Game.Tests
         static void Bar(Component screen, string field)
         {
             ((Component)Get(screen, field)).gameObject.AddComponent<Image>();
+        }
+
+        // The player at the level that opens head-to-head, the leagues and head-to-head set up as
+        // the main screen does.
+        public static void AtHeadToHeadLevel()
+        {
+            PlayerProfile.Instance.SetXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[PlayerInventory.RequiredXPLevelForOneOnOne() - 2], true);
+            PlayliveManager.Instance.SetupLeagues();
+            PlayliveManager.Instance.SetupHeadToHead();
+            Assert.True(EngineLoop.RunUntil(LeaguesReady, 300));
+        }
+
+        public static bool LeaguesReady()
+        {
+            return PlayliveManager.Instance.AllLeaguesDataInitialized() && PlayliveManager.Instance.AllHeadToHeadDataInitialized();
         }
 
         // The daily challenge's screen (its tutorial not running), the screen manager's.

@@ -581,21 +581,16 @@ namespace Game.Tests
         [Fact]
         public void ANewPlayerWalksTheHeadToHeadTutorialThroughItsFreeRaceResultsAndTabs()
         {
-            PlayerProfile.Instance.SetXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[PlayerInventory.RequiredXPLevelForOneOnOne() - 2], true);
-            PlayliveManager.Instance.SetupLeagues();
-            PlayliveManager.Instance.SetupHeadToHead();
-            Func<bool> ready = () => PlayliveManager.Instance.AllLeaguesDataInitialized() && PlayliveManager.Instance.AllHeadToHeadDataInitialized();
-            Assert.True(EngineLoop.RunUntil(ready, 300));
+            EventScreens.AtHeadToHeadLevel();
             PlayerStateData player = GameDataManager.Instance.PlayerStateData;
             int stamina = player.TourTickets;
             TutorialData tutorial = GameDataManager.Instance.TutorialState.GetTutorialOfType(TutorialType.ONE_ON_ONE);
-            Func<TutorialTextBox, string> text = box => ((TextMeshProUGUI)Get(box, "textLabel")).text;
             Func<int, string> textOf = step => TdF.Localization.LocalizationManager.Instance.GetLocalizedString("ID_TUTORIAL_1_STEP_" + step);
             Action<int, TutorialTextBox> shows = (step, box) =>
             {
                 Assert.Equal(step, tutorial.CurrentStep);
                 Assert.True(box.gameObject.activeSelf);
-                Assert.Equal(textOf(step), text(box));
+                Assert.Equal(textOf(step), Text(box, "textLabel"));
             };
 
             // The first box moves on with a tap, the second with Play, which starts the race for
@@ -604,7 +599,7 @@ namespace Game.Tests
             HeadToHeadLeaguesScreen leagues = EventScreens.Leagues(screens);
             screens.GoToLeagues();
             var leaguesBox = (TutorialTextBox)Get(leagues, "tutorialTextBox");
-            Assert.True(EngineLoop.RunUntil(() => text(leaguesBox) == textOf(0), 300));
+            Assert.True(EngineLoop.RunUntil(() => Text(leaguesBox, "textLabel") == textOf(0), 300));
             shows(0, leaguesBox);
             leaguesBox.BoxTapped();
             EngineLoop.RunFrames(1);
@@ -663,7 +658,7 @@ namespace Game.Tests
             shows(7, (TutorialTextBox)Get(popup, "tutorialTextBox"));
             popup.CustomClose();
             leaguesBox = (TutorialTextBox)Get(leagues, "tutorialTextBox");
-            Assert.True(EngineLoop.RunUntil(() => text(leaguesBox) == textOf(8), 600));
+            Assert.True(EngineLoop.RunUntil(() => Text(leaguesBox, "textLabel") == textOf(8), 600));
             var taps = new (string tab, Action tap)[]
             {
                 ("headToHeadLeaguesScreenPlayButton", leagues.PlayButtonTapped), (null, leaguesBox.BoxTapped),
@@ -684,7 +679,7 @@ namespace Game.Tests
             // The screen keeps the tutorial it opened with until it is left: opened again, its
             // Play costs stamina.
             screens.Change(main);
-            Assert.True(EngineLoop.RunUntil(() => main.gameObject.activeSelf && ready(), 600));
+            Assert.True(EngineLoop.RunUntil(() => main.gameObject.activeSelf && EventScreens.LeaguesReady(), 600));
             screens.GoToLeagues();
             Assert.True(EngineLoop.RunUntil(() => leagues.gameObject.activeInHierarchy, 300));
             play = (HeadToHeadLeaguesScreenPlay)Get(leagues, "headToHeadLeaguesScreenPlay");
