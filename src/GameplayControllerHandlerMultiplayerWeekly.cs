@@ -4,9 +4,9 @@ using Selrolor.TdF;
 /// <summary>
 /// The race of every mode played against other players (GameplayController runs each of them as
 /// the weekly event's): a normal race whose stage comes from the mode's data (see
-/// GameplayController.GetCorrectEtapeData), ridden by the selected team against the mode's
-/// opponents, whose result goes to the mode that launched it and which leads back to that mode's
-/// screen.
+/// GameplayController.GetCorrectEtapeData), ridden by the selected team (a club event's by the
+/// riders picked for it) against the mode's opponents, whose result goes to the mode that launched
+/// it and which leads back to that mode's screen.
 /// </summary>
 public class GameplayControllerHandlerMultiplayerWeekly : GameplayControllerHandlerNormal
 {
@@ -15,13 +15,14 @@ public class GameplayControllerHandlerMultiplayerWeekly : GameplayControllerHand
     }
 
     /// <summary>
-    /// The opponents the mode chose (the head-to-head rival first) and the player's selected team.
+    /// The opponents the mode chose (the head-to-head rival first) and the player's selected team;
+    /// a club event's race is ridden by the five riders picked for it instead.
     /// </summary>
     protected override List<TeamData> GetTeamsForRace()
     {
         MultiplayerStateData multiplayer = Singleton<GameDataManager>.Instance.MultiplayerStateData;
         List<TeamData> teams = new List<TeamData>(multiplayer.CurrentMultiplayerOpponents);
-        teams.Add(multiplayer.SelectedTeam);
+        teams.Add(multiplayer.IsPlayingClanEvent ? new TeamData(null, true, false, multiplayer.GetCurrentClanEvent(false).PlayerDataReference.CurrentlySelectedTeamCyclistsIds.ToArray()) : multiplayer.SelectedTeam);
         return teams;
     }
 

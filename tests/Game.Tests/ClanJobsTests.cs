@@ -470,8 +470,8 @@ namespace Game.Tests
         }
 
         // A member who has been through the club event tutorial, with ten riders, assigns them and
-        // picks five for the race: short of the stamina it costs he is offered a refill, buys it
-        // with bolts and rides, and loses. Its results start the fail tutorial, which their close
+        // picks five not in his main team for the race: short of the stamina it costs he is offered
+        // a refill, buys it with bolts, and the five ride, and lose. Its results start the fail tutorial, which their close
         // moves on; on the event tab it asks for a new team, the riders' selection shows its last
         // step, and a tap on its box ends it.
         [Fact]
@@ -499,7 +499,9 @@ namespace Game.Tests
             clanEvent.PlayButtonTapped();
             var selecting = (ClanEventSelectRidersForGameplay)Get(clanEvent, "selectRidersForGameplayTab");
             EngineLoop.RunFrames(2);
-            foreach (CyclistCardView card in selecting.scroller.cardPrefabList.Select(c => c.GetComponent<CyclistCardView>()).Where(c => c.gameObject.activeSelf))
+            // He picks the five riders that are not in his main team.
+            int[] picked = { 6, 7, 8, 9, 10 };
+            foreach (CyclistCardView card in selecting.scroller.cardPrefabList.Select(c => c.GetComponent<CyclistCardView>()).Where(c => c.gameObject.activeSelf && picked.Contains(c.cyclistModel.StaticData.CyclistId)))
                 card.actionButton.onClick.Invoke();
             ((Button)Get(selecting, "confirmButton")).onClick.Invoke();
             var before = (ClanEventBeforeGameplay)Get(clanEvent, "beforeGameplayView");
@@ -514,6 +516,7 @@ namespace Game.Tests
             // The race's random draws set as those of a race his riders lose.
             UnityEngine.Random.InitState(1);
             GameplayController race = Race.Run();
+            Assert.Equal(picked, race.PlayerCyclists.Select(c => c.Data.StaticData.CyclistId).OrderBy(id => id));
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.CLAN_EVENT);
             Assert.Equal(GameDataManager.Instance.TourTicketStaticData.MaxTickets - week.StaminaCost, player.TourTickets);
             Assert.False(PlayerProfile.Instance.CurrentClanEventPlayerData.LastRaceWon);
