@@ -471,9 +471,9 @@ namespace Game.Tests
 
         // A member who has been through the club event tutorial, with ten riders, assigns them and
         // picks five not in his main team for the race: short of the stamina it costs he is offered
-        // a refill, buys it with bolts, and the five ride, and lose. Its results start the fail tutorial, which their close
-        // moves on; on the event tab it asks for a new team, the riders' selection shows its last
-        // step, and a tap on its box ends it.
+        // a refill, buys it with bolts, and the five ride, and lose. Its results start the fail
+        // tutorial, which their close moves on; on the event tab it asks for a new team, the
+        // riders' selection shows its last step, and a tap on its box ends it.
         [Fact]
         public void AMemberWhoLosesAClubEventsRaceIsToldToChooseANewTeam()
         {
