@@ -22,6 +22,7 @@ public class AbstractScreen : MonoBehaviour, UIManager.IInteractiveElement {
 
 	public static bool DEBUG = false;
 	protected bool built = false;
+	private bool transitionInstantiated = false;
 
 	public string screenLabel;
 
@@ -55,9 +56,13 @@ public class AbstractScreen : MonoBehaviour, UIManager.IInteractiveElement {
 
 		if (transitionScreen != null)
 		{
-			// The prefab reference is replaced by its instance, so the built flag must keep this
-			// from running twice and instantiating a clone of a clone.
-			transitionScreen = Instantiate(transitionScreen) as AbstractScreen;
+			// The prefab reference is replaced by its instance, so it is instantiated only once
+			// and later builds reuse that instance.
+			if (!transitionInstantiated)
+			{
+				transitionScreen = Instantiate(transitionScreen) as AbstractScreen;
+				transitionInstantiated = true;
+			}
 			transitionScreen.Build();
 			transitionScreen.setParentScreen(this);
 			transitionScreen.setScreenManager(screenManager);
@@ -203,17 +208,19 @@ public class AbstractScreen : MonoBehaviour, UIManager.IInteractiveElement {
 
 	public virtual void endTransitionOut(){
 		Disable();
-		// Clears built, so the next Change into this screen runs Build again, but the
-		// transitionScreen block then sees an instance rather than the prefab.
+		// Clears built, so the next Change into this screen runs Build again, which reuses the
+		// transition screen instance.
 		Destroy();
 		toNext();
 	}
 
 	private void toNext(){
-		// Assumes both container and animator exist; a screen with no Canvas or no Animator throws
-		// here.
+		// Assumes container exists; a screen with no Canvas throws here.
 		container.enabled = false;
-		animator.enabled = false;
+		if (animator != null)
+		{
+			animator.enabled = false;
+		}
 		if(nextScreen != null){
 			nextScreen.TransitionIn();
 		}
