@@ -29,8 +29,8 @@ public class BuyJerseyModal : AbstractModalController
         toBuy = go.GetComponent<JerseyCardView>();
 
         go.transform.SetParent(RectCardContainer.transform, false);
-        // This resets the modal's own RectTransform, not the instantiated card's.
-        base.gameObject.GetComponent<RectTransform>().ResetAnchorsPositionAndSize();
+        // This resets the instantiated card's RectTransform to fit the container.
+        go.GetComponent<RectTransform>().ResetAnchorsPositionAndSize();
     }
 
     public override void Start()
