@@ -535,8 +535,8 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEndDragHandler, 
     {
         float minPosition = getMinCardPositionHorizontal(laneID);
         Vector2 pos = rect.position;
-        // Places the card one card width left of the lane's leftmost card.
-        pos.x = minPosition - (cardWidth) + spacing.x;
+        // Places the card one card width plus spacing left of the lane's leftmost card.
+        pos.x = minPosition - (cardWidth) - spacing.x;
         rect.position = pos;
 
     }
