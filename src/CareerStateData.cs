@@ -191,9 +191,9 @@ public class CareerStateData {
         List<CompetitionStateData> list = CompetitionStateDataList.OrderBy(c => c.StaticData.Order).ToList();
         int order = competition.StaticData.Order;
 
-        // Compares Order with Count-1, so the wrap to list[0] depends on how the Order values are
+        // Compares Order with Count, so the wrap to list[0] depends on how the Order values are
         // numbered.
-        if( order >= CompetitionStateDataList.Count - 1 ) {
+        if( order >= CompetitionStateDataList.Count ) {
             if( list != null && list.Count > 0 )
                 return list[ 0 ];
         }
