@@ -10,9 +10,9 @@ if(totalPointsSum>=neededPoints){break;}}}}return result;}protected override voi
    // The give-all window in tiles depends on how big the next point gate is. Gates that have no
    // more points to give keep the value at 1.
    if (GameplayController.Instance.IsTutorial){return;}int tilesBeforeGiveAll=1;float poiDistance=(Poi!=null && Poi.Data!=null && Poi.Data.IsValid()) ? Poi.Position.x-cyclist.Position.x : GameplayController.Instance.Map.FinishingLine.Position.x-cyclist.Position.x;if (Poi!=null && !Poi.Data.FlagNoMorePoints){switch (Poi.Data.StaticData.Type){case EtapeGateType.GATE_TYPE_MOUNTAIN_HC:case EtapeGateType.GATE_TYPE_MOUNTAIN_1:case EtapeGateType.GATE_TYPE_FINISH_LINE:case EtapeGateType.GATE_TYPE_INTERMEDIATE_SPRINT:tilesBeforeGiveAll=5;break;case EtapeGateType.GATE_TYPE_MOUNTAIN_2:tilesBeforeGiveAll=3;break;case EtapeGateType.GATE_TYPE_MOUNTAIN_3:tilesBeforeGiveAll=2;break;case EtapeGateType.GATE_TYPE_MOUNTAIN_4:tilesBeforeGiveAll=1;break;}}
-   // Because && binds tighter than ||, the sprint-focus case matches every sprint gate regardless
-   // of its position.
-   List<Gate> gatesThatAreFartherThanCyclistPosition = GameplayController.Instance.Map.Gates.FindAll(g => g.Position.x < cyclist.Position.x && focusedOnMountainPoints && g.Data.StaticData.IsMountainGate() || !focusedOnMountainPoints && g.Data.StaticData.IsSprintGate());
+   // Both the mountain-focus and the sprint-focus cases only match gates behind the cyclist's
+   // position.
+   List<Gate> gatesThatAreFartherThanCyclistPosition = GameplayController.Instance.Map.Gates.FindAll(g => g.Position.x < cyclist.Position.x && ((focusedOnMountainPoints && g.Data.StaticData.IsMountainGate()) || (!focusedOnMountainPoints && g.Data.StaticData.IsSprintGate())));
    int gatesInFrontCount = gatesThatAreFartherThanCyclistPosition != null ? gatesThatAreFartherThanCyclistPosition.Count : 0;
    float energyLevelPercentageNeedForAllyThisStage = 0;
 if (amountOfGatesNeeded > 1 && amountOfGatesNeeded > gatesInFrontCount)
