@@ -361,10 +361,13 @@ public class CyclistConditionHandler
         int currentAvailableEnergyPoints = competition.EnergyPointsAvailable;
 
         int idx = 0;
-        while (currentAvailableEnergyPoints < sumOfEnergyPoints)
+        while (currentAvailableEnergyPoints < sumOfEnergyPoints && sumOfEnergyPoints > 0)
         {
-            energy[idx]--;
-            sumOfEnergyPoints--;
+            if (energy[idx] > 0)
+            {
+                energy[idx]--;
+                sumOfEnergyPoints--;
+            }
 
             idx++;
             idx = idx >= teamData.Cyclists.Count ? 0 : idx;
