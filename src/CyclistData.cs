@@ -383,9 +383,13 @@ public class CyclistData
 			{
 				IsPlayerSelectedLeader = false;
 			}
+			// StaticData is resolved from "D" before the training level, which depends on its
+			// league. An unknown id leaves it null.
+			int cyclistId = int.Parse(data["D"].ToString());
+			StaticData = Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find((CyclistStaticData c) => c.CyclistId == cyclistId);
 			// Cleared first, so data without "Tr" never keeps a level from an earlier load.
 			_trainingDataMultiplayer = null;
-			if (data.ContainsKey("Tr"))
+			if (data.ContainsKey("Tr") && StaticData != null)
 			{
 				int num = int.Parse(data["Tr"].ToString());
 				// LeagueLevel is 1-based; level 1 uses table 0. A "Tr" level outside 1..count of
@@ -425,10 +429,6 @@ public class CyclistData
 				_bikeDataMultiplayer = new BikeData(null, false);
 				_bikeDataMultiplayer.AssignDifferentLevels(array2);
 			}
-			// StaticData is replaced only at the end. Code above still uses the constructor's
-			// StaticData, and an unknown id leaves it null.
-			int cyclistId = int.Parse(data["D"].ToString());
-			StaticData = Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find((CyclistStaticData c) => c.CyclistId == cyclistId);
 		}
 	}
 
