@@ -339,8 +339,6 @@ public class CyclistDetailScreen : AbstractScreen
     {
         Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT", false);
         this.SetCorrectDetails(2);
-        // Skill values are computed only on this path, at the moment the skills view is opened.
-        this.SetupSkillsDetails();
     }
 
     /// <summary>
@@ -375,6 +373,7 @@ public class CyclistDetailScreen : AbstractScreen
             case 2:
                 {
                     this.detailsTypeLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_DETAILS_FLAT_DETAILS");
+                    this.SetupSkillsDetails();
                     this.detailsTypeBackButton.SetActive(true);
                     break;
                 }
