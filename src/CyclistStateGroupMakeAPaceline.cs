@@ -165,7 +165,7 @@ public class CyclistStateGroupMakeAPaceline : CyclistState {
 			updateTimer = UPDATE_TIME;
 		} 
 
-		if (PositionInLine <= 0) {
+		if (PositionInLine <= 0 && (!toExchange || leadingCyclist == null)) {
 			leadingCyclist = cyclist;
 		}
 	}
