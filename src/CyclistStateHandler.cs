@@ -142,6 +142,7 @@ public class CyclistStateHandler
         // only starts counting down once the rider is in the peloton doing one of these actions.
         if (cyclist.Group.Type != GroupType.PELOTON ||
             (action != CyclistActionType.NONE &&
+             action != CyclistActionType.GROUP_MATCH_PACE &&
              action != CyclistActionType.GROUP_REACH_FRONT &&
              action != CyclistActionType.GROUP_SLIPSTREAM &&
              action != CyclistActionType.OFFENSIVE_FOLLOW_ESCAPE_WITH_TEAM &&
