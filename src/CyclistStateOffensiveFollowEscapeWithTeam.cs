@@ -137,7 +137,7 @@ public class CyclistStateOffensiveFollowEscapeWithTeam : CyclistState
 					}
 				}
 
-				float mainGap = helpingCyclist.Position.x + (HelpingCyclists.Count * mapTileWidthCache * 1.45f);
+				float mainGap = teamLeader.Position.x + (HelpingCyclists.Count * mapTileWidthCache * 1.45f);
 
 				// The front rider nearly stops pushing (0.01) if it gets more than a train length
 				// clear, so the others can close up.
