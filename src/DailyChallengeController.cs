@@ -70,8 +70,7 @@ public class DailyChallengeController : MonoBehaviour
             return false;
         }
 
-        // When the challenge is outdated the method returns with waiting still set, so later calls
-        // also return false.
+        // When the challenge is outdated the method clears waiting again and returns false.
         waiting = true;
 
         var multiplayerData = GameDataManager.Instance.MultiplayerStateData;
@@ -109,6 +108,7 @@ public class DailyChallengeController : MonoBehaviour
 
             return true;
         }
+        waiting = false;
         return false;
     }
 
