@@ -129,7 +129,7 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
 
         // The name is cached after the first lookup, so only the countdown part of the title is
         // rebuilt each frame.
-        if (challengeName == null)
+        if (challengeName == null && multiplayerData != null && multiplayerData.CurrentDailyChallengeData != null && multiplayerData.CurrentDailyChallengeData.StaticData != null)
         {
             challengeName = LocalizationManager.Instance.GetLocalizedString(multiplayerData.CurrentDailyChallengeData.StaticData.ChallengeName);
         }
@@ -159,11 +159,10 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
             }
         }
 
-        if (multiplayerData != null && multiplayerData.CurrentDailyChallengeData != null)
+        if (multiplayerData != null && multiplayerData.CurrentDailyChallengeData != null && multiplayerData.CurrentDailyChallengeData.StaticData != null)
         {
             refreshed = true;
-            // This line reads StaticData without checking it for null, unlike the jersey branch
-            // above.
+            // StaticData is checked for null in the condition above, as in the jersey branch.
             challengeName = LocalizationManager.Instance.GetLocalizedString(multiplayerData.CurrentDailyChallengeData.StaticData.ChallengeName);
             FillJerseyLabels();
             multiplayerData.CurrentDailyChallengeData.FetchCurrentLeaderboardsAndRanks(() =>
