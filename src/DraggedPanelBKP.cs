@@ -99,6 +99,7 @@ public class DraggedPanelBKP : MonoBehaviour {
         sliderButtons = new List<SliderButton>();
         contents = new List<RectTransform>();
         isBuilt = false;
+        maxWidth = 0f;
         // rect is only assigned in initBackground, so calling this before Build has run throws.
         Vector2 resetPos = rect.position;
         resetPos.x = 0f;
@@ -393,7 +394,7 @@ public class DraggedPanelBKP : MonoBehaviour {
     private void updateControllerButtons() {
         if (sliderButtons != null && sliderButtons.Count > 0) {
 
-            for (int n = 0; n < contents.Count; n++) {
+            for (int n = 0; n < contents.Count && n < sliderButtons.Count; n++) {
                 if (contents[n] == currentRect) {
                     // For scrollable pages the sub-scrollbar gets the fraction of the page
                     // scrolled through, unless the player is dragging it.
