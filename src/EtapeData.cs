@@ -13,8 +13,7 @@ public class EtapeData
     {
         this.StaticData = etapeData;
 
-        // Leaves EtapeGatesData null when the static data has no gates, and Reset would then
-        // throw.
+        // Leaves EtapeGatesData null when the static data has no gates.
         InitIfNeeded();
     }
     /// <summary>
@@ -22,6 +21,8 @@ public class EtapeData
     /// </summary>
     public void Reset()
     {
+        if (this.EtapeGatesData == null)
+            return;
         for (int i = 0; i < this.EtapeGatesData.Length; i++)
         {
             EtapeGateData gateData = this.EtapeGatesData[i];
