@@ -351,8 +351,9 @@ public class FacebookManager : Singleton<FacebookManager> {
     /// <param name="result">Response.</param>
     private void GetInfoCallback(IGraphResult result) {
         if (result.Error != null) {
-            // Failure retries the same request at once with no limit or delay.
-            Facebook.Unity.FB.API("/me?fields=id,name", HttpMethod.GET, GetInfoCallback);
+            // Failure is reported to the login caller instead of being retried.
+            if (loginErrorCallback != null)
+                loginErrorCallback(result.Error);
             return;
         }
         
@@ -374,8 +375,7 @@ public class FacebookManager : Singleton<FacebookManager> {
     /// <param name="texture">Texture.</param>
     private void MyPictureCallback(Texture texture) {
         if (texture == null) {
-            // Same unbounded retry as GetInfoCallback, but it is reached only when the callback
-            // receives null.
+            // Unbounded retry, reached only when the callback receives null.
             LoadPicture(GetPictureURL("me", 128, 128, null), MyPictureCallback);
             return;
         }
@@ -524,9 +524,18 @@ public class FacebookManager : Singleton<FacebookManager> {
     /// <param name="callback">Callback.</param>
     void LoadPicture(string url, LoadPictureCallback callback) {
         // On a Graph error the callback never runs, so the retry loops in the picture callbacks do
-        // not start in that case.
+        // not start in that case; the error goes to the friends or login caller instead.
         Facebook.Unity.FB.API(url, HttpMethod.GET, delegate(IGraphResult result) {
             if (result.Error != null) {
+                if (callback == (LoadPictureCallback)GetFriendsPictureCallback) {
+                    this.friends = null;
+                    this.state = FacebookManagerState.INITIALIZED;
+                    if (this.friendsErrorCallback != null)
+                        this.friendsErrorCallback(result.Error);
+                }
+                else if (callback == (LoadPictureCallback)MyPictureCallback && this.loginErrorCallback != null) {
+                    this.loginErrorCallback(result.Error);
+                }
                 return;
             }
 
