@@ -127,7 +127,7 @@ namespace TdF.ResourcesManagement {
 	    /// </summary>
 	    public InventoryItem GetItem(string itemName)
 		{
-			if(IsItemExists(itemName))
+			if(itemName != null && IsItemExists(itemName))
 			{
 				return itemDatabase[itemName];
 			}
