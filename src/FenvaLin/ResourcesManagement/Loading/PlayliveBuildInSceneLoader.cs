@@ -34,8 +34,9 @@ namespace FenvaLin.ResourcesManagement.Loading {
                 yield return loadingRequest;
 			} else {
 				// The synchronous load only completes on the next frame, so the success callback
-				// runs before the scene is active.
+				// waits one frame until the scene is active.
 				SceneManager.LoadScene(SceneName, isAdditive ? LoadSceneMode.Additive : LoadSceneMode.Single);
+				yield return null;
 			}
 
             if (onLoadingSuccess != null) {
