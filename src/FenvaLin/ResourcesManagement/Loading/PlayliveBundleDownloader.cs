@@ -213,12 +213,15 @@ namespace FenvaLin.ResourcesManagement.Loading {
 
         protected virtual string ParsePlatformResourceToFile(string platformResourceName) {
 
-            // Everything after the last underscore is dropped and the remaining parts are joined
-            // with nothing between them, e.g. "a_b_hd" becomes "ab".
-            if (platformResourceName.Contains("_")) {
+            // A variant suffix written with an underscore is turned back into a dot and inner
+            // underscores are kept, e.g. "a_b_hd" becomes "a_b.hd".
+            if (platformResourceName.EndsWith("_hd") || platformResourceName.EndsWith("_sd")) {
                 var nameParts = platformResourceName.Split('_');
                 platformResourceName = string.Empty;
-                for (int i = 0; i < nameParts.Length - 1; i++) {
+                for (int i = 0; i < nameParts.Length; i++) {
+                    if (i > 0) {
+                        platformResourceName += (i == nameParts.Length - 1) ? "." : "_";
+                    }
                     platformResourceName += nameParts[i];
                 }
             }
