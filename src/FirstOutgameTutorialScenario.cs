@@ -13,6 +13,7 @@ public class FirstOutgameTutorialScenario : AbstractOutgameTutorialScenario
     [SerializeField] List<GameObject> objectsToActivate;
 
     bool teamAnimated = false;
+    bool stageLoadStarted = false;
 
     public override GlobalTutorialStep tutorialStep
     {
@@ -75,10 +76,11 @@ public class FirstOutgameTutorialScenario : AbstractOutgameTutorialScenario
                 (ScreenManager.Instance as TDFScreenManager).TeamWidget.CloseClicked();
             }
 
-            // Runs every frame while off the stage screen, so loading can be started again before
-            // the stage screen is reached.
-            if((ScreenManager.Instance as TDFScreenManager).currentScreen != (ScreenManager.Instance as TDFScreenManager).StageScreen)
+            // Starts loading once while off the stage screen; later frames wait for the load to
+            // finish.
+            if(!stageLoadStarted && (ScreenManager.Instance as TDFScreenManager).currentScreen != (ScreenManager.Instance as TDFScreenManager).StageScreen)
             {
+                stageLoadStarted = true;
                 Helpers.ShowWaitingPopup(true);
                 GameDataManager.Instance.CareerStateData.InitInside();
 
