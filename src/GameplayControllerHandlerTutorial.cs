@@ -453,11 +453,12 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
                 {
                     adapter.PlayerCyclists[i].Position += new Vector2(gap * deltaTime * 1f, 0f);
                 }
-                // TutorialActionDone can run once for each finished rider in the same frame,
-                // advancing several steps.
+                // The first finished rider ends the step; the loop stops there so the step
+                // advances only once per frame.
                 if (adapter.PlayerCyclists[i].Finished)
                 {
                     TutorialActionDone();
+                    break;
                 }
             }
         }
@@ -751,6 +752,7 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
             if (mountainPointsSum > 2)
             {
                 TutorialActionDone();
+                return;
             }
             float playerFront = adapter.PlayerCyclists.OrderByDescending(c => c.Position.x).First().Position.x;
             if (playerFront > 185f)
@@ -771,6 +773,7 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
                     if (adapter.PlayerCyclists[i].Finished)
                     {
                         TutorialActionDone();
+                        break;
                     }
                 }
             }
