@@ -64,6 +64,8 @@ public class JerseyCardView : MonoBehaviour
 
     public void Refresh(JerseyStaticData playerSelectedJersey, bool isBought)
     {
+        if (jerseyData == null)
+            return;
         UpdateState(playerSelectedJersey, isBought);
     }
     
