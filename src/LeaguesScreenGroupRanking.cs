@@ -91,8 +91,8 @@ public class LeaguesScreenGroupRanking : MonoBehaviour {
             if (Configs == null || Configs.Count <= 0) {
 
                 // When the league carries no rewards, the static league list is searched by name.
-                // Find returns null if no entry matches, and reading Rewards would then throw.
-                Configs = GameDataManager.Instance.LeagueInfoList.Find(l => l.Name.Equals(playerLeague.Name)).Rewards;
+                // Find returns null if no entry matches, and Configs is then left null.
+                Configs = GameDataManager.Instance.LeagueInfoList.Find(l => l.Name.Equals(playerLeague.Name))?.Rewards;
             }
 
             if (Configs != null && Configs.Count > 0) {
