@@ -200,9 +200,14 @@ public class LoginScreen : MonoBehaviour {
                 InputFieldText.color = TeamNameInitialColor;
             }
             else {
-                // The lookup is asynchronous. A slow reply for an older name can still arrive
-                // after a newer one and set the tick state.
-                PlayliveManager.Instance.IsProfileTeamNameUnique(lastName, OnTeamNameValidated, delegate (Exception ex) {
+                // The lookup is asynchronous. A reply only sets the tick state if its name is
+                // still the current one.
+                string requestedName = lastName;
+                PlayliveManager.Instance.IsProfileTeamNameUnique(requestedName, delegate (bool isAvailable) {
+                    if (requestedName == lastName) {
+                        OnTeamNameValidated(isAvailable);
+                    }
+                }, delegate (Exception ex) {
                     Loading.SetActive(false);
                     Debug.LogError("[LoginScreen] Can't validate username: " + ex.Message);
                 });
