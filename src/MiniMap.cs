@@ -149,7 +149,7 @@ public class MiniMap : MonoBehaviour
         }
 
         // Offset that lands dataMin at _minY after scaling.
-        var step = _minY - dataMin * ratio;
+        var step = _minY - dataMin * _ratioHeight * ratio;
         var normData = new float[data.Length];
         for (int i = data.Length - 1; i >= 0; i--)
         {
