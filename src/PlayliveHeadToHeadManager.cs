@@ -433,7 +433,7 @@ public class PlayliveHeadToHeadManager
                 // under 200 player should not lose more
                 if ((Singleton<PlayerProfile>.Instance.GetLeagueScore() - playerLeagueData.HeadToHeadMatchFansReward) < 200) 
                 {
-                    resultsData.RewardFans += -(Singleton<PlayerProfile>.Instance.GetLeagueScore() - 200);
+                    resultsData.RewardFans += playerLeagueData.HeadToHeadMatchFansReward - Mathf.Max(Singleton<PlayerProfile>.Instance.GetLeagueScore() - 200, 0);
                 }
             }
         }
@@ -658,9 +658,13 @@ public class PlayliveHeadToHeadManager
                 }
             }, (Exception error) => 
             { 
-                // On failure, the success callback is never called, so any counter it would
-                // decrement stays raised.
+                // On failure, the callback is still called, so any counter it decrements is
+                // released.
                 Debug.LogError("PlayliveHeadToHeadManager::SendMessageWithUpdatedMatchState - error: " + (error != null ? error.ToString() : "NULL"));
+                if (callback != null)
+                {
+                    callback();
+                }
             }));
         }
     }
