@@ -82,8 +82,11 @@ public class PlayliveProfileRequests
             }
             else
             {
-                // Not null-checked, unlike the catch above.
-                onFail (profileRequest.Error);
+                // Same routing as the catch above.
+                if (onFail != null)
+                    onFail (profileRequest.Error);
+                else
+                    PlayliveManager.Instance.HandleErrors(profileRequest.Error, null);
             }
         }
     }
