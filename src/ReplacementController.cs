@@ -35,6 +35,7 @@ public class ReplacementController : RiderSelectionFilters
     {
         if (forMoraleSelect)
         {
+            currentTeamData = null;
             updateCurrentTeam(null);
         }
         else
@@ -152,7 +153,7 @@ public class ReplacementController : RiderSelectionFilters
 
         if (c1 != null && Singleton<TdF.Player.PlayerInventory>.Instance.BoughtCyclistsIds.Contains(c1.StaticData.CyclistId))
         {
-            for (int i = 0; i < currentTeamData.Cyclists.Count; i++)
+            for (int i = 0; currentTeamData != null && i < currentTeamData.Cyclists.Count; i++)
             {
                 if (currentTeamData.Cyclists[i].StaticData.CyclistId == c1.StaticData.CyclistId)
                 {
