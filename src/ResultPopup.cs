@@ -183,7 +183,7 @@ public class ResultPopup : AbstractModalController
         this.rivalNameLabel.text = this.rivalReference != null ? this.rivalReference.Name : "Error";
 
         HeadToHeadLeaguesScreen.SetParamsText(this.playerParamsLabel,
-            GameDataManager.Instance.MultiplayerStateData.SelectedTeam.GetValueAsInteger(),
+            (GameDataManager.Instance.MultiplayerStateData.SelectedTeam != null ? GameDataManager.Instance.MultiplayerStateData.SelectedTeam : GameDataManager.Instance.PlayerStateData.TeamDataList[0]).GetValueAsInteger(),
             Selrolor.TdF.BikeManager.GetAverageBikeLevelOfTeam(GameDataManager.Instance.MultiplayerStateData.SelectedTeam != null ? GameDataManager.Instance.MultiplayerStateData.SelectedTeam : GameDataManager.Instance.PlayerStateData.TeamDataList[0]),
             PlayerProfile.Instance.GetLeagueInternalName(),
             PlayerProfile.Instance.GetLeagueScore(),
