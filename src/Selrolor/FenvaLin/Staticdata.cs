@@ -496,7 +496,7 @@ namespace Selrolor.FenvaLin
                                                                                 // match only their own event.
                                                                                 if (debug || whatHapended == triggerData.WhenToShowTypeValue ||  (whatHapended == PromotionWhenToStart.AFTER_GAMEPLAY && triggerData.WhenToShowTypeValue == PromotionWhenToStart.ON_GAME_LAUNCH_OR_AFTER_GAMEPLAY) || (whatHapended == PromotionWhenToStart.GAME_LAUNCH && triggerData.WhenToShowTypeValue == PromotionWhenToStart.ON_GAME_LAUNCH_OR_AFTER_GAMEPLAY))
                                                                                 {
-                                                                                    if (IsGameplayTriggerRequirementMet(staticData, playedCareer, debug))
+                                                                                    if (IsGameplayTriggerRequirementMet(new PromotionStaticData { PromotionTriggerStaticDataReferenceList = new List<PromotionTriggerStaticData> { triggerData } }, playedCareer, debug))
                                                                                     {
                                                                                         // Only screen-exit events require the trigger's
                                                                                         // screen name to match the exiting screen exactly.
@@ -554,9 +554,9 @@ namespace Selrolor.FenvaLin
         }
 
         /// <summary>
-        /// Returns true as soon as any trigger in the list passes. The trigger
-        /// ShouldPromotionBeStarted is currently iterating is not passed in, so one trigger can
-        /// satisfy the check on behalf of another.
+        /// Returns true as soon as any trigger in the list passes. ShouldPromotionBeStarted passes
+        /// a list holding only the trigger it is currently iterating, so each trigger is checked
+        /// on its own.
         /// </summary>
         private static bool IsGameplayTriggerRequirementMet(PromotionStaticData staticData, bool playedCareer, bool debug)
         {
