@@ -263,6 +263,10 @@ namespace Selrolor.Social.Clans
             {
                 PostMessage.interactable = true;
                 _Popup.ShowAndLogError(LocalizationService.GetTranslationByKey(64)); // The message couldn't be sent!
+
+                /// Retrieve the messages and keep posting possible, also when the welcome message failed.
+                ClanChatProvider.GetData(false, RefreshMessagesList);
+                AddPostMessageListener();
             }
             else
             {
