@@ -42,10 +42,14 @@ namespace Selrolor.Social.Clans
         {
             PlayerInfoGetter.GetCurrentPlayerProfileID((_playerID, _isSuccesful) =>
             {
-                // On failure the creation callback is never invoked.
+                // On failure the creation callback receives no clan id.
                 if (!_isSuccesful)
                 {
                     Popup.ShowAndLogError(LocalizationService.GetTranslationByKey((int)ClanTranslationKeys.CLAN_CANNOT_GET_CLAN_INFO));
+                    if (onCreationReceivedFromPlaylive != null)
+                    {
+                        onCreationReceivedFromPlaylive(null);
+                    }
                     return;
                 }
 
