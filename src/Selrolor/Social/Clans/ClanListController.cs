@@ -173,6 +173,10 @@ namespace Selrolor.Social.Clans
                         FinalClanListReceived(clansFetchedAlready);
                     }
                 }
+                else if (currentFilter == null)
+                {
+                    FinalClanListReceived(clansFetchedAlready);
+                }
                 else
                 {
                     // When nothing is found, the filter is cleared and the search runs again with
