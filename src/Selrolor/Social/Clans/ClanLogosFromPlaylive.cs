@@ -128,8 +128,7 @@ namespace Selrolor.Social.Clans
                                                                      column * sizePerElement,
                                                                      sizePerElement,
                                                                      sizePerElement),
-                                                            new Vector2(row * sizePerElement + sizePerElement * 0.5f,
-                                                                        column * sizePerElement + sizePerElement * 0.5f));
+                                                            new Vector2(0.5f, 0.5f));
                     }
 
                     // Each matching atlas replaces the previous logos, so only the last one
