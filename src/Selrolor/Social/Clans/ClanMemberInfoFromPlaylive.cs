@@ -14,6 +14,8 @@ namespace Selrolor.Social.Clans
     {
         string currentClanID = string.Empty;
         bool isClanMembersInfoBeingRetrieved = false;
+        string profileIDBeingRetrieved = string.Empty;
+        int loadVersion = 0;
 
         Action<string, bool> onClanIDReceived;
         Action<ClanMemberInfo> onMemberInfoReceived;
@@ -30,9 +32,17 @@ namespace Selrolor.Social.Clans
             // Only one request runs at a time; callers arriving meanwhile just add their callback.
             if (!isClanMembersInfoBeingRetrieved)
             {
+                int version = loadVersion;
                 PlayliveCoroutineHandler.Instance.StartCoroutine(
-                    PlayliveCoroutineHandler.Instance.GetPlayerClanMembersInfoFromPlaylive(_profileID, OnPlayerInfoFromPlaylive, new List<Profile>() {}, new List<string>() {}));
+                    PlayliveCoroutineHandler.Instance.GetPlayerClanMembersInfoFromPlaylive(_profileID, (profileID, clanInfo, isSuccessful) =>
+                    {
+                        if (version == loadVersion)
+                        {
+                            OnPlayerInfoFromPlaylive(profileID, clanInfo, isSuccessful);
+                        }
+                    }, new List<Profile>() {}, new List<string>() {}));
 
+                profileIDBeingRetrieved = _profileID;
                 isClanMembersInfoBeingRetrieved = true;
             }
         }
@@ -50,28 +60,27 @@ namespace Selrolor.Social.Clans
 
             ClanMemberInfo memberSearched = GetInfo(_profileID);
 
-            if (memberSearched != null)
-            {
-                // A profile not found keeps the previous clan id, so callers can receive a stale
-                // id or an empty one.
-                currentClanID = memberSearched.ClanID;
-            }
+            // A profile not found gets an empty clan id.
+            currentClanID = memberSearched != null ? memberSearched.ClanID : string.Empty;
 
-            if (onClanIDReceived != null)
-            {
-                onClanIDReceived(currentClanID, _isSuccessful);
-            }
+            Action<string, bool> clanIDCallbacks = onClanIDReceived;
+            Action<ClanMemberInfo> memberInfoCallbacks = onMemberInfoReceived;
 
-            if (onMemberInfoReceived != null)
-            {
-                onMemberInfoReceived(memberSearched);
-            }
-
-            // Callbacks are cleared and the busy flag reset only after notifying, so each waiting
-            // caller is told once.
+            // Callbacks are cleared and the busy flag reset before notifying, so each waiting
+            // caller is told once and may start a new load.
             onClanIDReceived = null;
             onMemberInfoReceived = null;
             isClanMembersInfoBeingRetrieved = false;
+
+            if (clanIDCallbacks != null)
+            {
+                clanIDCallbacks(currentClanID, _isSuccessful);
+            }
+
+            if (memberInfoCallbacks != null)
+            {
+                memberInfoCallbacks(memberSearched);
+            }
         }
 
         public void GetClanID(string _profileID, Action<string, bool> _onClanIDReceived)
@@ -108,6 +117,12 @@ namespace Selrolor.Social.Clans
                 return;
             }
 
+            if (isClanMembersInfoBeingRetrieved && profileIDBeingRetrieved != _profileID)
+            {
+                onMemberInfoReceived += _ => GetMemberInfo(_profileID, _onMemberInfoReceived);
+                return;
+            }
+
             LoadMemberInfoFromPlaylive(_profileID);
             onMemberInfoReceived += _onMemberInfoReceived;
         }
@@ -134,6 +149,9 @@ namespace Selrolor.Social.Clans
         {
             currentClanID = string.Empty;
             clanMembers = new List<ClanMemberInfo>();
+            onClanIDReceived = null;
+            onMemberInfoReceived = null;
+            loadVersion++;
 
             // Resetting the flag lets a new load start even while an earlier one is still
             // outstanding.
