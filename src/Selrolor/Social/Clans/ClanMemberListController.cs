@@ -37,8 +37,8 @@ namespace Selrolor.Social.Clans
         private List<ClanMemberListElementView> membersRowsList = new List<ClanMemberListElementView>();
 
         /// <summary>
-        /// Earlier rows are hidden but kept in membersRowsList, and a fresh row is instantiated for
-        /// every member on each call, so the list only grows.
+        /// Earlier rows are destroyed and removed from membersRowsList, and a fresh row is
+        /// instantiated for every member on each call.
         /// </summary>
         public void SetData(string _clanID, List<ClanMemberInfo> _memberList, Action<ClanMemberInfo, Action<bool>> openKickoutConfirmationPopup)
         {
@@ -51,8 +51,10 @@ namespace Selrolor.Social.Clans
             memberListElementPrefab.gameObject.SetActive(true);
             for (var e = 0; e < membersRowsList.Count; e++)
             {
-                membersRowsList[e].gameObject.SetActive(false);
+                membersRowsList[e].onClanMemberClick -= OnClanMemberDetailClick;
+                Destroy(membersRowsList[e].gameObject);
             }
+            membersRowsList.Clear();
 
             for (var i = 0; i < _memberList.Count; ++i)
             {
