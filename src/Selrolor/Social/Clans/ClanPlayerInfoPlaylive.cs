@@ -188,7 +188,7 @@ namespace Selrolor.Social.Clans
 		void OnPlayerProfileIDReceived(string id)
 		{
 			_playerProfileID = id;
-			onPlayerProfileLoaded();
+			if(onPlayerProfileLoaded != null) onPlayerProfileLoaded();
 			waitingForGetPlaylivePlayerProfile = false;
 			onPlayerProfileLoaded = null;
 		}
