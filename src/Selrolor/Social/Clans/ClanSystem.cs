@@ -257,8 +257,11 @@ namespace Selrolor.Social.Clans
                 OnSceneClose(sceneName, loadedSecondLevelScene == _view);
             }
 
-            // Always closes the tracked second level screen, whichever view was passed in.
-            ClanScreenControllerInstance.CloseClanScreen(loadedSecondLevelScene);
+            // Closes the tracked second level screen, whichever view was passed in.
+            if (ClanScreenControllerInstance != null)
+            {
+                ClanScreenControllerInstance.CloseClanScreen(loadedSecondLevelScene);
+            }
 
             if (loadedFirstLevelScene == _view)
             {
