@@ -272,12 +272,18 @@ namespace Selrolor.Social.Clans
                 return;
             }
 
+            if (clanLogoInfo == null)
+            {
+                Debug.LogError("No clan logo is set, so the Clan can't be created!");
+                return;
+            }
+
             // The button is locked for 2 seconds to stop repeat taps from sending duplicate create
             // requests.
             clanCreationButton.interactable = false;
             StartCoroutine(UnlockCreateButtonAfterTime(2f));
             Helpers.ShowWaitingPopup(true);
-            // Assumes a logo was set; clanLogoInfo is null if the default logo never arrived.
+            // A logo is set here; the check above returns early if the default logo never arrived.
             var clanBasicInfo = new ClanBasicInfo(clanName, clanLogoInfo.ID, clanDescription, requiredTrophiesCarousel.CurrentElement, clanLocationCarousel.CurrentElement.id);
             ClanCreateService.TryToCreateAClan(clanBasicInfo, OnCreationCallback);
         }
