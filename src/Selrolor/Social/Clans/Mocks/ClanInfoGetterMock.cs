@@ -175,7 +175,7 @@ namespace Selrolor.Social.Clans.Mocks
             trophyCount = _clanInfo.Members.Sum(member => member.TrophyCount);
             chestTrophyCount = _clanInfo.NextChestInfo.TrophyAmount;
             rank = _clanInfo.Rank;
-            requiredTrophies = _clanInfo.TrophyCount;
+            requiredTrophies = _clanInfo.Info.RequiredTrophies;
             // Split into TimeSpan parts: 1 day 3 h 15 min left gives 1, 3 and 15, and seconds are
             // dropped. A passed deadline gives negative parts.
             var nextChestTime = _clanInfo.NextChestInfo.TimeLimit - DateTime.Now;
