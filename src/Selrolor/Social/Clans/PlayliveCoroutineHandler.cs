@@ -27,6 +27,10 @@ namespace Selrolor.Social.Clans
         /// _first == 0. It keeps growing across later pages.
         /// </summary>
         private List<string> filterOutIDs = new List<string>();
+        /// <summary>
+        /// Member lists whose GetClanMembers run failed. The caller that owns the list removes it.
+        /// </summary>
+        private readonly HashSet<List<ClanMemberInfo>> failedMemberLists = new HashSet<List<ClanMemberInfo>>();
         #region members handling
 
         /// <summary>
@@ -65,7 +69,7 @@ namespace Selrolor.Social.Clans
             IRequest<IList<ClanMember>> getClanMembersProfileID = Registry.ClanRequestFactory.PrepareGetClanMembersRequest(_clanID);       
             yield return getClanMembersProfileID.Send();
 
-            // Both requests must succeed. If either fails, nothing is added and only the score
+            // Both requests must succeed. If either fails, nothing is added and the failed
             // request's error is logged.
             if (getClanMembers.IsSuccessful && getClanMembersProfileID.IsSuccessful)
             {
@@ -89,22 +93,22 @@ namespace Selrolor.Social.Clans
                 }
 
 
-                // Profiles are requested in pages of 20. j starts at 0 and moves up by 20 on each
-                // pass, so the loop condition j < 20 only holds on the first pass.
+                // Profiles are requested in pages of 20 clan members. j starts at 0 and moves up by
+                // 20 on each pass until every clan member has been covered.
                 int HARCODED_PROFILES_PER_REQUEST = 20;
                 int j = 0;
-                while (j < HARCODED_PROFILES_PER_REQUEST)
+                while (j < _playerClanMember.Count)
                 {
                     ProfileCriteria pcv = new ProfileCriteria();
                     pcv.IncludeInventories = false;
                     pcv.Limit = Convert.ToUInt32(HARCODED_PROFILES_PER_REQUEST);
-                    pcv.Offset = (uint)j;
+                    pcv.Offset = 0;
                     j += HARCODED_PROFILES_PER_REQUEST;
                     List<string> clanMembersProfileIDs = new List<string>();
-                    // Only the first 20 clan member IDs go into the filter, whatever the offset. A
-                    // clan of 25 sends 20 IDs.
+                    // Each pass filters on the next 20 clan member IDs. A clan of 25 sends 20 IDs,
+                    // then 5.
                     for (int k = 0; k < _playerClanMember.Count; k++)
-                        if (k < HARCODED_PROFILES_PER_REQUEST)
+                        if (k >= j - HARCODED_PROFILES_PER_REQUEST && k < j)
                         {
                             clanMembersProfileIDs.Add(_playerClanMember[k].ProfileId);
                         }
@@ -179,8 +183,9 @@ namespace Selrolor.Social.Clans
             }
             else
             {
-                Registry.Log.Log("tdf2017_playlive", Selrolor.Playlive.Logging.LogSeverity.Error, getClanMembers.Error.Message);
+                Registry.Log.Log("tdf2017_playlive", Selrolor.Playlive.Logging.LogSeverity.Error, getClanMembers.IsSuccessful ? getClanMembersProfileID.Error.Message : getClanMembers.Error.Message);
 
+                failedMemberLists.Add(_members);
                 _members = null;
                 _membersProfiles = null;
             }
@@ -337,7 +342,7 @@ namespace Selrolor.Social.Clans
                 // Waits for the member coroutine to finish before the members list is read.
                 yield return StartCoroutine(GetClanMembers(clan.Id, clanMembers, _membersProfiles, additionalProfileFields, clearMembersListBeforeFillingWithData));
 
-                if (clanMembers == null)
+                if (clanMembers == null || failedMemberLists.Remove(clanMembers))
                 {
                     if (_onClanInfoReceived != null)
                         _onClanInfoReceived(null, false);
@@ -436,7 +441,7 @@ namespace Selrolor.Social.Clans
             List<ClanMemberInfo> clanMembers = new List<ClanMemberInfo>();
             yield return StartCoroutine(GetClanMembers(_clanID, clanMembers, _membersProfiles, additionalProfileFields));
 
-            if (clanMembers == null)
+            if (clanMembers == null || failedMemberLists.Remove(clanMembers))
             {
                 if (_onMembersReceived != null)
                     _onMembersReceived(null, false);
@@ -677,7 +682,7 @@ namespace Selrolor.Social.Clans
                     List<ClanMemberInfo> clanMembers = new List<ClanMemberInfo>();
                     yield return StartCoroutine(GetClanMembers(currentClanID, clanMembers, _membersProfiles, additionalProfileFields));
 
-                    if (clanMembers != null)
+                    if (clanMembers != null && !failedMemberLists.Remove(clanMembers))
                     {
                         if (_onClanMembersInfoReceived != null)
                             _onClanMembersInfoReceived(_profileID, clanMembers, true);
