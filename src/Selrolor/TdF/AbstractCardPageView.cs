@@ -111,6 +111,7 @@ namespace Selrolor.TdF
                 // Completes any running tween first so the From() values below are read from the
                 // settled position.
                 cardInfo.cardRect.DOKill(true);
+                cardInfo.canvasGroup.DOKill(true);
 
                 cardInfo.canvasGroup.DOFade(0, 0.3f).From();
                 // Cards slide in from 100 units on the side opposite the move; side 0 gives a fade
