@@ -169,7 +169,7 @@ namespace Selrolor.TdF
 						// Only the last batch carries the success callback. Earlier batches can
 						// still fail and report through errorCallback after the callback has
 						// already run.
-						this.SendRelationUpdate(properties, notSendedElementsLeft == 0 ? callback : null, errorCallback);
+						this.SendRelationUpdate(new Dictionary<string, object>(properties), notSendedElementsLeft == 0 ? callback : null, errorCallback);
 
 						properties.Clear();
 						// A fresh dictionary is created rather than reusing the cleared one, since
