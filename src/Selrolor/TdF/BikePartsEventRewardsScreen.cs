@@ -56,14 +56,17 @@ namespace Selrolor.TdF
 
                 GameDataManager.Instance.MultiplayerStateData.ClaimBikePartsEventsRewardsAndFinish((bool success) =>
                 {
-                    // On failure the button stays hidden and the in-progress flag stays set, so
-                    // the claim cannot be retried from this screen until Setup runs again.
-                    if (success)
+                    // On failure the button is shown again and the in-progress flag is cleared, so
+                    // the claim can be retried from this screen.
+                    if (!success)
                     {
-                        if (rewardsClaimedCallback != null)
-                        {
-                            rewardsClaimedCallback(success);
-                        }
+                        claimButton.gameObject.SetActive(true);
+                        claimingRewardsInProgress = false;
+                    }
+
+                    if (rewardsClaimedCallback != null)
+                    {
+                        rewardsClaimedCallback(success);
                     }
                 });
             }
