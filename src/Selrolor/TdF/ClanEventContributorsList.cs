@@ -86,13 +86,13 @@ public class ClanEventContributorsList : MonoBehaviour{
                         member = Singleton<global::TdF.Player.PlayerProfile>.Instance.GetProfile();
                     }
 
-                    // Properties is assumed non-null here, unlike the FacebookId lookup below.
-                    string name = member.Properties.ContainsKey("UniqueTeamName") ? member.Properties["UniqueTeamName"].ToString() : "ERROR";
+                    // Properties may be null here, as in the FacebookId lookup below.
+                    string name = member.Properties != null && member.Properties.ContainsKey("UniqueTeamName") ? member.Properties["UniqueTeamName"].ToString() : "ERROR";
                     // Rank is the 1-based position after sorting; tied points still get different
                     // ranks, e.g. 50, 50, 0 gives ranks 1, 2, 3.
                     int rank = i+1;
                     int points = cepp.Points;
-                    string nationality = member.Properties.ContainsKey("Nationality") ? member.Properties["Nationality"].ToString() : "FRANCE";
+                    string nationality = member.Properties != null && member.Properties.ContainsKey("Nationality") ? member.Properties["Nationality"].ToString() : "FRANCE";
                     string facebookID = member.Properties != null && member.Properties.ContainsKey("FacebookId") ? member.Properties["FacebookId"].ToString() : null;
                 
                     newRow.Setup(name, rank, points, nationality, facebookID);
