@@ -291,8 +291,8 @@ namespace Selrolor.TdF
             if (itemsToGive != null && itemsToGive.Count > 0)
             {
                 resultRewardInventorySaved = false;
-                // The save flag is only set on success. On failure or an exception it stays false,
-                // so the popup never closes itself.
+                // The save flag is set once the grant call has finished, on success as well as on
+                // failure or an exception, so the popup can still close itself.
                 PlayerInventory.Instance.AddItems(itemsToGive, delegate(bool success)
                 {
                     if (success)
@@ -323,10 +323,14 @@ namespace Selrolor.TdF
                     else
                     {
                         Debug.LogError("ClanEventResultsPopup::GiveResultRewards - giving rewards unknown error!");
+                        resultRewardInventorySaved = true;
+                        CheckIfAllRewardsWereGiven();
                     }
                 }, delegate (Exception ex)
                 {
                     Debug.LogError("ClanEventResultsPopup::GiveResultRewards - giving rewards error: " + ex);
+                    resultRewardInventorySaved = true;
+                    CheckIfAllRewardsWereGiven();
                 });
             }
             else
