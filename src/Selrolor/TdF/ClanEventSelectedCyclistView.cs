@@ -55,7 +55,7 @@ namespace Selrolor.TdF
                 // The league level is shifted down by one to index the material list. A value
                 // below 0 or past the end of the list keeps the current material.
                 int rarityIndex = (int)cyclist.StaticData.LeagueLevel - 1;
-                if (rarityMaterials != null && rarityIndex < rarityMaterials.Count)
+                if (rarityMaterials != null && rarityIndex >= 0 && rarityIndex < rarityMaterials.Count)
                     rarityBG.material = rarityMaterials[rarityIndex];
             }
 
