@@ -113,6 +113,9 @@ namespace Selrolor.TdF
 
         private void OnGetClanInfo(ClanInfo clanInfo, bool successful)
         {
+            if (!successful)
+                return;
+
             GetListOfAllDonationsAndRequestsToShow();
             SetupMakingRequestsAndDonations();
         }
@@ -429,10 +432,7 @@ namespace Selrolor.TdF
             request.MarkAsCollected();
 
             requestsToCollect--;
-            if (requestsToCollect <= 0)
-            {
-                OnAllRequestsCollectedAction.Invoke();
-            }
+            OnAllRequestsCollectedAction.Invoke();
         }
 
         private bool CheckIfBikePartRequestTimeEnded(long timeRequested_ticks)
