@@ -117,7 +117,7 @@ namespace Selrolor.TdF
                 SpriteLoader.LoadSprite(bikePartImage, referencedBikePart.BundleName, referencedBikePart.ImageName, false);
             }
 
-            bikePartName.text = string.Concat(referencedBikePart.Level, "\nlvl");
+            bikePartName.text = string.Concat(referencedBikePart?.Level, "\nlvl");
 
             //true if parts donated == parts requested
             bool fullfilled = data.AmmountOfRequestedParts - (data.AmmountOfReceivedParts + donationClicks) > 0
@@ -313,6 +313,11 @@ namespace Selrolor.TdF
         private bool PlayerHasNeededBikePart()
         {
             // Matches by part type and level, not by item name.
+            if (referencedBikePart == null)
+            {
+                return false;
+            }
+
             if (Singleton<PlayerInventory>.Instance.GetAmountOfBikeParts(referencedBikePart.Type, referencedBikePart.Level) > 0)
             {
                 return true;
