@@ -304,6 +304,10 @@ namespace Selrolor.TdF
             if (currentMarketRequestElementId >= cachedMarketRequestElementViews.Count)
             {
                 MarketRequestElementView view = Instantiate(makeRequestViewPrefab, container);
+                if (cachedMarketRequestElementViews.Count > 0)
+                {
+                    view.transform.SetSiblingIndex(cachedMarketRequestElementViews[cachedMarketRequestElementViews.Count - 1].transform.GetSiblingIndex() + 1);
+                }
                 cachedMarketRequestElementViews.Add(view);
                 currentMarketRequestElementId++;
                 return view;
