@@ -138,9 +138,8 @@ namespace Selrolor.TdF
         {
             if (!TutorialController.IsMandatoryTutorialInProgress())
             {
-                // Matched by StaticData.Id, while the rotation stores PromotionId in
-                // currentPromotionId; the popup opens only when those agree.
-                PromotionData foundData = Singleton<GameDataManager>.Instance.PlayerStateData.CurrentPlayerPromotions.Find(p => p.StaticData.Id == currentPromotionId);
+                // Matched by PromotionId, which the rotation stores in currentPromotionId.
+                PromotionData foundData = Singleton<GameDataManager>.Instance.PlayerStateData.CurrentPlayerPromotions.Find(p => p.PromotionId == currentPromotionId);
                 if (foundData != null)
                     ScreenManager.Instance.CombinedPromotionPopup.Setup(foundData, _fromShop: false, _fromMainHub: true);
                 // Zero makes the banner move on to the next promotion on the next frame after a
