@@ -736,8 +736,11 @@ namespace Selrolor.TdF
                 // the callback never fires, the same tiers remain claimable.
                 Singleton<PlayerInventory>.Instance.AddItems(participationRewards, delegate (bool success)
                 {
-                    StageVictoriesRewardsClaimed = rewardIndex;
-                    Singleton<PlayerProfile>.Instance.SaveMultiplayerStateData();
+                    if (success)
+                    {
+                        StageVictoriesRewardsClaimed = rewardIndex;
+                        Singleton<PlayerProfile>.Instance.SaveMultiplayerStateData();
+                    }
 
                     if (callback != null)
                     {
