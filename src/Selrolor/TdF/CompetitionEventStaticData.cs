@@ -78,15 +78,15 @@ namespace Selrolor.TdF
 
         /// <summary>
         /// Returns the one-based position of the matching range, or 0 if none matches. The sprint
-        /// jersey check appears twice, so SPRINT_RANKING_JERSEY always ends up with the polka dot
-        /// rewards, and no jersey type selects the green rewards here.
+        /// jersey uses the green rewards, the mountain jersey the polka dot rewards, and any other
+        /// jersey type the yellow rewards.
         /// </summary>
         public int GetRewardTier(int rank, JerseyType jerseyType)
         {
             var rewards = YellowJerseyCompRewards;
             if (jerseyType == JerseyType.SPRINT_RANKING_JERSEY)
                 rewards = GreenJerseyCompRewards;
-            if (jerseyType == JerseyType.SPRINT_RANKING_JERSEY)
+            if (jerseyType == JerseyType.MOUNTAIN_RANKING_JERSEY)
                 rewards = PolkaDotJerseyCompRewards;
             for (int i = 0; i < rewards.Length; i++)
             {
