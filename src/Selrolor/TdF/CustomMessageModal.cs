@@ -240,6 +240,10 @@ namespace Selrolor.TdF
                 SpriteLoader.LoadSprite(bikePartsImage, selectedBikePartItemReward.Item.BundleName, selectedBikePartItemReward.Item.ImageName);
                 bikePartsLevel.text = selectedBikePartItemReward.Item.Level.ToString() + " lvl";
             }
+            else
+            {
+                bikePartsContainer.SetActive(false);
+            }
 
             if (providedPack != null)
             {
