@@ -130,7 +130,7 @@ namespace Selrolor.TdF
                     {
                         if (cyclist.Group.Type > GroupType.BREAK_2ND_CATEGORY && cyclist.Group.GroupEnding > GameplayController.Instance.Peloton.GroupBegining + mapTileWidthCache * 9f && !TutorialController.OUTGAME_TUTORIAL_V)
                         {
-                            wantedVelocity = GameplayController.Instance.Peloton.Velocity;
+                            wantedVelocity = GameplayController.Instance.Peloton.Velocity * (1f + speedFromPelotonModifier);
                             forceFactor = 0f;
                         }
                         else
