@@ -298,6 +298,10 @@ namespace Selrolor.TdF
                 {
                     Helpers.ShowWaitingPopup(true);
                 }
+                else
+                {
+                    Helpers.ShowWaitingPopup(false);
+                }
                 // Uses a separate flag from step 2, so navigation is attempted again after
                 // returning from gameplay.
                 if (!step1SetupDone && ssm.currentScreen != ssm.DailyChallengeScreen)
