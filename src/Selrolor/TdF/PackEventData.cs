@@ -281,6 +281,8 @@ namespace Selrolor.TdF
 				// not cleared and the callback gets false.
 				Singleton<GameDataManager>.Instance.MultiplayerStateData.UpdatePlayerPackEventData();
 
+				Helpers.ShowWaitingPopup( false );
+
 				if( callback != null )
 				{
 					callback( false );
