@@ -127,6 +127,10 @@ namespace Selrolor.TdF
                     }
                 }
 
+                // An entry whose condition type is no longer configured has no static data and is
+                // dropped.
+                ConditionsData.RemoveAll(c => c.StaticData == null);
+
                 // Adds any configured condition type missing from the save, so new condition types
                 // reach existing players.
                 AddMissingConditions();
