@@ -314,9 +314,16 @@ namespace Selrolor.TdF
             GameDataManager.Instance.CareerStateData.InitInside();
             Helpers.ShowWaitingPopup(true);
             var multiplayerStateData = GameDataManager.Instance.MultiplayerStateData;
-            // The finish callback runs whatever the success flag says.
+            // The claim also reports false when there is nothing to give, so the event is kept
+            // only when rewards were due and could not be granted.
+            bool rewardsDue = multiplayerStateData.CurrentCompetitionEventData != null && multiplayerStateData.CurrentCompetitionEventData.AreThereWholeCompetitionRewardsToClaim();
             multiplayerStateData.ClaimCompetitionEventRewardsAndFinish((success) =>
             {
+                if (!success && rewardsDue)
+                {
+                    Helpers.ShowWaitingPopup(false);
+                    return;
+                }
                 SoundManager.Instance.PlaySound("CLAIM_REWARD");
                 multiplayerStateData.UpdateCompetitionEventData();
                 Action finish = () =>
