@@ -275,8 +275,15 @@ namespace Selrolor.TdF
                 var cyclist = GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == currentTrainingData.CyclistId);
                 titleLabel.text = (cyclist != null ? cyclist.Name + " - " : string.Empty) + LocalizationManager.Instance.GetLocalizedString("ID_TRAINING");
 
-                // cyclist is used here without the null check made for the title.
-                SpriteLoader.LoadSprite(icon, "portraits-gfx", cyclist.Portrait);
+                // The portrait is loaded only when the cyclist is known, as for the title.
+                if (cyclist != null)
+                {
+                    SpriteLoader.LoadSprite(icon, "portraits-gfx", cyclist.Portrait);
+                }
+                else
+                {
+                    icon.sprite = defaultIcon;
+                }
                 // A pivot at the bottom centre keeps portraits and similar icons anchored to the
                 // base of the frame.
                 icon.rectTransform.pivot = new Vector2(0.5f, 0.0f);
