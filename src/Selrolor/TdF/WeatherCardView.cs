@@ -162,6 +162,7 @@ namespace Selrolor.TdF
                     // end time has passed, waiting to be claimed.
                     if (Data.Level != Data.TargetLevel)
                     {
+                        upgradeParent.SetActive(false);
                         if (Data.UpgradeEndTime > ServerTime.Now)
                             SetInProgressState(Data.UpgradeEndTime, Data.GetSpeedUpCost());
                         else
