@@ -83,14 +83,14 @@ namespace Selrolor.UI
         }
 
         /// <summary>
-        /// With looping the value wraps by modulo lastNumber + 1, which lands on 0 and not on
-        /// firstNumber, e.g. limits 1..5 step 1 from 5 gives 6 % 6 = 0.
+        /// With looping the value wraps by modulo the range width, counted from firstNumber,
+        /// e.g. limits 1..5 step 1 from 5 gives 1.
         /// </summary>
         private void GoToNextElement()
         {
             currentElement += increment;
             if(loopEnabled)
-                currentElement %= (lastNumber + 1); 
+                currentElement = firstNumber + (currentElement - firstNumber) % (lastNumber - firstNumber + 1); 
             else
                 currentElement = Mathf.Min(currentElement, lastNumber);
 
@@ -99,8 +99,8 @@ namespace Selrolor.UI
         }
 
         /// <summary>
-        /// Wrapping adds the range width lastNumber - firstNumber, e.g. limits 0..5 step 1 from 0
-        /// gives -1 + 5 = 4.
+        /// Wrapping adds the range width lastNumber - firstNumber + 1, e.g. limits 0..5 step 1 from 0
+        /// gives -1 + 6 = 5.
         /// </summary>
         private void GoToPreviousElement()
         {
@@ -108,7 +108,7 @@ namespace Selrolor.UI
             if(loopEnabled)
             {
                 if(currentElement < firstNumber)
-                    currentElement += (lastNumber - firstNumber); 
+                    currentElement += (lastNumber - firstNumber + 1); 
             }
             else
                 currentElement = Mathf.Max(currentElement, firstNumber);
