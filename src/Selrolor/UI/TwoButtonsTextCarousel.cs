@@ -25,13 +25,18 @@ namespace Selrolor.UI
         private bool init = false;
 
         /// <summary>
-        /// Listeners are wired only once, on the first non-empty array; later arrays reuse them but
-        /// the index is not re-clamped.
+        /// Listeners are wired only once, on the first non-empty array; later arrays reuse them and
+        /// the index is re-clamped and the text refreshed.
         /// </summary>
         public void SetElements(TElement[] _elements)
         {
             elements = _elements;
             if(elements.Length > 0 && !init)                Init();
+            else if(elements.Length > 0)
+            {
+                currentElement = Mathf.Clamp(currentElement, 0, elements.Length - 1);
+                elementText.text = SetTextWithRepacedUnderscore(elements[currentElement].ToString());
+            }
         }
 
         /// <summary>
