@@ -192,7 +192,8 @@ public class ShopPackRewardCardView : MonoBehaviour
             }
         }
 
-        // Throws if bikeParts is null, although the hide check above allows null.
+        // Skipped if bikeParts is null, which the hide check above allows.
+        if (packReward.bikeParts != null)
         using (List<Selrolor.TdF.BikePartItemReward>.Enumerator partItem = packReward.bikeParts.GetEnumerator())
         {
             for (int i = 0; i < BikePartElements.Count; i++)
