@@ -41,7 +41,15 @@ public class ShopScreen : FadeScreen
 
     public override void Start()
     {
-        NotEnoughCashModal.confirmCallback = confirmNoMoney;
+        WireNotEnoughCashModal();
+    }
+
+    private void WireNotEnoughCashModal()
+    {
+        if (NotEnoughCashModal != null)
+        {
+            NotEnoughCashModal.confirmCallback = confirmNoMoney;
+        }
     }
 
     void OnEnable()
@@ -60,6 +68,7 @@ public class ShopScreen : FadeScreen
     public override void TransitionIn()
     {
         base.TransitionIn();
+        WireNotEnoughCashModal();
 
         // The override tab applies to this entry only; ResetStarterContents clears it two seconds
         // later so later entries start on the default tab.
