@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// Scrollbar shown instead of a tab for a page wider than the screen; moving its handle scrolls
 /// within that page.
 /// </summary>
-public class SubScrollBar : SliderButton, ISelectHandler, IPointerDownHandler, IPointerEnterHandler, IPointerExitHandler {
+public class SubScrollBar : SliderButton, ISelectHandler, IDeselectHandler, IPointerDownHandler, IPointerEnterHandler, IPointerExitHandler {
 
 	private Scrollbar scrollbar;
 	private Image handle;
@@ -82,6 +82,10 @@ public class SubScrollBar : SliderButton, ISelectHandler, IPointerDownHandler, I
 	public void OnSelect(BaseEventData eventData) {
 		moving = true;
     }
+
+	public void OnDeselect(BaseEventData eventData) {
+		moving = false;
+	}
 
 	public override void Enable() {
 		if (currentState != SliderState.ENABLED) {
