@@ -65,16 +65,14 @@ namespace TdF.FileManagement
         {
             Debug.LogError("Enable Device.SetNoBackupFlag when file is saved! - Apple Rejection 2016-07-01");
 
-            // Append creates the file when absent.
-            FileStream fileStream = File.Open(FilePath + fileName, FileMode.Append);
+            // OpenOrCreate creates the file when absent.
+            FileStream fileStream = File.Open(FilePath + fileName, FileMode.OpenOrCreate);
 
-            // A shorter resume offset means stale data beyond it, so the file is recreated empty
-            // before writing.
+            // A shorter resume offset means stale data beyond it, so the file is truncated to the
+            // offset before writing.
             if (offset < fileStream.Length)
             {
-                fileStream.Close();
-                File.Delete(FilePath + fileName); // if file was longer replace with file with correct length
-                fileStream = File.Open(FilePath + fileName, FileMode.Append);
+                fileStream.SetLength(offset); // if file was longer cut it to the correct length
             }
 
             fileStream.Position = offset;
@@ -116,7 +114,7 @@ namespace TdF.FileManagement
         /// </summary>
         public void SaveStreamedFile(string fileName, DateTime? fileDate, byte[] bytes, long offset)
         {
-            FileStream fileStream = File.Open(FilePath + fileName, FileMode.Append);
+            FileStream fileStream = File.Open(FilePath + fileName, FileMode.OpenOrCreate);
 
             fileStream.Position = offset;
             fileStream.Write(bytes, 0, bytes.Length);
