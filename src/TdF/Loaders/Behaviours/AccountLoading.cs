@@ -51,8 +51,8 @@ namespace TdF.Loaders.Behaviours
 
         /// <summary>
         /// A failure with no inner exception goes to a second login attempt, or is accepted when
-        /// the device is already logged in; only failures that carry an inner exception abort
-        /// loading.
+        /// the device is already logged in; a failure that carries an inner exception, or a
+        /// second attempt that fails with the device still logged out, aborts loading.
         /// </summary>
         protected void OnLoginFail(System.Exception ex)
         {
@@ -61,7 +61,13 @@ namespace TdF.Loaders.Behaviours
                 if(DeviceLogin.Instance.IsLoggedIn)
                     isLoaded = true;
                 else
-                    AccountFlowManager.Instance.TryToLogin(OnLoginSuccess, null);
+                    AccountFlowManager.Instance.TryToLogin(OnLoginSuccess, retryEx =>
+                    {
+                        if(DeviceLogin.Instance.IsLoggedIn)
+                            isLoaded = true;
+                        else
+                            OnProcessFailed(retryEx ?? ex ?? new Exception("Login failed"));
+                    });
             }
             else
             {
