@@ -27,7 +27,7 @@ namespace TdF.Loaders.Behaviours
                 PlayerProfile.Instance.LoadPlayerProfile(OnPlayerProfileLoaded, OnProcessFailed);
 
                 // Each pass checks whether the inventory has arrived and, if so, starts the
-                // dynamic data once.
+                // dynamic data unless it is already loading.
                 while (!isProfileLoaded || !isInventoryLoaded || !isTrainingLoaded)
                 {
                     // dynamicDataLoading keeps the dynamic data load from starting again while
@@ -67,8 +67,10 @@ namespace TdF.Loaders.Behaviours
             TrainingManager.Instance.ClearCyclistBenefits();
             TrainingManager.Instance.Initialize((isSuccess) =>
             {
-                // A failed training initialize leaves the flag false, and the step keeps waiting.
+                // A failed training initialize leaves the flag false, and the dynamic data load starts again.
                 isTrainingLoaded = isSuccess;
+                if (!isSuccess)
+                    dynamicDataLoading = false;
             });
 
             Selrolor.TdF.ActionsLevelingManager.Instance.Init(null);
