@@ -11,14 +11,19 @@ namespace TdF.Localization
         [SerializeField]
         protected string stringKey = string.Empty;
 
+        private bool started;
+
         protected virtual void OnEnable()
         {
             // Registers before Start, so a language change made later is never missed.
             LocalizationManager.Instance.OnLanguageChanged += UpdateText;
+            if (started)
+                UpdateText();
         }
 
         protected virtual void Start()
         {
+            started = true;
             UpdateText();
         }
 
