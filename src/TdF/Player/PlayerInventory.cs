@@ -648,6 +648,12 @@ namespace TdF.Player
 					{
 						onSuccess();
 					}
+				}, (ex) =>
+				{
+					if (onSuccess != null)
+					{
+						onSuccess();
+					}
 				});
 			}
 			else
