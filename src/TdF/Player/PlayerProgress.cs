@@ -179,8 +179,14 @@ namespace TdF.Player
 						}, (System.Exception ex) =>
 						                          {
 							Debug.LogError("Additional properties update failed (1). Ex: "+ex);
+							if (callback != null)
+								callback();
 						});
-					},null,properties);
+					}, (Exception ex) => {
+						Debug.LogError("PlayerProgress::Relation element creation failed. Ex: "+ex);
+						if (callback != null)
+							callback();
+					},properties);
 
 				};
 				Criteria post = GetProgressRelationCriteria(competitionId);
@@ -203,10 +209,14 @@ namespace TdF.Player
 							}, (System.Exception ex) =>
 							                                                                     {
 								Debug.LogError("Additional properties update failed (2). Ex: "+ex);
+								if (callback != null)
+									callback();
 							});
 						}, (Exception ex) => {
 							//Shouldn't happened
 							Debug.LogError("PlayerProgress::Relation was supposed to be already created but update was unsuccessfull. Ex: "+ex);
+							if (callback != null)
+								callback();
 						});
 					}
 				}, (Exception ex) => {
