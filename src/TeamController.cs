@@ -807,7 +807,7 @@
             if (isForCareer)
             {
                 CompetitionStateData competitionStateData = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
-                if (competitionStateData.PlayerTeam != null)
+                if (competitionStateData != null && competitionStateData.PlayerTeam != null)
                     return competitionStateData.PlayerTeam.Cyclists;
             }
             return GameDataManager.Instance.PlayerStateData.TeamDataList[GameDataManager.Instance.MultiplayerStateData.SelectedTeamNumber].Cyclists;
