@@ -180,11 +180,11 @@ public class TeamData
             data.Add("MultiName", MultiplayerOpponentName.ToString());
         }
 
-        // This writes the local player's nationality under the opponent key, not
-        // MultiplayerOpponentTeamNationality.
-        if (!skipMultiNationality && Singleton<GameDataManager>.Instance.PlayerStateData.PlayerDefinedTeamNationality != null && Singleton<GameDataManager>.Instance.PlayerStateData.PlayerDefinedTeamNationality != string.Empty)
+        // This writes the team's own nationality (the local player's for the player team) under
+        // the opponent key.
+        if (!skipMultiNationality && !string.IsNullOrEmpty(Nationality))
         {
-            data.Add("MultiNationality", Singleton<GameDataManager>.Instance.PlayerStateData.PlayerDefinedTeamNationality);
+            data.Add("MultiNationality", Nationality);
         }
 
         if (!skipMultiNationality && MultiplayerOpponentTeamJersey != null)
