@@ -47,7 +47,7 @@ public class TrainingManager : Singleton<TrainingManager>
     /// <summary>
     /// Resets all state, then loads settings, then static data, then benefits, in that order.
     /// Benefit parsing indexes the static tables, so they must load first. A static-data failure
-    /// only logs, and the callback is never called.
+    /// logs and calls the callback with false.
     /// </summary>
     public void Initialize(Action<bool> callback)
     {
@@ -85,6 +85,13 @@ public class TrainingManager : Singleton<TrainingManager>
                                     callback(false);
                                 }
                             });
+                    },
+                    (ex) =>
+                    {
+                        if (callback != null)
+                        {
+                            callback(false);
+                        }
                     });
             },
             (ex) =>
@@ -98,12 +105,19 @@ public class TrainingManager : Singleton<TrainingManager>
             });
     }
 
-    public void LoadTrainingStaticData(Action callback)
+    public void LoadTrainingStaticData(Action callback, Action<Exception> errorCallback = null)
     {
         Singleton<PlayliveManager>.Instance.LoadTrainingStaticData(
             "C_TrainConfig",
             (data) => OnLoadTrainingStaticData(data, callback),
-            OnLoadTrainingStaticDataFail
+            (ex) =>
+            {
+                OnLoadTrainingStaticDataFail(ex);
+                if (errorCallback != null)
+                {
+                    errorCallback(ex);
+                }
+            }
         );
     }
 
@@ -655,7 +669,14 @@ public class TrainingManager : Singleton<TrainingManager>
                                            RefreshTrainingBenefits(() => ShouldRefreshUI = updateUI, errorCallback);
                                        });
                                },
-                               errorCallback);
+                               (ex) =>
+                               {
+                                   SaveBusySlotAndCyclist(slot, cyclistId, false);
+                                   if (errorCallback != null)
+                                   {
+                                       errorCallback(ex);
+                                   }
+                               });
 
             PlayerProfile.Instance.SetStepDone("CyclistTrainFinish");
         }
@@ -678,7 +699,7 @@ public class TrainingManager : Singleton<TrainingManager>
         var cyclistItem = ItemDatabase.Instance.GetCyclistItemByID(cyclistId);
         TrainingState training = trainings?.Find((t) => t.CyclistId == cyclistItem.CyclistId);
 
-        if (training != null)
+        if (training != null && training.UpgradedItem != null)
         {
             var targetLevel = training.TargetLevel;
 
@@ -792,7 +813,14 @@ public class TrainingManager : Singleton<TrainingManager>
                                             }
                                         });
                                 },
-                                errorCallback);
+                                (ex) =>
+                                {
+                                    SaveBusySlotAndCyclist(slot, cyclistId, false);
+                                    if (errorCallback != null)
+                                    {
+                                        errorCallback(ex);
+                                    }
+                                });
 
             PlayerProfile.Instance.SetStepDone("CyclistTrainFinish");
         }
