@@ -78,6 +78,13 @@ public class TransitionScreen : AbstractScreen
             // this label or the callbacks never run.
             StartCoroutine(AnimatorHandler.endTransition(this.animator, cb, "out", false));
         }
+        else
+        {
+            foreach (Action action in cb)
+            {
+                action();
+            }
+        }
     }
 
     protected virtual void afterTransitionOut()
