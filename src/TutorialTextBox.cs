@@ -37,6 +37,7 @@ public class TutorialTextBox : MonoBehaviour
   /// </summary>
   private int currentlyDisplayedStep = -1;
   private string currentScreenName = string.Empty;
+  private int pauseRequestId;
 
   private void Awake()
   {
@@ -158,9 +159,10 @@ public class TutorialTextBox : MonoBehaviour
     }
 
     // Pause or resume runs after one second of unscaled time, so it is independent of game speed.
+    int requestId = ++pauseRequestId;
     if (data.ShouldPauseGameplay)
     {
-      Coroutiner.CallMethodWithDelayUnscaled(PauseGameplay, 1f);
+      Coroutiner.CallMethodWithDelayUnscaled(() => { if (requestId == pauseRequestId) PauseGameplay(); }, 1f);
     }
     else
     {
@@ -199,6 +201,7 @@ public class TutorialTextBox : MonoBehaviour
   public void Hide(bool show = false)
   {
     gameObject.SetActive(show);
+    pauseRequestId++;
     ResumeGameplay();
   }
 
