@@ -57,7 +57,8 @@ public class WeeklyEventLaunchStage : MonoBehaviour
         {
             multiplayerData = Singleton<GameDataManager>.Instance.MultiplayerStateData;
             if (multiplayerData != null && multiplayerData.MultiEventsData.ContainsKey(TournamentType) &&
-                multiplayerData.MultiEventsData[TournamentType] != null)
+                multiplayerData.MultiEventsData[TournamentType] != null &&
+                multiplayerData.MultiEventsData[TournamentType].StaticData != null)
             {
                 refreshed = true;
                 MultiEventStaticData data = multiplayerData.MultiEventsData[TournamentType].StaticData;
