@@ -100,8 +100,8 @@ public class WeeklyEventStartScreen : MonoBehaviour
 			{
 				// This overwrites each reward in the shared static data with multiplier × player
 				// level. For example, a multiplier of 50 at level 12 gives 600 of each listed
-				// item, whatever quantity the item had before. It runs only once per event id, so
-				// the values are never scaled twice.
+				// item, whatever quantity the item had before. Running it again overwrites rather
+				// than multiplies, so the values are never scaled twice.
 				for (int i = 0; i < multiEventStaticData.YellowJerseyRewards.Length; i++)
 				{
 					var itemCollection = new ItemsCollection();
@@ -185,6 +185,7 @@ public class WeeklyEventStartScreen : MonoBehaviour
 	public void Setup(TournamentType type)
 	{
 		this.tournamentType = type;
+		rewardsInitializedForEventId = "0";
 
 		switch (type)
 		{
