@@ -151,6 +151,7 @@ namespace Selrolor.FenvaLin
             // unclaimed.
             if (Data.Level != Data.TargetLevel)
             {
+                upgradeParent.SetActive(false);
                 if (Data.UpgradeEndTime > ServerTime.Now)
                 {
                     SetInProgressState(Data.UpgradeEndTime, Data.GetSpeedUpCost());
