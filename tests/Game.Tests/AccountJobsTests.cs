@@ -107,6 +107,22 @@ namespace Game.Tests
             Assert.True(((GameObject)Get(screens.topUI, "defaultBurgerIcon")).activeSelf);
         }
 
+        // A screen without an animator is left at once: the options, opened by the burger and left
+        // by it, hand back to the main screen.
+        [Fact]
+        public void TheOptionsWithoutAnAnimatorAreLeftByTheBurger()
+        {
+            TDFScreenManager screens = MenuWithTopBar();
+            UnityEngine.Object.DestroyImmediate(screens.SettingsScreen.GetComponent<Animator>());
+            screens.topUI.BurgerTapped();
+            EngineLoop.RunFrames(2);
+            Assert.Same(screens.SettingsScreen, screens.currentScreen);
+
+            screens.topUI.BurgerTapped();
+            Assert.True(EngineLoop.RunUntil(() => screens.MainScreen.gameObject.activeSelf && !screens.SettingsScreen.gameObject.activeSelf, 100));
+            Assert.Same(screens.MainScreen, screens.currentScreen);
+        }
+
         // The profile's changes, sent to the server within ten seconds, and its answer in.
         internal static void ProfileSaved()
         {
