@@ -791,12 +791,14 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
             if (mountainPointsSum > 2)
             {
                 TutorialActionDone();
+                return;
             }
             for (int i = 0; i < adapter.PlayerCyclists.Count; i++)
             {
                 if (adapter.PlayerCyclists[i].Finished)
                 {
                     TutorialActionDone();
+                    break;
                 }
             }
         }
@@ -861,6 +863,7 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
                 if (adapter.PlayerCyclists[i].Finished)
                 {
                     TutorialActionDone();
+                    break;
                 }
             }
         }
@@ -1359,6 +1362,7 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
                 if (adapter.PlayerCyclists[i].Finished)
                 {
                     TutorialActionDone();
+                    break;
                 }
             }
         }
