@@ -131,6 +131,24 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
 
+        // Leaving the season's competition from its objectives moves the season on to the next
+        // one, each in turn: 1001 to 1002, then 1002 to the last, 1003.
+        [Fact]
+        public void LeavingACompetitionMovesTheSeasonToTheNextOne()
+        {
+            Started("leave");
+            Menu();
+            ObjectivesController objectives = Fill(Child<ObjectivesController>(Inactive("StagesScreen"), "Objectives"));
+            Assert.Equal(1001, PlayerProfile.Instance.GetSeasonCurrentCompetitionId());
+            foreach (int next in new[] { 1002, 1003 })
+            {
+                objectives.LeaveCompetition();
+                Assert.Equal(next, PlayerProfile.Instance.GetSeasonCurrentCompetitionId());
+                Assert.Equal(next, GameDataManager.Instance.CareerStateData.GetSelectedCompetition().StaticData.CompetitionId);
+            }
+            EngineLoop.Reset();
+        }
+
         // The team wears the default jersey, 23, free and so owned; another is chosen in the
         // jersey shop (its card's tap handler) and bought with hard currency. Every rival gets a
         // jersey.
