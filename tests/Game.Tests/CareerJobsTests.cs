@@ -404,6 +404,26 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
 
+        // Overnight the nightly points fall short of what the drained riders need, the first rider
+        // rested: the drained ones share the points, and the rested one takes none from them.
+        [Fact]
+        public void OvernightARestedFirstRiderLeavesTheNightsPointsToTheDrainedOnes()
+        {
+            Started("career");
+            CompetitionStateData competition = Race.StartCompetition(GameDataManager.Instance.PlayerStateData.TeamDataList[0]);
+            List<CyclistData> riders = competition.PlayerTeam.Cyclists;
+            float[] drained = { 10000f, 2000f, 5000f, 9500f, 10000f };
+            for (int i = 0; i < riders.Count; i++)
+                riders[i].Energy = drained[i];
+            EtapeData first = competition.EtapesDataList[0];
+            competition.CurrentEtapeId = first.StaticData.EtapeId;
+
+            competition.StageFinished(first, 5, 30, 0, 0, 5, 5, 5, competition.TourTeams[0].Name);
+            // 12 points for 8 + 5 + 1 needed: the two most drained give one back each.
+            Assert.Equal(new[] { 10000f, 9000f, 9000f, 10000f, 10000f }, riders.Select(c => c.Energy));
+            EngineLoop.Reset();
+        }
+
         // The competition's last stage ridden: each of the player's riders counts a podium for a
         // place in the top three of the general, sprint or mountain classification, but none in a
         // classification where he scored nothing.
