@@ -237,6 +237,24 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => Listed(list).Length == 1, 300));
             Assert.Equal("LES ROULEURS", Listed(list)[0]);
         }
+
+        // With no clan on the server yet, the clan list opens empty and its search, widened to all
+        // clans, ends: the waiting popup closes and stays closed.
+        [Fact]
+        public void TheClanListOpensEmptyAndStopsWaitingWhenNoClanExists()
+        {
+            ClubLevel();
+            ClanScreenController screen = ClanScreen();
+            AbstractModalController waiting = Modal<AbstractModalController>("WaitingModal");
+            var list = View<ClanListController>(screen, "ClanListTab");
+
+            ((TDFScreenManager)ScreenManager.Instance).topUI.ContinueOnOpeningClansView(false, false);
+            Assert.True(list.gameObject.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => !waiting.gameObject.activeSelf, 300));
+            EngineLoop.RunFrames(30);
+            Assert.False(waiting.gameObject.activeSelf);
+            Assert.Empty(Listed(list));
+        }
         // The advanced search, its location set to Germany, opens the clan list on the clans there.
         [Fact]
         public void TheAdvancedSearchByLocationListsTheClansThere()
