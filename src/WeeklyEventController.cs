@@ -49,7 +49,7 @@ public class WeeklyEventController : MonoBehaviour
     public void GoToLVL2()
     {
         // Blocks repeated taps while the fetch runs. If the event is already outdated the flag is
-        // set and never cleared, so later taps do nothing.
+        // cleared again at once.
         if (waiting) return;
         waiting = true;
         var multyplayerData = Singleton<GameDataManager>.Instance.MultiplayerStateData;
@@ -83,6 +83,7 @@ public class WeeklyEventController : MonoBehaviour
 
             }, null);
         }
+        else waiting = false;
     }
 
     public void ClaimEventReward()
