@@ -287,7 +287,7 @@ public class MultiEventData
         {
             Singleton<PlayerInventory>.Instance.AddItems(items, success =>
             {
-                ParticipationRewardsClaimed = nextRewardId;
+                if (success) ParticipationRewardsClaimed = nextRewardId;
                 Singleton<PlayerProfile>.Instance.SaveMultiplayerStateData(callback, true);
             });
         }
