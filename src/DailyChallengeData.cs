@@ -412,9 +412,9 @@ public class DailyChallengeData
         if (items.Count > 0)
         {
             Singleton<TdF.Player.PlayerInventory>.Instance.AddItems(items, (bool success) => {
-                // The claim counter advances whatever the success value is. callback is passed to
+                // The claim counter advances only when the items were added. callback is passed to
                 // the save and also invoked directly.
-                ParticipationRewardsClaimed = nextRewardId;
+                if (success) ParticipationRewardsClaimed = nextRewardId;
                 Singleton<TdF.Player.PlayerProfile>.Instance.SaveMultiplayerStateData(callback, true);
                 callback?.Invoke();
             });
