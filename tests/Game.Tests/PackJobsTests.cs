@@ -61,6 +61,27 @@ namespace Game.Tests
             End(previousHome);
         }
 
+        // With fewer points than the first tier needs no pack is won: the window's claim closes
+        // its waiting popup again, and the event stays the player's.
+        [Fact]
+        public void APackEventsClaimWithNoPackWonClosesItsWaitingPopup()
+        {
+            string previousHome = Started("packeventnopack");
+            Menu();
+            AbstractModalController waiting = Modal<AbstractModalController>("WaitingModal");
+            PackEventController window = Race.Screen<PackEventController>(("packsView", Race.Screen<PackEventPacksView>()));
+            window.Setup();
+            EngineLoop.RunFrames(1);
+            PackEventData current = GameDataManager.Instance.MultiplayerStateData.CurrentPackEventData;
+            Assert.True(current.CurrentScore < current.StaticData.RewardLevel1.PointsNeededToGetReward);
+
+            window.ClaimRewards();
+            EngineLoop.RunFrames(30);
+            Assert.False(waiting.gameObject.activeSelf);
+            Assert.Same(current, GameDataManager.Instance.MultiplayerStateData.CurrentPackEventData);
+            End(previousHome);
+        }
+
         // The comeback promotion's pack: the promotion bought through the store from its popup,
         // the pack is opened with the rest of its contents.
         [Fact]
