@@ -26,5 +26,27 @@ namespace Game.Tests
             Assert.Equal("Victories: {1}", LocalizationManager.Instance.GetLocalizedString("ID_STATISTICS_VICTORIES"));
             EngineLoop.Reset();
         }
+
+        // A label hidden while the language changes shows the new language when shown again.
+        [Fact]
+        public void ALabelHiddenDuringALanguageChangeShowsTheNewLanguageWhenShownAgain()
+        {
+            Started("loc-label");
+            GameObject holder = Inactive("Label");
+            UnityEngine.UI.Text text = holder.AddComponent<UnityEngine.UI.Text>();
+            LocalizedText label = holder.AddComponent<LocalizedText>();
+            StartScene.SetField(label, "label", text);
+            StartScene.SetField(label, "stringKey", "ID_LOADING_STEP_FILES");
+            holder.SetActive(true);
+            EngineLoop.RunFrames(1);
+            Assert.Equal("Downloading data...", text.text);
+
+            holder.SetActive(false);
+            LocalizationManager.Instance.ChangeLanguage(Language.FRENCH);
+            holder.SetActive(true);
+            EngineLoop.RunFrames(1);
+            Assert.Equal("Téléchargement des données...", text.text);
+            EngineLoop.Reset();
+        }
     }
 }
