@@ -1131,7 +1131,7 @@ public class TrainingManager : Singleton<TrainingManager>
                     // the last cyclist. That way a partial final batch is still sent.
                     if (properties.Count >= relationsAtATime || i == cyclists.Count - 1)
                     {
-                        SendRelationUpdate(properties, () =>
+                        SendRelationUpdate(new Dictionary<string, object>(properties), () =>
                         {
                             if (correctingTrainingsRequestCounter <= relationsAtATime)
                             {
@@ -1147,8 +1147,8 @@ public class TrainingManager : Singleton<TrainingManager>
                             }
                             
                         }, errorCallback);
-                        // The dictionary is cleared right after the send call. This assumes
-                        // SendRelationUpdate has serialized or copied the properties by then.
+                        // The batch is sent as a copy, so clearing the dictionary right after the
+                        // send call leaves the request's properties intact.
                         properties.Clear();
                     }
                 }
