@@ -143,6 +143,7 @@ public class JerseyCardView : MonoBehaviour
         // Completing any running tween first lets the From tweens below start from the card's
         // settled position.
         cardRect.DOKill(true);
+        canvasGroup.DOKill(true);
 
         canvasGroup.DOFade(0f, 0.3f).From();
         // The card slides in from 100 units on the side opposite to side's sign while fading in
