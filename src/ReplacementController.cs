@@ -29,7 +29,8 @@ public class ReplacementController : RiderSelectionFilters
 
     /// <summary>
     /// Morale selection clears team membership marks; career mode uses the selected competition's
-    /// team, and other modes index the player's team list by ID.
+    /// team, and other modes, or career mode with no competition selected, index the player's team
+    /// list by ID.
     /// </summary>
     internal void setCurrentTeam(int currentTeamID, bool isForCareer = false, bool forMoraleSelect = false)
     {
@@ -40,7 +41,7 @@ public class ReplacementController : RiderSelectionFilters
         }
         else
         {
-            if (isForCareer)
+            if (isForCareer && GameDataManager.Instance.CareerStateData.GetSelectedCompetition() != null)
             {
                 currentTeamData = GameDataManager.Instance.CareerStateData.GetSelectedCompetition().PlayerTeam;
             }
