@@ -236,9 +236,15 @@ namespace TdF.Player
                     }, (System.Exception ex) =>
                                                                      {
                         Debug.LogError("Additional properties update failed (3). Ex: "+ex);
+                        if (callback != null)
+                            callback();
                     });
 
-                },null,properties);
+                }, (Exception ex) => {
+                    Debug.LogError("PlayerProgress::Relation creation failed. Ex: "+ex);
+                    if (callback != null)
+                        callback();
+                },properties);
 			}
 
 
