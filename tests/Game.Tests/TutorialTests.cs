@@ -365,8 +365,7 @@ namespace Game.Tests
                 }
                 Assert.True(EngineLoop.RunUntil(() => tutorial.TutorialStep != step || SceneManager.GetActiveScene().name != Globals.GAMEPLAY_SCENE_NAME, 20000));
             }
-            // Step 9 ends as the riders finish (each finishing rider moves it on, so two at once pass
-            // the last panel too); after the tenth the race leaves.
+            // Step 9 ends as the first rider finishes; after the tenth the race leaves.
             Assert.Equal(Enumerable.Range(2, 8), seen.Take(8));
             Assert.Equal((int)GlobalTutorialStep.OUTGAME_I_RESULT_SCREEN, PlayerProfile.Instance.GetTutorialStep());
             Assert.Equal(Globals.OUTGAME_SCENE_NAME, SceneManager.GetActiveScene().name);
