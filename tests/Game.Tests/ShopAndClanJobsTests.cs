@@ -179,6 +179,30 @@ namespace Game.Tests
         [Fact]
         public void AWonHeadToHeadMatchsResultPopupRaisesTheLeagueScoreAndThePlayersPlace()
         {
+            int score = HeadToHeadMatchShown(true);
+            int fans = HeadToHeadLeaguesScreen.GetPlayerLeagueStaticData().HeadToHeadMatchFansReward;
+            Assert.Equal(score + fans, PlayerProfile.Instance.GetLeagueScore());
+            // The leagues, read again, rank the player by the new score.
+            PlayliveManager.Instance.ResetLeagues();
+            PlayliveManager.Instance.SetupLeagues();
+            Assert.True(EngineLoop.RunUntil(PlayliveManager.Instance.AllLeaguesDataInitialized, 300));
+            Assert.Equal(score + fans, PlayliveManager.Instance.GetBestLeaguePlayersScores().Single(s => s.ProfileId == PlayerProfile.Instance.GetProfile().Id).Value);
+        }
+
+        // A head-to-head match lost under 200 fans: the loss is capped at 200, so a new player
+        // keeps his score.
+        [Fact]
+        public void ALostHeadToHeadMatchTakesNoFansFromAPlayerUnder200()
+        {
+            int score = HeadToHeadMatchShown(false);
+            Assert.True(score < 200);
+            Assert.Equal(score, PlayerProfile.Instance.GetLeagueScore());
+        }
+
+        // A rival's match ends as won or lost, and its result popup, shown on the leagues screen,
+        // is continued. Gives the league score before it.
+        static int HeadToHeadMatchShown(bool won)
+        {
             Menu();
             ResultPopup popup = Modal<ResultPopup>("ResultPopupModal");
             PlayliveManager.Instance.SetupLeagues();
@@ -192,17 +216,11 @@ namespace Game.Tests
             multiplayer.SetSelectedTeam(multiplayer.SelectedTeamNumber);
 
             // The race's end, then the leagues screen polling for results each frame.
-            PlayliveManager.Instance.PlayRivalFinished(rival, true);
+            PlayliveManager.Instance.PlayRivalFinished(rival, won);
             Assert.True(EngineLoop.RunUntil(() => { PlayliveManager.Instance.SetupHeadToHeadResultPopupIfNeeded(); return popup.gameObject.activeSelf; }, 600));
             popup.CustomClose();
             Assert.True(EngineLoop.RunUntil(() => !popup.gameObject.activeSelf, 600));
-            int fans = HeadToHeadLeaguesScreen.GetPlayerLeagueStaticData().HeadToHeadMatchFansReward;
-            Assert.Equal(score + fans, PlayerProfile.Instance.GetLeagueScore());
-            // The leagues, read again, rank the player by the new score.
-            PlayliveManager.Instance.ResetLeagues();
-            PlayliveManager.Instance.SetupLeagues();
-            Assert.True(EngineLoop.RunUntil(PlayliveManager.Instance.AllLeaguesDataInitialized, 300));
-            Assert.Equal(score + fans, PlayliveManager.Instance.GetBestLeaguePlayersScores().Single(s => s.ProfileId == PlayerProfile.Instance.GetProfile().Id).Value);
+            return score;
         }
     }
 }
