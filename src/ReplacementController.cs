@@ -29,17 +29,19 @@ public class ReplacementController : RiderSelectionFilters
 
     /// <summary>
     /// Morale selection clears team membership marks; career mode uses the selected competition's
-    /// team, and other modes index the player's team list by ID.
+    /// team, and other modes, or career mode with no competition selected, index the player's team
+    /// list by ID.
     /// </summary>
     internal void setCurrentTeam(int currentTeamID, bool isForCareer = false, bool forMoraleSelect = false)
     {
         if (forMoraleSelect)
         {
+            currentTeamData = null;
             updateCurrentTeam(null);
         }
         else
         {
-            if (isForCareer)
+            if (isForCareer && GameDataManager.Instance.CareerStateData.GetSelectedCompetition() != null)
             {
                 currentTeamData = GameDataManager.Instance.CareerStateData.GetSelectedCompetition().PlayerTeam;
             }
@@ -152,7 +154,7 @@ public class ReplacementController : RiderSelectionFilters
 
         if (c1 != null && Singleton<TdF.Player.PlayerInventory>.Instance.BoughtCyclistsIds.Contains(c1.StaticData.CyclistId))
         {
-            for (int i = 0; i < currentTeamData.Cyclists.Count; i++)
+            for (int i = 0; currentTeamData != null && i < currentTeamData.Cyclists.Count; i++)
             {
                 if (currentTeamData.Cyclists[i].StaticData.CyclistId == c1.StaticData.CyclistId)
                 {
