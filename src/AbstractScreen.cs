@@ -60,7 +60,7 @@ public class AbstractScreen : MonoBehaviour, UIManager.IInteractiveElement {
 			// and later builds reuse that instance.
 			if (!transitionInstantiated)
 			{
-				transitionScreen = Instantiate(transitionScreen) as AbstractScreen;
+				transitionScreen = Instantiate(transitionScreen);
 				transitionInstantiated = true;
 			}
 			transitionScreen.Build();

@@ -34,7 +34,7 @@ public class ClanGoalData {
 		
 		// Example: stakes 40 and 60 with multiplier 5 give 500; 70% is 350, which is cut to 300.
 		// Any sum below 143 rounds to under 100 and becomes 0, which the fallback below catches.
-		GoalFansToReachWholeClan = (int)( Mathf.RoundToInt( (float)GoalFansToReachWholeClan * 0.7f ) / 100 ) * 100; // 70% of the summed stakes, rounded down to hundreds
+		GoalFansToReachWholeClan = Mathf.RoundToInt(GoalFansToReachWholeClan * 0.7f) / 100 * 100; // 70% of the summed stakes, rounded down to hundreds
 
 		if( GoalFansToReachWholeClan <= 0 ) {
 			Debug.LogError( "ClanGoalData::ClanGoalData - wrong goal calculated: " + GoalFansToReachWholeClan.ToString() + ", members list has: " + ( allClanMembersSingleMatchFansStake != null ? allClanMembersSingleMatchFansStake.Count.ToString() : "NULL" ) );

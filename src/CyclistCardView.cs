@@ -805,7 +805,7 @@ public class CyclistCardView : MonoBehaviour
 
 	public Vector3 GetCardPosition(out float widthOfRectangle)
 	{
-		float aspectRatio = (float)Screen.width / (float)Screen.height;
+		float aspectRatio = Screen.width / (float)Screen.height;
 		Vector3[] corners = new Vector3[4];
 		cardRect.GetWorldCorners(corners);
 		Vector3 center = Vector3.zero;
@@ -815,7 +815,7 @@ public class CyclistCardView : MonoBehaviour
 		{
 			// On screens wider than 1.95 the x positions are stretched about the screen centre,
 			// e.g. aspect 2.34 scales offsets by 1.2.
-			float x = (corners[i].x - (float)(Screen.width / 2)) * ((aspectRatio > 1.95f) ? (aspectRatio / 1.95f) : 1f) + (float)(Screen.width / 2);
+			float x = (corners[i].x - Screen.width / 2) * ((aspectRatio > 1.95f) ? (aspectRatio / 1.95f) : 1f) + Screen.width / 2;
 			center += new Vector3(x, corners[i].y, corners[i].z);
 			if (x < minX)
 			{
@@ -827,7 +827,7 @@ public class CyclistCardView : MonoBehaviour
 			}
 		}
 		// Width is returned as a fraction of screen width.
-		widthOfRectangle = (maxX - minX) / (float)Screen.width;
+		widthOfRectangle = (maxX - minX) / Screen.width;
 		return center / corners.Length;
 	}
 

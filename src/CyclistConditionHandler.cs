@@ -65,7 +65,7 @@ public class CyclistConditionHandler
             ActionLevelingData action = ActionsLevelingManager.Instance.GetActionData_AllowNull(CyclistActionType.RECOVER_BRING_SUPPLIES);
             // Upgrade progress adds up to 100% more supplies. For example, current effect 2 of
             // total 4 gives 1.5, so GiveSupplies adds 5250 instead of 3500.
-            this.suppliesModifier = action == null? 1 : (float)action.GetCurrentEffect(3) / (float)action.GetTotalEffectValue(3) + 1f;
+            this.suppliesModifier = action == null? 1 : action.GetCurrentEffect(3) / (float)action.GetTotalEffectValue(3) + 1f;
 
             WeatherLevelingData weather = ServiceLocator.Instance.Weather.GetData_AllowNull(GameplayController.Instance.SelectedWeather.WeatherType);
             weatherUpgradeImpactOnEnergy = weather == null? 0: weather.GetCurrentEffect(true);

@@ -66,7 +66,7 @@ public class CyclistPhysicsHandler
             ActionLevelingData actionData_AllowNull = Singleton<ActionsLevelingManager>.Instance.GetActionData_AllowNull(CyclistActionType.OFFENSIVE_SLOW_DOWN_GROUP_AHEAD);
             // Ratio of current to total upgrade effect, from 0 to 1, or 1 when no data exists. The
             // slow-down factor then runs from 0.75 down to 0.45, so a full upgrade gives 0.45.
-            float num = (actionData_AllowNull != null) ? ((float)actionData_AllowNull.GetCurrentEffect(4) / (float)actionData_AllowNull.GetTotalEffectValue(4)) : 1f;
+            float num = (actionData_AllowNull != null) ? (actionData_AllowNull.GetCurrentEffect(4) / (float)actionData_AllowNull.GetTotalEffectValue(4)) : 1f;
             CyclistPhysicsHandler.slowDownWhenPerformingSlowDownAction = 0.75f - num * 0.3f;
             CyclistPhysicsHandler.speedMultiplierWhenUsingCannonBall = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_1_CANNONBALL);
             CyclistPhysicsHandler.speedMultiplierWhenUsingTeamMorale = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_2_TEAM_MORALE);
@@ -76,7 +76,7 @@ public class CyclistPhysicsHandler
             CyclistPhysicsHandler.speedMultiplierWhenUsingPoliceman = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_8_POLICEMAN);
             CyclistPhysicsHandler.speedMultiplierWhenUsingAllies = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_9_ALLIES);
             WeatherLevelingData data_AllowNull = Singleton<ServiceLocator>.Instance.Weather.GetData_AllowNull(GameplayController.Instance.SelectedWeather.WeatherType);
-            CyclistPhysicsHandler.weatherUpgradeImpactOnVelocity = ((data_AllowNull != null) ? Mathf.Min(0.2f, Mathf.Max(-0.2f, (float)data_AllowNull.GetCurrentEffect(false) / (float)data_AllowNull.GetTotalEffectValue(false) * 0.2f)) : 0f);
+            CyclistPhysicsHandler.weatherUpgradeImpactOnVelocity = ((data_AllowNull != null) ? Mathf.Min(0.2f, Mathf.Max(-0.2f, data_AllowNull.GetCurrentEffect(false) / (float)data_AllowNull.GetTotalEffectValue(false) * 0.2f)) : 0f);
         }
         ActionLevelingData actionData_AllowNull2 = Singleton<ActionsLevelingManager>.Instance.GetActionData_AllowNull(CyclistActionType.OFFENSIVE_ESCAPE_FROM_PELOTON);
         ActionLevelingData actionData_AllowNull3 = Singleton<ActionsLevelingManager>.Instance.GetActionData_AllowNull(CyclistActionType.OFFENSIVE_SLOW_DOWN_GROUP_AHEAD);
@@ -135,7 +135,7 @@ public class CyclistPhysicsHandler
             float a = CyclistPhysicsHandler.mapCache.GetRoadHeight(this.ForwardPosition) + value.y - 1.62f;
             // Z sorts riders by lane first (10000 per unit) and by id within a lane (10 per id).
             // Negative lane positions are treated as 0.
-            float a2 = ((value.y < 0f) ? 0f : value.y) * 10000f + (float)cyclist.AssignedId * 10f;
+            float a2 = ((value.y < 0f) ? 0f : value.y) * 10000f + cyclist.AssignedId * 10f;
             this.transformCache.localPosition = new Vector3(this.ForwardPosition - 0.61f, a, a2);
             this.transformCache.localEulerAngles = new Vector3(0f, 0f, CyclistPhysicsHandler.mapCache.GetRoadTilt(this.ForwardPosition));
         }
@@ -436,7 +436,7 @@ public class CyclistPhysicsHandler
         {
             // On climbs, groups larger than 3 add 0.7 percent of gravity per rider, so a group of
             // 20 adds 14 percent.
-            num15 *= 1f + (float)cyclist.Group.CyclistsCount * 0.007f;
+            num15 *= 1f + cyclist.Group.CyclistsCount * 0.007f;
         }
         if (cyclist.IsPlayerCyclist && GameplayController.Instance.Adaptee.IsBoosterTypeOngoing(BoosterType.BOOSTER_TYPE_4_DANCER) && cyclist == GameplayController.Instance.Adaptee.GetBoosterTargetCyclist(BoosterType.BOOSTER_TYPE_4_DANCER))
         {
@@ -449,7 +449,7 @@ public class CyclistPhysicsHandler
         {
             // In small groups, drag velocity is scaled by 1.8 * (1 - count / threshold). With a
             // threshold of 10 and 4 riders that is 1.08 times.
-            float d = 1f - (float)cyclist.Group.CyclistsCount / (float)CyclistPhysicsHandler.harderToRideInHowSmallGroups;
+            float d = 1f - cyclist.Group.CyclistsCount / (float)CyclistPhysicsHandler.harderToRideInHowSmallGroups;
             value = value * 1.8f * d;
         }
         // Drag grows as the speed modifier falls: num4 = 1 gives 1.0, and the result is clamped to
@@ -518,7 +518,7 @@ public class CyclistPhysicsHandler
         this.CurrentRoadLane = roadLane;
         // 0.2555 per lane keeps lane 8 at about 2.04, inside the 2.3 clamp. 3.913 is about
         // 1/0.2555, so (int) truncation could land a lane one lower through float error.
-        this.RoadLanePosition = (float)roadLane * 0.25555554f;
+        this.RoadLanePosition = roadLane * 0.25555554f;
     }
 
     private int GetRoadLaneFromRoadLanePosition(float roadLanePosition)
@@ -542,7 +542,7 @@ public class CyclistPhysicsHandler
         }
         if (forceBeingFirst)
         {
-            this.Position = new Vector2((float)(cyclist.Data.IsTimeRankingJerseyWearer ? 23 : 22), 0f);
+            this.Position = new Vector2(cyclist.Data.IsTimeRankingJerseyWearer ? 23 : 22, 0f);
             this.SetRoadLane(cyclist.Data.IsTimeRankingJerseyWearer ? 4 : (cyclist.Data.IsSprintRankingJerseyWearer ? 1 : 8));
             return;
         }
@@ -616,8 +616,8 @@ public class CyclistPhysicsHandler
                         {
                             if (num3 < CyclistPhysicsHandler.cyclistsAirResistanceBubbleArrayPointer.Length)
                             {
-                                float num4 = 50f / (float)i;
-                                num4 /= (float)Mathf.Abs((j == 0) ? 1 : j);
+                                float num4 = 50f / i;
+                                num4 /= Mathf.Abs((j == 0) ? 1 : j);
                                 if (cyclist.Group.Type == GroupType.PELOTON)
                                 {
                                     num4 *= 1.5f;
@@ -674,15 +674,15 @@ public class CyclistPhysicsHandler
         float num4 = 0f;
         if (currentTile > 0 && currentTile < CyclistPhysicsHandler.mapLengthInTilesCache - 1 && currentRoadLane >= 0 && currentRoadLane < 9)
         {
-            num4 = (float)CyclistPhysicsHandler.cyclistsAirResistanceBubbleArrayPointer[currentTile + currentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache];
+            num4 = CyclistPhysicsHandler.cyclistsAirResistanceBubbleArrayPointer[currentTile + currentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache];
         }
-        if (num4 >= (float)num3)
+        if (num4 >= num3)
         {
             return num;
         }
         // Bubble 0 gives 1.0 and each point removes 0.008, reaching the floor of 0.2 at 100. For
         // example, a bubble of 50 gives 0.6.
-        return 1f - (num2 - num) / (float)num3 * num4;
+        return 1f - (num2 - num) / num3 * num4;
     }
 
     private float CalculatePositionDeltaFromVelocity(float velocity, float deltaTime, bool groupSlowedDown)

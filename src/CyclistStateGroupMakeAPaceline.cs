@@ -37,7 +37,7 @@ public class CyclistStateGroupMakeAPaceline : CyclistState {
 			ActionLevelingData data = ActionsLevelingManager.Instance.GetActionData_AllowNull(CyclistActionType.GROUP_MAKE_A_PACELINE);
 			// Scales the player's upgrade progress into a 1..1.5 modifier. Half the total effect
 			// gives 1.25.
-			formationSpeedModifier = data != null ? (float)data.GetCurrentEffect(0) / (float)data.GetTotalEffectValue(0) * 0.5f + 1f : 1f;
+			formationSpeedModifier = data != null ? data.GetCurrentEffect(0) / (float)data.GetTotalEffectValue(0) * 0.5f + 1f : 1f;
 		}
 	}
 
@@ -62,7 +62,7 @@ public class CyclistStateGroupMakeAPaceline : CyclistState {
 				// counts back toward the front.
 				if (PositionInLine > exchangingTeammates.Count / 2) {
 					// With 6 riders, position 4 gives |4 % 3 - 3| = 2.
-					formationIndex = Mathf.Abs (PositionInLine % Mathf.CeilToInt((float)exchangingTeammates.Count / 2f) - exchangingTeammates.Count / 2);
+					formationIndex = Mathf.Abs (PositionInLine % Mathf.CeilToInt(exchangingTeammates.Count / 2f) - exchangingTeammates.Count / 2);
 					cyclist.TargetLane = 6;
 				} else {
 					formationIndex = PositionInLine;

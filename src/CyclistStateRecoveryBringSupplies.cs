@@ -35,7 +35,7 @@ public class CyclistStateRecoveryBringSupplies : CyclistState
 			// A ratio of 0–1 plus 1 gives a modifier of 1–2. A larger modifier brings the pickup
 			// point closer behind the peloton tail.
 			positionOfSuppliesAfterPelotonModifier = l != null ?
-				(float)l.GetCurrentEffect(0) / (float)l.GetTotalEffectValue(0) + 1f : 1f;
+				l.GetCurrentEffect(0) / (float)l.GetTotalEffectValue(0) + 1f : 1f;
 
 			if (GameplayController.Instance.IsTutorial)
 			{

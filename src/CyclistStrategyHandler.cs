@@ -3,7 +3,7 @@ using UnityEngine;using System.Linq;using System.Collections.Generic;using Selro
 // level. For example, current effect 2 of total 4 gives a multiplier of 1.5, so the window is 120
 // tiles. A null leveling entry keeps the multiplier at 1. These are static fields, so the last
 // player cyclist constructed sets them for every handler.
-float effectMultiplierForGiveAll=(l1!=null)?(float)l1.GetCurrentEffect(0)/(float)l1.GetTotalEffectValue(0)+1:1;tilesBeforeWhereGiveAllYouHavePossible=(int)(80f*effectMultiplierForGiveAll);float effectMultiplierForSprintWithSomeone=(l2!=null)?(float)l2.GetCurrentEffect(0)/(float)l2.GetTotalEffectValue(0)+1:1;tilesBeforeWhereSprintWithTeammatePossible=(int)(80f*effectMultiplierForSprintWithSomeone);}}public CyclistAIObjectiveStaticData Objective{get;protected set;}public bool IsStrategyExecutor{get;protected set;}public Gate Poi{get;protected set;}public Cyclist Rival{get;protected set;}static int tilesBeforeWhereGiveAllYouHavePossible=65;
+float effectMultiplierForGiveAll=(l1!=null)? l1.GetCurrentEffect(0) / (float)l1.GetTotalEffectValue(0)+1:1;tilesBeforeWhereGiveAllYouHavePossible=(int)(80f*effectMultiplierForGiveAll);float effectMultiplierForSprintWithSomeone=(l2!=null)? l2.GetCurrentEffect(0) / (float)l2.GetTotalEffectValue(0)+1:1;tilesBeforeWhereSprintWithTeammatePossible=(int)(80f*effectMultiplierForSprintWithSomeone);}}public CyclistAIObjectiveStaticData Objective{get;protected set;}public bool IsStrategyExecutor{get;protected set;}public Gate Poi{get;protected set;}public Cyclist Rival{get;protected set;}static int tilesBeforeWhereGiveAllYouHavePossible=65;
 /// <summary>
 /// Defaults of 65 tiles apply until a player cyclist is constructed and overwrites both static
 /// windows.

@@ -57,9 +57,9 @@ public class DailyRewardsContainer : MonoBehaviour
         if (TutorialController.IsMandatoryTutorialInProgress())
             return;
 
-        (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).confirmCallback = new Action(ClaimDailyReward);
-        (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).setData(dailyRewards, GetClampedDayInRow(PlayerProfile.Instance.GetDaysInRow_DailyReward()));
-        (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).Open();
+        ScreenManager.Instance.DailyRewardModal.confirmCallback = new Action(ClaimDailyReward);
+        ScreenManager.Instance.DailyRewardModal.setData(dailyRewards, GetClampedDayInRow(PlayerProfile.Instance.GetDaysInRow_DailyReward()));
+        ScreenManager.Instance.DailyRewardModal.Open();
     }
 
     public DailyRewardEntry GetActiveDayEntry(int activeDay)
@@ -247,7 +247,7 @@ public class DailyRewardsContainer : MonoBehaviour
                     var itemName = item.Key;
                     var itemCount = (int) item.Value;
 
-                    var srcItem = ItemDatabase.Instance.GetItem(itemName) as InventoryItem;
+                    var srcItem = ItemDatabase.Instance.GetItem(itemName);
                     if (srcItem == null) continue;
                     if (srcItem as BikePartItem == null) continue;
                     var bikeItem = srcItem as BikePartItem;
@@ -273,7 +273,7 @@ public class DailyRewardsContainer : MonoBehaviour
 
             if (collectedBikeParts != null && collectedBikeParts.Count > 0)
             {
-                (ScreenManager.Instance.BikePartsReceivedInfoPopup as Selrolor.TdF.BikePartsReceivedInfoPopup).Setup(collectedBikeParts);
+                ScreenManager.Instance.BikePartsReceivedInfoPopup.Setup(collectedBikeParts);
             }
         }
     }
@@ -317,13 +317,13 @@ public class DailyRewardsContainer : MonoBehaviour
             else
             {
                 ((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(false);
-                (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).StopLoadingAndRestoreButton();
+                ScreenManager.Instance.DailyRewardModal.StopLoadingAndRestoreButton();
             }
         },
         (Exception ex) =>
         {
             ((ScreenManager.Instance as TDFScreenManager).DailyTasksScreen as DailyTasksScreen).ShowWaitingForServerOverlay(false);
-            (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).StopLoadingAndRestoreButton();
+            ScreenManager.Instance.DailyRewardModal.StopLoadingAndRestoreButton();
         });
     }
 
@@ -343,7 +343,7 @@ public class DailyRewardsContainer : MonoBehaviour
             }
             else
             {
-                (ScreenManager.Instance.DailyRewardModal as ClaimDailyRewardModal).StopLoadingAndRestoreButton();
+                ScreenManager.Instance.DailyRewardModal.StopLoadingAndRestoreButton();
             }
         },  callCallbackOnlyAfterFinishingOpening: false, rewardSourceAnalyticEvent: "DailyReward");
     }

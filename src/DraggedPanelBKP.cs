@@ -202,7 +202,7 @@ public class DraggedPanelBKP : MonoBehaviour {
                         controllerContainerRect.pivot = new Vector2(0f, 0.5f);
                     }
 
-                    GameObject obj = (GameObject)Instantiate(prefab, new Vector3(), Quaternion.identity);
+                    GameObject obj = Instantiate(prefab, new Vector3(), Quaternion.identity);
                     obj.transform.SetParent(controllersContainer);
                     var rectTransform = obj.GetComponent<RectTransform>();
 
@@ -244,7 +244,7 @@ public class DraggedPanelBKP : MonoBehaviour {
     }
 
     public GameObject addDynamicContent(GameObject prefab) {
-        var cont = (GameObject)Instantiate(prefab, new Vector2(), Quaternion.identity);
+        var cont = Instantiate(prefab, new Vector2(), Quaternion.identity);
         var rectCont = cont.GetComponent<RectTransform>();
         // Dynamic pages take the full screen size, matching the one screen width step used in
         // Build.
@@ -287,8 +287,8 @@ public class DraggedPanelBKP : MonoBehaviour {
         if (background != null) {
             // Background travels between touching the left screen edge and touching the right one,
             // taking its scale into account.
-            minPosition = new Vector2(background.rect.width * background.transform.localScale.x / 2, (int)Screen.height / 2);
-            maxPosition = new Vector2(Screen.width - background.rect.width * background.transform.localScale.x / 2, (int)Screen.height / 2);
+            minPosition = new Vector2(background.rect.width * background.transform.localScale.x / 2, Screen.height / 2);
+            maxPosition = new Vector2(Screen.width - background.rect.width * background.transform.localScale.x / 2, Screen.height / 2);
             background.transform.position = minPosition;
         }
 

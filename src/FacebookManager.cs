@@ -527,13 +527,13 @@ public class FacebookManager : Singleton<FacebookManager> {
         // not start in that case; the error goes to the friends or login caller instead.
         Facebook.Unity.FB.API(url, HttpMethod.GET, delegate(IGraphResult result) {
             if (result.Error != null) {
-                if (callback == (LoadPictureCallback)GetFriendsPictureCallback) {
+                if (callback == GetFriendsPictureCallback) {
                     this.friends = null;
                     this.state = FacebookManagerState.INITIALIZED;
                     if (this.friendsErrorCallback != null)
                         this.friendsErrorCallback(result.Error);
                 }
-                else if (callback == (LoadPictureCallback)MyPictureCallback && this.loginErrorCallback != null) {
+                else if (callback == MyPictureCallback && this.loginErrorCallback != null) {
                     this.loginErrorCallback(result.Error);
                 }
                 return;
@@ -563,7 +563,7 @@ public class FacebookManager : Singleton<FacebookManager> {
     string DeserializePictureURLObject(object pictureObj) {
         // Expects the shape {"data": {"url": ...}}; a missing "data" key throws and a non-object
         // value throws on the lookup.
-        var dict = ((Dictionary<string, object>)((Dictionary<string, object>)pictureObj))["data"] as Dictionary<string, object>;
+        var dict = ((Dictionary<string, object>)pictureObj)["data"] as Dictionary<string, object>;
         object data = null;
         if (dict.TryGetValue("url", out data))
             return (string)data;        

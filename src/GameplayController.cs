@@ -445,7 +445,7 @@ public class GameplayController : MonoBehaviour
         // The compatibility score is divided by 10 before it is compared with the stage
         // thresholds. For example, a score of 75 becomes 7.5. In multiplayer, or without stage
         // data, the result is forced to 0.
-        float teamCompatibilityScorePercent = (useEtapeTeamCohesionBoost ? (((float)teamCompatibilityScore) / 10f) : 0);
+        float teamCompatibilityScorePercent = (useEtapeTeamCohesionBoost ? (teamCompatibilityScore / 10f) : 0);
 
         // Threshold2 is checked first, so a value that meets both thresholds gives level 2, and
         // level 1 needs only Threshold1. The level (0, 1 or 2) is used directly as an index into

@@ -113,7 +113,7 @@ public class GameplayControllerHandlerNormal : GameplayControllerHandlerGeneric
         GameObject cyclistObject = adapter.CyclistPrefab != null ? Object.Instantiate(adapter.CyclistPrefab) : new GameObject();
         cyclistObject.name = "Cyclist_" + id + "_" + (data.StaticData != null ? data.Name : string.Empty);
         cyclistObject.transform.SetParent(parent.transform, false);
-        Cyclist cyclist = isPlayerCyclist ? (Cyclist)cyclistObject.AddComponent<CyclistPlayer>() : cyclistObject.AddComponent<CyclistNPC>();
+        Cyclist cyclist = isPlayerCyclist ? cyclistObject.AddComponent<CyclistPlayer>() : cyclistObject.AddComponent<CyclistNPC>();
         cyclist.SetAssignedId(id);
         cyclist.Group = adapter.Peloton;
         cyclist.Data = data;

@@ -435,7 +435,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 			var texture2D = texture as Texture2D;
 			// The pivot is passed as the texture's size in pixels, while Sprite.Create reads pivot
 			// as a 0 to 1 fraction.
-			image.sprite = Sprite.Create(texture2D, new Rect(0f, 0f, (float)texture2D.width, (float)texture2D.height), new Vector2((float)texture2D.width, (float)texture2D.height));
+			image.sprite = Sprite.Create(texture2D, new Rect(0f, 0f, texture2D.width, texture2D.height), new Vector2(texture2D.width, texture2D.height));
 		}
 	}
 

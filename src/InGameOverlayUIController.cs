@@ -452,9 +452,9 @@ public class InGameOverlayUIController : MonoBehaviour
         // Turns a distance gap into a time gap at a fixed 3.5 seconds per scene unit. For example,
         // a gap of 20 gives 70 s, shown as 1'10''. Abs keeps the text positive whatever the sign.
         float gapInSeconds = distanceGap * 3.5f;
-        int minutes = (int)Mathf.FloorToInt(Mathf.Abs(gapInSeconds) / 60);
+        int minutes = Mathf.FloorToInt(Mathf.Abs(gapInSeconds) / 60);
         // Whole seconds within the minute, padded to two digits.
-        int seconds = (int)Mathf.FloorToInt(Mathf.Abs(gapInSeconds)) % 60;
+        int seconds = Mathf.FloorToInt(Mathf.Abs(gapInSeconds)) % 60;
         label.text = minutes.ToString() + "'" + seconds.ToString("00") + "''";
         // The label's grandparent is the panel the label sits in. UpdateDistances hides that panel
         // when there is no gap to show.
@@ -704,7 +704,7 @@ public class InGameOverlayUIController : MonoBehaviour
             }
             // Pins are placed as a 0..1 fraction of the road length in tiles. For example, tile
             // 150 on a 600-tile map gives 0.25.
-            float normalizedPosition = (float)gateData.StaticData.TilePosition / (float)map.LengthInTiles;
+            float normalizedPosition = gateData.StaticData.TilePosition / (float)map.LengthInTiles;
             this.AddPin(normalizedPosition, gateData.StaticData.Type, GameplayController.Instance.CompetitionType);
         }
     }

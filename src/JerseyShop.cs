@@ -101,7 +101,7 @@ public class JerseyShop : MonoBehaviour
 
         // Each page shows cardsOnScreenHorizontal columns times two rows. With 10 jerseys and 3
         // columns that is ceil(10/6) = 2 pages.
-        totalPages = Mathf.CeilToInt( (float)jerseyData.Count / (float)( scroller.cardsOnScreenHorizontal * 2 ) );
+        totalPages = Mathf.CeilToInt(jerseyData.Count / (float)( scroller.cardsOnScreenHorizontal * 2 ) );
 
         //hide all cards
         foreach( JerseyCardView card in cardList ) card.forceHide();

@@ -46,7 +46,7 @@ public class JerseyStaticData
 		int result;
 		if (name != null && name.Length > 0)
 		{
-			result = ((int)(name[0] - '@') % num + num) % num + 1;
+			result = ((name[0] - '@') % num + num) % num + 1;
 		}
 		else
 		{

@@ -80,7 +80,7 @@ public class LeagueInfoUI : UnityEngine.MonoBehaviour
                 // The fill is the share of the threshold already earned, for example 300 points
                 // toward 1200 fills 0.25. A MinRating of 0 never gets here, because any points at
                 // or above 0 take the branch above.
-                progressBarImage.fillAmount = (float)currentPlayerPoints / (float)leagueConfig.MinRating;
+                progressBarImage.fillAmount = currentPlayerPoints / (float)leagueConfig.MinRating;
             }
             else
             {

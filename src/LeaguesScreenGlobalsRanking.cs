@@ -23,7 +23,7 @@ public class LeaguesScreenGlobalsRanking : UnityEngine.MonoBehaviour
                 int rank = scores[i].Rank.HasValue ? scores[i].Rank.Value : i + 1;
                 int points = scores[i].Value.HasValue ? scores[i].Value.Value : 0;
                 Selrolor.Playlive.Entities.Profile profile = scores[i].Profile;
-                System.Collections.Generic.IDictionary<string, object> properties = (System.Collections.Generic.IDictionary<string, object>)profile.Properties;
+                System.Collections.Generic.IDictionary<string, object> properties = profile.Properties;
                 string teamName = properties.ContainsKey("UniqueTeamName") ? properties["UniqueTeamName"].ToString() : "NoName";
                 string facebookId = properties.ContainsKey("FacebookId") ? properties["FacebookId"].ToString() : null;
                 string nationality = properties.ContainsKey("Nationality") ? properties["Nationality"].ToString() : null;
@@ -32,7 +32,7 @@ public class LeaguesScreenGlobalsRanking : UnityEngine.MonoBehaviour
                 int jersey = properties.ContainsKey("Jersey") ? int.Parse(properties["Jersey"].ToString()) : -1;
                 bool isPlayer = scores[i].ProfileId.Equals(Singleton<TdF.Player.PlayerProfile>.Instance.GetProfile().Id);
                 // No rival data is made for the player's own row.
-                HeadToHeadRivalData rivalData = isPlayer ? null : new HeadToHeadRivalData(profile, (HeadToHeadMatchData)null, false, false);
+                HeadToHeadRivalData rivalData = isPlayer ? null : new HeadToHeadRivalData(profile, null, false, false);
                 if (rows.Count > i)
                 {
                     rows[i].Build(i, rank, teamName, points, jersey, nationality, facebookId, rivalData, false);

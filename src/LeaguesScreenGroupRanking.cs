@@ -126,7 +126,7 @@ public class LeaguesScreenGroupRanking : MonoBehaviour {
         if (playerTexture != null) {
             // The pivot is passed in pixels, not the 0..1 range Sprite.Create expects for a
             // centred pivot.
-            playerHighlightedAvatar.sprite = Sprite.Create(playerTexture, new Rect(0f, 0f, (float) playerTexture.width, (float) playerTexture.height), new Vector2((float) playerTexture.width, (float) playerTexture.height));
+            playerHighlightedAvatar.sprite = Sprite.Create(playerTexture, new Rect(0f, 0f, playerTexture.width, playerTexture.height), new Vector2(playerTexture.width, playerTexture.height));
         }
 
         playerHighlightedPoints.text = "-"; // will vary dynamically

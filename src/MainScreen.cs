@@ -235,7 +235,7 @@ public class MainScreen : AbstractScreen
 			firstLaunchDone = true;
 		}
 
-		Screen.sleepTimeout = (int)SleepTimeout.SystemSetting;
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 		Coroutiner.StartCoroutine(CheckForCustomRewardMessages());
 	}
 

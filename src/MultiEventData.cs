@@ -304,7 +304,7 @@ public class MultiEventData
     /// </summary>
     public static int GetPlayerRank(Score score)
     {
-        return score != null && (object)score.Rank != null ? Convert.ToInt32((object)score.Rank) : 0;
+        return score != null && (object)score.Rank != null ? Convert.ToInt32(score.Rank) : 0;
     }
 
     /// <summary>
@@ -312,7 +312,7 @@ public class MultiEventData
     /// </summary>
     public static int GetPlayerScore(Score score)
     {
-        return score != null && (object)score.Value != null ? Convert.ToInt32((object)score.Value) : -1;
+        return score != null && (object)score.Value != null ? Convert.ToInt32(score.Value) : -1;
     }
 
     public static void SubmitScoreToLeaderboard(Leaderboard leaderboard, int score, Action<Score> callback)

@@ -615,19 +615,19 @@ public class MultiplayerStateData
             }
         }
         if (CurrentDailyChallengeData != null && CurrentDailyChallengeData.StaticData != null)
-            data.Add("dc", asObject ? (object)CurrentDailyChallengeData.SaveToJSONObject() : CurrentDailyChallengeData.SaveToJSON());
+            data.Add("dc", asObject ? CurrentDailyChallengeData.SaveToJSONObject() : CurrentDailyChallengeData.SaveToJSON());
         if (CurrentCompetitionEventData != null && CurrentCompetitionEventData.StaticData != null)
-            data.Add("ce", asObject ? (object)CurrentCompetitionEventData.SaveToJSONObject() : CurrentCompetitionEventData.SaveToJSON());
+            data.Add("ce", asObject ? CurrentCompetitionEventData.SaveToJSONObject() : CurrentCompetitionEventData.SaveToJSON());
         if (CurrentPackEventData != null && CurrentPackEventData.StaticData != null)
-            data.Add("pe", asObject ? (object)CurrentPackEventData.SaveToJsonObject() : CurrentPackEventData.SaveToJson());
+            data.Add("pe", asObject ? CurrentPackEventData.SaveToJsonObject() : CurrentPackEventData.SaveToJson());
         if (CurrentBikePartsEventData != null && CurrentBikePartsEventData.StaticData != null)
-            data.Add("be", asObject ? (object)CurrentBikePartsEventData.SaveToJsonObject() : CurrentBikePartsEventData.SaveToJson());
+            data.Add("be", asObject ? CurrentBikePartsEventData.SaveToJsonObject() : CurrentBikePartsEventData.SaveToJson());
         return data;
     }
 
     private static object Encode(Dictionary<string, object> data, bool asObject)
     {
-        return asObject ? (object)data : MiniJSON.JsonEncode(new Hashtable(data));
+        return asObject ? data : MiniJSON.JsonEncode(new Hashtable(data));
     }
 
     public void LoadFromJSON(string json)

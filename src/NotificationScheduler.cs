@@ -36,10 +36,10 @@ public static class NotificationScheduler
 
                 // Splits seconds into days, hours, minutes and seconds, e.g. 90061 s becomes 1 d 1
                 // h 1 min 1 s.
-                System.TimeSpan timeToWait = new System.TimeSpan((int)firstTrainingToFinish.RemainingTimeInSeconds / 24 / 60 / 60,
-                                                                 (int)firstTrainingToFinish.RemainingTimeInSeconds / 60 / 60 % 24,
-                                                                 (int)firstTrainingToFinish.RemainingTimeInSeconds / 60 % 60,
-                                                                 (int)firstTrainingToFinish.RemainingTimeInSeconds % 60);
+                System.TimeSpan timeToWait = new System.TimeSpan(firstTrainingToFinish.RemainingTimeInSeconds / 24 / 60 / 60,
+                                                                 firstTrainingToFinish.RemainingTimeInSeconds / 60 / 60 % 24,
+                                                                 firstTrainingToFinish.RemainingTimeInSeconds / 60 % 60,
+                                                                 firstTrainingToFinish.RemainingTimeInSeconds % 60);
 
                 // Expects every training cyclist to exist in the static list; a miss leaves
                 // cyclist null and the Name access throws.
@@ -67,10 +67,10 @@ public static class NotificationScheduler
                 //Get the next one to finish
                 BikeUpgradeData firstUpgradeToFinish = upgradesPendingCompletion.OrderBy(u => u.RemainingTimeInSeconds).ToList()[0];
 
-                System.TimeSpan timeToWait = new System.TimeSpan((int)firstUpgradeToFinish.RemainingTimeInSeconds / 24 / 60 / 60,
-                                                                 (int)firstUpgradeToFinish.RemainingTimeInSeconds / 60/60 % 24,
-                                                                 (int)firstUpgradeToFinish.RemainingTimeInSeconds / 60 % 60,
-                                                                 (int)firstUpgradeToFinish.RemainingTimeInSeconds % 60);
+                System.TimeSpan timeToWait = new System.TimeSpan(firstUpgradeToFinish.RemainingTimeInSeconds / 24 / 60 / 60,
+                                                                 firstUpgradeToFinish.RemainingTimeInSeconds / 60/60 % 24,
+                                                                 firstUpgradeToFinish.RemainingTimeInSeconds / 60 % 60,
+                                                                 firstUpgradeToFinish.RemainingTimeInSeconds % 60);
 
                 CyclistStaticData cyclist = Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == firstUpgradeToFinish.GetCyclistId());
 

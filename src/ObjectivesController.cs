@@ -226,7 +226,7 @@ public class ObjectivesController : MonoBehaviour
         rewardSoftCurrency.text = competitionStateData.Objectives.GetNextLevelRewardSoftCurrency().ToString();
         // The manager bonus is the soft-currency reward times the manager staff effect, rounded
         // up; for example 100 times 1.25 shows 125.
-        rewardSoftFromManagerCurrency.text = Mathf.CeilToInt((float)competitionStateData.Objectives.GetNextLevelRewardSoftCurrency() * Singleton<ServiceLocator>.Instance.Staff.GetCurrentStaffEffect(StaffType.MANAGER)).ToString();
+        rewardSoftFromManagerCurrency.text = Mathf.CeilToInt(competitionStateData.Objectives.GetNextLevelRewardSoftCurrency() * Singleton<ServiceLocator>.Instance.Staff.GetCurrentStaffEffect(StaffType.MANAGER)).ToString();
         for (int i = 0; i < bikePartsRewardsImagesList.Count; i++)
         {
             // DestroyImmediate removes the old icons at once, so they do not stay in the layout
@@ -280,7 +280,7 @@ public class ObjectivesController : MonoBehaviour
         }
         if (competitionStateData.Objectives.GetNextLevelRewardSoftCurrency() > 0)
         {
-            rewardSoftFromManagerCurrency.text = Mathf.CeilToInt((float)num * Singleton<ServiceLocator>.Instance.Staff.GetCurrentStaffEffect(StaffType.MANAGER)).ToString();
+            rewardSoftFromManagerCurrency.text = Mathf.CeilToInt(num * Singleton<ServiceLocator>.Instance.Staff.GetCurrentStaffEffect(StaffType.MANAGER)).ToString();
         }
     }
 

@@ -69,7 +69,7 @@ public class PacksController : MonoBehaviour
         {
             if (shopPackItemList[i].VisibleInShop)
             {
-                ShopPackCardView currentCard = Instantiate(cardPrefab, cardsContainer.position, Quaternion.identity) as ShopPackCardView;
+                ShopPackCardView currentCard = Instantiate(cardPrefab, cardsContainer.position, Quaternion.identity);
                 // worldPositionStays false keeps the prefab's layout values relative to the
                 // container.
                 currentCard.transform.SetParent(cardsContainer, false);

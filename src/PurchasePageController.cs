@@ -37,7 +37,7 @@ public class PurchasePageController : MonoBehaviour
         GameObject newCard;
         PurchaseCardModel purchaseModel;
         List<IAPPackage> ListIAPPackages = ItemDatabase.Instance.GetIAPShopList(IAPShopViewEnum.HardCurrency);
-        int minAmountPerItem = (int)ListIAPPackages.Min(iap => (long)(iap.Content.AddedValue.Find(v => v.ItemLabel == "C_HARD").Quantity / Mathf.RoundToInt(float.Parse(iap.Properties["Proposed_Prize"].ToString()))));
+        int minAmountPerItem = (int)ListIAPPackages.Min(iap => iap.Content.AddedValue.Find(v => v.ItemLabel == "C_HARD").Quantity / Mathf.RoundToInt(float.Parse(iap.Properties["Proposed_Prize"].ToString())));
         for (int i = 0; i < ListIAPPackages.Count; i++)
         {
             purchaseModel = new PurchaseCardModel();

@@ -249,7 +249,7 @@ public class ShopPackCardView : MonoBehaviour
     /// </summary>
     public Vector3 GetCardPosition(out float widthOfRectangle)
     {
-        float aspect = (float)Screen.width / (float)Screen.height;
+        float aspect = Screen.width / (float)Screen.height;
 
         const float idealAspect = 1.95f;
 

@@ -171,7 +171,7 @@ public class ShopPackRewardCardView : MonoBehaviour
             // The cyclist card view is created once and reused on later Init calls.
             if (cardView == null)
             {
-                cardView = Instantiate(CyclistCardPrefab) as CyclistCardView;
+                cardView = Instantiate(CyclistCardPrefab);
                 cardView.transform.SetParent(CyclistCardParent.transform);
                 cardView.GetComponent<RectTransform>().ResetAnchorsPositionAndSize();
             }

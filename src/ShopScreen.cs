@@ -139,7 +139,7 @@ public class ShopScreen : FadeScreen
     IEnumerator doSomething()
     {
 
-        yield return new WaitForSeconds((float)1);
+        yield return new WaitForSeconds(1);
 
         endLoadCallback();
 

@@ -60,7 +60,7 @@ public class StaminaController : MonoBehaviour
 		}
 		// Clamped to 1 when tickets exceed the maximum, for example 7/5 gives 1. A maximum of zero
 		// or less shows a full bar.
-		float x = ((maxTickets <= 0) ? 1f : Mathf.Min(1f, (float)tourTickets / (float)maxTickets));
+		float x = ((maxTickets <= 0) ? 1f : Mathf.Min(1f, tourTickets / (float)maxTickets));
 		progressBarImage.rectTransform.anchorMax = new Vector2(x, 1f);
 		progressBarImage.rectTransform.anchoredPosition = new Vector2(0f, 0f);
 	}

@@ -607,12 +607,12 @@ public class TDFScreenManager : ScreenManager
     {
         // The team widget is disabled on these screens and enabled on all others, on every screen
         // change.
-        TeamWidget.DisableWidget(_screen == (StageScreen as AbstractScreen) || 
-                                 _screen == (ShopScreen as AbstractScreen) ||
-                                 _screen == (WheelOfFortuneScreen as AbstractScreen) ||
-                                 _screen == (ClanScreen as AbstractScreen) ||
-                                 _screen == (DailyTasksScreen as AbstractScreen) ||
-                                 _screen == (SettingsScreen as AbstractScreen));
+        TeamWidget.DisableWidget(_screen == StageScreen || 
+                                 _screen == ShopScreen ||
+                                 _screen == WheelOfFortuneScreen ||
+                                 _screen == ClanScreen ||
+                                 _screen == DailyTasksScreen ||
+                                 _screen == SettingsScreen);
 
         // An open booster widget is closed before the switch, so it does not stay over the new
         // screen.

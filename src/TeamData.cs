@@ -503,7 +503,7 @@ public class TeamData
     public int GetValueAsInteger()
     {
         // This rounds up, so 7.01 becomes 8.
-        return (int)UnityEngine.Mathf.CeilToInt(GetValue());
+        return UnityEngine.Mathf.CeilToInt(GetValue());
     }
 
     public void ResetCache()

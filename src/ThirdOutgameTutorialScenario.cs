@@ -197,7 +197,7 @@ public class ThirdOutgameTutorialScenario : AbstractOutgameTutorialScenario
 					{
 						TrainingManager.Instance.SpeedUpTraining(cyclistId, () =>
 						{
-							PlayerInventory.Instance.AddCurrencies(0, (int)1, success => { (screenManager.TeamManagment as TeamManagmentScreen).Refresh(); screenManager.topUI.refresh(); }, ex => { (screenManager.TeamManagment as TeamManagmentScreen).Refresh(); screenManager.topUI.refresh();});
+							PlayerInventory.Instance.AddCurrencies(0, 1, success => { (screenManager.TeamManagment as TeamManagmentScreen).Refresh(); screenManager.topUI.refresh(); }, ex => { (screenManager.TeamManagment as TeamManagmentScreen).Refresh(); screenManager.topUI.refresh();});
 						}, null);
 					};
 

@@ -338,7 +338,7 @@ public class TrainingManager : Singleton<TrainingManager>
         Dictionary<string, object> data = new Dictionary<string, object>();
         // A first training stores the literal string "null" as its current item.
         // OnGetTrainingBenefits checks for that marker.
-        data.Add(TRAIN_RELATION_CURRENT_ITEM_NAME, currentItem != null ? (object)currentItem.Label : (object)"null");
+        data.Add(TRAIN_RELATION_CURRENT_ITEM_NAME, currentItem != null ? currentItem.Label : "null");
         data.Add(TRAIN_RELATION_TARGET_ITEM_NAME, targetItem.Label );
         // The start date is stored as a tick-count string. OnGetRunningTrainings parses it back
         // with Convert.ToInt64 and compares it to the server start.
@@ -1118,7 +1118,7 @@ public class TrainingManager : Singleton<TrainingManager>
                     data.Add(TRAIN_RELATION_TARGET_LEVEL_NAME, "1" );
 
                     properties.Add(CYCLIST_TRAINING_PREFIX + cyclists[i].CyclistId, data);
-                    var benefits = new TrainingBenefits(cyclists[i].CyclistId.ToString(), 1, (staticData.Properties as Dictionary<string, object>));
+                    var benefits = new TrainingBenefits(cyclists[i].CyclistId.ToString(), 1, staticData.Properties);
                     // The local benefits record is added before the server confirms it. A failed
                     // update therefore still leaves the cyclist counted as complete until the next
                     // resync.
@@ -1196,7 +1196,7 @@ public class TrainingManager : Singleton<TrainingManager>
                     int trainLevel = Convert.ToInt32(trainConfig[1]);
                     Item currentItem = TrainingStaticDataList[leagueIndex][trainLevel-1].Item;
 
-                    TrainingBenefits newTrainigData = new TrainingBenefits(cyclistId.ToString(), trainLevel, (currentItem.Properties as Dictionary<string, object>));
+                    TrainingBenefits newTrainigData = new TrainingBenefits(cyclistId.ToString(), trainLevel, currentItem.Properties);
 
                     if (this.cyclistsBenefits.ContainsKey(cyclistId))
                     {
@@ -1226,7 +1226,7 @@ public class TrainingManager : Singleton<TrainingManager>
         {
             // label is like: C_TrainConfig_01_1
             var trainConfig = item.Label.Replace("C_TrainConfig", string.Empty).Split('_');
-            var itemData = item.Properties as Dictionary<string, object>;
+            var itemData = item.Properties;
 
             int leagueIndex = Convert.ToInt32(trainConfig[2]) - 1;
 

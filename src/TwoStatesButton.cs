@@ -88,6 +88,6 @@ public class TwoStatesButton : MonoBehaviour
         widthOfRectangle = (rightestPoint < Screen.width && leftestPoint > 0) ? (rightestPoint - leftestPoint) / Screen.width : 0;
 
         // Return mid point of multiple points (4 points - corners of the rect transform)
-        return sum / (float)corners.Length;
+        return sum / corners.Length;
     }
 }

@@ -149,9 +149,9 @@ public class WeeklyEventMyRanksScreen : MonoBehaviour
     private void FillJerseyRankLabels(JerseyRankLabels labels, PrizeReward[] rewards, JerseyType jerseyType)
     {
         //Show rank in UI
-        SetRankPosTextToLabel(labels.FirstTierPosLabel, (int)rewards[0].HighThreshold, (int)rewards[0].LowThreshold);
-        SetRankPosTextToLabel(labels.SecondTierPosLabel, (int)rewards[1].HighThreshold, (int)rewards[1].LowThreshold);
-        SetRankPosTextToLabel(labels.ThirdTierPosLabel, (int)rewards[2].HighThreshold, (int)rewards[2].LowThreshold);
+        SetRankPosTextToLabel(labels.FirstTierPosLabel, rewards[0].HighThreshold, rewards[0].LowThreshold);
+        SetRankPosTextToLabel(labels.SecondTierPosLabel, rewards[1].HighThreshold, rewards[1].LowThreshold);
+        SetRankPosTextToLabel(labels.ThirdTierPosLabel, rewards[2].HighThreshold, rewards[2].LowThreshold);
 
         //Show reward in UI
         SetRewardLabel(labels.FirstTierRewardLabel, labels.FirstTierRewardIcon, rewards[0].reward, jerseyType);

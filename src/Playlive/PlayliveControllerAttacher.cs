@@ -201,7 +201,7 @@ public class PlayliveControllerAttacher : MonoBehaviour
     {
         if (!playliveControllerInstantiated)
         {
-            GameObject playliveSdkInstance = Instantiate(NewPlayliveSDKPrefab) as GameObject;
+            GameObject playliveSdkInstance = Instantiate(NewPlayliveSDKPrefab);
             DontDestroyOnLoad(playliveSdkInstance);
             playliveControllerInstantiated = true;
         }

@@ -64,7 +64,7 @@ namespace Selrolor.FenvaLin
                             PlayerProfile.Instance.GetSelectedBooster(2) == data.BoosterType ||
                             PlayerProfile.Instance.GetSelectedBooster(3) == data.BoosterType;
 
-            bool freeSlotExists = (int)PlayerProfile.Instance.GetSelectedBooster(1) == 0 || (int)PlayerProfile.Instance.GetSelectedBooster(2) == 0 || PlayerProfile.Instance.GetSelectedBooster(3) == BoosterType.NONE;
+            bool freeSlotExists = PlayerProfile.Instance.GetSelectedBooster(1) == 0 || PlayerProfile.Instance.GetSelectedBooster(2) == 0 || PlayerProfile.Instance.GetSelectedBooster(3) == BoosterType.NONE;
 
 
             BoosterStaticData.LoadCorrectIcon(icon, data.BoosterType);

@@ -128,7 +128,7 @@ namespace Selrolor.FenvaLin
                     GameAnalyticsSDK.GameAnalytics.NewResourceEvent(
                         GameAnalyticsSDK.GAResourceFlowType.Sink,
                         "C_HARD".Replace("_", String.Empty),
-                        (float)cashCost,
+                        cashCost,
                         "Refill",
                         "StaminaShop_" + id
                     );

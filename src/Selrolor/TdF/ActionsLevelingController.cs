@@ -118,7 +118,7 @@ namespace Selrolor.TdF
 
             if(theActionTransform != null)
             {
-                var widthFactor = (float)Screen.width / (float)Screen.height;
+                var widthFactor = Screen.width / (float)Screen.height;
 
                 Vector3[] v = new Vector3[4];
                 theActionTransform.GetWorldCorners(v);

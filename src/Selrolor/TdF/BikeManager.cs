@@ -112,17 +112,17 @@ namespace Selrolor.TdF
 			}
 			PlayerProfile.Instance.SetLastTimeOfDailyBikeAnalytics (ServerTime.Now.Ticks.ToString(), false);
 
-			GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:Upgrades:TotalUpgrades", (float)PlayerProfile.Instance.GetBikeUpgradesTotal());
-			GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:SpeedUp:TotalSpeedUps", (float)PlayerProfile.Instance.GetBikeSpeedupsTotal());
+			GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:Upgrades:TotalUpgrades", PlayerProfile.Instance.GetBikeUpgradesTotal());
+			GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:SpeedUp:TotalSpeedUps", PlayerProfile.Instance.GetBikeSpeedupsTotal());
 
 			if (activeDaysOfPlaying > 0) {
-				GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:SpeedUp:FromLastDay", (float)PlayerProfile.Instance.GetBikeSpeedupsFromLastDay());// <-- tylko raz na dzień
+				GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:SpeedUp:FromLastDay", PlayerProfile.Instance.GetBikeSpeedupsFromLastDay());// <-- tylko raz na dzień
 				PlayerProfile.Instance.SetBikeSpeedupsFromLastDay(0, false); //ServerSaveProfile will be done later
 
 				int upgradesFromLastDay = PlayerProfile.Instance.GetBikeUpgradesFromLastDay();
 
-				GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:Upgrades:FromLastDay", (float)upgradesFromLastDay);// <-- tylko raz na dzień
-				GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:Upgrades:ActiveDay" + activeDaysOfPlaying, (float)upgradesFromLastDay);
+				GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:Upgrades:FromLastDay", upgradesFromLastDay);// <-- tylko raz na dzień
+				GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:Upgrades:ActiveDay" + activeDaysOfPlaying, upgradesFromLastDay);
 				PlayerProfile.Instance.SetBikeUpgradesFromLastDay(0, false); //ServerSaveProfile will be done later
 
 				// Weekly and monthly reports fire on multiples of 7 and 30 active days, not
@@ -130,12 +130,12 @@ namespace Selrolor.TdF
 				if (activeDaysOfPlaying % 7 == 0) {
 					int upgradesFromLastWeek = PlayerProfile.Instance.GetBikeUpgradesFromLastWeek();
 
-					GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:Upgrades:ActiveWeek" + (activeDaysOfPlaying / 7), (float)upgradesFromLastWeek);
+					GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:Upgrades:ActiveWeek" + (activeDaysOfPlaying / 7), upgradesFromLastWeek);
 					PlayerProfile.Instance.SetBikeUpgradesFromLastWeek(0, false); //ServerSaveProfile will be done later
 				}
 				if (activeDaysOfPlaying % 30 == 0) {
 					int upgradesFromLastMonth = PlayerProfile.Instance.GetBikeUpgradesFromLastMonth();
-					GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:Upgrades:ActiveMonth" + (activeDaysOfPlaying / 30), (float)upgradesFromLastMonth);
+					GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikeUpgrade:Upgrades:ActiveMonth" + (activeDaysOfPlaying / 30), upgradesFromLastMonth);
 					PlayerProfile.Instance.SetBikeUpgradesFromLastMonth(0, false); //ServerSaveProfile will be done later
 				}
 			}
@@ -457,10 +457,10 @@ namespace Selrolor.TdF
                                             // GameAnalytics hack... to make it look nicer I removed one _
                                             if (priceEntry.Key.Contains("C_SOFT") || priceEntry.Key.Contains("C_HARD"))
                                             {
-                                                GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Sink, priceEntry.Key.Replace("_", string.Empty), (float)priceEntry.Value, "BikeUpgrade", "BikeUpgrade");
+                                                GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Sink, priceEntry.Key.Replace("_", string.Empty), priceEntry.Value, "BikeUpgrade", "BikeUpgrade");
                                                 if (IAPManager.Instance.LastIAPMade30MinsAgoIngame())
                                                 {
-                                                    GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Sink, priceEntry.Key.Replace("_", string.Empty), (float)priceEntry.Value, "AfterIAP", "BikeUpgrade");
+                                                    GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Sink, priceEntry.Key.Replace("_", string.Empty), priceEntry.Value, "AfterIAP", "BikeUpgrade");
                                                 }
                                             }
                                         }
@@ -532,7 +532,7 @@ namespace Selrolor.TdF
 				{
 					// The price is read before claiming, because the claim changes the upgrade
 					// data that SpeedUpPrice is derived from.
-					int speedupPrice = (int)bikeUpgradeData.SpeedUpPrice; //CachedValue to not lose it and get wrong on server response
+					int speedupPrice = bikeUpgradeData.SpeedUpPrice; //CachedValue to not lose it and get wrong on server response
 
 					BikePartType partToBeGranted = bikeUpgradeData.BikePartToBeGranted;
 

@@ -378,9 +378,9 @@ namespace Selrolor.TdF
             if (StaticData != null)
             {
                 int scoreTier = StaticData.GetScoreTierReachedFromScore(CurrentScore);
-                GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikePartsEvent:ScoreAmount", (float)CurrentScore);
-                GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikePartsEvent:ScoreTier" + scoreTier.ToString(), (float)scoreTier);
-                GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikePartsEvent:ScoreTier", (float)scoreTier);
+                GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikePartsEvent:ScoreAmount", CurrentScore);
+                GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikePartsEvent:ScoreTier" + scoreTier.ToString(), scoreTier);
+                GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikePartsEvent:ScoreTier", scoreTier);
 
                 GameAnalyticsSDK.GameAnalytics.NewDesignEvent("BikePartsEvent:PacksRewards:NoPackReceived", wonPackName == null ? 1 : 0);
                 if (wonPackName != null)

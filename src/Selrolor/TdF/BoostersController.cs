@@ -119,7 +119,7 @@ namespace Selrolor.TdF
 
                 if (layout != null)
                 {
-                    float widthFactor = (float)Screen.width / (float)Screen.height;
+                    float widthFactor = Screen.width / (float)Screen.height;
                     // Spacing shrinks as the screen widens: at 2.16:1 compensation is 0 and step
                     // 50; at 1.33:1 it is 1 and step 140.
                     var compensation = (2.16f - widthFactor) / 0.83f; //NOTE: In this formula the 2.16 is the widthFactor for the shortest one, and the step is calulated similarly ( 2.16 - 1.33)

@@ -27,7 +27,7 @@ namespace Selrolor.TdF
             // Above this aspect ratio the stage offset grows extra, so very wide screens still
             // keep the stage lined up.
             float RemappedUnityDefaultRatio = 1.95f;
-            float ScreenRatio = (float)Screen.width / (float)Screen.height;
+            float ScreenRatio = Screen.width / (float)Screen.height;
 
             // Offset scales with aspect ratio. With the default 120 at 16:9 (1.78), this gives 120
             // / 1.33 * 1.78 ≈ 160.

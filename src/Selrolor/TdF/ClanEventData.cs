@@ -455,7 +455,7 @@ namespace Selrolor.TdF
                 if (UsedCyclistsDayOfYearToReset != ServerTime.Now.DayOfYear)
                 {
                     // analytics
-                    GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Club:ClubEvent:Attempts", (float)Attempts);
+                    GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Club:ClubEvent:Attempts", Attempts);
 
                     // reseting player cyclist event data
                     UsedCyclistsIds.Clear();
@@ -490,7 +490,7 @@ namespace Selrolor.TdF
                 {                    
                     // analytics
                     GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Club:ClubEvent:GameplayLost");
-                    GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Club:ClubEvent:GameplayWinsInRow", (float)Wins);
+                    GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Club:ClubEvent:GameplayWinsInRow", Wins);
 
                     Wins = 0;
 

@@ -389,7 +389,7 @@ namespace Selrolor.TdF
         {
             CyclistCardView cyclistPromotionCardView = GameObject.Instantiate(cyclistCardPrefab, cyclistPromotionParent.transform).GetComponent<CyclistCardView>();
             cyclistPromotionCardView.transform.SetAsFirstSibling();
-            Helpers.ResetAnchorsPositionAndSize(cyclistPromotionCardView.GetComponent<RectTransform>() as RectTransform);
+            Helpers.ResetAnchorsPositionAndSize(cyclistPromotionCardView.GetComponent<RectTransform>());
 
             //Let's setup this manually
             int leagueIndex = (int)cyclistPromotionData.StaticData.LeagueLevel - 1;

@@ -522,7 +522,7 @@ namespace Selrolor.TdF
 										{
 											// Underscores are stripped from item labels to form
 											// the analytics resource name.
-											GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, entry.Key.Replace("_", string.Empty), (float)entry.Value, "Reward", "SoldCyclist");
+											GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, entry.Key.Replace("_", string.Empty), entry.Value, "Reward", "SoldCyclist");
 										}
 									}
 								}, 

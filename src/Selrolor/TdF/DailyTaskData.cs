@@ -50,11 +50,11 @@ namespace Selrolor.TdF
         {
             Dictionary<string, object> json = new Dictionary<string, object>();
             json.Add("type", (int)DailyTaskType);
-            json.Add("time", (int)DayWhenAppeared);
-            json.Add("g", (int)Goal);
-            json.Add("r", (int)CurrentAmount);
-            json.Add("rewId", (int)RewardId);
-            json.Add("c", (int)(Claimed ? 1 : 0));
+            json.Add("time", DayWhenAppeared);
+            json.Add("g", Goal);
+            json.Add("r", CurrentAmount);
+            json.Add("rewId", RewardId);
+            json.Add("c", Claimed ? 1 : 0);
             return json;
         }
 

@@ -145,12 +145,12 @@ namespace Selrolor.TdF
 				{
 					// Rounds up, so any positive amount gives at least one point. With 7 sprint
 					// points and modificator 3, 7/3 = 2.33, which becomes 3.
-					CurrentScore += Mathf.CeilToInt( (float)sprintPoints / (float)StaticData.SprintPointsModificator );
+					CurrentScore += Mathf.CeilToInt(sprintPoints / (float)StaticData.SprintPointsModificator );
 				}
 
 				if( StaticData.MountainPointsModificator > 0 )
 				{
-					CurrentScore += Mathf.CeilToInt( (float)mountainPoints / (float)StaticData.MountainPointsModificator );
+					CurrentScore += Mathf.CeilToInt(mountainPoints / (float)StaticData.MountainPointsModificator );
 				}
 
 				Singleton<GameDataManager>.Instance.MultiplayerStateData.Save( false );

@@ -101,7 +101,7 @@ namespace Selrolor.TdF
             Dictionary<string, object> json = new Dictionary<string, object>();
             for (int i = 0; i < historyList.Count; i++)
             {
-                json.Add("H" + i, asObject ? (object)historyList[i].SaveToJSONObject() : historyList[i].SaveToJSON());
+                json.Add("H" + i, asObject ? historyList[i].SaveToJSONObject() : historyList[i].SaveToJSON());
             }
             return json;
         }

@@ -80,7 +80,7 @@ namespace Selrolor.TdF
             int dictionarySize = 0;
             for (int i = 0; i < purchaseDataList.Count && i < HISTORY_LIMIT && dictionarySize <= HISTORY_DICTIONARY_SIZE_LIMIT; i++)
             {
-                json.Add("P" + i, asObject ? (object)purchaseDataList[i].SaveToJSONObject() : purchaseDataList[i].SaveToJSON());
+                json.Add("P" + i, asObject ? purchaseDataList[i].SaveToJSONObject() : purchaseDataList[i].SaveToJSON());
                 dictionarySize += purchaseDataList[i]._DictionarySize;
             }
             return json;

@@ -90,7 +90,7 @@ namespace Selrolor.TdF
                 // This is 1 at a 1.33 aspect ratio and 0 at 2.16. For example, 16:9 (about 1.78)
                 // gives about 0.46, which sets the anchors to 0.346 and 0.854. Wider screens get a
                 // taller card area.
-                float num = 1f - ((float)Screen.width / (float)Screen.height - 1.33f) / 0.83f;
+                float num = 1f - (Screen.width / (float)Screen.height - 1.33f) / 0.83f;
                 cardsParent.anchorMin = new Vector2(0f, 0.3f + 0.1f * num);
                 cardsParent.anchorMax = new Vector2(1f, 0.9f - 0.1f * num);
                 cardsParent.anchoredPosition = Vector2.zero;
@@ -129,7 +129,7 @@ namespace Selrolor.TdF
             }
             if (rectTransform != null)
             {
-                float num = (float)Screen.width / (float)Screen.height;
+                float num = Screen.width / (float)Screen.height;
                 Vector3[] array = new Vector3[4];
                 rectTransform.GetWorldCorners(array);
                 Vector3 zero = Vector3.zero;
@@ -139,7 +139,7 @@ namespace Selrolor.TdF
                 {
                     // On screens wider than 1.95, the x offset from the screen centre is scaled by
                     // aspect/1.95. Screen.width / 2 uses integer division.
-                    float single = (array[j].x - (float)(Screen.width / 2)) * (num > 1.95f ? num / 1.95f : 1f) + (float)(Screen.width / 2);
+                    float single = (array[j].x - Screen.width / 2) * (num > 1.95f ? num / 1.95f : 1f) + Screen.width / 2;
                     zero += new Vector3(single, array[j].y, array[j].z);
                     if (single < num2)
                     {
@@ -150,8 +150,8 @@ namespace Selrolor.TdF
                         num3 = single;
                     }
                 }
-                widthOfRectangle = (num3 - num2) / (float)Screen.width;
-                return zero / (float)array.Length;
+                widthOfRectangle = (num3 - num2) / Screen.width;
+                return zero / array.Length;
             }
             return Vector3.zero;
         }

@@ -494,7 +494,7 @@ namespace Selrolor.TdF {
                 // end of the table, both are 0.
                 uint upgradeCost = TrainingManager.Instance.TrainingStaticDataList[leagueIndex].Count > currentBenefits.CardLevel ? TrainingManager.Instance.TrainingStaticDataList[leagueIndex][currentBenefits.CardLevel].SoftCurrencyPrice : 0;
                 softLabel.text = upgradeCost.ToString();
-                haveEnoughSoftCurrency = (long)upgradeCost <= Singleton<global::TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
+                haveEnoughSoftCurrency = upgradeCost <= Singleton<global::TdF.Player.PlayerInventory>.Instance.SoftCurrencyAmount;
 
                 uint upgradeTime = TrainingManager.Instance.TrainingStaticDataList[leagueIndex].Count > currentBenefits.CardLevel ? TrainingManager.Instance.TrainingStaticDataList[leagueIndex][currentBenefits.CardLevel].DurationInSeconds : 0;
 

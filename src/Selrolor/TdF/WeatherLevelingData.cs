@@ -195,7 +195,7 @@ namespace Selrolor.TdF
         {
             if (json != null)
             {
-                Hashtable data = (Hashtable)MiniJSON.JsonDecode(json) as Hashtable;
+                Hashtable data = (Hashtable)MiniJSON.JsonDecode(json);
 
                 if (data != null)
                 {

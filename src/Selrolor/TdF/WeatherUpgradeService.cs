@@ -260,7 +260,7 @@ namespace Selrolor.TdF {
 			Dictionary<string, object> o = new Dictionary<string, object>();
 			foreach (WeatherLevelingData data in WeatherLevelingDataList) {
 				string key = "W" + ((int)data.StaticData.WeatherType).ToString();
-				o.Add(key, asObject ? (object)data.SaveToJSONObject() : data.SaveToJSON());
+				o.Add(key, asObject ? data.SaveToJSONObject() : data.SaveToJSON());
 			}
 			return o;
 		}

@@ -25,7 +25,7 @@ namespace Selrolor.TdF
 		    if (wheelController == null)
 		    {
 			    ((ScreenManager.Instance as TDFScreenManager).WheelOfFortuneScreen as WheelOfFortuneScreen).Init();
-			    wheelController = ((ScreenManager.Instance as TDFScreenManager).WheelOfFortuneScreen as MonoBehaviour).GetComponent<IWheelOfFortune>();
+			    wheelController = (ScreenManager.Instance as TDFScreenManager).WheelOfFortuneScreen.GetComponent<IWheelOfFortune>();
 		    }
 
 		    if (container != null)

@@ -36,7 +36,7 @@ namespace Selrolor.TdF
                 // 2500 becomes "2K" or "3K", depending on the culture's rounding. A quantity of 1
                 // shows no number, and the icon then uses the anchors for an icon without a
                 // number.
-                Quantity.text = rewardData.Quantity >= 1000 ? ((float)rewardData.Quantity * 0.001f).ToString("N0") + "K" : rewardData.Quantity > 1 ? rewardData.Quantity.ToString() : string.Empty;
+                Quantity.text = rewardData.Quantity >= 1000 ? (rewardData.Quantity * 0.001f).ToString("N0") + "K" : rewardData.Quantity > 1 ? rewardData.Quantity.ToString() : string.Empty;
                 Background.color = bgColor;
                 IconRT.anchorMin = rewardData.Quantity > 1 ? minAnchorImageWithQuantity : minAnchorOnlyImage;
                 IconRT.anchorMax = rewardData.Quantity > 1 ? maxAnchorImageWithQuantity : maxAnchorOnlyImage;

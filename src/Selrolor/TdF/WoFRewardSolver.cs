@@ -80,7 +80,7 @@ namespace Selrolor.TdF
 			PlayerInventory.Instance.AddItems(itemsCollection, (success) => {
 			if (success) {
 				onSuccessCallback();
-				GameAnalytics.NewResourceEvent(GAResourceFlowType.Source, currencyName.Replace("_", string.Empty), (float)quantity, "Reward", "WoF");
+				GameAnalytics.NewResourceEvent(GAResourceFlowType.Source, currencyName.Replace("_", string.Empty), quantity, "Reward", "WoF");
 				SendRewardsAnalytics(currencyName, quantity);
 			} else {
 				onFailCallback();
@@ -126,7 +126,7 @@ namespace Selrolor.TdF
 							// Reports the player's new total for each part type and level, not the
 							// amount just won.
 							int bikePartQuantity = PlayerInventory.Instance.GetAmountOfBikeParts(itemBike.Item.Type, itemBike.Item.Level);
-							GameAnalytics.NewDesignEvent("BikeParts:Quantity:" + itemBike.Item.Type.ToString() + itemBike.Item.Level, (float)bikePartQuantity);
+							GameAnalytics.NewDesignEvent("BikeParts:Quantity:" + itemBike.Item.Type.ToString() + itemBike.Item.Level, bikePartQuantity);
 						}
 						SendRewardsAnalytics("BIKE_PARTS", quantity);
 						bikeParts = null;
@@ -184,7 +184,7 @@ namespace Selrolor.TdF
 				possibleRewards[itemName] = quantity;
 			}
 			foreach(var possibleReward in possibleRewards){
-				GameAnalytics.NewDesignEvent(prefixAnalytics+possibleReward.Key, (float)possibleReward.Value);
+				GameAnalytics.NewDesignEvent(prefixAnalytics+possibleReward.Key, possibleReward.Value);
 			}
 		}
 	}

@@ -36,7 +36,7 @@ namespace Selrolor.TdF
 			if (toRemove) {
 				if(toRemoveCollection != null && toRemoveCollection.Count > 0){
 					foreach(var token in toRemoveCollection){
-						GameAnalytics.NewResourceEvent(GAResourceFlowType.Sink, token.Key.Replace("_", string.Empty), (float)token.Value, "WoF", "Used");
+						GameAnalytics.NewResourceEvent(GAResourceFlowType.Sink, token.Key.Replace("_", string.Empty), token.Value, "WoF", "Used");
 					}
 				}
 				PlayerInventory.Instance.RemoveItems (toRemoveCollection, (success) => {
@@ -69,7 +69,7 @@ namespace Selrolor.TdF
 			}
 			// The Source event is sent before the inventory add, so it is logged even if the add
 			// fails.
-			GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, (blue ? "SPIN_TOKEN_BLUE" : "SPIN_TOKEN").Replace("_", string.Empty), (float)amount, "Reward", "WoF");
+			GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, (blue ? "SPIN_TOKEN_BLUE" : "SPIN_TOKEN").Replace("_", string.Empty), amount, "Reward", "WoF");
 			PlayerInventory.Instance.AddItems(toAddCollection, (success) => {
 				// The callback runs on both success and failure, so callers cannot tell them
 				// apart.

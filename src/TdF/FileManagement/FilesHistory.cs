@@ -41,7 +41,7 @@ namespace TdF.FileManagement
                         {
                             FileHistoryEntry entry = new FileHistoryEntry();
                             entry.fileName = reader.ReadString();
-                            entry.fileCreationTime = reader.ReadBoolean() ? DateTime.FromBinary(reader.ReadInt64()) : (DateTime?)null;
+                            entry.fileCreationTime = reader.ReadBoolean() ? DateTime.FromBinary(reader.ReadInt64()) : null;
                             entry.version = reader.ReadUInt32();
                             entry.fileSize = reader.ReadInt64();
                             // Later duplicates of a name replace earlier ones.

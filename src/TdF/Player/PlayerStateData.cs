@@ -220,7 +220,7 @@ namespace TdF.Player
                         levelGap -= levelData.ExpRequiredForNextLevel[toUse - 1];
                         xpInCurrentLevel -= levelData.ExpRequiredForNextLevel[toUse - 1];
                     }
-                    return ((float)xpInCurrentLevel) / ((float)levelGap);
+                    return xpInCurrentLevel / ((float)levelGap);
                 }
             }
         }

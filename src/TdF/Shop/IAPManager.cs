@@ -398,7 +398,7 @@ namespace TdF.Shop{
                 {
                     GameAnalytics.NewResourceEvent(GAResourceFlowType.Source,
                                                iappackage.Content.AddedValue[i].ItemLabel.Replace("_", string.Empty),
-                                               (float)iappackage.Content.AddedValue[i].Quantity,
+                                               iappackage.Content.AddedValue[i].Quantity,
                                                "Purchase",
                                                iappackage.Content.StoreId);
                 }
@@ -538,8 +538,8 @@ namespace TdF.Shop{
             GameAnalytics.NewDesignEvent(eventType + ":Competition:" + GameDataManager.Instance.PlayerStateData.LastPlayedCompetitionLocId);
             GameAnalytics.NewDesignEvent(eventType + ":MultiEvent:" + GameDataManager.Instance.PlayerStateData.LastPlayedMultiEventLocId);
             GameAnalytics.NewDesignEvent(eventType + ":OtherIAPsDone", GameDataManager.Instance.PlayerStateData.InAppPurchasesMade);
-            GameAnalytics.NewDesignEvent(eventType + ":XPLevel", (float)GameDataManager.Instance.PlayerStateData.XP);
-            GameAnalytics.NewDesignEvent(eventType + ":XPLevelValue", (float)GameDataManager.Instance.PlayerStateData.Level);
+            GameAnalytics.NewDesignEvent(eventType + ":XPLevel", GameDataManager.Instance.PlayerStateData.XP);
+            GameAnalytics.NewDesignEvent(eventType + ":XPLevelValue", GameDataManager.Instance.PlayerStateData.Level);
             GameAnalytics.NewDesignEvent(eventType + ":XPLevelValues:" + GameDataManager.Instance.PlayerStateData.Level.ToString());
             GameAnalytics.NewDesignEvent(eventType + ":League:" + (PlayliveManager.Instance.GetPlayerLeague() != null ? PlayliveManager.Instance.GetPlayerLeague().Name : "None"));
             GameAnalytics.NewDesignEvent(eventType + ":DayAfterInstall", PlayerProfile.Instance.GetNumberOfDaysFromProfileCreation());
@@ -558,7 +558,7 @@ namespace TdF.Shop{
             else if (sessionNumber < 1000000) { sessionRange = Mathf.FloorToInt(sessionNumber / 100000.0f).ToString() + "00000+"; }
             else { sessionRange = "1000000+"; }
             GameAnalytics.NewDesignEvent(eventType + ":SessionValues:" + sessionRange);
-            GameAnalytics.NewDesignEvent(eventType + ":SessionValue", (float)GameDataManager.Instance.PlayerStateData.SessionNumber);
+            GameAnalytics.NewDesignEvent(eventType + ":SessionValue", GameDataManager.Instance.PlayerStateData.SessionNumber);
         }
 
         /// <summary>

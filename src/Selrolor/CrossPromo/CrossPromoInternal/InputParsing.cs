@@ -50,7 +50,7 @@ namespace Selrolor.CrossPromo.CrossPromoInternal
                     int v0 = int.Parse(split[0]);
                     int v1 = int.Parse(split[1]);
                     int v2 = int.Parse(split[2]);
-                    return new Color((float)(v0), (float)(v1), (float)(v2));
+                    return new Color(v0, v1, v2);
                 }
             }
             return Color.white;

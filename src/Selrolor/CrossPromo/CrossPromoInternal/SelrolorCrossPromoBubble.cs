@@ -21,7 +21,7 @@ namespace Selrolor.CrossPromo.CrossPromoInternal
             promoImage.preserveAspect = true;
             // Landscape matches height (1) and portrait or square matches width (0), e.g.
             // 1920x1080 gives 1.
-            canvasScaler.matchWidthOrHeight = (float)Screen.width / (float)Screen.height > 1f ? 1 : 0;
+            canvasScaler.matchWidthOrHeight = Screen.width / (float)Screen.height > 1f ? 1 : 0;
         }
 
         public void Tapped()

@@ -35,7 +35,7 @@ namespace Selrolor.CrossPromo.CrossPromoInternal
 			promoImage.preserveAspect = true;
             // Fitter ratio follows the sprite, e.g. a 1024x512 image gives 2.
             aspectRatioFitter.aspectRatio = promoImage.sprite.rect.width / promoImage.sprite.rect.height;
-            canvasScaler.matchWidthOrHeight = (float)Screen.width / (float)Screen.height > 1f ? 1 : 0;
+            canvasScaler.matchWidthOrHeight = Screen.width / (float)Screen.height > 1f ? 1 : 0;
 
 		}
         /// <summary>

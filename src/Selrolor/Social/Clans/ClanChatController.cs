@@ -76,7 +76,7 @@ namespace Selrolor.Social.Clans
             // reports it should be shown.
             if (Singleton<GameDataManager>.Instance.PlayerStateData.CurrentPlayerPromotions != null && Singleton<GameDataManager>.Instance.PlayerStateData.CurrentPlayerPromotions.Count > 0)
             {
-                TdF.PromotionData promotionData = Singleton<GameDataManager>.Instance.PlayerStateData.CurrentPlayerPromotions.Find((p) => (int)p.StaticData.Type == (int)TdF.PromotionType.CLAN_IAP);
+                TdF.PromotionData promotionData = Singleton<GameDataManager>.Instance.PlayerStateData.CurrentPlayerPromotions.Find((p) => p.StaticData.Type == PromotionType.CLAN_IAP);
                 if (promotionData != null)
                 {
                     // The 'as' cast gives null if the object has another runtime type, and data is

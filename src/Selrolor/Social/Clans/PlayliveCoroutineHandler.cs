@@ -461,7 +461,7 @@ namespace Selrolor.Social.Clans
         public IEnumerator GetSomeClansScoresFromPlaylive(int _first, Action<List<Score>, int, bool> _onPlayliveScoresReceived)
         {
             IRequest<IList<ClanScore>> getClansScores = Registry.ClanLeaderboardRequestFactory.PrepareGetClanScoresRequest(
-                100u, (uint)0,
+                100u, 0,
                 null
                 );
             yield return getClansScores.Send();
