@@ -209,8 +209,8 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
                 xpMultipliedReward.Add(pair.Key, (uint)(rewards[i].rewardMultiplierByXPLevel * GameDataManager.Instance.PlayerStateData.Level));
             }
 
-            // This writes into the shared static reward data, so each later call multiplies the
-            // value it stored here again.
+            // This writes into the shared static reward data. A later call computes the same
+            // amount again from the multiplier and the level, not from the value stored here.
             rewards[i].reward = xpMultipliedReward;
         }
 

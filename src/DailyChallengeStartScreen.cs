@@ -94,7 +94,8 @@ public class DailyChallengeStartScreen : MonoBehaviour
                 for (int i = 0; i < eventData.Rewards.Length; i++)
                 {
                     // Same level scaling as on the rank screen, and it also writes into the shared
-                    // reward data, so opening both screens scales the values twice.
+                    // reward data. Each item's amount is the multiplier times the level, whatever
+                    // the amount stored, so opening both screens gives the same values.
                     ItemsCollection xpMultipliedReward = new ItemsCollection();
                     foreach (KeyValuePair<string, uint> pair in eventData.Rewards[i].reward)
                     {
