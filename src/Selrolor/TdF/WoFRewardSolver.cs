@@ -92,9 +92,9 @@ namespace Selrolor.TdF
 
 		private void GiveStamina(int quantity, Action onSuccessCallback, Action onFailCallback)
 		{
-			// The success callback is passed to RefillTourTickets directly, and the trailing
-			// lambda also calls onSuccessCallback after a profile update. Analytics are sent only
-			// from that lambda.
+			// The success callback is passed to RefillTourTickets directly. The trailing lambda runs
+			// only if the profile save fails: it updates the profile again and still calls
+			// onSuccessCallback. Analytics are sent only from that lambda.
 			GameDataManager.Instance.PlayerStateData.RefillTourTickets(quantity, false, onSuccessCallback, () => {
                 PlayerProfile.Instance.UpdateProfile(() =>
                 {
