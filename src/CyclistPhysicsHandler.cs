@@ -63,11 +63,11 @@ public class CyclistPhysicsHandler
         // race with no player rider leaves them at their defaults.
         if (this.cyclist.IsPlayerCyclist)
         {
-            ActionLevelingData actionData_AllowNull = Singleton<ActionsLevelingManager>.Instance.GetActionData_AllowNull(CyclistActionType.OFFENSIVE_SLOW_DOWN_GROUP_AHEAD);
+            ActionLevelingData playerSlowDownActionData = Singleton<ActionsLevelingManager>.Instance.GetActionData_AllowNull(CyclistActionType.OFFENSIVE_SLOW_DOWN_GROUP_AHEAD);
             // Ratio of current to total upgrade effect, from 0 to 1, or 1 when no data exists. The
             // slow-down factor then runs from 0.75 down to 0.45, so a full upgrade gives 0.45.
-            float num = (actionData_AllowNull != null) ? (actionData_AllowNull.GetCurrentEffect(4) / (float)actionData_AllowNull.GetTotalEffectValue(4)) : 1f;
-            CyclistPhysicsHandler.slowDownWhenPerformingSlowDownAction = 0.75f - num * 0.3f;
+            float slowDownUpgradeRatio = (playerSlowDownActionData != null) ? (playerSlowDownActionData.GetCurrentEffect(4) / (float)playerSlowDownActionData.GetTotalEffectValue(4)) : 1f;
+            CyclistPhysicsHandler.slowDownWhenPerformingSlowDownAction = 0.75f - slowDownUpgradeRatio * 0.3f;
             CyclistPhysicsHandler.speedMultiplierWhenUsingCannonBall = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_1_CANNONBALL);
             CyclistPhysicsHandler.speedMultiplierWhenUsingTeamMorale = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_2_TEAM_MORALE);
             CyclistPhysicsHandler.speedMultiplierWhenUsingTeamTrial = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_3_TEAM_TRIAL);
@@ -75,15 +75,15 @@ public class CyclistPhysicsHandler
             CyclistPhysicsHandler.speedMultiplierWhenUsingFlatTire = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_7_FLAT_TIRE);
             CyclistPhysicsHandler.speedMultiplierWhenUsingPoliceman = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_8_POLICEMAN);
             CyclistPhysicsHandler.speedMultiplierWhenUsingAllies = BoosterStaticData.GetBoosterModifier(BoosterType.BOOSTER_TYPE_9_ALLIES);
-            WeatherLevelingData data_AllowNull = Singleton<ServiceLocator>.Instance.Weather.GetData_AllowNull(GameplayController.Instance.SelectedWeather.WeatherType);
-            CyclistPhysicsHandler.weatherUpgradeImpactOnVelocity = ((data_AllowNull != null) ? Mathf.Min(0.2f, Mathf.Max(-0.2f, data_AllowNull.GetCurrentEffect(false) / (float)data_AllowNull.GetTotalEffectValue(false) * 0.2f)) : 0f);
+            WeatherLevelingData weatherUpgradeData = Singleton<ServiceLocator>.Instance.Weather.GetData_AllowNull(GameplayController.Instance.SelectedWeather.WeatherType);
+            CyclistPhysicsHandler.weatherUpgradeImpactOnVelocity = ((weatherUpgradeData != null) ? Mathf.Min(0.2f, Mathf.Max(-0.2f, weatherUpgradeData.GetCurrentEffect(false) / (float)weatherUpgradeData.GetTotalEffectValue(false) * 0.2f)) : 0f);
         }
-        ActionLevelingData actionData_AllowNull2 = Singleton<ActionsLevelingManager>.Instance.GetActionData_AllowNull(CyclistActionType.OFFENSIVE_ESCAPE_FROM_PELOTON);
-        ActionLevelingData actionData_AllowNull3 = Singleton<ActionsLevelingManager>.Instance.GetActionData_AllowNull(CyclistActionType.OFFENSIVE_SLOW_DOWN_GROUP_AHEAD);
+        ActionLevelingData escapeActionData = Singleton<ActionsLevelingManager>.Instance.GetActionData_AllowNull(CyclistActionType.OFFENSIVE_ESCAPE_FROM_PELOTON);
+        ActionLevelingData slowDownActionData = Singleton<ActionsLevelingManager>.Instance.GetActionData_AllowNull(CyclistActionType.OFFENSIVE_SLOW_DOWN_GROUP_AHEAD);
         // Only a fully upgraded action (current effect at or above total) lets the rider ignore
         // blocking while escaping.
-        this.shouldIgnoreOtherCyclistsWhenEscaping = (actionData_AllowNull2 != null && actionData_AllowNull2.GetCurrentEffect(0) >= actionData_AllowNull2.GetTotalEffectValue(0));
-        this.shouldIgnoreOtherCyclistsWhenCachingEscape = (actionData_AllowNull3 != null && actionData_AllowNull3.GetCurrentEffect(0) >= actionData_AllowNull3.GetTotalEffectValue(0));
+        this.shouldIgnoreOtherCyclistsWhenEscaping = (escapeActionData != null && escapeActionData.GetCurrentEffect(0) >= escapeActionData.GetTotalEffectValue(0));
+        this.shouldIgnoreOtherCyclistsWhenCachingEscape = (slowDownActionData != null && slowDownActionData.GetCurrentEffect(0) >= slowDownActionData.GetTotalEffectValue(0));
     }
 
     public float ForwardPosition
