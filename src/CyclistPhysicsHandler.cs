@@ -132,11 +132,11 @@ public class CyclistPhysicsHandler
             this.ForwardPosition = forwardPosition;
             this.RoadLanePosition = value.y;
             this._position = new Vector2(this.ForwardPosition, value.y);
-            float a = CyclistPhysicsHandler.mapCache.GetRoadHeight(this.ForwardPosition) + value.y - 1.62f;
+            float height = CyclistPhysicsHandler.mapCache.GetRoadHeight(this.ForwardPosition) + value.y - 1.62f;
             // Z sorts riders by lane first (10000 per unit) and by id within a lane (10 per id).
             // Negative lane positions are treated as 0.
-            float a2 = ((value.y < 0f) ? 0f : value.y) * 10000f + cyclist.AssignedId * 10f;
-            this.transformCache.localPosition = new Vector3(this.ForwardPosition - 0.61f, a, a2);
+            float sortingDepth = ((value.y < 0f) ? 0f : value.y) * 10000f + cyclist.AssignedId * 10f;
+            this.transformCache.localPosition = new Vector3(this.ForwardPosition - 0.61f, height, sortingDepth);
             this.transformCache.localEulerAngles = new Vector3(0f, 0f, CyclistPhysicsHandler.mapCache.GetRoadTilt(this.ForwardPosition));
         }
     }
@@ -167,8 +167,8 @@ public class CyclistPhysicsHandler
     {
         if (cyclist.Finished)
         {
-            float d = Time.deltaTime * GameplayController.Instance.GetFastForwardingSpeed();
-            this.Position += new Vector2(this.CalculatePositionDeltaFromVelocity(this.ForwardVelocity, d, false), 0f);
+            float scaledDeltaTime = Time.deltaTime * GameplayController.Instance.GetFastForwardingSpeed();
+            this.Position += new Vector2(this.CalculatePositionDeltaFromVelocity(this.ForwardVelocity, scaledDeltaTime, false), 0f);
         }
     }
 
