@@ -178,27 +178,27 @@ public class CyclistPhysicsHandler
         {
             return;
         }
-        float num = Time.deltaTime * GameplayController.Instance.GetFastForwardingSpeed();
+        float scaledDeltaTime = Time.deltaTime * GameplayController.Instance.GetFastForwardingSpeed();
         if (this.RoadLaneChangeAcceleration == 0f)
         {
             // With no lane acceleration, sideways speed decays by 2 * dt of itself each frame and
             // is floored at 0 rather than flipping sign.
-            float num2 = this.RoadLaneChangeVelocity * num * 2f;
-            this.RoadLaneChangeVelocity = ((this.RoadLaneChangeVelocity - num2 >= 0f) ? (this.RoadLaneChangeVelocity - num2) : 0f);
+            float laneVelocityDecay = this.RoadLaneChangeVelocity * scaledDeltaTime * 2f;
+            this.RoadLaneChangeVelocity = ((this.RoadLaneChangeVelocity - laneVelocityDecay >= 0f) ? (this.RoadLaneChangeVelocity - laneVelocityDecay) : 0f);
         }
         else
         {
-            this.RoadLaneChangeVelocity += this.RoadLaneChangeAcceleration * num;
+            this.RoadLaneChangeVelocity += this.RoadLaneChangeAcceleration * scaledDeltaTime;
         }
-        float num3 = cyclist.IsPlayerCyclist ? this.GetActionUpgradeInflucence(cyclist) : 1f;
-        float num4 = Helpers.GetCorrectSkillSetSpeedModificator(cyclist) * num3;
+        float actionUpgradeInfluence = cyclist.IsPlayerCyclist ? this.GetActionUpgradeInflucence(cyclist) : 1f;
+        float speedModifier = Helpers.GetCorrectSkillSetSpeedModificator(cyclist) * actionUpgradeInfluence;
         if (cyclist.IsPlayerCyclist)
         {
-            num4 *= GameplayController.Instance.PlayerTeamCompatibilitySpeedBoost;
+            speedModifier *= GameplayController.Instance.PlayerTeamCompatibilitySpeedBoost;
         }
         // Velocity integrates the net force from the previous frame, because forceAbsoluteValue is
         // computed at the end of this method.
-        this.ForwardVelocity += this.forceAbsoluteValue * num * 0.1f * num4;
+        this.ForwardVelocity += this.forceAbsoluteValue * scaledDeltaTime * 0.1f * speedModifier;
         if (this.ForwardVelocity < 24f)
         {
             this.ForwardVelocity = 24f;
@@ -210,41 +210,41 @@ public class CyclistPhysicsHandler
         }
         // Boosters and weather act on this copy only, so they never build up in ForwardVelocity
         // across frames.
-        float num5 = this.ForwardVelocity;
-        num5 *= 1f + CyclistPhysicsHandler.weatherImpactOnVelocity;
+        float effectiveVelocity = this.ForwardVelocity;
+        effectiveVelocity *= 1f + CyclistPhysicsHandler.weatherImpactOnVelocity;
         if (cyclist.IsPlayerCyclist)
         {
             CyclistActionType actionType = cyclist.State.GetActionType();
             if (actionType != CyclistActionType.START && actionType != CyclistActionType.GROUP_REACH_FRONT)
             {
-                num5 *= 1f + CyclistPhysicsHandler.weatherUpgradeImpactOnVelocity;
+                effectiveVelocity *= 1f + CyclistPhysicsHandler.weatherUpgradeImpactOnVelocity;
             }
         }
         // The cap of 180 applies before the booster multipliers, so boosters can still push speed
         // past it.
-        if (num5 > 180f)
+        if (effectiveVelocity > 180f)
         {
-            num5 = 180f;
+            effectiveVelocity = 180f;
         }
         if (cyclist.IsPlayerCyclist && GameplayController.Instance.Adaptee.IsBoosterTypeOngoing(BoosterType.BOOSTER_TYPE_1_CANNONBALL) && cyclist == GameplayController.Instance.Adaptee.GetBoosterTargetCyclist(BoosterType.BOOSTER_TYPE_1_CANNONBALL))
         {
-            num5 *= CyclistPhysicsHandler.speedMultiplierWhenUsingCannonBall;
+            effectiveVelocity *= CyclistPhysicsHandler.speedMultiplierWhenUsingCannonBall;
         }
         if (cyclist.IsPlayerCyclist && GameplayController.Instance.Adaptee.IsBoosterTypeOngoing(BoosterType.BOOSTER_TYPE_2_TEAM_MORALE))
         {
-            num5 *= CyclistPhysicsHandler.speedMultiplierWhenUsingTeamMorale;
+            effectiveVelocity *= CyclistPhysicsHandler.speedMultiplierWhenUsingTeamMorale;
         }
         if (cyclist.IsPlayerCyclist && GameplayController.Instance.Adaptee.IsBoosterTypeOngoing(BoosterType.BOOSTER_TYPE_3_TEAM_TRIAL))
         {
-            num5 *= CyclistPhysicsHandler.speedMultiplierWhenUsingTeamTrial;
+            effectiveVelocity *= CyclistPhysicsHandler.speedMultiplierWhenUsingTeamTrial;
         }
         if (cyclist.IsPlayerCyclist && GameplayController.Instance.Adaptee.IsBoosterTypeOngoing(BoosterType.BOOSTER_TYPE_5_SHARK) && cyclist == GameplayController.Instance.Adaptee.GetBoosterTargetCyclist(BoosterType.BOOSTER_TYPE_5_SHARK) && cyclist.IsGoingDownHill())
         {
-            num5 *= CyclistPhysicsHandler.speedMultiplierWhenUsingShark;
+            effectiveVelocity *= CyclistPhysicsHandler.speedMultiplierWhenUsingShark;
         }
         if (!cyclist.IsPlayerCyclist && GameplayController.Instance.Adaptee.IsBoosterTypeOngoing(BoosterType.BOOSTER_TYPE_7_FLAT_TIRE))
         {
-            num5 *= CyclistPhysicsHandler.speedMultiplierWhenUsingFlatTire;
+            effectiveVelocity *= CyclistPhysicsHandler.speedMultiplierWhenUsingFlatTire;
         }
         if (cyclist.Group.Type == GroupType.PELOTON)
         {
@@ -252,13 +252,13 @@ public class CyclistPhysicsHandler
             {
                 if (GameplayController.Instance.Adaptee.IsBoosterTypeOngoing(BoosterType.BOOSTER_TYPE_9_ALLIES))
                 {
-                    num5 *= CyclistPhysicsHandler.speedMultiplierWhenUsingAllies;
+                    effectiveVelocity *= CyclistPhysicsHandler.speedMultiplierWhenUsingAllies;
                 }
             }
         }
         // Lane position is clamped to 0..2.3, which maps to lanes 0..8 through the 3.913 factor.
-        this.Position = new Vector2(this.ForwardPosition + this.CalculatePositionDeltaFromVelocity(num5, num, cyclist.Group.IsGroupBeingSlowedDown), Mathf.Min(2.3f, Mathf.Max(0f, this.RoadLanePosition + this.RoadLaneChangeVelocity * num)));
-        bool flag = false;
+        this.Position = new Vector2(this.ForwardPosition + this.CalculatePositionDeltaFromVelocity(effectiveVelocity, scaledDeltaTime, cyclist.Group.IsGroupBeingSlowedDown), Mathf.Min(2.3f, Mathf.Max(0f, this.RoadLanePosition + this.RoadLaneChangeVelocity * scaledDeltaTime)));
+        bool isHeldBack = false;
         // The tile and the next one are both read below, so tile 0 and the last three tiles skip
         // all lane logic and clear lane acceleration instead.
         if (this.CurrentTile > 0 && this.CurrentTile < CyclistPhysicsHandler.mapLengthInTilesCache - 3)
@@ -266,29 +266,29 @@ public class CyclistPhysicsHandler
             // Grids are flat arrays indexed tile + lane * mapLengthInTilesCache, so lane 2 at tile
             // 10 on a 400-tile map is 810. A value above 1 means someone besides this rider is
             // counted on its own tile, since this rider marked itself in the previous LateUpdate.
-            bool flag2 = CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[this.CurrentTile + this.CurrentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache] > 1;
+            bool isLaneBlocked = CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[this.CurrentTile + this.CurrentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache] > 1;
             if (cyclist.Group.Type != GroupType.PELOTON || !cyclist.ShouldEasilyRepositionInPeloton())
             {
                 // The tile ahead also counts as blocked unless the rider is in the peloton and may
                 // reposition easily.
-                flag2 = (flag2 || CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[this.CurrentTile + 1 + this.CurrentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache] > 0);
+                isLaneBlocked = (isLaneBlocked || CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[this.CurrentTile + 1 + this.CurrentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache] > 0);
             }
             if (cyclist.IsPlayerCyclist)
             {
-                CyclistActionType actionType2 = cyclist.State.GetActionType();
-                if (GameplayController.Instance.IsTutorial || (GameplayController.Instance.GameCamera.CameraFollowedCyclist == cyclist && (cyclist.IsInTeamAction() || actionType2 == CyclistActionType.SPRINTING_SPRINT_BEHIND_SOMEONE)) || (actionType2 == CyclistActionType.OFFENSIVE_ESCAPE_FROM_PELOTON && this.shouldIgnoreOtherCyclistsWhenEscaping) || (actionType2 == CyclistActionType.OFFENSIVE_ESCAPE_FROM_PELOTON_HELPER && this.shouldIgnoreOtherCyclistsWhenEscaping) || (actionType2 == CyclistActionType.OFFENSIVE_SLOW_DOWN_GROUP_AHEAD && this.shouldIgnoreOtherCyclistsWhenCachingEscape))
+                CyclistActionType actionType = cyclist.State.GetActionType();
+                if (GameplayController.Instance.IsTutorial || (GameplayController.Instance.GameCamera.CameraFollowedCyclist == cyclist && (cyclist.IsInTeamAction() || actionType == CyclistActionType.SPRINTING_SPRINT_BEHIND_SOMEONE)) || (actionType == CyclistActionType.OFFENSIVE_ESCAPE_FROM_PELOTON && this.shouldIgnoreOtherCyclistsWhenEscaping) || (actionType == CyclistActionType.OFFENSIVE_ESCAPE_FROM_PELOTON_HELPER && this.shouldIgnoreOtherCyclistsWhenEscaping) || (actionType == CyclistActionType.OFFENSIVE_SLOW_DOWN_GROUP_AHEAD && this.shouldIgnoreOtherCyclistsWhenCachingEscape))
                 {
-                    flag2 = false;
+                    isLaneBlocked = false;
                 }
             }
-            if (flag2)
+            if (isLaneBlocked)
             {
-                int num6 = PhysicsHelpers.WhichRoadLaneIsLessCrowded(this.CurrentRoadLane, this.CurrentTile, CyclistPhysicsHandler.mapLengthInTilesCache, CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer, 1);
-                int num7 = CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[this.CurrentTile + num6 * CyclistPhysicsHandler.mapLengthInTilesCache];
+                int lessCrowdedLane = PhysicsHelpers.WhichRoadLaneIsLessCrowded(this.CurrentRoadLane, this.CurrentTile, CyclistPhysicsHandler.mapLengthInTilesCache, CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer, 1);
+                int ridersOnLessCrowdedLane = CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[this.CurrentTile + lessCrowdedLane * CyclistPhysicsHandler.mapLengthInTilesCache];
                 // Offensive riders only swerve once they are ahead of the peloton's front.
-                if (num6 != this.CurrentRoadLane && num7 == 0 && (!cyclist.IsOffensive() || cyclist.Position.x > GameplayController.Instance.Peloton.GroupBegining))
+                if (lessCrowdedLane != this.CurrentRoadLane && ridersOnLessCrowdedLane == 0 && (!cyclist.IsOffensive() || cyclist.Position.x > GameplayController.Instance.Peloton.GroupBegining))
                 {
-                    if (num6 > this.CurrentRoadLane)
+                    if (lessCrowdedLane > this.CurrentRoadLane)
                     {
                         this.RoadLaneChangeAcceleration = 0.25f;
                     }
@@ -299,11 +299,11 @@ public class CyclistPhysicsHandler
                 }
                 else if ((!cyclist.IsOffensive() && cyclist.State.GetActionType() != CyclistActionType.START) || cyclist.Position.x > GameplayController.Instance.Peloton.GroupBegining)
                 {
-                    int num8 = PhysicsHelpers.WhichRoadLaneIsLessCrowded(this.CurrentRoadLane, this.CurrentTile, CyclistPhysicsHandler.mapLengthInTilesCache, CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer, 1);
-                    int num9 = CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[this.CurrentTile + num8 * CyclistPhysicsHandler.mapLengthInTilesCache];
-                    if (num8 != this.CurrentRoadLane && num9 == 0)
+                    int alternativeLane = PhysicsHelpers.WhichRoadLaneIsLessCrowded(this.CurrentRoadLane, this.CurrentTile, CyclistPhysicsHandler.mapLengthInTilesCache, CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer, 1);
+                    int ridersOnAlternativeLane = CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[this.CurrentTile + alternativeLane * CyclistPhysicsHandler.mapLengthInTilesCache];
+                    if (alternativeLane != this.CurrentRoadLane && ridersOnAlternativeLane == 0)
                     {
-                        if (num8 > this.CurrentRoadLane)
+                        if (alternativeLane > this.CurrentRoadLane)
                         {
                             this.RoadLaneChangeAcceleration = 0.25f;
                         }
@@ -316,16 +316,16 @@ public class CyclistPhysicsHandler
                     {
                         // When there is nowhere to swerve, the rider is held back if it is at
                         // least 95 percent as fast as whoever is on the tile ahead.
-                        float num10 = CyclistPhysicsHandler.cyclistsOnRoadVelocityArrayPointer[this.CurrentTile + 1 + this.CurrentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache];
-                        if (num10 > 0f && this.ForwardVelocity >= num10 * 0.95f)
+                        float velocityAhead = CyclistPhysicsHandler.cyclistsOnRoadVelocityArrayPointer[this.CurrentTile + 1 + this.CurrentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache];
+                        if (velocityAhead > 0f && this.ForwardVelocity >= velocityAhead * 0.95f)
                         {
-                            flag = true;
+                            isHeldBack = true;
                         }
                     }
                 }
                 else
                 {
-                    flag = true;
+                    isHeldBack = true;
                     this.RoadLaneChangeAcceleration = -0.25f;
                 }
             }
@@ -390,10 +390,10 @@ public class CyclistPhysicsHandler
                     {
                         this.RoadLaneChangeAcceleration = 0.25f;
                     }
-                    int num11 = PhysicsHelpers.WhichRoadLaneHasLowestAirResistance(this.CurrentRoadLane, this.CurrentTile, CyclistPhysicsHandler.mapLengthInTilesCache, CyclistPhysicsHandler.cyclistsAirResistanceBubbleArrayPointer, 6);
-                    if (num11 != this.CurrentRoadLane && CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[this.CurrentTile + num11 * CyclistPhysicsHandler.mapLengthInTilesCache] == 0)
+                    int lowestAirResistanceLane = PhysicsHelpers.WhichRoadLaneHasLowestAirResistance(this.CurrentRoadLane, this.CurrentTile, CyclistPhysicsHandler.mapLengthInTilesCache, CyclistPhysicsHandler.cyclistsAirResistanceBubbleArrayPointer, 6);
+                    if (lowestAirResistanceLane != this.CurrentRoadLane && CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[this.CurrentTile + lowestAirResistanceLane * CyclistPhysicsHandler.mapLengthInTilesCache] == 0)
                     {
-                        if (num11 > this.CurrentRoadLane)
+                        if (lowestAirResistanceLane > this.CurrentRoadLane)
                         {
                             this.RoadLaneChangeAcceleration = 0.25f;
                         }
@@ -411,60 +411,60 @@ public class CyclistPhysicsHandler
         }
         // The road tilt is wrapped into 0..359 to index the sine and cosine tables. A tilt between
         // 0 and 180 counts as uphill for the group-size penalty below.
-        int num12 = ((int)this.transformCache.localEulerAngles.z + 360) % 360;
-        float num13 = PhysicsHelpers.TrigonometrySineCache[num12];
-        float num14 = PhysicsHelpers.TrigonometryCosineCache[num12];
-        Vector2 normalized = new Vector2(num14, num13).normalized;
+        int tiltAngle = ((int)this.transformCache.localEulerAngles.z + 360) % 360;
+        float tiltSine = PhysicsHelpers.TrigonometrySineCache[tiltAngle];
+        float tiltCosine = PhysicsHelpers.TrigonometryCosineCache[tiltAngle];
+        Vector2 roadDirection = new Vector2(tiltCosine, tiltSine).normalized;
         // Gravity term is sin(tilt) * g * (rider + bike mass) * 1.6.
-        float num15 = num13 * 9.81f * (cyclist.Data.StaticData.Weight + cyclist.BikeWeight) * 1.6f;
+        float gravityAlongRoad = tiltSine * 9.81f * (cyclist.Data.StaticData.Weight + cyclist.BikeWeight) * 1.6f;
         if (cyclist.Data.StaticData.Type == CyclistType.CLIMBER)
         {
-            float num16;
+            float climberGravityFactor;
             if (cyclist.Group.Type != GroupType.PELOTON)
             {
-                num16 = CyclistPhysicsHandler.ingameClimbersGravityImpact;
+                climberGravityFactor = CyclistPhysicsHandler.ingameClimbersGravityImpact;
             }
             else
             {
                 // Climbers in the peloton get 0.2 * 4.3 = 0.86 of gravity, capped at 1. Outside
                 // the peloton they get 0.2.
-                num16 = Mathf.Min(1f, CyclistPhysicsHandler.ingameClimbersGravityImpact * 4.3f);
+                climberGravityFactor = Mathf.Min(1f, CyclistPhysicsHandler.ingameClimbersGravityImpact * 4.3f);
             }
-            num15 *= num16;
+            gravityAlongRoad *= climberGravityFactor;
         }
-        if (num12 > 0 && num12 < 180 && cyclist.Group.CyclistsCount > 3)
+        if (tiltAngle > 0 && tiltAngle < 180 && cyclist.Group.CyclistsCount > 3)
         {
             // On climbs, groups larger than 3 add 0.7 percent of gravity per rider, so a group of
             // 20 adds 14 percent.
-            num15 *= 1f + cyclist.Group.CyclistsCount * 0.007f;
+            gravityAlongRoad *= 1f + cyclist.Group.CyclistsCount * 0.007f;
         }
         if (cyclist.IsPlayerCyclist && GameplayController.Instance.Adaptee.IsBoosterTypeOngoing(BoosterType.BOOSTER_TYPE_4_DANCER) && cyclist == GameplayController.Instance.Adaptee.GetBoosterTargetCyclist(BoosterType.BOOSTER_TYPE_4_DANCER))
         {
-            num15 = 0f;
+            gravityAlongRoad = 0f;
         }
-        Vector2 vector = -normalized * num15;
-        float num17 = this.GetAirResistanceModifier(this.CurrentTile, this.CurrentRoadLane);
-        float value = this.ForwardVelocity;
+        Vector2 gravityForce = -roadDirection * gravityAlongRoad;
+        float airResistanceModifier = this.GetAirResistanceModifier(this.CurrentTile, this.CurrentRoadLane);
+        float dragVelocity = this.ForwardVelocity;
         if (cyclist.ShouldBeHarderToRide && CyclistPhysicsHandler.harderToRideInHowSmallGroups > 0 && cyclist.Group.CyclistsCount < CyclistPhysicsHandler.harderToRideInHowSmallGroups)
         {
             // In small groups, drag velocity is scaled by 1.8 * (1 - count / threshold). With a
             // threshold of 10 and 4 riders that is 1.08 times.
-            float d = 1f - cyclist.Group.CyclistsCount / (float)CyclistPhysicsHandler.harderToRideInHowSmallGroups;
-            value = value * 1.8f * d;
+            float smallGroupFactor = 1f - cyclist.Group.CyclistsCount / (float)CyclistPhysicsHandler.harderToRideInHowSmallGroups;
+            dragVelocity = dragVelocity * 1.8f * smallGroupFactor;
         }
-        // Drag grows as the speed modifier falls: num4 = 1 gives 1.0, and the result is clamped to
+        // Drag grows as the speed modifier falls: speedModifier = 1 gives 1.0, and the result is clamped to
         // 0.25..10.
-        float value2 = (2f - num4 - 0.5f) * 0.5f + 0.75f;
-        float d2 = Mathf.Min(10f, Mathf.Max(0.25f, value2));
-        float num18 = value * value * 0.05f * num17 * d2;
-        Vector2 vector2 = -normalized * num18;
-        Vector2 vector3 = -(vector + vector2);
-        if (flag && cyclist.Group.Type != GroupType.PELOTON)
+        float unclampedDragFactor = (2f - speedModifier - 0.5f) * 0.5f + 0.75f;
+        float dragFactor = Mathf.Min(10f, Mathf.Max(0.25f, unclampedDragFactor));
+        float dragMagnitude = dragVelocity * dragVelocity * 0.05f * airResistanceModifier * dragFactor;
+        Vector2 dragForce = -roadDirection * dragMagnitude;
+        Vector2 resistanceCompensationForce = -(gravityForce + dragForce);
+        if (isHeldBack && cyclist.Group.Type != GroupType.PELOTON)
         {
             // A held-back rider outside the peloton gets a braking force of 16 per unit of
             // velocity, never below zero forward.
-            float num19 = this.ForwardVelocity * 16f;
-            this.forceVector = vector3 - num19 * normalized;
+            float brakingMagnitude = this.ForwardVelocity * 16f;
+            this.forceVector = resistanceCompensationForce - brakingMagnitude * roadDirection;
             if (this.forceVector.x <= 0f)
             {
                 this.forceVector = Vector2.zero;
@@ -472,36 +472,36 @@ public class CyclistPhysicsHandler
         }
         else
         {
-            float d3 = cyclist.MaxPossibleForce * 800f;
-            Vector2 vector4 = d3 * normalized;
-            float num20 = cyclist.State.PredefinedForceFactor();
-            if (flag && cyclist.Group.Type == GroupType.PELOTON)
+            float maxForceMagnitude = cyclist.MaxPossibleForce * 800f;
+            Vector2 maxForce = maxForceMagnitude * roadDirection;
+            float predefinedForceFactor = cyclist.State.PredefinedForceFactor();
+            if (isHeldBack && cyclist.Group.Type == GroupType.PELOTON)
             {
-                Vector2 vector5 = cyclist.State.NeededForce(cyclist.Group.Velocity) * normalized + vector3;
+                Vector2 forceToMatchGroup = cyclist.State.NeededForce(cyclist.Group.Velocity) * roadDirection + resistanceCompensationForce;
                 // Force needed to match the target velocity is capped by the rider's maximum,
                 // which is 800 times MaxPossibleForce.
-                this.forceVector = ((vector5.x <= vector4.x) ? vector5 : vector4);
+                this.forceVector = ((forceToMatchGroup.x <= maxForce.x) ? forceToMatchGroup : maxForce);
             }
-            else if (num20 > 0f)
+            else if (predefinedForceFactor > 0f)
             {
-                this.forceVector = vector4 * num20;
+                this.forceVector = maxForce * predefinedForceFactor;
             }
             else
             {
-                Vector2 vector6 = cyclist.State.NeededForce(-1f) * normalized + vector3;
-                this.forceVector = ((vector6.x <= vector4.x) ? vector6 : vector4);
+                Vector2 neededForce = cyclist.State.NeededForce(-1f) * roadDirection + resistanceCompensationForce;
+                this.forceVector = ((neededForce.x <= maxForce.x) ? neededForce : maxForce);
                 if (cyclist.IsPlayerCyclist && GameplayController.Instance.IsTutorial)
                 {
                     // In the tutorial the player rider gets the needed force with no cap.
-                    this.forceVector = vector6;
+                    this.forceVector = neededForce;
                 }
             }
         }
-        Vector2 vector7 = vector + vector2 + this.forceVector;
+        Vector2 netForce = gravityForce + dragForce + this.forceVector;
         this.ForceVectorMagnitudeCache = ((this.forceVector.x <= 0f) ? 0f : this.forceVector.magnitude);
         // Signed magnitude of the net force: positive when it points forward, negative when
         // backward. This value is used next frame in Update.
-        this.forceAbsoluteValue = ((vector7.x != 0f) ? ((vector7.x > 0f) ? vector7.magnitude : (-vector7.magnitude)) : 0f);
+        this.forceAbsoluteValue = ((netForce.x != 0f) ? ((netForce.x > 0f) ? netForce.magnitude : (-netForce.magnitude)) : 0f);
     }
 
     public void LateUpdate()
