@@ -607,22 +607,22 @@ public class CyclistPhysicsHandler
             {
                 for (int j = -3; j <= 3; j++)
                 {
-                    int num = this.CurrentTile - i;
-                    int num2 = this.CurrentRoadLane - j;
-                    if (num >= 0 && num < CyclistPhysicsHandler.mapLengthInTilesCache && num2 >= 0 && num2 < 9)
+                    int tileBehind = this.CurrentTile - i;
+                    int lane = this.CurrentRoadLane - j;
+                    if (tileBehind >= 0 && tileBehind < CyclistPhysicsHandler.mapLengthInTilesCache && lane >= 0 && lane < 9)
                     {
-                        int num3 = num + num2 * CyclistPhysicsHandler.mapLengthInTilesCache;
-                        if (num3 >= 0)
+                        int cellIndex = tileBehind + lane * CyclistPhysicsHandler.mapLengthInTilesCache;
+                        if (cellIndex >= 0)
                         {
-                            if (num3 < CyclistPhysicsHandler.cyclistsAirResistanceBubbleArrayPointer.Length)
+                            if (cellIndex < CyclistPhysicsHandler.cyclistsAirResistanceBubbleArrayPointer.Length)
                             {
-                                float num4 = 50f / i;
-                                num4 /= Mathf.Abs((j == 0) ? 1 : j);
+                                float slipstream = 50f / i;
+                                slipstream /= Mathf.Abs((j == 0) ? 1 : j);
                                 if (cyclist.Group.Type == GroupType.PELOTON)
                                 {
-                                    num4 *= 1.5f;
+                                    slipstream *= 1.5f;
                                 }
-                                CyclistPhysicsHandler.cyclistsAirResistanceBubbleArrayPointer[num3] += (int)num4;
+                                CyclistPhysicsHandler.cyclistsAirResistanceBubbleArrayPointer[cellIndex] += (int)slipstream;
                             }
                         }
                     }
@@ -633,35 +633,35 @@ public class CyclistPhysicsHandler
 
     private void UpdateRoadBlockageMatrix()
     {
-        int num = -1;
+        int cellIndex = -1;
         // Tile 0 is excluded to match the checks in Update.
         if (this.CurrentTile > 0 && this.CurrentTile < CyclistPhysicsHandler.mapLengthInTilesCache && this.CurrentRoadLane >= 0 && this.CurrentRoadLane < 9)
         {
-            num = this.CurrentTile + this.CurrentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache;
+            cellIndex = this.CurrentTile + this.CurrentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache;
         }
-        if (num >= 0)
+        if (cellIndex >= 0)
         {
-            if (num < CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer.Length)
+            if (cellIndex < CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer.Length)
             {
-                CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[num]++;
+                CyclistPhysicsHandler.cyclistsRoadBlockageArrayPointer[cellIndex]++;
             }
         }
     }
 
     private void UpdateCyclistsOnRoadMatrix()
     {
-        int num = -1;
+        int cellIndex = -1;
         if (this.CurrentTile > 0 && this.CurrentTile < CyclistPhysicsHandler.mapLengthInTilesCache && this.CurrentRoadLane >= 0 && this.CurrentRoadLane < 9)
         {
-            num = this.CurrentTile + this.CurrentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache;
+            cellIndex = this.CurrentTile + this.CurrentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache;
         }
-        if (num >= 0)
+        if (cellIndex >= 0)
         {
-            if (num < CyclistPhysicsHandler.cyclistsOnRoadVelocityArrayPointer.Length)
+            if (cellIndex < CyclistPhysicsHandler.cyclistsOnRoadVelocityArrayPointer.Length)
             {
                 // The last writer on a shared cell wins, so this records one rider's velocity, not
                 // a sum.
-                CyclistPhysicsHandler.cyclistsOnRoadVelocityArrayPointer[num] = cyclist.ForwardVelocity;
+                CyclistPhysicsHandler.cyclistsOnRoadVelocityArrayPointer[cellIndex] = cyclist.ForwardVelocity;
             }
         }
     }
