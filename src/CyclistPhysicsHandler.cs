@@ -668,33 +668,33 @@ public class CyclistPhysicsHandler
 
     private float GetAirResistanceModifier(int currentTile, int currentRoadLane)
     {
-        float num = 0.2f;
-        float num2 = 1f;
-        int num3 = 100;
-        float num4 = 0f;
+        float minimumModifier = 0.2f;
+        float maximumModifier = 1f;
+        int fullBubble = 100;
+        float bubble = 0f;
         if (currentTile > 0 && currentTile < CyclistPhysicsHandler.mapLengthInTilesCache - 1 && currentRoadLane >= 0 && currentRoadLane < 9)
         {
-            num4 = CyclistPhysicsHandler.cyclistsAirResistanceBubbleArrayPointer[currentTile + currentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache];
+            bubble = CyclistPhysicsHandler.cyclistsAirResistanceBubbleArrayPointer[currentTile + currentRoadLane * CyclistPhysicsHandler.mapLengthInTilesCache];
         }
-        if (num4 >= num3)
+        if (bubble >= fullBubble)
         {
-            return num;
+            return minimumModifier;
         }
         // Bubble 0 gives 1.0 and each point removes 0.008, reaching the floor of 0.2 at 100. For
         // example, a bubble of 50 gives 0.6.
-        return 1f - (num2 - num) / num3 * num4;
+        return 1f - (maximumModifier - minimumModifier) / fullBubble * bubble;
     }
 
     private float CalculatePositionDeltaFromVelocity(float velocity, float deltaTime, bool groupSlowedDown)
     {
-        float num = 1f;
+        float policemanMultiplier = 1f;
         if (GameplayController.Instance.Adaptee.IsBoosterTypeOngoing(BoosterType.BOOSTER_TYPE_8_POLICEMAN))
         {
-            num = CyclistPhysicsHandler.speedMultiplierWhenUsingPoliceman;
+            policemanMultiplier = CyclistPhysicsHandler.speedMultiplierWhenUsingPoliceman;
         }
         // The slowed-down factor is divided by the policeman multiplier only while a group is
         // being slowed. 0.08 converts velocity to scene units per second.
-        return velocity * (groupSlowedDown ? (CyclistPhysicsHandler.slowDownWhenPerformingSlowDownAction / num) : 1f) * 0.08f * deltaTime;
+        return velocity * (groupSlowedDown ? (CyclistPhysicsHandler.slowDownWhenPerformingSlowDownAction / policemanMultiplier) : 1f) * 0.08f * deltaTime;
     }
 
     private float GetActionUpgradeInflucence(Cyclist cyclist)
