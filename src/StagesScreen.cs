@@ -143,44 +143,44 @@ public class StagesScreen : AbstractScreen
 		objectivesController.setStateData(competitionStateData);
 		// True when the selected competition is not the season's current one, so it is opened for
 		// viewing and is not auto-focused on its current stage.
-		bool flag = competitionStateData.StaticData.CompetitionId != PlayerProfile.Instance.GetSeasonCurrentCompetitionId();
+		bool isNotCurrentCompetition = competitionStateData.StaticData.CompetitionId != PlayerProfile.Instance.GetSeasonCurrentCompetitionId();
 		teamController.ShowTeamSets();
 		draggedPanel.DestroyContents();
 		stageController = null;
 		draggedPanel.Init();
 		controllersContainer.transform.parent.gameObject.SetActive(value: false);
 		ridersRecommendationsButton.gameObject.SetActive(value: false);
-		bool flag2 = false;
-		bool flag3 = false;
+		bool locked = false;
+		bool completed = false;
 		// Stages at or after CurrentEtapeNumber are locked; those before CurrentEtapeNumber - 1
 		// are completed. The stage at CurrentEtapeNumber - 1 is neither. With CurrentEtapeNumber
 		// 3: indices 0 completed, 1 open, 2 and up locked.
 		for (int i = 0; i < competitionStateData.EtapesDataList.Count; i++)
 		{
-			flag2 = false;
-			flag3 = false;
+			locked = false;
+			completed = false;
 			if (i >= competitionStateData.CurrentEtapeNumber)
 			{
-				flag2 = true;
+				locked = true;
 			}
 			else if (i < competitionStateData.CurrentEtapeNumber - 1)
 			{
-				flag3 = true;
+				completed = true;
 			}
 			// Only one content page is created; switching stages later refills this page instead
 			// of adding pages.
 			if (i == 0)
 			{
 				GameObject content = draggedPanel.addDynamicContent(stageContentPrefab);
-				buildStageContent(content, competitionStateData.EtapesDataList[i], flag2, flag3, competitionStateData.StaticData.Type, competitionStateData.StaticData.TypeRawValue, i + 1);
+				buildStageContent(content, competitionStateData.EtapesDataList[i], locked, completed, competitionStateData.StaticData.Type, competitionStateData.StaticData.TypeRawValue, i + 1);
 			}
 			// Button back type: 3 locked, 0 completed, 1 for the open stage.
 			int setType = 1;
-			if (flag2)
+			if (locked)
 			{
 				setType = 3;
 			}
-			else if (flag3)
+			else if (completed)
 			{
 				setType = 0;
 			}
@@ -200,7 +200,7 @@ public class StagesScreen : AbstractScreen
 		// The team sets are shown again after a delay, by name through Invoke, so renaming
 		// updateListeners silently stops this call.
 		Invoke("updateListeners", 2f);
-		if (!flag)
+		if (!isNotCurrentCompetition)
 		{
 			// The delays give the panel's fade time to start before it jumps to a view.
 			Coroutiner.CallMethodWithDelay(delegate
@@ -208,7 +208,7 @@ public class StagesScreen : AbstractScreen
 				ActivateCurrentStage();
 			}, 1f);
 		}
-		else if (flag && !TutorialController.IsMandatoryTutorialInProgress())
+		else if (isNotCurrentCompetition && !TutorialController.IsMandatoryTutorialInProgress())
 		{
 			Coroutiner.CallMethodWithDelay(delegate
 			{
@@ -222,15 +222,15 @@ public class StagesScreen : AbstractScreen
 			resultsToShow = false;
 			Coroutiner.CallMethodWithDelay(delegate
 			{
-				EtapeData etapeData2 = competitionStateData.GetLastPlayedStageData();
+				EtapeData resultStageData = competitionStateData.GetLastPlayedStageData();
 				// The last gameplay stage wins over GetLastPlayedStageData when it still matches a
 				// stage; it is then reset to -1 so the same result is not matched again.
-				EtapeData etapeData3 = competitionStateData.EtapesDataList.Find((EtapeData e) => e.StaticData.EtapeId == competitionStateData.LastPlayedGameplayStage);
-				if (etapeData3 != null)
+				EtapeData lastGameplayStageData = competitionStateData.EtapesDataList.Find((EtapeData e) => e.StaticData.EtapeId == competitionStateData.LastPlayedGameplayStage);
+				if (lastGameplayStageData != null)
 				{
-					etapeData2 = etapeData3;
+					resultStageData = lastGameplayStageData;
 				}
-				ScreenManager.Instance.CareerResultsPopup.Setup(etapeData2);
+				ScreenManager.Instance.CareerResultsPopup.Setup(resultStageData);
 				competitionStateData.LastPlayedGameplayStage = -1L;
 			}, 1.5f);
 		}
@@ -244,7 +244,7 @@ public class StagesScreen : AbstractScreen
 		if (!competitionStateData.IsInProgress && competitionStateData.StaticData.CompetitionId == PlayerProfile.Instance.GetSeasonCurrentCompetitionId())
 		{
 			competitionStateData.InitializeWithTeam(GameDataManager.Instance.PlayerStateData.TeamDataList[GameDataManager.Instance.MultiplayerStateData.SelectedTeamNumber]);
-			bool flag4 = competitionStateData.PlayerTeam.Cyclists != null && competitionStateData.PlayerTeam.Cyclists.Count > 0 && competitionStateData.PlayerTeam.Cyclists.Find((CyclistData c) => c.IsPlayerSelectedLeader) != null;
+			bool hasSelectedLeader = competitionStateData.PlayerTeam.Cyclists != null && competitionStateData.PlayerTeam.Cyclists.Count > 0 && competitionStateData.PlayerTeam.Cyclists.Find((CyclistData c) => c.IsPlayerSelectedLeader) != null;
 			if (TutorialController.IsMandatoryTutorialInProgress())
 			{
 				for (int j = 0; j < competitionStateData.PlayerTeam.Cyclists.Count; j++)
@@ -252,7 +252,7 @@ public class StagesScreen : AbstractScreen
 					competitionStateData.PlayerTeam.Cyclists[j].IsPlayerSelectedLeader = (competitionStateData.PlayerTeam.Cyclists[j].StaticData.Type == CyclistType.SPRINTER);
 				}
 			}
-			else if (!flag4)
+			else if (!hasSelectedLeader)
 			{
 				competitionStateData.PlayerTeam.Cyclists[0].IsPlayerSelectedLeader = true;
 			}
@@ -357,10 +357,10 @@ public class StagesScreen : AbstractScreen
 		CompetitionStateData selectedCompetition = GameDataManager.Instance.CareerStateData.GetSelectedCompetition();
 		EtapeData etapeData = null;
 		etapeData = ((selectedEtapeNumber >= 1 && selectedEtapeNumber <= selectedCompetition.EtapesDataList.Count) ? selectedCompetition.EtapesDataList[selectedEtapeNumber - 1] : null);
-		long num = (etapeData != null) ? etapeData.StaticData.EtapeId : (-1);
-		if (num > 0)
+		long etapeId = (etapeData != null) ? etapeData.StaticData.EtapeId : (-1);
+		if (etapeId > 0)
 		{
-			selectedCompetition.SelectedEtapeId = num;
+			selectedCompetition.SelectedEtapeId = etapeId;
 		}
 		// Time trials are simulated instead of played and cost no stamina; the menu scene is
 		// reloaded with a redirect back to this screen.
@@ -371,22 +371,22 @@ public class StagesScreen : AbstractScreen
 			SceneRedirector.LoadScene("MainMenu", "menu-scene");
 			return;
 		}
-		int num2 = 0;
+		int staminaCost = 0;
 		if (etapeData != null && etapeData.StaticData != null)
 		{
-			num2 = etapeData.StaticData.StaminaCost;
+			staminaCost = etapeData.StaticData.StaminaCost;
 		}
 		// Tickets are checked before consumption so a short balance only opens the modal and
 		// spends nothing.
-		if (GameDataManager.Instance.PlayerStateData.TourTickets < num2)
+		if (GameDataManager.Instance.PlayerStateData.TourTickets < staminaCost)
 		{
 			OpenStaminaModal();
 			return;
 		}
 		// Tickets are consumed before the id check, so an invalid id reaching the error branch has
 		// already paid a cost of zero, because a missing stage gives cost 0.
-		GameDataManager.Instance.PlayerStateData.ConsumeTourTicket(num2);
-		if (num > 0)
+		GameDataManager.Instance.PlayerStateData.ConsumeTourTicket(staminaCost);
+		if (etapeId > 0)
 		{
 			selectedCompetition.GetCurrentStageObjective().Reset();
 			SceneRedirector.LoadScene("Gameplay", "gameplay-scene");
@@ -465,10 +465,10 @@ public class StagesScreen : AbstractScreen
 	{
 		competitionStateData.InitializeWithTeam(GameDataManager.Instance.PlayerStateData.TeamDataList[GameDataManager.Instance.MultiplayerStateData.SelectedTeamNumber]);
 		// Moves to the next panel view; views from 2 on count as the competition having started.
-		int num = draggedPanel.GetCurrentID() + 1;
-		draggedPanel.GoTo(num);
+		int nextViewId = draggedPanel.GetCurrentID() + 1;
+		draggedPanel.GoTo(nextViewId);
 		controllersContainer.transform.parent.gameObject.SetActive(value: false);
-		if (num >= 2)
+		if (nextViewId >= 2)
 		{
 			changeBehaviour();
 		}
@@ -592,8 +592,8 @@ public class StagesScreen : AbstractScreen
 		{
 			// Same lock and completion rule as in TransitionIn, recomputed from the stage's index.
 			// The second condition already implies the first.
-			int num = competitionStateData.EtapesDataList.FindIndex((EtapeData e) => e.StaticData.EtapeId == etapeId);
-			SwitchStageContent(etapeModel, num >= competitionStateData.CurrentEtapeNumber, num < competitionStateData.CurrentEtapeNumber && num < competitionStateData.CurrentEtapeNumber - 1, competitionStateData.StaticData.Type, competitionStateData.StaticData.TypeRawValue, num + 1, screenChange, forceReload);
+			int stageIndex = competitionStateData.EtapesDataList.FindIndex((EtapeData e) => e.StaticData.EtapeId == etapeId);
+			SwitchStageContent(etapeModel, stageIndex >= competitionStateData.CurrentEtapeNumber, stageIndex < competitionStateData.CurrentEtapeNumber && stageIndex < competitionStateData.CurrentEtapeNumber - 1, competitionStateData.StaticData.Type, competitionStateData.StaticData.TypeRawValue, stageIndex + 1, screenChange, forceReload);
 		}
 	}
 
