@@ -227,8 +227,8 @@ public class CyclistData
 			}
 			if (BikeData != null)
 			{
-				BikePartType[] array = (BikePartType[])Enum.GetValues(typeof(BikePartType));
-				foreach (BikePartType bikePartType in array)
+				BikePartType[] bikePartTypes = (BikePartType[])Enum.GetValues(typeof(BikePartType));
+				foreach (BikePartType bikePartType in bikePartTypes)
 				{
 					// One key per part, such as "B0", "B1", and so on. Loading ignores all of them
 					// unless every part's key is present.
@@ -391,43 +391,43 @@ public class CyclistData
 			_trainingDataMultiplayer = null;
 			if (data.ContainsKey("Tr") && StaticData != null)
 			{
-				int num = int.Parse(data["Tr"].ToString());
+				int trainingLevel = int.Parse(data["Tr"].ToString());
 				// LeagueLevel is 1-based; level 1 uses table 0. A "Tr" level outside 1..count of
 				// that table is dropped and the rider falls back to non-multiplayer training.
 				int index = (int)StaticData.LeagueLevel - 1;
-				if (Singleton<TrainingManager>.Instance != null && Singleton<TrainingManager>.Instance.TrainingStaticDataList != null && Singleton<TrainingManager>.Instance.TrainingStaticDataList.Count > index && num > 0 && num <= Singleton<TrainingManager>.Instance.TrainingStaticDataList[index].Count)
+				if (Singleton<TrainingManager>.Instance != null && Singleton<TrainingManager>.Instance.TrainingStaticDataList != null && Singleton<TrainingManager>.Instance.TrainingStaticDataList.Count > index && trainingLevel > 0 && trainingLevel <= Singleton<TrainingManager>.Instance.TrainingStaticDataList[index].Count)
 				{
-					_trainingDataMultiplayer = new TrainingBenefits(null, num, Singleton<TrainingManager>.Instance.TrainingStaticDataList[index][num - 1].Benefits.Stats);
+					_trainingDataMultiplayer = new TrainingBenefits(null, trainingLevel, Singleton<TrainingManager>.Instance.TrainingStaticDataList[index][trainingLevel - 1].Benefits.Stats);
 				}
 			}
 			_bikeDataMultiplayer = null;
-			bool flag = true;
-			BikePartType[] array = (BikePartType[])Enum.GetValues(typeof(BikePartType));
-			foreach (BikePartType bikePartType in array)
+			bool hasAllBikePartKeys = true;
+			BikePartType[] requiredPartTypes = (BikePartType[])Enum.GetValues(typeof(BikePartType));
+			foreach (BikePartType bikePartType in requiredPartTypes)
 			{
 				if (!data.ContainsKey("B" + (int)bikePartType))
 				{
-					flag = false;
+					hasAllBikePartKeys = false;
 					break;
 				}
 			}
-			if (flag)
+			if (hasAllBikePartKeys)
 			{
 				// Room for five part indices. Parts with an enum value outside 0..4 are skipped
 				// and keep level 1.
-				int[] array2 = new int[5] { 1, 1, 1, 1, 1 };
-				BikePartType[] array3 = (BikePartType[])Enum.GetValues(typeof(BikePartType));
-				foreach (BikePartType bikePartType in array3)
+				int[] partLevels = new int[5] { 1, 1, 1, 1, 1 };
+				BikePartType[] bikePartTypes = (BikePartType[])Enum.GetValues(typeof(BikePartType));
+				foreach (BikePartType bikePartType in bikePartTypes)
 				{
-					int num2 = (int)bikePartType;
-					string key = "B" + num2;
-					if (data.ContainsKey(key) && num2 >= 0 && num2 < array2.Length)
+					int partIndex = (int)bikePartType;
+					string key = "B" + partIndex;
+					if (data.ContainsKey(key) && partIndex >= 0 && partIndex < partLevels.Length)
 					{
-						array2[num2] = int.Parse(data[key].ToString());
+						partLevels[partIndex] = int.Parse(data[key].ToString());
 					}
 				}
 				_bikeDataMultiplayer = new BikeData(null, false);
-				_bikeDataMultiplayer.AssignDifferentLevels(array2);
+				_bikeDataMultiplayer.AssignDifferentLevels(partLevels);
 			}
 		}
 	}
@@ -460,16 +460,16 @@ public class CyclistData
 			// leader.
 			if (TeamData.StaticData == null)
 			{
-				bool flag = false;
+				bool anyLeaderSelected = false;
 				for (int i = 0; i < TeamData.Cyclists.Count; i++)
 				{
 					if (TeamData.Cyclists[i].IsPlayerSelectedLeader)
 					{
-						flag = true;
+						anyLeaderSelected = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!anyLeaderSelected)
 				{
 					IsPlayerSelectedLeader = true;
 				}
@@ -483,14 +483,14 @@ public class CyclistData
 
 	public float GetOverallValue()
 	{
-		int num = ((BikeData != null) ? BikeData.GetOverallUpgradesLevel() : 1);
-		int num2 = ((TrainingData != null) ? TrainingData.CardLevel : 1);
+		int bikeLevel = ((BikeData != null) ? BikeData.GetOverallUpgradesLevel() : 1);
+		int trainingLevel = ((TrainingData != null) ? TrainingData.CardLevel : 1);
 		int count = Singleton<GameDataManager>.Instance.CyclistGearscores.Count;
 		// Both levels are clamped to 1..number of gearscore rows. For example, with 10 rows, level
 		// 0 uses row 0 and level 14 uses row 9.
-		num = Mathf.Min(count, Mathf.Max(1, num));
-		num2 = Mathf.Min(count, Mathf.Max(1, num2));
-		return Singleton<GameDataManager>.Instance.CyclistGearscores[num2 - 1].GetTrainingLevelValueForRarity(StaticData.LeagueLevel) + Singleton<GameDataManager>.Instance.CyclistGearscores[num - 1].GetBikeLevelValueForRarity(StaticData.LeagueLevel) + StaticData.OverallValueRandomizer;
+		bikeLevel = Mathf.Min(count, Mathf.Max(1, bikeLevel));
+		trainingLevel = Mathf.Min(count, Mathf.Max(1, trainingLevel));
+		return Singleton<GameDataManager>.Instance.CyclistGearscores[trainingLevel - 1].GetTrainingLevelValueForRarity(StaticData.LeagueLevel) + Singleton<GameDataManager>.Instance.CyclistGearscores[bikeLevel - 1].GetBikeLevelValueForRarity(StaticData.LeagueLevel) + StaticData.OverallValueRandomizer;
 	}
 
 	public int GetOverallValueAsInt()
