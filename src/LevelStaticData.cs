@@ -32,63 +32,63 @@ public class LevelStaticData
 		this.rewardsForLevels = new global::Selrolor.Playlive.Entities.ItemsCollection[levelsSpreadsheet.Count];
 		this.ShouldFullStaminaRefillHappen = new bool[levelsSpreadsheet.Count];
 		this.HowManyStaminaToGive = new int[levelsSpreadsheet.Count];
-		int num = 1;
-		int num2 = 1;
+		int nextTrainingSlotIndex = 1;
+		int nextTeamSlotIndex = 1;
 		using (List<object>.Enumerator enumerator = levelsSpreadsheet.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				object obj = enumerator.Current;
-				Dictionary<string, object> dictionary = (Dictionary<string, object>)obj;
-				int num3 = int.Parse(dictionary["level"].ToString()) - 1;
-				this.expRequiredForNextLevel[num3] = int.Parse(dictionary["points_req"].ToString());
-				if (dictionary.ContainsKey("training_slot_reward") && int.Parse(dictionary["training_slot_reward"].ToString()) == 1 && num < 5)
+				object row = enumerator.Current;
+				Dictionary<string, object> dictionary = (Dictionary<string, object>)row;
+				int levelIndex = int.Parse(dictionary["level"].ToString()) - 1;
+				this.expRequiredForNextLevel[levelIndex] = int.Parse(dictionary["points_req"].ToString());
+				if (dictionary.ContainsKey("training_slot_reward") && int.Parse(dictionary["training_slot_reward"].ToString()) == 1 && nextTrainingSlotIndex < 5)
 				{
-					this.levelRequiredForTrainingSlots[num] = num3 + 1;
-					num++;
+					this.levelRequiredForTrainingSlots[nextTrainingSlotIndex] = levelIndex + 1;
+					nextTrainingSlotIndex++;
 				}
-				if (dictionary.ContainsKey("team_slot_reward") && int.Parse(dictionary["team_slot_reward"].ToString()) == 1 && num2 < 5)
+				if (dictionary.ContainsKey("team_slot_reward") && int.Parse(dictionary["team_slot_reward"].ToString()) == 1 && nextTeamSlotIndex < 5)
 				{
-					this.levelRequiredForTeamSlots[num2] = num3 + 1;
-					num2++;
+					this.levelRequiredForTeamSlots[nextTeamSlotIndex] = levelIndex + 1;
+					nextTeamSlotIndex++;
 				}
 				global::Selrolor.Playlive.Entities.ItemsCollection itemsCollection = new global::Selrolor.Playlive.Entities.ItemsCollection();
 				string text = dictionary["playlive_items"].ToString();
 				// The cell holds JSON pairs without their braces, so braces are added before
 				// parsing.
 				text = "{" + text + "}";
-				Dictionary<string, object> dictionary2 = (Dictionary<string, object>)JSONUtility.DeserializeSingle(text);
-				foreach (KeyValuePair<string, object> current in dictionary2)
+				Dictionary<string, object> playliveItems = (Dictionary<string, object>)JSONUtility.DeserializeSingle(text);
+				foreach (KeyValuePair<string, object> current in playliveItems)
 				{
 					itemsCollection.Add(current.Key, uint.Parse(current.Value.ToString()));
 				}
-				this.rewardsForLevels[num3] = itemsCollection;
+				this.rewardsForLevels[levelIndex] = itemsCollection;
 				// Feature unlocks take the last row that sets their flag. If no row sets the flag,
 				// the default level stays in place.
 				if (dictionary.ContainsKey("ooo") && int.Parse(dictionary["ooo"].ToString()) == 1)
 				{
-					this.LevelRequiredForOneOnOne = num3 + 1;
+					this.LevelRequiredForOneOnOne = levelIndex + 1;
 				}
 				if (dictionary.ContainsKey("club") && int.Parse(dictionary["club"].ToString()) == 1)
 				{
-					this.LevelRequiredForClubs = num3 + 1;
+					this.LevelRequiredForClubs = levelIndex + 1;
 				}
 				if (dictionary.ContainsKey("staff") && int.Parse(dictionary["staff"].ToString()) == 1)
 				{
-					this.LevelRequiredForStaff = num3 + 1;
+					this.LevelRequiredForStaff = levelIndex + 1;
 				}
 				if (dictionary.ContainsKey("weather") && int.Parse(dictionary["weather"].ToString()) == 1)
 				{
-					this.LevelRequiredForWeather = num3 + 1;
+					this.LevelRequiredForWeather = levelIndex + 1;
 				}
 				if (dictionary.ContainsKey("refill") && int.Parse(dictionary["refill"].ToString()) == 1)
 				{
 					if (dictionary.ContainsKey("refill_amount"))
 					{
-						this.HowManyStaminaToGive[num3] = int.Parse(dictionary["refill_amount"].ToString());
+						this.HowManyStaminaToGive[levelIndex] = int.Parse(dictionary["refill_amount"].ToString());
 					}
 					// A refill that has no amount, or a zero amount, is treated as a full refill.
-					this.ShouldFullStaminaRefillHappen[num3] = (this.HowManyStaminaToGive[num3] <= 0);
+					this.ShouldFullStaminaRefillHappen[levelIndex] = (this.HowManyStaminaToGive[levelIndex] <= 0);
 				}
 			}
 		}
@@ -196,28 +196,28 @@ public class LevelStaticData
 	/// </summary>
 	public int GetTeamSlotRewardForLevel(int level)
 	{
-		uint num = 0u;
+		uint teamSlotReward = 0u;
 		for (int i = 1; i <= 5; i++)
 		{
-			if (num == 0u)
+			if (teamSlotReward == 0u)
 			{
-				Singleton<GameDataManager>.Instance.LevelStaticData.RewardsForLevels[level - 1].TryGetValue("TeamSlot_" + i, out num);
+				Singleton<GameDataManager>.Instance.LevelStaticData.RewardsForLevels[level - 1].TryGetValue("TeamSlot_" + i, out teamSlotReward);
 			}
 		}
-		return (int)num;
+		return (int)teamSlotReward;
 	}
 
 	public int GetSoftCurrencyRewardForLevel(int level)
 	{
-		uint num = 0u;
-		this.RewardsForLevels[level - 1].TryGetValue("C_SOFT", out num);
-		return (int)num;
+		uint softCurrencyReward = 0u;
+		this.RewardsForLevels[level - 1].TryGetValue("C_SOFT", out softCurrencyReward);
+		return (int)softCurrencyReward;
 	}
 
 	public int GetHardCurrencyRewardForLevel(int level)
 	{
-		uint num = 0u;
-		this.RewardsForLevels[level - 1].TryGetValue("C_HARD", out num);
-		return (int)num;
+		uint hardCurrencyReward = 0u;
+		this.RewardsForLevels[level - 1].TryGetValue("C_HARD", out hardCurrencyReward);
+		return (int)hardCurrencyReward;
 	}
 }
