@@ -90,9 +90,9 @@ namespace Selrolor.TdF
                 // This is 1 at a 1.33 aspect ratio and 0 at 2.16. For example, 16:9 (about 1.78)
                 // gives about 0.46, which sets the anchors to 0.346 and 0.854. Wider screens get a
                 // taller card area.
-                float num = 1f - (Screen.width / (float)Screen.height - 1.33f) / 0.83f;
-                cardsParent.anchorMin = new Vector2(0f, 0.3f + 0.1f * num);
-                cardsParent.anchorMax = new Vector2(1f, 0.9f - 0.1f * num);
+                float narrowScreenFactor = 1f - (Screen.width / (float)Screen.height - 1.33f) / 0.83f;
+                cardsParent.anchorMin = new Vector2(0f, 0.3f + 0.1f * narrowScreenFactor);
+                cardsParent.anchorMax = new Vector2(1f, 0.9f - 0.1f * narrowScreenFactor);
                 cardsParent.anchoredPosition = Vector2.zero;
             }
         }
@@ -129,29 +129,29 @@ namespace Selrolor.TdF
             }
             if (rectTransform != null)
             {
-                float num = Screen.width / (float)Screen.height;
-                Vector3[] array = new Vector3[4];
-                rectTransform.GetWorldCorners(array);
-                Vector3 zero = Vector3.zero;
-                float num2 = float.MaxValue;
-                float num3 = float.MinValue;
-                for (int j = 0; j < array.Length; j++)
+                float aspectRatio = Screen.width / (float)Screen.height;
+                Vector3[] corners = new Vector3[4];
+                rectTransform.GetWorldCorners(corners);
+                Vector3 cornerSum = Vector3.zero;
+                float minX = float.MaxValue;
+                float maxX = float.MinValue;
+                for (int j = 0; j < corners.Length; j++)
                 {
                     // On screens wider than 1.95, the x offset from the screen centre is scaled by
                     // aspect/1.95. Screen.width / 2 uses integer division.
-                    float single = (array[j].x - Screen.width / 2) * (num > 1.95f ? num / 1.95f : 1f) + Screen.width / 2;
-                    zero += new Vector3(single, array[j].y, array[j].z);
-                    if (single < num2)
+                    float scaledX = (corners[j].x - Screen.width / 2) * (aspectRatio > 1.95f ? aspectRatio / 1.95f : 1f) + Screen.width / 2;
+                    cornerSum += new Vector3(scaledX, corners[j].y, corners[j].z);
+                    if (scaledX < minX)
                     {
-                        num2 = single;
+                        minX = scaledX;
                     }
-                    if (single > num3)
+                    if (scaledX > maxX)
                     {
-                        num3 = single;
+                        maxX = scaledX;
                     }
                 }
-                widthOfRectangle = (num3 - num2) / Screen.width;
-                return zero / array.Length;
+                widthOfRectangle = (maxX - minX) / Screen.width;
+                return cornerSum / corners.Length;
             }
             return Vector3.zero;
         }
