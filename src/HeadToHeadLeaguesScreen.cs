@@ -135,8 +135,8 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 		Singleton<PlayliveManager>.Instance.SetupHeadToHeadResultPopupIfNeeded();
 		// Both league and head-to-head data must be ready before panels are filled; until then the
 		// spinner shows and a refresh stays queued.
-		bool flag = Singleton<PlayliveManager>.Instance.AllLeaguesDataInitialized() && Singleton<PlayliveManager>.Instance.AllHeadToHeadDataInitialized();
-		if (toRefresh && flag)
+		bool allDataInitialized = Singleton<PlayliveManager>.Instance.AllLeaguesDataInitialized() && Singleton<PlayliveManager>.Instance.AllHeadToHeadDataInitialized();
+		if (toRefresh && allDataInitialized)
 		{
 			toRefresh = false;
 			RefreshInternal();
@@ -150,7 +150,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 		}
 		// Keeps re-queuing while data loads, so RefreshInternal runs as soon as both sources
 		// report ready.
-		if (!flag)
+		if (!allDataInitialized)
 		{
 			Refresh();
 		}
@@ -160,8 +160,8 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 			Refresh();
 		}
 		Singleton<PlayliveManager>.Instance.CheckLeagueSeasonEnd();
-		loadingIndicator.transform.parent.gameObject.SetActive(!flag);
-		if (!flag)
+		loadingIndicator.transform.parent.gameObject.SetActive(!allDataInitialized);
+		if (!allDataInitialized)
 		{
 			// Spins at 200 degrees per second on unscaled time, so it keeps turning while the game
 			// is paused.
@@ -214,10 +214,10 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 	{
 		Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT");
 		// Races started during the one-on-one tutorial cost no play passes.
-		bool num = currentTutorialData != null && currentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE;
-		int num2 = ((!num) ? Singleton<GameDataManager>.Instance.HeadToHeadStaticData.GameplayPlaypassCost : 0);
+		bool isOneOnOneTutorial = currentTutorialData != null && currentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE;
+		int playpassCost = ((!isOneOnOneTutorial) ? Singleton<GameDataManager>.Instance.HeadToHeadStaticData.GameplayPlaypassCost : 0);
 		// With a cost of 0 this passes even with no tickets left.
-		if (Singleton<GameDataManager>.Instance.PlayerStateData.TourTickets >= num2)
+		if (Singleton<GameDataManager>.Instance.PlayerStateData.TourTickets >= playpassCost)
 		{
 			// Only the head-to-head flag is set; every other multiplayer mode flag is cleared so
 			// the gameplay scene cannot pick a mode from an earlier event.
@@ -231,7 +231,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 			Singleton<GameDataManager>.Instance.MultiplayerStateData.StartMultiplayerWithCorrectTeam(Singleton<GameDataManager>.Instance.MultiplayerStateData.SelectedTeamNumber);
 			// Tickets are taken only after the mode state is set and before the save, so the
 			// stored state includes the spent passes.
-			Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(num2);
+			Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(playpassCost);
 			Singleton<PlayliveManager>.Instance.PlayRivalStarted(Singleton<PlayliveManager>.Instance.GetCurrentHeadToHeadRival());
 			Singleton<GameDataManager>.Instance.MultiplayerStateData.Save(alsoLeaderboardEntry: true);
 			GameAnalytics.NewDesignEvent("OneOnOne:Play");
