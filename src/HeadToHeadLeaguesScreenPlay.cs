@@ -99,19 +99,19 @@ public class HeadToHeadLeaguesScreenPlay : MonoBehaviour
 	private void Update()
 	{
 		// While new rivals are blocked, an info panel replaces the whole Play content.
-		bool flag = Singleton<PlayliveManager>.Instance.ShouldBlockNewHeadToHeadRivals();
-		mainContainerParent.SetActive(!flag);
-		tooManyRivalsInfoParent.SetActive(flag);
+		bool blockNewRivals = Singleton<PlayliveManager>.Instance.ShouldBlockNewHeadToHeadRivals();
+		mainContainerParent.SetActive(!blockNewRivals);
+		tooManyRivalsInfoParent.SetActive(blockNewRivals);
 		if (rivalSelectedAndLoaded)
 		{
 			return;
 		}
 		// Loading lasts until the minimum time runs out and OpponentChosen has been called; the
 		// state is read before the timers drop, so the last placeholder frame still draws.
-		bool flag2 = opponentLoadingTimer > 0f || !opponentLoaded;
+		bool isOpponentLoading = opponentLoadingTimer > 0f || !opponentLoaded;
 		opponentLoadingTimer -= Time.unscaledDeltaTime;
 		opponentLoadingParamsUpdateTimer -= Time.unscaledDeltaTime;
-		if (flag2)
+		if (isOpponentLoading)
 		{
 			flagIcon.sprite = loaderSprite;
 			jerseyIcon.sprite = loaderSprite;
