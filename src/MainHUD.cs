@@ -219,9 +219,9 @@ public class MainHUD : MonoBehaviour
 	{
 		// One badge covers every kind of finished upgrade, so a new claimable source has to be
 		// added to this sum to show up.
-		int num = Singleton<ServiceLocator>.Instance.Weather.HowManyUpgradesToClaim() + Singleton<ServiceLocator>.Instance.Staff.HowManyUpgradesToClaim() + Singleton<ActionsLevelingManager>.Instance.HowManyUpgradesToClaim() + Singleton<BikeManager>.Instance.HowManyPlayerRidersBikesUpgradesFinishedAwaitingClaim() + Singleton<TrainingManager>.Instance.HowManyRidersFinishedTrainingAndAwaitingClaim();
-		trainingsToClaimRedExclamation.SetActive(num > 0);
-		trainingsAwaitingCountLabel.text = num.ToString();
+		int upgradesToClaimCount = Singleton<ServiceLocator>.Instance.Weather.HowManyUpgradesToClaim() + Singleton<ServiceLocator>.Instance.Staff.HowManyUpgradesToClaim() + Singleton<ActionsLevelingManager>.Instance.HowManyUpgradesToClaim() + Singleton<BikeManager>.Instance.HowManyPlayerRidersBikesUpgradesFinishedAwaitingClaim() + Singleton<TrainingManager>.Instance.HowManyRidersFinishedTrainingAndAwaitingClaim();
+		trainingsToClaimRedExclamation.SetActive(upgradesToClaimCount > 0);
+		trainingsAwaitingCountLabel.text = upgradesToClaimCount.ToString();
 	}
 
 	private void UpdateProfileLevelInfo()
