@@ -39,8 +39,8 @@ public class CyclistStaticData
 	{
 		get
 		{
-			float num = this.PelotonSkill.FlatMainEffect + this.SharingEffortSkill.FlatMainEffect + this.PuttingEffortSkill.FlatMainEffect + this.SlipstreamingSkill.FlatMainEffect + this.CreateTrainSkill.FlatMainEffect + this.AttackWithTrainSkill.FlatMainEffect + this.SprintingWithTeammateSkill.FlatMainEffect + this.GivingAllSkill.FlatMainEffect + this.TryToEscapeSkill.FlatMainEffect + this.FollowEscapeSkill.FlatMainEffect + this.AwaitAndTryToFinishSkill.FlatMainEffect;
-			return num / 11f;
+			float flatEffectSum = this.PelotonSkill.FlatMainEffect + this.SharingEffortSkill.FlatMainEffect + this.PuttingEffortSkill.FlatMainEffect + this.SlipstreamingSkill.FlatMainEffect + this.CreateTrainSkill.FlatMainEffect + this.AttackWithTrainSkill.FlatMainEffect + this.SprintingWithTeammateSkill.FlatMainEffect + this.GivingAllSkill.FlatMainEffect + this.TryToEscapeSkill.FlatMainEffect + this.FollowEscapeSkill.FlatMainEffect + this.AwaitAndTryToFinishSkill.FlatMainEffect;
+			return flatEffectSum / 11f;
 		}
 	}
 
@@ -51,8 +51,8 @@ public class CyclistStaticData
 	{
 		get
 		{
-			float num = this.PelotonSkill.MountainMainEffect + this.SharingEffortSkill.MountainMainEffect + this.PuttingEffortSkill.MountainMainEffect + this.SlipstreamingSkill.MountainMainEffect + this.CreateTrainSkill.MountainMainEffect + this.AttackWithTrainSkill.MountainMainEffect + this.SprintingWithTeammateSkill.MountainMainEffect + this.GivingAllSkill.MountainMainEffect + this.TryToEscapeSkill.MountainMainEffect + this.FollowEscapeSkill.MountainMainEffect + this.AwaitAndTryToFinishSkill.MountainMainEffect;
-			return num / 11f;
+			float mountainEffectSum = this.PelotonSkill.MountainMainEffect + this.SharingEffortSkill.MountainMainEffect + this.PuttingEffortSkill.MountainMainEffect + this.SlipstreamingSkill.MountainMainEffect + this.CreateTrainSkill.MountainMainEffect + this.AttackWithTrainSkill.MountainMainEffect + this.SprintingWithTeammateSkill.MountainMainEffect + this.GivingAllSkill.MountainMainEffect + this.TryToEscapeSkill.MountainMainEffect + this.FollowEscapeSkill.MountainMainEffect + this.AwaitAndTryToFinishSkill.MountainMainEffect;
+			return mountainEffectSum / 11f;
 		}
 	}
 
