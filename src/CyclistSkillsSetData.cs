@@ -49,12 +49,12 @@ public class CyclistSkillsSetData
 		{
 			// Training adds its flat benefit to every skill set equally. For example, base 3 with
 			// flat benefit 1.5 gives 4.5.
-			float num = StaticData.FlatMainEffect;
+			float flatEffect = StaticData.FlatMainEffect;
 			if (cyclistDataReference.TrainingData != null)
 			{
-				num += cyclistDataReference.TrainingData.FlatBenefit;
+				flatEffect += cyclistDataReference.TrainingData.FlatBenefit;
 			}
-			return num;
+			return flatEffect;
 		}
 	}
 
@@ -62,12 +62,12 @@ public class CyclistSkillsSetData
 	{
 		get
 		{
-			float num = StaticData.MountainMainEffect;
+			float mountainEffect = StaticData.MountainMainEffect;
 			if (cyclistDataReference.TrainingData != null)
 			{
-				num += cyclistDataReference.TrainingData.MountainBenefit;
+				mountainEffect += cyclistDataReference.TrainingData.MountainBenefit;
 			}
-			return num;
+			return mountainEffect;
 		}
 	}
 
