@@ -283,22 +283,22 @@ public class GameLoaderScreen : AbstractScreen
 	private List<CompetitionObjectivesSingleData> getTutorialObjectives()
 	{
 		List<CompetitionObjectivesSingleData> result = new List<CompetitionObjectivesSingleData>();
-		CompetitionObjectivesSingleData obj1 = new CompetitionObjectivesSingleData();
-		obj1.Type = CareerObjectiveType.OBJECTIVE_TUTORIAL_1;
-		obj1.CurrentValue = 0;
-		obj1.TargetValue = 1;
-		CompetitionObjectivesSingleData obj2 = new CompetitionObjectivesSingleData();
-		obj2.Type = CareerObjectiveType.OBJECTIVE_TUTORIAL_2;
-		obj2.CurrentValue = 0;
-		obj2.TargetValue = 1;
-		CompetitionObjectivesSingleData obj3 = new CompetitionObjectivesSingleData();
-		obj3.Type = CareerObjectiveType.OBJECTIVE_TUTORIAL_3;
-		obj3.CurrentValue = 0;
-		obj3.TargetValue = 1;
+		CompetitionObjectivesSingleData tutorialObjective1 = new CompetitionObjectivesSingleData();
+		tutorialObjective1.Type = CareerObjectiveType.OBJECTIVE_TUTORIAL_1;
+		tutorialObjective1.CurrentValue = 0;
+		tutorialObjective1.TargetValue = 1;
+		CompetitionObjectivesSingleData tutorialObjective2 = new CompetitionObjectivesSingleData();
+		tutorialObjective2.Type = CareerObjectiveType.OBJECTIVE_TUTORIAL_2;
+		tutorialObjective2.CurrentValue = 0;
+		tutorialObjective2.TargetValue = 1;
+		CompetitionObjectivesSingleData tutorialObjective3 = new CompetitionObjectivesSingleData();
+		tutorialObjective3.Type = CareerObjectiveType.OBJECTIVE_TUTORIAL_3;
+		tutorialObjective3.CurrentValue = 0;
+		tutorialObjective3.TargetValue = 1;
 
-		result.Add(obj1);
-		result.Add(obj2);
-		result.Add(obj3);
+		result.Add(tutorialObjective1);
+		result.Add(tutorialObjective2);
+		result.Add(tutorialObjective3);
 		return result;
 	}
 
