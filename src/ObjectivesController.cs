@@ -236,12 +236,12 @@ public class ObjectivesController : MonoBehaviour
         bikePartsRewardsImagesList.Clear();
         // While a reward is waiting to be claimed, the parts actually chosen are shown; otherwise
         // the possible rewards for this competition's bike reward count are shown.
-        List<BikePartItemReward> list = competitionStateData.Objectives.IsThereAnythingToClaim() ? competitionStateData.Objectives.SelectedBikeRewards : BikeManager.GetAllPossibleRewards(competitionStateData.StaticData.ObjectivesStaticData.RewardBikeCount);
-        for (int j = 0; j < list.Count; j++)
+        List<BikePartItemReward> bikeRewards = competitionStateData.Objectives.IsThereAnythingToClaim() ? competitionStateData.Objectives.SelectedBikeRewards : BikeManager.GetAllPossibleRewards(competitionStateData.StaticData.ObjectivesStaticData.RewardBikeCount);
+        for (int j = 0; j < bikeRewards.Count; j++)
         {
-            GameObject obj = Object.Instantiate(bikePartsRewardPrefab, bikePartsRewardsIconsParent.transform, worldPositionStays: false);
-            BikePartRewardUI component = obj.GetComponent<BikePartRewardUI>();
-            component.Setup(list[j]);
+            GameObject rewardIcon = Object.Instantiate(bikePartsRewardPrefab, bikePartsRewardsIconsParent.transform, worldPositionStays: false);
+            BikePartRewardUI component = rewardIcon.GetComponent<BikePartRewardUI>();
+            component.Setup(bikeRewards[j]);
             bikePartsRewardsImagesList.Add(component);
         }
     }
@@ -255,17 +255,17 @@ public class ObjectivesController : MonoBehaviour
     {
         // Soft and hard currency for the first level's rewards; a key that is missing leaves its
         // value at 0.
-        uint num = 0u;
-        uint num2 = 0u;
+        uint softCurrencyReward = 0u;
+        uint hardCurrencyReward = 0u;
         foreach (KeyValuePair<string, uint> reward in Singleton<GameDataManager>.Instance.LevelStaticData.RewardsForLevels[0])
         {
             if (reward.Key == "C_SOFT")
             {
-                num = reward.Value;
+                softCurrencyReward = reward.Value;
             }
             if (reward.Key == "C_HARD")
             {
-                num2 = reward.Value;
+                hardCurrencyReward = reward.Value;
             }
         }
         // The tutorial overrides the labels with fixed values only where the real reward is
@@ -276,11 +276,11 @@ public class ObjectivesController : MonoBehaviour
         }
         if (competitionStateData.Objectives.GetNextLevelRewardSoftCurrency() > 0)
         {
-            rewardSoftCurrency.text = num.ToString();
+            rewardSoftCurrency.text = softCurrencyReward.ToString();
         }
         if (competitionStateData.Objectives.GetNextLevelRewardSoftCurrency() > 0)
         {
-            rewardSoftFromManagerCurrency.text = Mathf.CeilToInt(num * Singleton<ServiceLocator>.Instance.Staff.GetCurrentStaffEffect(StaffType.MANAGER)).ToString();
+            rewardSoftFromManagerCurrency.text = Mathf.CeilToInt(softCurrencyReward * Singleton<ServiceLocator>.Instance.Staff.GetCurrentStaffEffect(StaffType.MANAGER)).ToString();
         }
     }
 
