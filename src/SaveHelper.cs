@@ -200,12 +200,12 @@ public static class SaveHelper
 		{
 			Type element = type.GetElementType();
 			IList items = ToList(value);
-			Array array = Array.CreateInstance(element, items.Count);
+			Array convertedArray = Array.CreateInstance(element, items.Count);
 			for (int i = 0; i < items.Count; i++)
 			{
-				array.SetValue(ConvertValue(items[i], element), i);
+				convertedArray.SetValue(ConvertValue(items[i], element), i);
 			}
-			return array;
+			return convertedArray;
 		}
 		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 		{
@@ -787,18 +787,18 @@ public static class SaveHelper
 		etape.LastGateStaticData = gateList.Last(g => g.IsFinishLine);
 
 		var messages = new List<EtapeMessageStaticData>();
-		foreach (XmlElement obj in mapNode.SelectNodes("objectgroup/object"))
+		foreach (XmlElement mapObject in mapNode.SelectNodes("objectgroup/object"))
 		{
-			if (obj.GetAttribute("name") == "MAPINFO")
+			if (mapObject.GetAttribute("name") == "MAPINFO")
 			{
 				continue;
 			}
-			XmlElement tag = obj.SelectSingleNode("properties/property[@name='name']") as XmlElement;
+			XmlElement tag = mapObject.SelectSingleNode("properties/property[@name='name']") as XmlElement;
 			messages.Add(new EtapeMessageStaticData
 			{
-				Name = obj.GetAttribute("name"),
-				LocalizationTag = tag != null ? tag.GetAttribute("value") : obj.GetAttribute("name"),
-				TilePosition = (int)Math.Max(0f, float.Parse(obj.GetAttribute("x"), CultureInfo.InvariantCulture) / tileWidth)
+				Name = mapObject.GetAttribute("name"),
+				LocalizationTag = tag != null ? tag.GetAttribute("value") : mapObject.GetAttribute("name"),
+				TilePosition = (int)Math.Max(0f, float.Parse(mapObject.GetAttribute("x"), CultureInfo.InvariantCulture) / tileWidth)
 			});
 		}
 		etape.EtapeMessagesStaticData = messages.ToArray();
