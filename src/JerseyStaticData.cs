@@ -42,11 +42,11 @@ public class JerseyStaticData
 	/// </summary>
 	public static int GetJerseyIdForMultiplayerPlayerWithName(string name)
 	{
-		int num = 28;
+		int jerseyCount = 28;
 		int result;
 		if (name != null && name.Length > 0)
 		{
-			result = ((name[0] - '@') % num + num) % num + 1;
+			result = ((name[0] - '@') % jerseyCount + jerseyCount) % jerseyCount + 1;
 		}
 		else
 		{
