@@ -203,7 +203,7 @@ public class FifthOutgameTutorialScenario : AbstractOutgameTutorialScenario
                 Helpers.ShowWaitingPopup(true);
                 GameDataManager.Instance.CareerStateData.InitInside();
 
-                GameDataManager.Instance.CareerStateData.SetSelectedCompetition(1001);
+                GameDataManager.Instance.CareerStateData.SetSelectedCompetition(Globals.TUTORIAL_COMPETITION_ID);
                 GameDataManager.Instance.CareerStateData.GetSelectedCompetition().LoadDynamicData(() =>
                 {
                     Helpers.ShowWaitingPopup(false);
@@ -217,7 +217,7 @@ public class FifthOutgameTutorialScenario : AbstractOutgameTutorialScenario
                     }
 
                     // Forces the first stage, 100101, so the tutorial always begins the same race.
-                    competitionStateData.CurrentEtapeId = 100101;
+                    competitionStateData.CurrentEtapeId = Globals.TUTORIAL_ETAPE_ID;
                     competitionStateData.SelectedEtapeId = competitionStateData.CurrentEtapeId;
 
                     (ScreenManager.Instance as TDFScreenManager).Change((ScreenManager.Instance as TDFScreenManager).StageScreen);
@@ -237,8 +237,8 @@ public class FifthOutgameTutorialScenario : AbstractOutgameTutorialScenario
             // from the static data the step is skipped.
             if (!ScreenManager.Instance.CareerStageRecommendationsPopup.gameObject.activeSelf)
             {
-                var comp = GameDataManager.Instance.CareerStaticData.Competitions.Find(c => c.CompetitionId == 1001);
-                var etape = comp != null ? comp.EtapeStaticDataList.Find(e => e.EtapeId == 100101) : null;
+                var comp = GameDataManager.Instance.CareerStaticData.Competitions.Find(c => c.CompetitionId == Globals.TUTORIAL_COMPETITION_ID);
+                var etape = comp != null ? comp.EtapeStaticDataList.Find(e => e.EtapeId == Globals.TUTORIAL_ETAPE_ID) : null;
                 if(etape != null)
                 {
                     ScreenManager.Instance.CareerStageRecommendationsPopup.Setup(etape);
@@ -265,7 +265,7 @@ public class FifthOutgameTutorialScenario : AbstractOutgameTutorialScenario
         }
         else if (CurrentStep == 11) // get to game
         {
-            ((screenManager.StageScreen) as StagesScreen).toGame(100101);
+            ((screenManager.StageScreen) as StagesScreen).toGame(Globals.TUTORIAL_ETAPE_ID);
             // Advances right after starting the race so toGame is called only once.
             Next();
         }

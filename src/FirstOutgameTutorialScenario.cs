@@ -84,7 +84,7 @@ public class FirstOutgameTutorialScenario : AbstractOutgameTutorialScenario
                 Helpers.ShowWaitingPopup(true);
                 GameDataManager.Instance.CareerStateData.InitInside();
 
-                GameDataManager.Instance.CareerStateData.SetSelectedCompetition(1001);
+                GameDataManager.Instance.CareerStateData.SetSelectedCompetition(Globals.TUTORIAL_COMPETITION_ID);
                 GameDataManager.Instance.CareerStateData.GetSelectedCompetition().LoadDynamicData(() =>
                 {
                     Helpers.ShowWaitingPopup(false);
@@ -96,7 +96,7 @@ public class FirstOutgameTutorialScenario : AbstractOutgameTutorialScenario
                     }
 
                     // Forces the first stage so the tutorial always leads to the same race.
-                    competitionStateData.CurrentEtapeId = 100101;
+                    competitionStateData.CurrentEtapeId = Globals.TUTORIAL_ETAPE_ID;
                     competitionStateData.SelectedEtapeId = competitionStateData.CurrentEtapeId;
 
 

@@ -202,9 +202,9 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
             Singleton<GameDataManager>.Instance.CareerStateData.SetSelectedCompetition(
                 Singleton<GameDataManager>.Instance.CareerStaticData.Competitions.OrderBy(c => c.Order).First().CompetitionId);
             // Competition 1001 is reset only if it exists in the career state.
-            if (Singleton<GameDataManager>.Instance.CareerStateData.GetCompetition(1001) != null)
+            if (Singleton<GameDataManager>.Instance.CareerStateData.GetCompetition(Globals.TUTORIAL_COMPETITION_ID) != null)
             {
-                Singleton<GameDataManager>.Instance.CareerStateData.GetCompetition(1001).Reset(false, false, false);
+                Singleton<GameDataManager>.Instance.CareerStateData.GetCompetition(Globals.TUTORIAL_COMPETITION_ID).Reset(false, false, false);
             }
             adapter.Quit();
         }

@@ -780,7 +780,7 @@ public class TDFScreenManager : ScreenManager
             Tutorial.SetActive(false);
             gameObject.SetActive(false);
             GameDataManager.Instance.CareerStateData.InitInside();
-            GameDataManager.Instance.CareerStateData.SetSelectedCompetition(1001);
+            GameDataManager.Instance.CareerStateData.SetSelectedCompetition(Globals.TUTORIAL_COMPETITION_ID);
             GameDataManager.Instance.CareerStateData.GetSelectedCompetition()
                 .LoadDynamicData(() =>
                 {

@@ -51,9 +51,9 @@ public class TweetsManager : Singleton<TweetsManager>
         playerAlmostLostLastStage = competitionStateData.PlayerAlmostLostLastStage;
 		playerAlmostWonLastStage = competitionStateData.PlayerAlmostWonLastStage;
         lastStageType = competitionStateData.LastStageWasFlat ? CareerTweetData.StageTypeFinished.FLAT : CareerTweetData.StageTypeFinished.MOUNTAIN;
-        firstCompetitionFinished = Singleton<PlayerProfile>.Instance.GetSeasonNumber() == 1 && competitionStateData.StaticData.CompetitionId == 1001 && !competitionStateData.IsInProgress ? CareerTweetData.CompetitionFinished.YES : CareerTweetData.CompetitionFinished.NO;
-        tdfCompetitionFinished = competitionStateData.StaticData.CompetitionId == 1002 && !competitionStateData.IsInProgress ? CareerTweetData.CompetitionFinished.YES : CareerTweetData.CompetitionFinished.NO;
-        vueltaCompetitionFinished = competitionStateData.StaticData.CompetitionId == 1003 && !competitionStateData.IsInProgress ? CareerTweetData.CompetitionFinished.YES : CareerTweetData.CompetitionFinished.NO;
+        firstCompetitionFinished = Singleton<PlayerProfile>.Instance.GetSeasonNumber() == 1 && competitionStateData.StaticData.CompetitionId == Globals.FIRST_COMPETITION_ID && !competitionStateData.IsInProgress ? CareerTweetData.CompetitionFinished.YES : CareerTweetData.CompetitionFinished.NO;
+        tdfCompetitionFinished = competitionStateData.StaticData.CompetitionId == Globals.TOUR_DE_FRANCE_COMPEITITION_ID && !competitionStateData.IsInProgress ? CareerTweetData.CompetitionFinished.YES : CareerTweetData.CompetitionFinished.NO;
+        vueltaCompetitionFinished = competitionStateData.StaticData.CompetitionId == Globals.LA_VUELTA_COMPEITITION_ID && !competitionStateData.IsInProgress ? CareerTweetData.CompetitionFinished.YES : CareerTweetData.CompetitionFinished.NO;
     }
 
     private CareerTweetData SelectFirstTweet()

@@ -475,7 +475,7 @@ namespace TdF.Player
 
         public int GetSeasonCurrentCompetitionId()
         {
-            return GetPropertyAsInt("SeasonCurreCompId", 1001);
+            return GetPropertyAsInt("SeasonCurreCompId", Globals.FIRST_COMPETITION_ID);
         }
 
         public void SetSeasonCurrentCompetitionId(int competitionId)
