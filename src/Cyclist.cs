@@ -137,7 +137,7 @@ public abstract class Cyclist : MonoBehaviour
         {
             // The magnitude is divided by 800, so a force of 400 reads as 0.5; the result is not
             // clamped and goes above 1 when the force passes 800.
-            return cyclistPhysicsHandler.ForceVectorMagnitudeCache / 800f;
+            return cyclistPhysicsHandler.ForceVectorMagnitudeCache / Globals.CYCLIST_MAX_FORCE;
         }
     }
 
@@ -944,7 +944,7 @@ public abstract class Cyclist : MonoBehaviour
         float currentBikeAerodynamicsEffect = MainBikeData != null ? (MainBikeData.AerodynamicsEffect + (IsPlayerCyclist ? MainBikeData.AerodynamicsEffectMechanic : MainBikeData.AerodynamicsEffect * currentStaffMechanicEffect)) : GameDataManager.Instance.BikeStaticData.BasicBikeAerodynamicsEffect;
         // Weight grows in a straight line with aerodynamics, from 6.75 at zero to 10.5 at the
         // maximum effect; half the maximum gives 8.625.
-        BikeWeight = 6.75f + 3.75f * (currentBikeAerodynamicsEffect / GameDataManager.Instance.BikeStaticData.MaximumAerodynamicsEffect);
+        BikeWeight = Globals.MIN_BIKE_WEIGHT + 3.75f * (currentBikeAerodynamicsEffect / GameDataManager.Instance.BikeStaticData.MaximumAerodynamicsEffect);
 
         CareerDifficultyMultiplier = 1f;
         if (!IsPlayerCyclist)//IMPORTANT: only applies for AI teams. Players are considered at their "normal" level.

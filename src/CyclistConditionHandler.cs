@@ -97,7 +97,7 @@ public class CyclistConditionHandler
 
         if (GameplayController.Instance.IsTutorial)
         {
-            VirtualEnergy = 10000f;
+            VirtualEnergy = Globals.CYCLIST_MAX_ENERGY;
         }
 
         if (GameplayController.Instance.IsMultiplayer)
@@ -119,7 +119,7 @@ public class CyclistConditionHandler
 
                 // This gives a random start of 2200–3500 energy. The lower bound rises to 2500 for
                 // the one-on-one tutorial's early steps, or to 3000 for a mountain rival match.
-                VirtualEnergy = 10000f * UnityEngine.Random.Range(isOneVsOne ? 0.25f : isMountain ? 0.3f : 0.22f, 0.35f);
+                VirtualEnergy = Globals.CYCLIST_MAX_ENERGY * UnityEngine.Random.Range(isOneVsOne ? 0.25f : isMountain ? 0.3f : 0.22f, 0.35f);
             }
         }
     }
@@ -336,7 +336,7 @@ public class CyclistConditionHandler
 
     public void GiveSupplies()
     {
-        VirtualEnergy += 3500f * suppliesModifier;
+        VirtualEnergy += Globals.CYCLIST_SUPPLIES_ENERGY_REFILL * suppliesModifier;
     }
 
     public void OnPassedRestockZone()
@@ -353,7 +353,7 @@ public class CyclistConditionHandler
         List<int> energy = new List<int>();
         for (int i = 0; i < teamData.Cyclists.Count; i++)
         {
-            energy.Add(Mathf.CeilToInt((10000f - Mathf.Max(teamData.Cyclists[i].Energy, 0)) / 1000f));
+            energy.Add(Mathf.CeilToInt((Globals.CYCLIST_MAX_ENERGY - Mathf.Max(teamData.Cyclists[i].Energy, 0)) / Globals.CYCLIST_ENERGY_FOR_ONE_ENERGY_POINT));
         }
 
         int sumOfEnergyPoints = energy.Sum();
@@ -435,7 +435,7 @@ public class CyclistConditionHandler
     {
         if (competition.EnergyPointsAvailable > 0 && cyclistData != null)
         {
-            if (cyclistData.Energy != 10000f)
+            if (cyclistData.Energy != Globals.CYCLIST_MAX_ENERGY)
             {
                 // Each point restores 1000 energy, capped at 10000. A rider exactly at 10000 is
                 // refused and no point is spent.
@@ -454,7 +454,7 @@ public class CyclistConditionHandler
         {
             // A full rider returns the points unchanged. Callers must pick a non-full rider or the
             // count never falls.
-            if (cyclistData.Energy != 10000f)
+            if (cyclistData.Energy != Globals.CYCLIST_MAX_ENERGY)
             {
                 cyclistData.Energy = Mathf.Max(Mathf.Min(cyclistData.Energy + 1000, 10000), 0);
                 energyPoints--;

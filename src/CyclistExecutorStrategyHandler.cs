@@ -223,7 +223,7 @@ public class CyclistExecutorStrategyHandler : CyclistStrategyHandler{
         switch (inputType) {
             // Energy is shown as a percentage of 10000, the same scale used for the energy input.
             case 0: additionalData += "<color=#ffff00>(" + (cyclist.Position.x / GameplayController.Instance.Map.LengthInSceneValue * 100f).ToString("0.0") + "%)</color>"; break;
-            case 1: additionalData += "<color=#ffff00>(" + (cyclist.VirtualEnergy / 10000f * 100f).ToString("0.0") + "%)</color>"; break;
+            case 1: additionalData += "<color=#ffff00>(" + (cyclist.VirtualEnergy / Globals.CYCLIST_MAX_ENERGY * 100f).ToString("0.0") + "%)</color>"; break;
             case 2: break;
             case 3: break;
             case 4: break;
@@ -257,7 +257,7 @@ public class CyclistExecutorStrategyHandler : CyclistStrategyHandler{
     // [0,1]
     private float GetEnergyInputValue() {
         // Assumes energy tops out at 10000; a larger value would push the input above 1.
-        return cyclist.VirtualEnergy / 10000f;
+        return cyclist.VirtualEnergy / Globals.CYCLIST_MAX_ENERGY;
     }
 
     // [0,1]

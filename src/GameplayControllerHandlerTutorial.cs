@@ -346,7 +346,7 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
             for (int i = 0; i < adapter.Cyclists.Count; i++)
             {
                 // Energy is refilled every frame, so no rider tires during tutorial I.
-                adapter.Cyclists[i].VirtualEnergy = 10000f;
+                adapter.Cyclists[i].VirtualEnergy = Globals.CYCLIST_MAX_ENERGY;
             }
         }
         GameplayController.Instance.GameCamera.CameraFollowedCyclistSpecial = adapter.PlayerLeader;
