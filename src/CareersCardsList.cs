@@ -30,7 +30,7 @@ public class CareersCardsList : MonoBehaviour
 
         // Scales the screen to a 1536-pixel reference height. The width computed from it is not
         // used below.
-        float heightDeviceProportion = 1536f / Screen.height;
+        float heightDeviceProportion = Globals.VIRTUAL_HEIGHT / Screen.height;
         int width = (int)(Screen.width * heightDeviceProportion);
 
         //order steps list

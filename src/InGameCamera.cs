@@ -194,7 +194,7 @@ public class InGameCamera
     {
         // Dostosowanie thresholda, tak by to nie zmienialo wymaganego abstandu pomiedzy kolarzami
         // Po zmianie zoom kamery musimy o to samo przesunac threshold w obu kierunkach
-        float roadThreshold = 7.68f / CameraReference.orthographicSize;
+        float roadThreshold = Globals.SCENE_ORTHOGRAPHIC_SIZE / CameraReference.orthographicSize;
         if (isInWinAnimation)
         {
             // During the win animation the camera may run 50 road elements past the track end.
@@ -237,7 +237,7 @@ public class InGameCamera
                 {
                     // Size goes from the default to half of it. With the default of 7.68 it ends
                     // at 3.84.
-                    CameraReference.orthographicSize = ((GameplayController.Instance.Map.SpritesReferences.DescreasedCameraZoom > 0) ? 7f : 7.68f) / (percent + 1f);
+                    CameraReference.orthographicSize = ((GameplayController.Instance.Map.SpritesReferences.DescreasedCameraZoom > 0) ? 7f : Globals.SCENE_ORTHOGRAPHIC_SIZE) / (percent + 1f);
                 }
 
                 CyclistsCameraReference.orthographicSize = CameraReference.orthographicSize;
@@ -272,7 +272,7 @@ public class InGameCamera
         float delayTime = SimpleBalanceData.CAMERA_ZOOM_DELAY;
         float zoomPercent = SimpleBalanceData.CAMERA_ZOOM_PERCENT;
         // Read once, so a map change during the sprint does not change the target.
-        float defaultCameraZoom = ((GameplayController.Instance.Map.SpritesReferences.DescreasedCameraZoom > 0) ? 7f : 7.68f);
+        float defaultCameraZoom = ((GameplayController.Instance.Map.SpritesReferences.DescreasedCameraZoom > 0) ? 7f : Globals.SCENE_ORTHOGRAPHIC_SIZE);
 
         start = Time.realtimeSinceStartup;
         // The extra 0.1 s lets percent pass 1, so the last frame is clamped to the full zoom.
@@ -406,7 +406,7 @@ public class InGameCamera
         {
             if (GameplayController.Instance.Map != null)
             {
-                CameraReference.orthographicSize = ((GameplayController.Instance.Map.SpritesReferences.DescreasedCameraZoom > 0) ? 7f : 7.68f);
+                CameraReference.orthographicSize = ((GameplayController.Instance.Map.SpritesReferences.DescreasedCameraZoom > 0) ? 7f : Globals.SCENE_ORTHOGRAPHIC_SIZE);
             }
 
             CyclistsCameraReference.orthographicSize = CameraReference.orthographicSize;
