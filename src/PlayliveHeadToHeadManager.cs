@@ -431,9 +431,9 @@ public class PlayliveHeadToHeadManager
                 // league score from dropping under 200.
                 resultsData.RewardFans += -playerLeagueData.HeadToHeadMatchFansReward;
                 // under 200 player should not lose more
-                if ((Singleton<PlayerProfile>.Instance.GetLeagueScore() - playerLeagueData.HeadToHeadMatchFansReward) < 200) 
+                if ((Singleton<PlayerProfile>.Instance.GetLeagueScore() - playerLeagueData.HeadToHeadMatchFansReward) < Globals.MIN_FANS) 
                 {
-                    resultsData.RewardFans += playerLeagueData.HeadToHeadMatchFansReward - Mathf.Max(Singleton<PlayerProfile>.Instance.GetLeagueScore() - 200, 0);
+                    resultsData.RewardFans += playerLeagueData.HeadToHeadMatchFansReward - Mathf.Max(Singleton<PlayerProfile>.Instance.GetLeagueScore() - Globals.MIN_FANS, 0);
                 }
             }
         }

@@ -115,7 +115,7 @@ public class RankingDetailContainer : MonoBehaviour
     labelRider.text = name;
 
     // Falls back from the team's jersey to its static jersey, then to id 23.
-    TdF.ResourcesManagement.Loading.SpriteLoader.LoadSprite(jerseyImage, "teamjerseys-gfx", team.Jersey != null ? team.Jersey.JerseyDataId.ToString() : team.StaticData != null ? team.StaticData.JerseyStaticDataReference.JerseyDataId.ToString() : (23).ToString());
+    TdF.ResourcesManagement.Loading.SpriteLoader.LoadSprite(jerseyImage, "teamjerseys-gfx", team.Jersey != null ? team.Jersey.JerseyDataId.ToString() : team.StaticData != null ? team.StaticData.JerseyStaticDataReference.JerseyDataId.ToString() : Globals.PLAYER_DEFAULT_JERSEY_ID.ToString());
 
     flagImage.gameObject.SetActive(true);
 

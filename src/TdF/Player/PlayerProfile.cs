@@ -619,7 +619,7 @@ namespace TdF.Player
 
             if (jerseyId < 0)
             {
-                jerseyId = 23;
+                jerseyId = Globals.PLAYER_DEFAULT_JERSEY_ID;
                 SetJerseyInternal(jerseyId);
             }
 
