@@ -465,8 +465,7 @@ public class TeamData
             }
         }
 
-        TeamData teamData = new TeamData(StaticData, IsPlayerTeam, IsMultiplayer, cyclistIds);
-        return teamData;
+        return new TeamData(StaticData, IsPlayerTeam, IsMultiplayer, cyclistIds);
     }
 
     #region VALUE

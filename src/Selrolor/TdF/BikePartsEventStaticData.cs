@@ -31,8 +31,7 @@ namespace Selrolor.TdF
 		/// </summary>
 		public BikePartsRewardStaticData Clone()
 		{
-			BikePartsRewardStaticData clone = new BikePartsRewardStaticData(PointsNeededToGetReward, SoftReward, HardReward, RewardPack);
-			return clone;
+			return new BikePartsRewardStaticData(PointsNeededToGetReward, SoftReward, HardReward, RewardPack);
 		}
 	}
 

@@ -1541,8 +1541,7 @@ namespace TdF.Player
         public void SetTutorialFinishTicks()
         {
             long ticks = ServerTime.Now.Ticks;
-            string tick = ticks.ToString();
-            SetProperty("TutorialFinishTicks", tick);
+            SetProperty("TutorialFinishTicks", ticks.ToString());
             UpdateProfile(null, null);
         }
 
@@ -1552,8 +1551,7 @@ namespace TdF.Player
 
             if (getTTick != null)
             {
-                long ticks = long.Parse(getTTick);
-                return ticks;
+                return long.Parse(getTTick);
             }
 
             return -1;
