@@ -140,7 +140,6 @@ public class SocialManager : Singleton<SocialManager>
     public static bool IsLoggedIn()
     {
         // Reads the shared instance, so this reflects sign-in on that instance only.
-        bool loggedIn = Singleton<SocialManager>.Instance.User != null;
-        return loggedIn;
+        return Singleton<SocialManager>.Instance.User != null;
     }
 }

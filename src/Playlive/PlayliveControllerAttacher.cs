@@ -214,16 +214,14 @@ public class PlayliveControllerAttacher : MonoBehaviour
     {
         TimeSpan interval = Singleton<PlayliveManager>.Instance.GameMaintenanceEndDate - Singleton<PlayliveManager>.Instance.GameMaintenanceStartDate;
         TimeSpan oneHour = new TimeSpan(1, 0, 0);
-        var shortMaintenance = (interval < oneHour);
-        return shortMaintenance;
+        return interval < oneHour;
     }
 
     public static bool IsMaintenanceShort(DateTime start, DateTime end)
     {
         TimeSpan interval = end - start;
         TimeSpan oneHour = new TimeSpan(1, 0, 0);
-        var shortMaintenance = (interval < oneHour);
-        return shortMaintenance;
+        return interval < oneHour;
     }
 
     private void DontShowAgainTheSameMaintenanceSoonMessage()

@@ -152,8 +152,7 @@ namespace Selrolor.TdF
         {
             var packs = ItemDatabase.Instance.GetShopPacksList();
             // Matches on the pack's localisation ID; an unknown or null ID gives no pack.
-            var foundPack = packs.Find(obj => obj.NameLocId == providedData.packNameLockID);
-            return foundPack;
+            return packs.Find(obj => obj.NameLocId == providedData.packNameLockID);
         }
 
         private bool RewardsInAPack()

@@ -105,8 +105,7 @@ namespace Selrolor.UI
         /// </summary>
         private string SetTextWithRepacedUnderscore(string withUnderscore)
         {
-            string retStr = withUnderscore.Replace("_", " ");
-            return retStr;
+            return withUnderscore.Replace("_", " ");
         }
     }
 }
