@@ -21,31 +21,31 @@ public class LeagueRewardsModal : AbstractModalController
     {
         clickCallbackDelegate = clickCallback;
         // A null league or a league without static data gives a fans value of 0 in the text.
-        int num = 0;
+        int matchFansReward = 0;
         if (playerLeague != null)
         {
             PlayliveLeagueStaticData leagueStaticData = Singleton<GameDataManager>.Instance.LeagueStaticDataList.Find((PlayliveLeagueStaticData l) => l.LeagueInternalName.Equals(playerLeague.Name));
-            num = ((leagueStaticData != null) ? leagueStaticData.HeadToHeadMatchFansReward : 0);
+            matchFansReward = ((leagueStaticData != null) ? leagueStaticData.HeadToHeadMatchFansReward : 0);
         }
         if (wasDemoted)
         {
             titleLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_DEMOTED_POPUP_TITLE");
-            descriptionLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_DEMOTED_POPUP_DESCRIPTION").Replace("{1}", GetColouredLeagueName(playerLeague)).Replace("{2}", num.ToString());
+            descriptionLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_DEMOTED_POPUP_DESCRIPTION").Replace("{1}", GetColouredLeagueName(playerLeague)).Replace("{2}", matchFansReward.ToString());
         }
         else if (isBetterReward && rewardData.SoftCurrencyReward <= 0 && rewardData.HardCurrencyReward <= 0 && !noLeagueBefore)
         {
             titleLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_PROMOTED_BACK_NEW_LEAGUE_POPUP_TITLE");
-            descriptionLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_PROMOTED_BACK_NEW_LEAGUE_POPUP_DESCRIPTION").Replace("{1}", GetColouredLeagueName(playerLeague)).Replace("{2}", num.ToString());
+            descriptionLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_PROMOTED_BACK_NEW_LEAGUE_POPUP_DESCRIPTION").Replace("{1}", GetColouredLeagueName(playerLeague)).Replace("{2}", matchFansReward.ToString());
         }
         else if (isBetterReward)
         {
             titleLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_REWARDS_NEW_LEAGUE_POPUP_TITLE");
-            descriptionLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_REWARDS_NEW_LEAGUE_POPUP_DESCRIPTION").Replace("{1}", GetColouredLeagueName(playerLeague)).Replace("{2}", num.ToString());
+            descriptionLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_REWARDS_NEW_LEAGUE_POPUP_DESCRIPTION").Replace("{1}", GetColouredLeagueName(playerLeague)).Replace("{2}", matchFansReward.ToString());
         }
         else
         {
             titleLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_REWARDS_POPUP_TITLE");
-            descriptionLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_REWARDS_POPUP_DESCRIPTION").Replace("{1}", GetColouredLeagueName(playerLeague)).Replace("{2}", num.ToString());
+            descriptionLabel.text = Singleton<TdF.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_LEAGUE_REWARDS_POPUP_DESCRIPTION").Replace("{1}", GetColouredLeagueName(playerLeague)).Replace("{2}", matchFansReward.ToString());
         }
         // With no league, the Trainee badge is loaded.
         TdF.ResourcesManagement.Loading.SpriteLoader.LoadSprite(badge, "leagues-badges-gfx", (playerLeague != null) ? playerLeague.Name : "Trainee");

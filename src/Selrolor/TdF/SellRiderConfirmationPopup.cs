@@ -80,18 +80,18 @@ namespace Selrolor.TdF
                 {
                     // The bike part count shown is the sum of the level 2 to 10 rewards. For
                     // example, 3 at level 2 and 1 at level 5 shows 4.
-                    int num = rewards.BikePartsLvl2Reward + rewards.BikePartsLvl3Reward + rewards.BikePartsLvl4Reward + rewards.BikePartsLvl5Reward + rewards.BikePartsLvl6Reward + rewards.BikePartsLvl7Reward + rewards.BikePartsLvl8Reward + rewards.BikePartsLvl9Reward + rewards.BikePartsLvl10Reward;
+                    int bikePartsRewardCount = rewards.BikePartsLvl2Reward + rewards.BikePartsLvl3Reward + rewards.BikePartsLvl4Reward + rewards.BikePartsLvl5Reward + rewards.BikePartsLvl6Reward + rewards.BikePartsLvl7Reward + rewards.BikePartsLvl8Reward + rewards.BikePartsLvl9Reward + rewards.BikePartsLvl10Reward;
                     softRewardLabel.text = rewards.SoftReward.ToString();
                     hardRewardLabel.text = rewards.HardReward.ToString();
-                    bikePartsRewardLabel.text = num.ToString();
+                    bikePartsRewardLabel.text = bikePartsRewardCount.ToString();
                     // Each label's grandparent is its whole reward row, so a zero amount hides the
                     // row, not just the number.
                     softRewardLabel.transform.parent.parent.gameObject.SetActive(rewards.SoftReward > 0);
                     hardRewardLabel.transform.parent.parent.gameObject.SetActive(rewards.HardReward > 0);
-                    bikePartsRewardLabel.transform.parent.parent.gameObject.SetActive(num > 0);
+                    bikePartsRewardLabel.transform.parent.parent.gameObject.SetActive(bikePartsRewardCount > 0);
                     // The rewards block stays hidden when every amount is zero or when rewards is
                     // null.
-                    rewardsParent.SetActive(rewards.SoftReward > 0 || rewards.HardReward > 0 || num > 0);
+                    rewardsParent.SetActive(rewards.SoftReward > 0 || rewards.HardReward > 0 || bikePartsRewardCount > 0);
                 }
                 global::ScreenManager.Instance.OpenInteractiveElement(this);
             }

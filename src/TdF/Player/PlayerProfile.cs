@@ -1547,11 +1547,11 @@ namespace TdF.Player
 
         public long GetTutorialFinishTicks()
         {
-            string getTTick = GetPropertyAsString("TutorialFinishTicks");
+            string storedTicks = GetPropertyAsString("TutorialFinishTicks");
 
-            if (getTTick != null)
+            if (storedTicks != null)
             {
-                return long.Parse(getTTick);
+                return long.Parse(storedTicks);
             }
 
             return -1;
