@@ -392,12 +392,12 @@ public class CyclistDetailScreen : AbstractScreen
             TrainingBenefits trainingData = this.cyclistData.TrainingData;
             // The average of the flat and mountain benefits is added to every skill and the result
             // rounded up. For example, benefits 4 and 3 give 3.5, and a skill of 61.2 shows 65.
-            float b = (trainingData.FlatBenefit + trainingData.MountainBenefit) / 2f;
-            this.skillValues[0].text = Mathf.CeilToInt(Helpers.GetCyclistSkillStaticData(cyclistData, SkillSetSubType.SPRINTING) + b).ToString("0");
-            this.skillValues[1].text = Mathf.CeilToInt(Helpers.GetCyclistSkillStaticData(cyclistData, SkillSetSubType.FLAT) + b).ToString("0");
-            this.skillValues[2].text = Mathf.CeilToInt(Helpers.GetCyclistSkillStaticData(cyclistData, SkillSetSubType.CLIMBING) + b).ToString("0");
-            this.skillValues[3].text = Mathf.CeilToInt(Helpers.GetCyclistSkillStaticData(cyclistData, SkillSetSubType.RIDE_SPEED) + b).ToString("0");
-            this.skillValues[4].text = Mathf.CeilToInt(Helpers.GetCyclistSkillStaticData(cyclistData, SkillSetSubType.MAX_SPEED) + b).ToString("0");
+            float averageTrainingBenefit = (trainingData.FlatBenefit + trainingData.MountainBenefit) / 2f;
+            this.skillValues[0].text = Mathf.CeilToInt(Helpers.GetCyclistSkillStaticData(cyclistData, SkillSetSubType.SPRINTING) + averageTrainingBenefit).ToString("0");
+            this.skillValues[1].text = Mathf.CeilToInt(Helpers.GetCyclistSkillStaticData(cyclistData, SkillSetSubType.FLAT) + averageTrainingBenefit).ToString("0");
+            this.skillValues[2].text = Mathf.CeilToInt(Helpers.GetCyclistSkillStaticData(cyclistData, SkillSetSubType.CLIMBING) + averageTrainingBenefit).ToString("0");
+            this.skillValues[3].text = Mathf.CeilToInt(Helpers.GetCyclistSkillStaticData(cyclistData, SkillSetSubType.RIDE_SPEED) + averageTrainingBenefit).ToString("0");
+            this.skillValues[4].text = Mathf.CeilToInt(Helpers.GetCyclistSkillStaticData(cyclistData, SkillSetSubType.MAX_SPEED) + averageTrainingBenefit).ToString("0");
         }
     }
 
