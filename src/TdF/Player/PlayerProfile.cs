@@ -1321,8 +1321,7 @@ namespace TdF.Player
             {
                 lastPlayerSteps.Dequeue();
             }
-            string res = string.Join(";", lastPlayerSteps.ToArray());
-            SetProperty("LAST_STEPS", res);
+            SetProperty("LAST_STEPS", string.Join(";", lastPlayerSteps.ToArray()));
             UpdateProfile(null, null);
         }
 
