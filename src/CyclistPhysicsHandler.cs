@@ -452,8 +452,8 @@ public class CyclistPhysicsHandler
             float smallGroupFactor = 1f - cyclist.Group.CyclistsCount / (float)CyclistPhysicsHandler.harderToRideInHowSmallGroups;
             dragVelocity = dragVelocity * 1.8f * smallGroupFactor;
         }
-        // Drag grows as the speed modifier falls: speedModifier = 1 gives 1.0, and the result is clamped to
-        // 0.25..10.
+        // Drag grows as the speed modifier falls: speedModifier = 1 gives 1.0, and the result is
+        // clamped to 0.25..10.
         float unclampedDragFactor = (2f - speedModifier - 0.5f) * 0.5f + 0.75f;
         float dragFactor = Mathf.Min(10f, Mathf.Max(0.25f, unclampedDragFactor));
         float dragMagnitude = dragVelocity * dragVelocity * 0.05f * airResistanceModifier * dragFactor;
