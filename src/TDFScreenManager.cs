@@ -551,7 +551,7 @@ public class TDFScreenManager : ScreenManager
     {
         if (entering)
         {
-            if (isLaunch)
+            if (!isLaunch)
             {
                 if (ArePopupsAllowed() && 
                     !TutorialController.IsMandatoryTutorialInProgress() && 
