@@ -632,10 +632,10 @@ public class ScreenManager : MonoBehaviour {
 	public virtual void Change(AbstractScreen _screen, List<Action> callbacks) {
 		_screen.Build();
 		// This path skips ChangeScreenDetected and leaves currentScreen unchanged, so screen
-		// observers and promotion checks do not fire here. The callbacks are also dropped.
+		// observers and promotion checks do not fire here.
 		if (currentScreen.transitionScreen != null) {
 			// start first transitioning into the TransitionScreen, and launch the target screen, once the transitionscreen is transitioned into
-			currentScreen.TransitionOut();
+			currentScreen.TransitionOut(null, callbacks);
 			currentScreen.Change(_screen);
 		} else {
 			prevScreen = currentScreen;

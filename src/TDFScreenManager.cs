@@ -600,7 +600,7 @@ public class TDFScreenManager : ScreenManager
     {
         SoundManager.Instance.PlaySound("MENU_SELECT");
 
-        ChangeWithoutSound(_screen);
+        ChangeWithoutSound(_screen, callbacks);
     }
 
     public void ChangeWithoutSound(AbstractScreen _screen, List<Action> callbacks = null)
