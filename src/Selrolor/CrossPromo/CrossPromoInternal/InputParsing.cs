@@ -37,7 +37,7 @@ namespace Selrolor.CrossPromo.CrossPromoInternal
         }
 
         /// <summary>
-        /// Format is "r;g;b" integers passed to Color as is. Fewer than three parts give white; a
+        /// Format is "r;g;b" integers from 0 to 255. Fewer than three parts give white; a
         /// non-integer part throws.
         /// </summary>
         public static Color StringToColor(string value)
@@ -50,7 +50,7 @@ namespace Selrolor.CrossPromo.CrossPromoInternal
                     int v0 = int.Parse(split[0]);
                     int v1 = int.Parse(split[1]);
                     int v2 = int.Parse(split[2]);
-                    return new Color(v0, v1, v2);
+                    return new Color(v0 / 255f, v1 / 255f, v2 / 255f);
                 }
             }
             return Color.white;
