@@ -10,8 +10,8 @@ namespace Selrolor.FenvaLin {
         }
 
         /// <summary>
-        /// Calls the base revalidation, which runs the parent's own plan first, so this plan then
-        /// overrides it within the same call.
+        /// Calls the base revalidation, which refreshes the point of interest and rival; the
+        /// parent's escape plan runs only for escape scenarios, so this plan alone acts.
         /// </summary>
         public override void RevalidateAction(bool actionFinished = false) {
             actionRevalidationTimer = actionRevalidationTime;

@@ -64,7 +64,9 @@ namespace Selrolor.FenvaLin {
             base.RevalidateAction(actionFinished);
             this.Poi = AIManager.GetPointOfInterest(this.Objective, cyclist);
             this.Rival = AIManager.GetRival(this.Objective, cyclist);
-            TakeAction(actionFinished);
+            if (IsEscapeScenario()) {
+                TakeAction(actionFinished);
+            }
         }
 
         public override bool IsEscapeScenario() {
