@@ -79,7 +79,7 @@ namespace Game.Tests
         }
 
         // The top bar shows both currencies, shortened past 10000; its burger opens the options
-        // and, as a back button there, returns to the main screen.
+        // and, as a back button there, returns to the main screen; a screen change's callbacks run.
         [Fact]
         public void TheTopBarShowsBothCurrenciesAndItsBurgerOpensTheOptionsAndReturns()
         {
@@ -105,6 +105,11 @@ namespace Game.Tests
             Assert.Same(screens.MainScreen, screens.currentScreen);
             Assert.Equal((bolts + 8).ToString(), Label(currencies, "hardCurrencyLabel").text);
             Assert.True(((GameObject)Get(screens.topUI, "defaultBurgerIcon")).activeSelf);
+
+            // A screen change handed callbacks runs them once the switch is done.
+            bool called = false;
+            screens.Change(screens.SettingsScreen, new System.Collections.Generic.List<Action> { () => called = true });
+            Assert.True(EngineLoop.RunUntil(() => called, 100));
         }
 
         // A screen without an animator is left at once: the options, opened by the burger and left
