@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Selrolor.CrossPromo;
 using Selrolor.CrossPromo.CrossPromoInternal;
 using Selrolor.Playlive;
@@ -148,8 +149,8 @@ namespace Game.Tests
         [Fact]
         public void TheCrossPromoFetchesItsConfigAndShowsItsPopupOnLaunchOnce()
         {
-            // The menu scene's cross-promo config with its handler and popup prefabs, and what
-            // TDFScreenManager.HandleCrossPromo does on the first entry to the menu.
+            // The menu scene's cross-promo config with its handler and popup prefabs, and the
+            // screen manager's HandleCrossPromo on the first entry to the menu after the launch.
             SelrolorCrossPromoPopup popupPrefab = null;
             Func<SelrolorCrossPromoPopup> shown = () => UnityEngine.Object.FindObjectsOfType<SelrolorCrossPromoPopup>().FirstOrDefault(p => p != popupPrefab);
             Action launch = () =>
@@ -161,15 +162,19 @@ namespace Game.Tests
                 SetField(config, "handlerPrefab", handler);
                 SetField(config, "popupPrefab", popupPrefab.gameObject);
                 configObject.SetActive(true);
-                SelrolorCrossPromo.Instance.SetSafetyBlockageEnd();
-                SelrolorCrossPromo.Instance.GameLaunched();
+                typeof(TDFScreenManager).GetMethod("HandleCrossPromo", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(MenuScene(), new object[] { true, true });
                 // Once the config is in, the launch is counted.
                 Assert.True(EngineLoop.RunUntil(() => (bool)Get(Get(SelrolorCrossPromo.Instance, "logicHandler"), "initialized"), 300));
             };
             launch();
             Assert.True(EngineLoop.RunUntil(() => shown() != null, 300));
-            // The promo's image, downloaded from the config's link.
+            // The promo's image, downloaded from the config's link, and its text in the config's
+            // colour, given in 0-255 channels.
             Assert.Equal(256, shown().GetComponentInChildren<Image>().sprite.rect.width);
+            Color color = ((Text)Get(shown(), "promoText")).color;
+            Assert.Equal(1f, color.r, 3);
+            Assert.Equal(170 / 255f, color.g, 3);
+            Assert.Equal(187 / 255f, color.b, 3);
 
             // Closed, it shows no more: once on launch is all the config allows.
             shown().ClosePopup();
