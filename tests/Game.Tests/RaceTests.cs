@@ -4,6 +4,8 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Selrolor.TdF;
+using Selrolor.FenvaLin;
+using TdF.Player;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.Scene;
@@ -143,6 +145,35 @@ namespace Game.Tests
             Assert.Equal(winner.VirtualTotalTime, winner.Data.TotalTime);
             Assert.Equal(stage.StaticData.EtapeId, competition.LastPlayedGameplayStage);
             Race.BackToMenu(TDFScreenManager.ScreenToRedirectType.STAGE);
+            EngineLoop.Reset();
+        }
+
+        // Past his first season, a flat career stage can draw the peloton speed-up scenario: the
+        // four strongest AI teams' executors push to the front until 75% of the stage, their plan
+        // revalidated every 2 seconds. A revalidation keeps the action already running.
+        [Fact]
+        public void APelotonSpeedUpRiderKeepsHisActionAcrossRevalidations()
+        {
+            Started("race");
+            PlayerProfile.Instance.SetSeasonNumber(2);
+            Race.StartCompetition(new TeamData(GameDataManager.Instance.TeamsStaticDataList.Last(), false, false));
+            Race.Screen<StagesScreen>().toGame(1);
+            // The race's random draws set as those of a race that draws the big scenario.
+            UnityEngine.Random.InitState(1);
+            GameplayController race = Race.Prepare();
+            Assert.Equal(ScenarioType.FLAT_PELOTON_SPEED_UP, race.ScenarioType);
+            race.StartGame();
+            race.SetFastForwardingSpeed(4f);
+            Assert.True(EngineLoop.RunUntil(() => race.Cyclists.Exists(c => c.ExecutorStrategy is CyclistScenarioPelotonSpeedUpStrategyHandler), 300));
+            Cyclist rider = race.Cyclists.Find(c => c.ExecutorStrategy is CyclistScenarioPelotonSpeedUpStrategyHandler);
+
+            // Past every rider's random escape point (at most 40%), before the finale.
+            Assert.True(EngineLoop.RunUntil(() => rider.Position.x > 0.45f * race.Map.LengthInSceneValue, 20000));
+            rider.ExecutorStrategy.RevalidateAction();
+            CyclistState running = rider.State;
+            rider.ExecutorStrategy.RevalidateAction();
+            Assert.Same(running, rider.State);
+            Assert.Equal(CyclistActionType.GROUP_REACH_FRONT, rider.State.GetActionType());
             EngineLoop.Reset();
         }
     }
